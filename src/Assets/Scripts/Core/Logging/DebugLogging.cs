@@ -1,0 +1,11 @@
+using BrataRen.Framework.Logger;
+using UnityEngine;
+
+namespace BrataRen.CityMerge.Logging {
+  public class DebugLogging {
+
+    public static void DebugFormat(string log) {
+      MelvoLia.GetLogWriter("Global").Debug(string.Format(log));
+    }
+  }
+}

@@ -1,0 +1,51 @@
+using BrataRen.CityMerge.Data;
+using BrataRen.Framework;
+using BrataRen.Framework.Services;
+using Kingdom.Scripts.Core.Data;
+using UnityEngine;
+
+namespace BrataRen.CityMerge {
+  using BrataRen.CityMerge.Components;
+  using BrataRen.CityMerge.WorldArea;
+  [CreateAssetMenu]
+  public class SoftCurrencyGenFactory : ScriptableObject {
+    [SerializeField]
+    private double[] softCurrencyGen;
+    [SerializeField]
+    private double[] softCurrencyGenSecondWorld;
+    [SerializeField]
+    private double[] softCurrencyGenThirdWorld;
+    private static SoftCurrencyGenFactory instance;
+
+    private SoftCurrencyGenFactory () { }
+
+    public static SoftCurrencyGenFactory Instance {
+      get {
+        return instance ?? (instance = Resources.Load<SoftCurrencyGenFactory>("SoftCurrencyGenFactory"));
+      }
+    }
+
+    public double GetsoftCurrencyGen (Entity entitiy, WorldType worldType) {
+      int currLevel = entitiy.building.level;
+      int partyout = (entitiy.hasPartyHouse && entitiy.partyHouse.HavingFun) ? 2 : 1;
+      float frozen = (entitiy.hasFrozenHouse && entitiy.frozenHouse.State == FrozenHouseState.Frozen) ? 0.5f : 1f;
+      DataProvider dataProvider = ServiceLocator.Instance.GetService<DataProvider>();
+      PlayerData playerData = dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
+      double softCurrGen = 0;
+      double Bonus = playerData.NewWorldData[(int)worldType].PrestigeBonus;
+
+      switch (worldType) {
+        case WorldType.First:
+          softCurrGen = softCurrencyGen[currLevel] * partyout * Bonus;
+          break;
+        case WorldType.Second:
+          softCurrGen = softCurrencyGenSecondWorld[currLevel] * partyout * Bonus;
+          break;
+        case WorldType.Third:
+          softCurrGen = softCurrencyGenThirdWorld[currLevel] * frozen * Bonus;
+          break;
+      }
+      return softCurrGen;
+    }
+  }
+}

@@ -1,0 +1,19 @@
+using BrataRen.CityMerge.Building;
+using BrataRen.CityMerge.Building.ValueObject;
+
+namespace BrataRen.CityMerge
+{
+    [System.Serializable]
+    public class BuildingSpawning
+    {
+        public Cargo[] buildings;
+    }
+
+    [System.Serializable]
+    public class Cargo
+    {
+        public float weight;
+        public BuildingType type;
+        public int level;
+    }
+}

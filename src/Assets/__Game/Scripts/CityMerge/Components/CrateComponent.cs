@@ -1,0 +1,13 @@
+using Entitas;
+
+namespace BrataRen.CityMerge.Components
+{
+    [Game]
+    public class CrateComponent : IComponent
+    {
+        public string crateId;
+        public string cratePrefabPath;
+        public BuildingVO buildingData;
+        public bool wasPurchased;
+    }
+}

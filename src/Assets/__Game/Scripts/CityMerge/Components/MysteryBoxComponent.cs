@@ -1,0 +1,11 @@
+using Entitas;
+
+namespace BrataRen.CityMerge.Components
+{
+    [Game]
+    public class MysteryBoxComponent : IComponent
+    {
+        public string prefabPath;
+        public string crateId;
+    }
+}

@@ -1,0 +1,10 @@
+using Entitas;
+
+namespace BrataRen.CityMerge.Components
+{
+    [Game]
+    public class PartyHouseComponent : IComponent
+    {
+        public bool HavingFun;
+    }
+}

@@ -1,0 +1,8 @@
+namespace BrataRen.CityMerge.Controls
+{
+    public enum ActionType
+    {
+        RotateCameraLeft,
+        RotateCameraRight
+    }
+}

@@ -1,0 +1,5 @@
+public class GameAttribute : Entitas.CodeGenerator.PoolAttribute {
+
+    public GameAttribute() : base("Game") {
+    }
+}

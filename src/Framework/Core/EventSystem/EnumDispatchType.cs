@@ -1,0 +1,8 @@
+namespace BrataRen.Framework.Core.EventSystem
+{
+    public enum EnumDispatchType
+    {
+        ONCE,
+        CONTINIOUS
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrataRen.Framework.Logger.Plugin
+{
+    public interface IPlugin
+    {
+        void Write(LogFormatter i_logFormatter);
+    }
+}

@@ -1,0 +1,39 @@
+using BrataRen.CityMerge.Audio;
+using BrataRen.Framework.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Events;
+
+namespace BrataRen.CityMerge.UI.Views
+{
+    public class MysteryBoxPanelView : UIView
+    {
+        public Button closeButton;
+        public Button rewardedButton;
+        public GameObject rewardedContainer;
+        public GameObject watchAdsText;
+        public GameObject houseImage;
+        public GameObject buildingImage;
+        public GameObject spinning;
+        public GameObject lockButton2;
+        public Image ribbon;
+        public TMPro.TextMeshProUGUI title;
+
+        public void BindOnCloseButton(UnityAction callback)
+        {
+            AudioController.Inst.PlayEffect("buttonClicked");
+            closeButton.onClick.AddListener(callback);
+        }
+        
+        public void BindOnRewardedButton(UnityAction callback)
+        {
+            AudioController.Inst.PlayEffect("buttonClicked");
+            rewardedButton.onClick.AddListener(callback);
+        }
+
+        public override bool CanClose()
+        {
+            return closeButton != null && closeButton.gameObject.activeSelf;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace BrataRen.CityMerge.Data
+{
+    #region Enums
+
+    public enum BetterCrateType
+    {
+        Normal,
+        TierTwo,
+        TierThree,
+        TierFour,
+        TierFive,
+        TierSix,
+        TierSeven,
+    }
+
+    #endregion
+}

@@ -1,0 +1,11 @@
+namespace BrataRen.Framework.Notification
+{
+    public enum NotificationInterval
+    {
+        MINUTE,
+        HOUR,
+        DAY,
+        MONTH,
+        YEAR,
+    }
+}

@@ -1,0 +1,18 @@
+using BrataRen.CityMerge.Audio;
+using BrataRen.Framework.UI;
+using UnityEngine.UI;
+using UnityEngine.Events;
+
+namespace BrataRen.CityMerge.UI.Views
+{
+    public class DoubledPanelView : UIView
+    {
+        public Button closeButton;
+
+        public void BindOnCloseButton(UnityAction callback)
+        {
+            AudioController.Inst.PlayEffect("buttonClicked");
+            closeButton.onClick.AddListener(callback);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using BrataRen.CityMerge.Audio;
+using BrataRen.Framework.UI;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace BrataRen.CityMerge.UI.Views
+{
+    public class DropIncreaseShopView : UIView
+    {
+        public Button closeButton;
+
+        public Button purchaseButton;
+
+        public void BindOnCloseButton(UnityAction callback)
+        {
+            AudioController.inst.PlayEffect("buttonClicked");
+            closeButton.onClick.AddListener(callback);
+        }
+
+        public void BindOnPurchaseButton(UnityAction callback)
+        {
+            AudioController.Inst.PlayEffect("buttonClicked");
+            purchaseButton.onClick.AddListener(callback);
+        }
+    }
+}
