@@ -1,8 +1,6 @@
 using BrataRen.CityMerge;
 using BrataRen.CityMerge.Audio;
 using BrataRen.CityMerge.Data;
-using BrataRen.CityMerge.Shopping;
-using BrataRen.CityMerge.Configs;
 using BrataRen.CityMerge.Trackers;
 using BrataRen.CityMerge.UI;
 using BrataRen.CityMerge.UI.Views;

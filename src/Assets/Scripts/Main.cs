@@ -17,7 +17,6 @@ using BrataRen.Framework.Logger;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.Advertising;
 using BrataRen.Framework.Services.Database;
-using BrataRen.Framework.Services.Preferences;
 using BrataRen.Framework.UI;
 using UnityEngine;
 using World = BrataRen.CityMerge.WorldArea.World;
@@ -169,7 +168,7 @@ namespace BrataRen.CityMerge {
 
             if (persistencyService.GetBool ("TapUICrate", false)) {
 
-                if (CityMergeServices.GetGdprClientService ().GetConsentStatus () != BrataRen.Framework.Services.DataPolicy.ConsentStatus.UNSET) {
+                if (CityMergeServices.GetGdprClientService ().GetConsentStatus () != BrataRen.Framework.Services.DataPolicy.ConsentStatus.NO_RESPONSE) {
                     GDPRManager gdprMgr = new GDPRManager ();
 
                     gdprMgr.RevokeConsent ();

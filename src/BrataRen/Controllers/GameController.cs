@@ -8,7 +8,6 @@ using BrataRen.CityMerge.Data;
 using BrataRen.CityMerge.FX;
 using BrataRen.CityMerge.UI;
 using BrataRen.CityMerge.WorldArea;
-using BrataRen.Framework.Config;
 using BrataRen.Framework.Pooling;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.UI;

@@ -64,7 +64,7 @@ namespace BrataRen.CityMerge.Controllers
 			TrackerPayload.SetCurrencyPerMinuteSunset( currentCurrencyPerMinuteSunset );
 			double sunset = currentCurrencyPerMinuteSunset / 60d;
 
-			TrackerPayload.SetCurrencyPerMinuteSunset( currentCurrencyPerMinuteWinter );
+			TrackerPayload.SetCurrencyPerMinuteWinter( currentCurrencyPerMinuteWinter );
 			double prev_winter = gameDataContext.GetCurrentGoldPerSecond( WorldType.Third );
 			double winter = currentCurrencyPerMinuteWinter / 60d;
 

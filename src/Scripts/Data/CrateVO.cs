@@ -179,10 +179,10 @@ namespace BrataRen.CityMerge
                 entity.RemoveFrozenHouse();
             }
 
-            entity.AddBuilding(buildingType, id, level, prefabPath);
+            entity.AddBuilding(id, level, prefabPath, buildingType);
             entity.AddExperience(expGain);
             entity.AddPartyHouse(false);
-            entity.AddFrozenHouse(0, 0);
+            entity.AddFrozenHouse(0, 0, 0);
             if (!entity.hasGrid)
             {
                 entity.AddGrid(dimensions, gridPosition);

@@ -3,13 +3,10 @@ using Game.Scripts.Data;
 using Game.Scripts.Data.GAchievement;
 using BrataRen.CityMerge.Tutorial;
 using BrataRen.CityMerge.UI;
-using BrataRen.CityMerge.UI.Views.Popups;
 using BrataRen.CityMerge.WorldArea;
-using BrataRen.Framework.Core.Controllers;
 using BrataRen.Framework.DataBinding.Core;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.Database;
-using BrataRen.Framework.Services.Services.Audio;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -907,7 +904,7 @@ namespace BrataRen.CityMerge.Data
                     }
                 }
             }
-            return true;
+            return false;
         }
 
         public List<CityIntVector2> GetUnlockedCellCoord(int playerExp) {

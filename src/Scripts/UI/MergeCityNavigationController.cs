@@ -1,14 +1,11 @@
 using System;
-using CityMerge;
-using CityMerge.Audio;
-using CityMerge.Controls;
-using CityMerge.Data;
-using CityMerge.Trackers;
+using BrataRen.CityMerge.Audio;
+using BrataRen.CityMerge.Controls;
+using BrataRen.CityMerge.Trackers;
 using Game.Scripts.Controllers;
 using Game.Scripts.Controllers.GAchievement;
 using Game.Scripts.Controllers.UI.Panels;
 using Game.Scripts.Data;
-using Game.Scripts.Enums;
 using Game.Scripts.Utils;
 using BrataRen.CityMerge.Data;
 using BrataRen.CityMerge.UI;
@@ -150,7 +147,7 @@ namespace BrataRen.CityMerge.UI
         }
 
         private void OnShopButtonPressed() {
-            gameDataContext.SetItemsAvailableInShop(global::Game.Scripts.Enums.BuildingType.Residential);
+            gameDataContext.SetItemsAvailableInShop(BuildingType.Residential);
             var shopPanel = "shop_panel_view"+World.GetWorldTypeString("_");
             PushView(shopPanel);
             

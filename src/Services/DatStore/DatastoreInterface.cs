@@ -22,7 +22,7 @@ namespace BrataRen.Framework.Services.Database
         /// </summary>
         /// <param name="key">Key which the int value to be stored with.</param>
         /// <param name="valueToSet">Value to be set.</param>
-        void SetInt(object key, int valueToSet, bool flush = false);
+        void SetInt(object key, int valueToSet, bool secret = false);
 
         /// <summary>
         /// Sets the string value to be stored with the given key.
@@ -36,7 +36,7 @@ namespace BrataRen.Framework.Services.Database
         /// </summary>
         /// <param name="key">Key which the bool value to be stored with.</param>
         /// <param name="valueToSet">Value to be set.</param>
-        void SetBool(object key, bool valueToSet, bool flush = false);
+        void SetBool(object key, bool valueToSet, bool secret = false);
 
         /// <summary>
         /// Removes the value with the given key.
@@ -86,20 +86,20 @@ namespace BrataRen.Framework.Services.Database
         /// </summary>
         /// <param name="key">Key to find the int value that is stored.</param>
         /// <param name="def">Default value to be used incase of the key does not exist.</param>
-        int GetInt(object key, int def);
+        int GetInt(object key, int def = 0);
 
         /// <summary>
         /// Gets the string stored with the given key.
         /// </summary>
         /// <param name="key">Key to find the string value that is stored.</param>
         /// <param name="def">Default value to be used incase of the key does not exist.</param>
-        string GetString(object key, string def);
+        string GetString(object key, string def = null);
 
         /// <summary>
         /// Gets the bool stored with the given key.
         /// </summary>
         /// <param name="key">Key to find the bool value that is stored.</param>
         /// <param name="def">Default value to be used incase of the key does not exist.</param>
-        bool GetBool(object key, bool def);
+        bool GetBool(object key, bool def = false);
     }
 }

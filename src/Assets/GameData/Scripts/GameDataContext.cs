@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Game.Scripts.Managers;
 using Game.Scripts.Utils;
 using Game.Scripts.Controllers.UI.Panels;
 
@@ -18,9 +17,7 @@ using BrataRen.CityMerge.UI.Views;
 using BrataRen.CityMerge.WorldArea;
 using BrataRen.Framework.Logger;
 using UnityEngine;
-
-namespace Game.Scripts.Controllers.UI.GameData
-{
+using Game.Scripts.Controllers;
 
 	public class GameDataContext : BrataRen.Framework.DataBinding.Core.Context
 	{
@@ -387,7 +384,7 @@ namespace Game.Scripts.Controllers.UI.GameData
 			SetValue("spawn.cratetime", currTime / maxWaitTime, WorldType.First);
 		}
 
-        public void SetSpawnCrateTime(float currTime, bool fasterCratesActive)
+        public void SetSpawnCrateTime(float currTime, bool fasterCratesActive = false)
         {
             string color = "#E58228FF";
             if (fasterCratesActive)
@@ -1503,4 +1500,3 @@ namespace Game.Scripts.Controllers.UI.GameData
 			}
 		}
 	}
-}

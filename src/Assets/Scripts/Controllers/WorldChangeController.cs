@@ -1,7 +1,6 @@
 using BrataRen.CityMerge.WorldArea;
 using UnityEngine;
 using UnityEngine.UI;
-using CommonMark;
 using BrataRen.CityMerge.Audio;
 using BrataRen.CityMerge.Controllers;
 

@@ -1,5 +1,3 @@
-using BrataRen.CityMerge.Building;
-using BrataRen.CityMerge.Building.ValueObject;
 
 namespace BrataRen.CityMerge
 {

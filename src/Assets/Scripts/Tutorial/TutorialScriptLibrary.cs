@@ -11,6 +11,7 @@ using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.Advertising;
 using BrataRen.Framework.Services.Database;
 using BrataRen.Framework.Services.DataPolicy;
+using ConsentStatus = BrataRen.Framework.Services.DataPolicy.ConsentStatus;
 using BrataRen.Framework.UI;
 using UnityEngine;
 
@@ -178,7 +179,7 @@ namespace BrataRen.CityMerge.Tutorial
                 TutorialController.context.RemoveTrigger("crate_ui_tutorial");
                 database.SetBool("TapUICrate", true, false);
                 GDPRManager gdprManager= new GDPRManager();
-                if (CityMergeServices.GetGdprClientService().GetConsentStatus() != ConsentStatus.UNDEFINED)
+                if (CityMergeServices.GetGdprClientService().GetConsentStatus() != ConsentStatus.NO_RESPONSE)
                 {
                     gdprManager.RevokeConsent();
                     if (CityMergeServices.GetGdprClientService().GetConsentStatus() == ConsentStatus.ACCEPT)

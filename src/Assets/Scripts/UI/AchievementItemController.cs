@@ -1,6 +1,5 @@
 using BrataRen.Framework.DataBinding;
 using BrataRen.Framework.DataBinding.UnityComponents;
-using BrataRen.Framework.Utility;
 using UnityEngine;
 using UnityEngine.UI;
 using BrataRen.CityMerge.WorldArea;

@@ -2,7 +2,6 @@ using System;
 using Game.Scripts.Controllers;
 using Game.Scripts.Controllers.GAchievement;
 using Game.Scripts.Controllers.UI.Panels;
-using Game.Scripts.Data.Economy;
 using Game.Scripts.Data.GAchievement;
 using BrataRen.CityMerge.Audio;
 using BrataRen.CityMerge.Data;

@@ -1,7 +1,5 @@
 using System;
-using BrataRen.CityMerge.Configs;
 using BrataRen.CityMerge.Data;
-using BrataRen.CityMerge.Shopping;
 using BrataRen.CityMerge.Trackers;
 using BrataRen.CityMerge.Tutorial;
 using BrataRen.CityMerge.UI.Views;
@@ -17,7 +15,6 @@ using Debug = UnityEngine.Debug;
 
 namespace BrataRen.CityMerge.UI
 {
-    public delegate void OnBetterCratesPurchase(BetterCrateType type);
     public class CurrencyShopPanelController : IUIController
     {
         private DataProvider dataProvider;

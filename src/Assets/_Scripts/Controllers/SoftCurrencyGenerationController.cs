@@ -10,7 +10,6 @@ using Entitas;
 using BrataRen.CityMerge.WorldArea;
 using BrataRen.Framework.Pooling;
 using BrataRen.Framework.Services;
-using RO;
 using SRF;
 
 namespace BrataRen.CityMerge.Controllers

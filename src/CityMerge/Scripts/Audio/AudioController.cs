@@ -73,7 +73,7 @@ namespace BrataRen.CityMerge.Audio
 
         private void SetupBinding()
         {
-            IDataContext gameData = ContextManager.Inst["gamedata"];
+            Context gameData = ContextManager.Inst["gamedata"];
 
             sfxBinding.Init("game.sfx", gameData);
             musicBinding.Init("game.bg", gameData);
@@ -158,7 +158,7 @@ namespace BrataRen.CityMerge.Audio
 
         #region Public Methods
 
-        public void PlayEffect(string eventId, bool isLooping, float pitch = 1, float volume = 1)
+        public void PlayEffect(string eventId, bool isLooping = false, float pitch = 1, float volume = 1)
 		{
 			if (isSfxOn) {
 				AudioClip clip = GetEffectClip (eventId);

@@ -2,25 +2,19 @@ using Entitas;
 using System;
 using UnityEngine;
 using System.Linq;
-using BrataRen.Framework.Input;
 using BrataRen.Framework.SceneAttach;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.Database;
 using BrataRen.Framework.UI;
 using BrataRen.Framework.Notification;
-using BrataRen.CityMerge.Blueprint;
 using BrataRen.CityMerge.WorldArea;
 using BrataRen.CityMerge.Components;
 using BrataRen.CityMerge.Data;
 using BrataRen.CityMerge.UI;
-using BrataRen.CityMerge.Attachment;
 using BrataRen.CityMerge.Notifications;
-using Attribute = BrataRen.CityMerge.Blueprint.Attribute;
 using BrataRen.CityMerge.Audio;
-using LeanTween = BrataRen.Framework.Services.LeanTween;
 using BrataRen.CityMerge.Trackers;
 using BrataRen.CityMerge.Tutorial;
-using Utils = BrataRen.CityMerge.WorldArea.Utils;
 
 namespace BrataRen.CityMerge.Controllers
 {

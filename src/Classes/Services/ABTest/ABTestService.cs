@@ -817,7 +817,7 @@ namespace BrataRen.Framework.Services.ABTest
 
             onRegisterErrorExternalHandler.Invoke(i_errorCode, i_errorMessage);
 
-            EventDispatcher.DispatchEvent("ab-register-test-success", new Dictionary<string, object>() { { "errorCode", i_errorCode }, { "errorMessage", i_errorMessage } });
+            EventDispatcher.DispatchEvent("ab-register-test-error", new Dictionary<string, object>() { { "errorCode", i_errorCode }, { "errorMessage", i_errorMessage } });
 
             onABTestBootFlowCompletedExternalHandler.Invoke();
 

@@ -325,6 +325,7 @@ namespace BrataRen.Framework.BriraRio.SDK
             while (m_queueRunning)
             {
                 processNextTask();
+                Thread.Sleep(1);
                 if (!m_queueRunning)
                 {
                     break;
@@ -339,7 +340,7 @@ namespace BrataRen.Framework.BriraRio.SDK
         private void processNextTask(bool i_destroyProcessInAction = false)
         {
             //this coroutine can queue another send events, to avoid such possibility use a flag and check if send event is processed 
-            if (!m_processSendEvent && (taskQueue.Count > 0 || priorityTaskQueue.Count > 0))
+            if ((!m_processSendEvent || i_destroyProcessInAction) && (taskQueue.Count > 0 || priorityTaskQueue.Count > 0))
             {
                 BufferTask task;
                 if (priorityTaskQueue.Count > 0)

@@ -5,6 +5,7 @@ namespace BrataRen.CityMerge.Data
     public enum BetterCrateType
     {
         Normal,
+        None = Normal,
         TierTwo,
         TierThree,
         TierFour,

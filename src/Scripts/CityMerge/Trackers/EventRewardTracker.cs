@@ -16,7 +16,7 @@ namespace BrataRen.CityMerge.Trackers
 
 		public static void SendEvent(EventRewardStepType step, WinterChestState priceTier)
 		{
-            if (priceTier == WinterChestState.Bronse || priceTier == WinterChestState.Silver || priceTier == WinterChestState.Gold)
+            if (priceTier == WinterChestState.Bronze || priceTier == WinterChestState.Silver || priceTier == WinterChestState.Gold)
             {
 				if (analytics == null)
 				{

@@ -1,20 +1,14 @@
 using BrataRen.CityMerge.Controllers;
 using BrataRen.CityMerge.Data;
-using BrataRen.CityMerge.Services.WorldServices.ObjectManager;
 using BrataRen.CityMerge.UI.Views;
 using BrataRen.CityMerge.WorldArea;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.Analytics;
-using BrataRen.Framework.Services.Logging;
 using BrataRen.Framework.UI;
 using System;
 using System.Linq;
 using System.Text;
 using BrataRen.CityMerge.Audio;
-using BrataRen.CityMerge.Services.Audio;
-using BrataRen.CityMerge.WorldArea.Restaurants;
-using BrataRen.CityMerge.WorldArea.WorldSpace.BackgroundElements;
-using BrataRen.CityMerge.WorldArea.WorldThemes;
 using UnityEngine;
 
 using Object = System.Object;

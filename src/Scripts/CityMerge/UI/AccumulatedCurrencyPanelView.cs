@@ -1,5 +1,4 @@
 using BrataRen.CityMerge.Audio;
-using BrataRen.CityMerge.Services.Audio;
 using BrataRen.Framework.UI;
 using UnityEngine.UI;
 using UnityEngine.Events;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BrataRen.CityMerge.Audio;
-using BrataRen.CityMerge.Services.Audio;
 using BrataRen.Framework.DataBinding.UnityComponents;
 using BrataRen.Framework.UI;
 using UnityEngine;

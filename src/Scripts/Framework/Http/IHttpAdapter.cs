@@ -7,7 +7,7 @@ namespace BrataRen.Framework.Http
 
     public enum HttpError
     {
-        None,
+        NO_ERROR,
 
         Client,
 

@@ -6,6 +6,7 @@ using BrataRen.Framework.DataBinding.Utils;
 
 namespace BrataRen.Framework.DataBinding.UnityComponents
 {
+    using Context = BrataRen.Framework.DataBinding.Core.Context;
 
     public class ComponentBinding : MonoBehaviour
     {        

@@ -4,6 +4,7 @@ using BrataRen.Framework.DataBinding.Utils;
 
 namespace BrataRen.Framework.DataBinding.UnityComponents
 {
+    using Context = BrataRen.Framework.DataBinding.Core.Context;
     public class ContextComponent : MonoBehaviour
 	{
         #region Public Fields

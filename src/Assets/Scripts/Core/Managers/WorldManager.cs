@@ -2,17 +2,13 @@ using Entitas;
 using BrataRen.CityMerge.Data;
 using BrataRen.Framework;
 using BrataRen.Framework.Services;
-using Kingdom.Scripts.Core.Data;
 using UnityEngine;
 
 namespace BrataRen.CityMerge {
-  using global::Game.Scripts.Events;
-  using global::Game.Scripts.Utils.Pools;
   using System;
   using System.Collections.Generic;
   using BrataRen.CityMerge.WorldArea;
   using BrataRen.CityMerge.Controls;
-  using P31.DeckKit.Decoration;
   using Game.Scripts.Data;
 
   public class WorldManager : IInitializeSystem, IExecuteSystem, IDragHandler {

@@ -1,11 +1,6 @@
-using BrataRen.CityMerge.Components.Services;
 using BrataRen.CityMerge.Data;
 using BrataRen.Framework;
 using BrataRen.Framework.Services;
-using BrataRen.Framework.Services.Notification;
-using BrataRen.Framework.Services.Notification.Providers;
-using BrataRen.Framework.Utils;
-using LocalNotification = BrataRen.Framework.Services.Notification.LocalNotification;
 
 namespace BrataRen.CityMerge.Notifications {
   public static class NotificationIdList {

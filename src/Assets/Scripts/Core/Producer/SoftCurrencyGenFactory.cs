@@ -1,7 +1,7 @@
 using BrataRen.CityMerge.Data;
 using BrataRen.Framework;
 using BrataRen.Framework.Services;
-using Kingdom.Scripts.Core.Data;
+using Entitas;
 using UnityEngine;
 
 namespace BrataRen.CityMerge {

@@ -1,5 +1,4 @@
 using BrataRen.CityMerge.WorldArea;
-using BrataRen.Framework.Globals;
 using BrataRen.Framework.Logger;
 using BrataRen.Framework.SceneAttach;
 using BrataRen.Framework.Services;

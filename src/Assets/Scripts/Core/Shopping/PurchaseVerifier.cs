@@ -5,17 +5,12 @@ namespace BrataRen.DungeonRaiders.Shopping {
   using BrataRen.CityMerge.WorldArea;
   using BrataRen.Framework;
   using BrataRen.Framework.CoroutineController;
-  using BrataRen.Framework.Events;
-  using BrataRen.Framework.Globals;
   using BrataRen.Framework.BriraRio.SDK;
   using BrataRen.Framework.Logger;
   using BrataRen.Framework.Services;
   using BrataRen.Framework.Services.Analytics;
   using BrataRen.Framework.Services.Verification;
   using Newtonsoft.Json;
-  using P31.IdleKit.Events;
-  using P31.RestKit;
-  using P31.RestKit.Requests;
   using UnityEngine;
 
   public class PurchaseVerifier {

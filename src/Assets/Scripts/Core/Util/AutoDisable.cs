@@ -1,10 +1,6 @@
-using BrataRen.Framework.Audio;
-using BrataRen.Framework.Globals;
 using BrataRen.Framework.SceneAttach;
 using BrataRen.Framework.Services;
-using BrataRen.Framework.Services.Audio;
 using UnityEngine;
-using Game.Scripts.Events;
 
 namespace BrataRen.CityMerge {
   public class AutoDisable : MonoBehaviour {

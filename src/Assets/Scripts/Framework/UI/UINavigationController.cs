@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using BrataRen.Framework.Effects.Particle;
 
 namespace BrataRen.Framework.UI
 {
@@ -144,20 +143,20 @@ namespace BrataRen.Framework.UI
 		}		
 
 		// Push a registered view into the stack of views from its view ID, over the top View.
-		public virtual void PushView(string viewId, bool transitionOutTop = false)
+		public virtual void PushView(string viewId, bool transitionOutTop = false, bool animated = true)
 		{
 			if (!IsViewRegistered(viewId))
 			{
 				return;
 			}
 			Debug.Log("view pushed : " + viewId);
-			PushView(GetRegisteredViewById(viewId), false);
+			PushView(GetRegisteredViewById(viewId), false, animated);
 		}
 
 		// Push a new AbstractUI into the stack of views, if transitionOut is true it will transition the 
 		// previous top view out of the screen, this also activates view's gameobject which might be disabled
 		// if it's not captured by default.
-		public virtual void PushView(UIView screen, bool transitionOutTop = false)
+		public virtual void PushView(UIView screen, bool transitionOutTop = false, bool animated = true)
 		{
 			if (top != null && transitionOutTop)
 			{
@@ -171,8 +170,10 @@ namespace BrataRen.Framework.UI
 			}
 			(screen).gameObject.SetActive(true);
 			navigationViews.Add(screen);
-			AddViewInTransition(top);
-			transitionController.TransitionInView (top, OnTransitionInComplete);
+			if (animated) {
+				AddViewInTransition(top);
+				transitionController.TransitionInView (top, OnTransitionInComplete);
+			}
 		}
 
 		// Removes the top View from the stack and transition it out of scene
@@ -204,7 +205,7 @@ namespace BrataRen.Framework.UI
 		}
 
 		// Transitions out the view with the given ID if it's in the stack. Can optionally perform this operation immediately
-		public virtual void CloseView( string viewId, bool immediate = false ) {
+		public virtual void CloseView( string viewId, bool immediate = false, bool animated = true ) {
 			UIView view = GetViewInStack(viewId);
 			if (view == null)
 			{
@@ -217,7 +218,7 @@ namespace BrataRen.Framework.UI
 			if (controller != null){
 				controller.OnViewDisappear();
 			}
-			if (!immediate)
+			if (!immediate && animated)
 			{
 				AddViewInTransition(view);
                 transitionController.TransitionOutView(view, OnTransitionOutComplete);

@@ -1,7 +1,6 @@
 using System;
 using Game.Scripts.Controllers.UI.Panels;
 using UnityEngine;
-using UnityStandardAssets.ImageEffects;
 
 namespace BrataRen.Framework.UI
 {

@@ -4,7 +4,6 @@ using BrataRen.CityMerge.Audio;
 using BrataRen.CityMerge.Data;
 using BrataRen.CityMerge.WorldArea;
 using BrataRen.Framework.DataBinding.Core;
-using BrataRen.Framework.DataBinding.Utilities;
 using BrataRen.Framework.Logger;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.Database;

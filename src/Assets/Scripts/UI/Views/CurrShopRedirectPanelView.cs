@@ -1,8 +1,6 @@
 using BrataRen.CityMerge.Audio;
 using BrataRen.CityMerge.Data;
-using BrataRen.CityMerge.Encounter;
 using BrataRen.Framework.DataBinding.Core;
-using BrataRen.Framework.DataBinding.Utilities;
 using BrataRen.Framework.UI;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,11 +1,8 @@
 using BrataRen.CityMerge.Data;
 using BrataRen.CityMerge.Logging;
-using BrataRen.CityMerge.MsgLogger;
 using BrataRen.CityMerge.UI;
 using BrataRen.CityMerge.UI.Views;
 using BrataRen.Framework.Logger;
-using BrataRen.Framework.Logger.LogWriter;
-using BrataRen.Framework.StateMachine;
 using BrataRen.Framework.UI;
 
 using BrataRen.CityMerge.WorldArea;

@@ -1,14 +1,10 @@
 using BrataRen.CityMerge.WorldArea;
 using BrataRen.Framework;
 using BrataRen.Framework.Services;
-using BrataRen.Framework.Trigger;
 using BrataRen.Framework.UI;
 using BrataRen.CityMerge;
 using System.Collections.Generic;
 using System;
-using BrataRen.CityMerge.Trigger.Trigger;
-using BrataRen.CityMerge.Trigger;
-using BrataRen.CityMerge.Analytics;
 using BrataRen.CityMerge.Data;
 using Game.Scripts.Data;
 using Game.Scripts.Controllers.GAchievement;
@@ -40,6 +36,8 @@ namespace Game.Scripts.Controllers.UI.Panels
             navigationController.RegisterController(this, "winter_chest_panel");
 
             _dataProvider = ServiceLocator.Instance.GetService<DataProvider>();
+            _dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData").CurrencyChangedEvent += OnCurrencyChanged;
+            BrataRen.CityMerge.WorldArea.World.WorldChangeEventHandler += OnWorldChangeEventHandler;
 
             _winterChestPanel.BindOnCloseButton(OnPanelClose);
             _winterChestPanel.BindOnBronzeButton(OnBronzeChestClicked);

@@ -41,7 +41,7 @@ namespace BrataRen.CityMerge.WorldArea
             var gridCellController = cell.view.GetComponent<GridCellController>();
             gridCellController.SetSortOrder(sortOrder);
             gridCellController.SetUnlocked(isUnlocked);
-            gridCellController.SetState(isUnlocked ? GridCellController.CellState.Normal : GridCellController.CellState.Locked);
+            gridCellController.SetState(isUnlocked ? GridCellController.CellState.Normal : GridCellController.CellState.Hidden);
         }
 
         #region Grid
@@ -385,7 +385,7 @@ namespace BrataRen.CityMerge.WorldArea
                     cell.isUnlocked = isUnlocked;
                     var cellController = cell.view.GetComponent<GridCellController>();
                     cellController.SetUnlocked(isUnlocked, true);
-                    cellController.SetState(isUnlocked ? GridCellController.CellState.Normal : GridCellController.CellState.Locked);
+                    cellController.SetState(isUnlocked ? GridCellController.CellState.Normal : GridCellController.CellState.Hidden);
                 }
             }
         }

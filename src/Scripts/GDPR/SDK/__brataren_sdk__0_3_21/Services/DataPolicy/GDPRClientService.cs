@@ -303,7 +303,7 @@ namespace BrataRen.Framework.Services.DataPolicy
 
         private void completeProcess()
         {
-            dialogController.OnQueueCompleted -= completeProcess;
+            if (dialogController != null) dialogController.OnQueueCompleted -= completeProcess;
 
             // Internet is reachable
             if (isInternetReachable())

@@ -1,0 +1,9 @@
+namespace Game.Scripts.Utils
+{
+    public enum FloatingGameObjectType
+    {
+        Coin,
+        Bucks,
+        PartyNote
+    }
+}

@@ -1,0 +1,5 @@
+namespace Game.Scripts.Controllers
+{
+	/// Answer of a remote time update: whether it succeeded.
+	public delegate void TimeUpdatedResponse(bool success);
+}
