@@ -8,7 +8,7 @@ namespace Area730.Notifications
         public readonly int id;
         public readonly string title;
         public readonly string body;
-        public readonly DateTime fireTime;
+        public readonly DateTime fireTime; // UTC
         public readonly bool repeating;
         public readonly long interval;
 
@@ -66,7 +66,7 @@ namespace Area730.Notifications
         public NotificationBuilder setSortKey(string sortKey) { return this; }
 
         public Notification build() {
-            return new Notification(id, title, body, DateTime.Now.AddMilliseconds(delay), repeating, interval);
+            return new Notification(id, title, body, DateTime.UtcNow.AddMilliseconds(delay), repeating, interval);
         }
     }
 
@@ -94,7 +94,7 @@ namespace Area730.Notifications
 
         /// Removes the notifications already shown (fire time passed and not repeating) from the tray.
         public static void clearAll() {
-            DateTime now = DateTime.Now;
+            DateTime now = DateTime.UtcNow;
             scheduled.RemoveAll(notification => !notification.repeating && notification.fireTime <= now);
         }
     }

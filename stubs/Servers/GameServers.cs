@@ -1,5 +1,6 @@
 // Stands in for the game's servers: one HTTP listener on 127.0.0.1 that routes to the analytics collector, A/B, GDPR, receipt and probe stand-ins.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -66,6 +67,20 @@ namespace CityMerge.Servers
         public void Dispose()
         {
             Stop();
+        }
+
+        /// <summary>The host names listed in hosts.json (beside this assembly), e.g. to point them at another port.</summary>
+        public static List<string> HostNames()
+        {
+            string path = Path.Combine(Path.GetDirectoryName(typeof(GameServers).Assembly.Location) ?? AppContext.BaseDirectory, "hosts.json");
+            JsonObject hosts = File.Exists(path) ? ParseObject(File.ReadAllText(path))?["hosts"] as JsonObject : null;
+            List<string> names = new List<string>();
+            if (hosts != null) {
+                foreach (KeyValuePair<string, JsonNode> pair in hosts) {
+                    names.Add(pair.Key);
+                }
+            }
+            return names;
         }
 
         public static int FreePort()

@@ -1,20 +1,14 @@
-// Stand-in for UnityEngine.Camera: screen/world conversions for an orthographic (or perspective) camera, screen size from Screen.
+// Stand-in for UnityEngine.Camera: screen/world conversions for an orthographic (or perspective) camera over Screen's size.
 using System;
 
 namespace UnityEngine {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public sealed class Camera : Behaviour {
         public bool orthographic = true;
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
-        public Color backgroundColor = Color.black;
-        public CameraClearFlags clearFlags = CameraClearFlags.SolidColor;
-        public int cullingMask = -1;
-        public float depth;
 
+        /// <summary>The first enabled camera on an active object tagged MainCamera.</summary>
         public static Camera main {
             get {
                 foreach (GameObject go in EngineLoop.SceneObjects()) {
@@ -26,45 +20,26 @@ namespace UnityEngine {
             }
         }
 
-        public static Camera current { get { return main; } }
-
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
         public float aspect { get { return Screen.height == 0 ? 1f : (float)Screen.width / Screen.height; } }
 
         float HalfHeightAt(float distance) {
             return orthographic ? orthographicSize : distance * (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
         }
 
+        /// <summary>Screen pixels (z = distance in front of the camera) to world space.</summary>
         public Vector3 ScreenToWorldPoint(Vector3 position) {
-            Vector3 vp = ScreenToViewportPoint(position);
-            return ViewportToWorldPoint(vp);
-        }
-
-        public Vector3 WorldToScreenPoint(Vector3 position) {
-            Vector3 vp = WorldToViewportPoint(position);
-            return new Vector3(vp.x * pixelWidth, vp.y * pixelHeight, vp.z);
-        }
-
-        public Vector3 ScreenToViewportPoint(Vector3 position) {
-            return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
-        }
-
-        public Vector3 ViewportToScreenPoint(Vector3 position) {
-            return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
-        }
-
-        public Vector3 ViewportToWorldPoint(Vector3 position) {
             float halfH = HalfHeightAt(position.z);
-            Vector3 local = new Vector3((position.x - 0.5f) * 2f * halfH * aspect, (position.y - 0.5f) * 2f * halfH, position.z);
+            float vx = position.x / Screen.width, vy = position.y / Screen.height;
+            Vector3 local = new Vector3((vx - 0.5f) * 2f * halfH * aspect, (vy - 0.5f) * 2f * halfH, position.z);
             return transform.position + transform.rotation * local;
         }
 
-        public Vector3 WorldToViewportPoint(Vector3 position) {
+        /// <summary>World space to screen pixels; z is the distance in front of the camera.</summary>
+        public Vector3 WorldToScreenPoint(Vector3 position) {
             Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
             float halfH = HalfHeightAt(local.z);
-            if (halfH == 0f) return new Vector3(0.5f, 0.5f, local.z);
-            return new Vector3(local.x / (2f * halfH * aspect) + 0.5f, local.y / (2f * halfH) + 0.5f, local.z);
+            if (halfH == 0f) return new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, local.z);
+            return new Vector3((local.x / (2f * halfH * aspect) + 0.5f) * Screen.width, (local.y / (2f * halfH) + 0.5f) * Screen.height, local.z);
         }
 
         public Ray ScreenPointToRay(Vector3 position) {
@@ -75,7 +50,5 @@ namespace UnityEngine {
             Vector3 far = ScreenToWorldPoint(new Vector3(position.x, position.y, 1f));
             return new Ray(transform.position, far - transform.position);
         }
-
-        public Ray ViewportPointToRay(Vector3 position) { return ScreenPointToRay(ViewportToScreenPoint(position)); }
     }
 }

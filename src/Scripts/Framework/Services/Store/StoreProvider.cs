@@ -141,6 +141,7 @@ namespace BrataRen.Framework.Services.Store
             return item.isIAP || item.priceCurrency == PriceCurrency.RealMoney;
         }
 
+        /// Currency packs are used up; boosters, crates, offer packs and remove-ads stay owned and are restored.
         protected static bool IsConsumable(StoreItemData item) {
             switch (item.type) {
                 case StoreItemType.CoinPack:
