@@ -6,25 +6,18 @@ using UnityEngine.UI;
 
 public enum LeanTweenType
 {
-    notUsed, linear,
-    easeOutQuad, easeInQuad, easeInOutQuad,
-    easeInCubic, easeOutCubic, easeInOutCubic,
-    easeInSine, easeOutSine, easeInOutSine,
-    easeInCirc, easeOutCirc, easeInOutCirc,
-    easeInBounce, easeOutBounce, easeInOutBounce,
-    easeInBack, easeOutBack, easeInOutBack
+    linear, easeOutQuad, easeInCubic, easeOutCubic, easeOutSine,
+    easeInCirc, easeOutCirc, easeInOutBounce, easeInBack, easeOutBack
 }
 
 /// <summary>
-/// Tweens run in game time (Time.time, or unscaled time after setIgnoreTimeScale(true)) from the frame they are made,
-/// after their delay; each frame they apply the eased value and call onUpdate, and at the end onComplete.
-/// A tween whose GameObject was destroyed stops without callbacks.
+/// Tweens run in game time (Time.time) from the frame they are made; each frame they apply the eased value and call
+/// onUpdate, and at the end onComplete. A tween whose GameObject was destroyed stops without callbacks.
 /// </summary>
 public class LeanTween
 {
     private static readonly List<LTDescr> tweens = new List<LTDescr>();
     private static readonly Action hook = Update;
-    private static int nextId;
 
     private static LTDescr Push(GameObject target, bool hasTarget, float time)
     {
@@ -32,7 +25,7 @@ public class LeanTween
             tweens.Clear();
             EngineLoop.FrameHooks.Add(hook);
         }
-        var d = new LTDescr(++nextId, target, hasTarget, time);
+        var d = new LTDescr(target, hasTarget, time);
         tweens.Add(d);
         return d;
     }
@@ -49,7 +42,7 @@ public class LeanTween
             }
             if (d.Step()) {
                 Remove(d);
-                d.Complete();
+                d.CallOnComplete();
             }
         }
     }
@@ -204,29 +197,15 @@ public class LeanTween
     {
         const float s = 1.70158f;
         switch (type) {
-            case LeanTweenType.easeInQuad: return t * t;
             case LeanTweenType.easeOutQuad: return t * (2f - t);
-            case LeanTweenType.easeInOutQuad: return t < 0.5f ? 2f * t * t : -1f + (4f - 2f * t) * t;
             case LeanTweenType.easeInCubic: return t * t * t;
             case LeanTweenType.easeOutCubic: return (t - 1f) * (t - 1f) * (t - 1f) + 1f;
-            case LeanTweenType.easeInOutCubic: return t < 0.5f ? 4f * t * t * t : (t - 1f) * (2f * t - 2f) * (2f * t - 2f) + 1f;
-            case LeanTweenType.easeInSine: return 1f - Mathf.Cos(t * Mathf.PI / 2f);
             case LeanTweenType.easeOutSine: return Mathf.Sin(t * Mathf.PI / 2f);
-            case LeanTweenType.easeInOutSine: return -(Mathf.Cos(Mathf.PI * t) - 1f) / 2f;
             case LeanTweenType.easeInCirc: return 1f - Mathf.Sqrt(1f - t * t);
             case LeanTweenType.easeOutCirc: return Mathf.Sqrt(1f - (t - 1f) * (t - 1f));
-            case LeanTweenType.easeInOutCirc:
-                return t < 0.5f ? (1f - Mathf.Sqrt(1f - 4f * t * t)) / 2f : (Mathf.Sqrt(1f - (2f * t - 2f) * (2f * t - 2f)) + 1f) / 2f;
-            case LeanTweenType.easeInBounce: return 1f - BounceOut(1f - t);
-            case LeanTweenType.easeOutBounce: return BounceOut(t);
             case LeanTweenType.easeInOutBounce: return t < 0.5f ? (1f - BounceOut(1f - 2f * t)) / 2f : (1f + BounceOut(2f * t - 1f)) / 2f;
             case LeanTweenType.easeInBack: return t * t * ((s + 1f) * t - s);
             case LeanTweenType.easeOutBack: return (t - 1f) * (t - 1f) * ((s + 1f) * (t - 1f) + s) + 1f;
-            case LeanTweenType.easeInOutBack:
-                const float s2 = s * 1.525f;
-                return t < 0.5f
-                    ? (2f * t) * (2f * t) * ((s2 + 1f) * 2f * t - s2) / 2f
-                    : ((2f * t - 2f) * (2f * t - 2f) * ((s2 + 1f) * (2f * t - 2f) + s2) + 2f) / 2f;
             default: return t;
         }
     }
@@ -263,63 +242,25 @@ public class LTDescr
     internal Action<Color> applyColor;
 
     private readonly float startTime;
-    private readonly float startUnscaledTime;
-    private float time;
-    private float delay;
-    private bool ignoreTimeScale;
+    private readonly float time;
     private bool initialized;
-    private bool pingPong;
-    private int loopCount;
     private LeanTweenType easeType = LeanTweenType.linear;
     private Action onComplete;
     private Action<object> onCompleteObject;
-    private object onCompleteParam;
     private Action<float> onUpdateFloat;
     private Action<Vector2> onUpdateVector2;
-    private Action<Vector3> onUpdateVector3;
-    private Action<Color> onUpdateColor;
 
-    internal LTDescr(int id, GameObject target, bool hasTarget, float time)
+    internal LTDescr(GameObject target, bool hasTarget, float time)
     {
-        this.id = id;
         this.target = target;
         this.hasTarget = hasTarget;
         this.time = Mathf.Max(time, 0f);
         startTime = Time.time;
-        startUnscaledTime = Time.unscaledTime;
     }
-
-    public int id { get; private set; }
 
     public LTDescr setEase(LeanTweenType easeType)
     {
         this.easeType = easeType;
-        return this;
-    }
-
-    public LTDescr setDelay(float delay)
-    {
-        this.delay = delay;
-        return this;
-    }
-
-    public LTDescr setIgnoreTimeScale(bool useUnScaledTime)
-    {
-        ignoreTimeScale = useUnScaledTime;
-        return this;
-    }
-
-    /// <summary>Goes to and fro for ever.</summary>
-    public LTDescr setLoopPingPong()
-    {
-        return setLoopPingPong(-1);
-    }
-
-    /// <summary>Goes to and fro loops times (-1: for ever), then completes back at the start value.</summary>
-    public LTDescr setLoopPingPong(int loops)
-    {
-        pingPong = true;
-        loopCount = loops == -1 ? -1 : loops * 2;
         return this;
     }
 
@@ -335,19 +276,6 @@ public class LTDescr
         return this;
     }
 
-    public LTDescr setOnComplete(Action<object> onComplete, object onCompleteParam)
-    {
-        onCompleteObject = onComplete;
-        this.onCompleteParam = onCompleteParam;
-        return this;
-    }
-
-    public LTDescr setOnCompleteParam(object onCompleteParam)
-    {
-        this.onCompleteParam = onCompleteParam;
-        return this;
-    }
-
     public LTDescr setOnUpdate(Action<float> onUpdate)
     {
         onUpdateFloat = onUpdate;
@@ -360,48 +288,19 @@ public class LTDescr
         return this;
     }
 
-    public LTDescr setOnUpdate(Action<Vector3> onUpdate)
-    {
-        onUpdateVector3 = onUpdate;
-        return this;
-    }
-
-    public LTDescr setOnUpdate(Action<Color> onUpdate)
-    {
-        onUpdateColor = onUpdate;
-        return this;
-    }
-
     /// <summary>Applies this frame's value; true when the tween has reached its end.</summary>
     internal bool Step()
     {
-        float now = ignoreTimeScale ? Time.unscaledTime - startUnscaledTime : Time.time - startTime;
-        float elapsed = now - delay;
-        if (elapsed < 0f) {
-            return false;
-        }
+        float elapsed = Time.time - startTime;
         if (!initialized) {
             initialized = true;
             if (init != null) {
                 init();
             }
         }
-        bool done;
-        float ratio;
-        if (time <= 0f) {
-            done = true;
-            ratio = pingPong ? 0f : 1f;
-        } else if (pingPong) {
-            int leg = (int)Mathf.Floor(elapsed / time + 1e-5f);
-            done = loopCount >= 0 && leg >= loopCount;
-            float t = done ? (loopCount % 2 == 0 ? 0f : 1f) : Mathf.Clamp01(elapsed / time - leg);
-            ratio = !done && leg % 2 == 1 ? 1f - t : t;
-        } else {
-            done = elapsed >= time - 1e-5f;
-            ratio = done ? 1f : Mathf.Clamp01(elapsed / time);
-        }
-        float eased = done ? ratio : LeanTween.Ease(easeType, ratio);
-        Apply(eased);
+        bool done = elapsed >= time - 1e-5f;
+        float ratio = done ? 1f : Mathf.Clamp01(elapsed / time);
+        Apply(done ? 1f : LeanTween.Ease(easeType, ratio));
         return done;
     }
 
@@ -412,9 +311,6 @@ public class LTDescr
                 fromColor.b + (toColor.b - fromColor.b) * eased, fromColor.a + (toColor.a - fromColor.a) * eased);
             if (applyColor != null) {
                 applyColor(c);
-            }
-            if (onUpdateColor != null) {
-                onUpdateColor(c);
             }
             if (onUpdateFloat != null) {
                 onUpdateFloat(eased);
@@ -431,14 +327,6 @@ public class LTDescr
         if (onUpdateVector2 != null) {
             onUpdateVector2(new Vector2(v.x, v.y));
         }
-        if (onUpdateVector3 != null) {
-            onUpdateVector3(v);
-        }
-    }
-
-    internal void Complete()
-    {
-        CallOnComplete();
     }
 
     internal void CallOnComplete()
@@ -447,7 +335,7 @@ public class LTDescr
             onComplete();
         }
         if (onCompleteObject != null) {
-            onCompleteObject(onCompleteParam);
+            onCompleteObject(null);
         }
     }
 }

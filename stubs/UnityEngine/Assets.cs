@@ -1,69 +1,39 @@
-// Stand-in for Unity's asset types (Sprite, Texture, Material, AudioClip, TextAsset, ScriptableObject): named blanks.
+// Stand-in for Unity's asset types (Sprite, Texture2D, Material, AudioClip, TextAsset, ScriptableObject): named blanks and data.
 using System;
 using System.Text;
 
 namespace UnityEngine {
-    public class ScriptableObject : Object {
-        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-
-        public static ScriptableObject CreateInstance(Type type) {
-            ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
-            Placeholders.FillPlain(so);
-            Messages.Call(so, "Awake", null);
-            Messages.Call(so, "OnEnable", null);
-            return so;
-        }
-    }
+    /// <summary>A data asset; Resources.Load makes one and fills it from a JSON file of the same path.</summary>
+    public class ScriptableObject : Object { }
 
     public class Texture : Object {
         public int width;
         public int height;
     }
 
+    /// <summary>A sprite; a blank one from Resources is 100x100 pixels.</summary>
     public class Sprite : Object {
         internal Texture2D tex;
         internal Rect spriteRect;
 
         public Texture2D texture { get { return tex; } }
         public Rect rect { get { return spriteRect; } }
-        public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(spriteRect.width / 100f, spriteRect.height / 100f, 0f)); } }
-
-        public Vector2 pivot { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) {
-            return Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero);
-        }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) {
-            return new Sprite { tex = texture, spriteRect = rect, pivot = pivot, name = texture == null ? "" : texture.name };
+            return new Sprite { tex = texture, spriteRect = rect, name = texture == null ? "" : texture.name };
         }
     }
 
-    public class Material : Object {
-        public Color color = Color.white;
+    public class Material : Object { }
 
-        public Material(Material source) { name = source.name; color = source.color; }
-
-        internal Material() { }
-    }
-
-    public class Shader : Object {
-        public static Shader Find(string name) { return new Shader { name = name }; }
-    }
-
-    public sealed class AudioClip : Object {
-        public float length;
-    }
+    public sealed class AudioClip : Object { }
 
     public class TextAsset : Object {
         readonly byte[] data;
 
-        public TextAsset() : this("") { }
-
-        public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
-
         internal TextAsset(byte[] bytes) { data = bytes; }
 
+        /// <summary>The file's text (UTF-8, without a byte order mark).</summary>
         public string text {
             get {
                 int skip = data.Length >= 3 && data[0] == 0xEF && data[1] == 0xBB && data[2] == 0xBF ? 3 : 0;
@@ -71,36 +41,27 @@ namespace UnityEngine {
             }
         }
 
-        public byte[] bytes { get { return data; } }
-
         public override string ToString() { return text; }
     }
 }
 
 namespace UnityEngine {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { Alpha8 = 1 }
 
-    public enum SpriteMeshType { FullRect = 0, Tight = 1 }
+    public enum SpriteMeshType { FullRect = 0 }
 
     public class Texture2D : Texture {
         Color[] pixels;
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, false, false) { }
-
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) {
             this.width = width;
             this.height = height;
-            format = textureFormat;
             pixels = new Color[width * height];
         }
-
-        public TextureFormat format { get; private set; }
 
         public Color GetPixel(int x, int y) { return pixels[Index(x, y)]; }
 
         public void SetPixel(int x, int y, Color color) { pixels[Index(x, y)] = color; }
-
-        public Color[] GetPixels() { return (Color[])pixels.Clone(); }
 
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) {
             Color[] block = new Color[blockWidth * blockHeight];

@@ -2,40 +2,22 @@
 using System;
 
 namespace UnityEngine {
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-
     public static class Debug {
         /// <summary>When false, Log and LogWarning are not written (errors always are). The host may set it.</summary>
         public static bool verbose = true;
 
         public static bool isDebugBuild { get { return false; } }
 
-        static void Write(LogType type, object message, Object context) {
-            if (!verbose && (type == LogType.Log || type == LogType.Warning)) return;
-            string prefix = type == LogType.Log ? "" : type + ": ";
+        static void Write(string prefix, object message, bool always) {
+            if (!verbose && !always) return;
             Console.Error.WriteLine(prefix + (message == null ? "Null" : message.ToString()));
         }
 
-        public static void Log(object message) { Write(LogType.Log, message, null); }
-        public static void Log(object message, Object context) { Write(LogType.Log, message, context); }
-        public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
-        public static void LogWarning(object message) { Write(LogType.Warning, message, null); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, context); }
-        public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), null); }
-        public static void LogError(object message) { Write(LogType.Error, message, null); }
-        public static void LogError(object message, Object context) { Write(LogType.Error, message, context); }
-        public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args), null); }
-        public static void LogException(Exception exception) { Write(LogType.Exception, exception, null); }
-        public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception, context); }
-
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message, null); }
-
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+        public static void Log(object message) { Write("", message, false); }
+        public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args), false); }
+        public static void LogWarning(object message) { Write("Warning: ", message, false); }
+        public static void LogWarningFormat(string format, params object[] args) { Write("Warning: ", string.Format(format, args), false); }
+        public static void LogError(object message) { Write("Error: ", message, true); }
+        public static void LogException(Exception exception) { Write("Exception: ", exception, true); }
     }
 }

@@ -111,7 +111,7 @@ namespace UnityEngine {
                 return so;
             }
             if (type == typeof(Sprite)) {
-                Texture2D tex = new Texture2D(100, 100) { name = name };
+                Texture2D tex = new Texture2D(100, 100, TextureFormat.Alpha8, false, false) { name = name };
                 return new Sprite { name = name, tex = tex, spriteRect = new Rect(0f, 0f, 100f, 100f) };
             }
             if (type.IsAbstract || type.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) {
@@ -212,7 +212,7 @@ namespace UnityEngine {
             if (data["tag"] != null) go.tag = (string)data["tag"];
             if (data["active"] != null) go.SetActiveSilently((bool)data["active"]);
             if (data["position"] != null) go.transform.localPosition = Vec(data["position"]);
-            if (data["rotation"] != null) go.transform.localEulerAngles = Vec(data["rotation"]);
+            if (data["rotation"] != null) go.transform.localRotation = Quaternion.Euler(Vec(data["rotation"]));
             if (data["scale"] != null) go.transform.localScale = Vec(data["scale"]);
             JArray components = data["components"] as JArray;
             if (components != null) {

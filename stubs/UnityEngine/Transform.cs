@@ -1,11 +1,8 @@
 // Stand-in for UnityEngine.Transform and RectTransform: hierarchy, local/world position, rotation and scale.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-    public enum Space { World = 0, Self = 1 }
-
-    public class Transform : Component, IEnumerable {
+    public class Transform : Component {
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
         Vector3 localPos = Vector3.zero;
@@ -55,41 +52,11 @@ namespace UnityEngine {
 
         static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
-        public Transform root {
-            get {
-                Transform t = this;
-                while (t.parentTransform != null) t = t.parentTransform;
-                return t;
-            }
-        }
-
         public int childCount { get { return children.Count; } }
 
         public Transform GetChild(int index) { return children[index]; }
 
         public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
-
-        public void SetSiblingIndex(int index) {
-            if (parentTransform == null) return;
-            List<Transform> list = parentTransform.children;
-            list.Remove(this);
-            list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-        }
-
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
-        public bool IsChildOf(Transform p) {
-            for (Transform t = this; t != null; t = t.parentTransform) {
-                if (t == p) return true;
-            }
-            return false;
-        }
-
-        public void DetachChildren() {
-            foreach (Transform c in children.ToArray()) c.SetParent(null, true);
-        }
 
         /// <summary>Finds a child by name or by path ("a/b"); inactive children are found too, as in Unity.</summary>
         public Transform Find(string n) {
@@ -106,10 +73,6 @@ namespace UnityEngine {
             return t;
         }
 
-        public Transform FindChild(string n) { return Find(n); }
-
-        public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
-
         public Vector3 localPosition {
             get { return localPos; }
             set { localPos = value; }
@@ -123,11 +86,6 @@ namespace UnityEngine {
         public Vector3 localScale {
             get { return localScl; }
             set { localScl = value; }
-        }
-
-        public Vector3 localEulerAngles {
-            get { return localRot.eulerAngles; }
-            set { localRot = Quaternion.Euler(value); }
         }
 
         public Vector3 position {
@@ -151,10 +109,6 @@ namespace UnityEngine {
 
         public Vector3 forward { get { return rotation * Vector3.forward; } }
 
-        public Vector3 up { get { return rotation * Vector3.up; } }
-
-        public Vector3 right { get { return rotation * Vector3.right; } }
-
         public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
 
         public Vector3 InverseTransformPoint(Vector3 p) {
@@ -163,33 +117,7 @@ namespace UnityEngine {
             return new Vector3(Div(local.x, s.x), Div(local.y, s.y), Div(local.z, s.z));
         }
 
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-
-        public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-
-        public void Translate(Vector3 translation, Space relativeTo) {
-            position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        }
-
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
-
-        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
-
-        public void Rotate(Vector3 eulers, Space relativeTo) {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRot = localRot * q;
-            else rotation = q * rotation;
-        }
-
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-
-        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-
         public void LookAt(Vector3 worldPosition, Vector3 worldUp) { rotation = Quaternion.LookRotation(worldPosition - position, worldUp); }
-
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
     }
 
     public sealed class RectTransform : Transform {
@@ -201,11 +129,6 @@ namespace UnityEngine {
         public Vector2 anchoredPosition {
             get { return new Vector2(localPosition.x, localPosition.y); }
             set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
-        }
-
-        public Vector3 anchoredPosition3D {
-            get { return localPosition; }
-            set { localPosition = value; }
         }
 
         /// <summary>Size from sizeDelta plus the stretched part of the parent's rect, placed around the pivot.</summary>
@@ -223,20 +146,6 @@ namespace UnityEngine {
             }
         }
 
-        public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size) {
-            if (axis == Axis.Horizontal) sizeDelta = new Vector2(size, sizeDelta.y);
-            else sizeDelta = new Vector2(sizeDelta.x, size);
-        }
-
-        public void GetWorldCorners(Vector3[] fourCornersArray) {
-            Rect r = rect;
-            fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
-            fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
-            fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
-            fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
-        }
-
-        public enum Axis { Horizontal = 0, Vertical = 1 }
     }
 }
 
@@ -254,7 +163,7 @@ namespace UnityEngine {
             return true;
         }
 
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint) {
+        static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint) {
             worldPoint = Vector3.zero;
             if (cam == null) {
                 worldPoint = new Vector3(screenPoint.x, screenPoint.y, rect.position.z);
@@ -269,13 +178,11 @@ namespace UnityEngine {
             return true;
         }
 
+        /// <summary>The screen point falls inside the rect (seen through the camera, or as screen pixels without one).</summary>
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) {
             Vector2 local;
             return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local) && rect.rect.Contains(local);
         }
 
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) {
-            return cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);
-        }
     }
 }

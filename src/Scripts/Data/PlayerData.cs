@@ -39,34 +39,34 @@ namespace BrataRen.CityMerge.Data
         public const double Tolerance = 0.0001;
 
         private bool isDirty;
-        private double playerHardCurrency;
-        private BetterCrateType betterCrateType = BetterCrateType.Normal;
-        private bool purchasedBetterCratesBooster;
-        private double totalThirdWorldCurrency;
-        private bool isLastWinterData;
-        private WinterChestData winterChestData;
-        private StarterPackData starterPackData;
-        private WinterBadgeData winterBadgeData;
-        private WinterEventData winterEventData;
-        private bool purchasedDropIncreaseBooster;
-        private bool purchasedDropIncrease4XBooster;
-        private bool purchasedMoreMysteryBooster;
-        private bool purchasedMoreMysteryBooster75;
-        private bool purchasedStarterpack;
-        private bool purchasedCityPack;
-        private bool purchasedMayorOffer;
-        private bool localNotifications = true;
-        private bool isAskForLocalNotification;
-        private bool isShowStarterpack;
-        private bool isStarterpackActive;
-        private bool hasGiftBefore;
-        private bool audioEnabled = true;
-        private bool musicEnabled = true;
-        private int prestigeTutorial;
-        private long partyEndTime;
+        [SerializeField] private double playerHardCurrency;
+        [SerializeField] private BetterCrateType betterCrateType = BetterCrateType.Normal;
+        [SerializeField] private bool purchasedBetterCratesBooster;
+        [SerializeField] private double totalThirdWorldCurrency;
+        [SerializeField] private bool isLastWinterData;
+        [SerializeField] private WinterChestData winterChestData;
+        [SerializeField] private StarterPackData starterPackData;
+        [SerializeField] private WinterBadgeData winterBadgeData;
+        [SerializeField] private WinterEventData winterEventData;
+        [SerializeField] private bool purchasedDropIncreaseBooster;
+        [SerializeField] private bool purchasedDropIncrease4XBooster;
+        [SerializeField] private bool purchasedMoreMysteryBooster;
+        [SerializeField] private bool purchasedMoreMysteryBooster75;
+        [SerializeField] private bool purchasedStarterpack;
+        [SerializeField] private bool purchasedCityPack;
+        [SerializeField] private bool purchasedMayorOffer;
+        [SerializeField] private bool localNotifications = true;
+        [SerializeField] private bool isAskForLocalNotification;
+        [SerializeField] private bool isShowStarterpack;
+        [SerializeField] private bool isStarterpackActive;
+        [SerializeField] private bool hasGiftBefore;
+        [SerializeField] private bool audioEnabled = true;
+        [SerializeField] private bool musicEnabled = true;
+        [SerializeField] private int prestigeTutorial;
+        [SerializeField] private long partyEndTime;
 
         public PlayerData() {
-            Achievements.CollectionChanged += (sender, args) => IsDirty = true;
+            Achievements.CollectionChanged += OnAchievementsChanged;
         }
 
         /// <summary>Raised with the winter total whenever winter coins are earned.</summary>
@@ -217,10 +217,16 @@ namespace BrataRen.CityMerge.Data
             foreach (PlayerBuilding building in playerBuildings) {
                 Watch(building);
             }
+            Achievements.CollectionChanged -= OnAchievementsChanged;
+            Achievements.CollectionChanged += OnAchievementsChanged;
             foreach (PlayerAchievementData achievement in Achievements) {
                 Watch(achievement);
             }
             IsDirty = false;
+        }
+
+        private void OnAchievementsChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) {
+            IsDirty = true;
         }
 
         private void Watch(INotifyPropertyChanged node) {
@@ -253,19 +259,19 @@ namespace BrataRen.CityMerge.Data
     /// <summary>The save of one world (0 Greenland, 1 Sunset, 2 Winter).</summary>
     public class PlayerNewWorldData : PlayerDataNode
     {
-        private double currency;
-        private int exp;
-        private string progressionPath;
-        private List<PlayerBuilding> buildings = new List<PlayerBuilding>();
-        private long mysteryBoxTime;
-        private int rewardedState;
-        private long rewardedVideoTime;
-        private bool hasRated;
-        private bool hasTownSwitchBonus;
-        private int prestigeState;
-        private double prestigeBonus = 1.0;
-        private double oldPrestigeBonus = 1.0;
-        private long extraDoubleGoldTime;
+        [SerializeField] private double currency;
+        [SerializeField] private int exp;
+        [SerializeField] private string progressionPath;
+        [SerializeField] private List<PlayerBuilding> buildings = new List<PlayerBuilding>();
+        [SerializeField] private long mysteryBoxTime;
+        [SerializeField] private int rewardedState;
+        [SerializeField] private long rewardedVideoTime;
+        [SerializeField] private bool hasRated;
+        [SerializeField] private bool hasTownSwitchBonus;
+        [SerializeField] private int prestigeState;
+        [SerializeField] private double prestigeBonus = 1.0;
+        [SerializeField] private double oldPrestigeBonus = 1.0;
+        [SerializeField] private long extraDoubleGoldTime;
 
         public double Currency { get { return currency; } set { Set(ref currency, value, "Currency"); } }
         public int Exp { get { return exp; } set { Set(ref exp, value, "Exp"); } }
@@ -302,12 +308,12 @@ namespace BrataRen.CityMerge.Data
             Shop
         }
 
-        private CityIntVector2 gridPosition;
-        private bool havingFun;
-        private long freezeCooldown;
-        private long freezeBegin;
-        private long freezeEnd;
-        private bool isMaxLevel;
+        [SerializeField] private CityIntVector2 gridPosition;
+        [SerializeField] private bool havingFun;
+        [SerializeField] private long freezeCooldown;
+        [SerializeField] private long freezeBegin;
+        [SerializeField] private long freezeEnd;
+        [SerializeField] private bool isMaxLevel;
 
         public int EntityId;
         public string BuildingId;

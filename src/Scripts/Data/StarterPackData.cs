@@ -1,14 +1,15 @@
 using Game.Scripts.Controllers;
+using UnityEngine;
 
 namespace BrataRen.CityMerge.Data
 {
     /// <summary>State of the rotating starter-pack offer (StarterPackController walks State and LoopCount).</summary>
     public class StarterPackData : PlayerDataNode
     {
-        private StarterPackState state = StarterPackState.None;
-        private int loopCount;
-        private long endTime;
-        private bool isShowStarterPack;
+        [SerializeField] private StarterPackState state = StarterPackState.None;
+        [SerializeField] private int loopCount;
+        [SerializeField] private long endTime;
+        [SerializeField] private bool isShowStarterPack;
 
         public StarterPackState State { get { return state; } set { Set(ref state, value, "State"); } }
         public int LoopCount { get { return loopCount; } set { Set(ref loopCount, value, "LoopCount"); } }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using BrataRen.CityMerge.WorldArea;
 using Game.Scripts.Controllers.UI.Panels;
+using UnityEngine;
 
 namespace BrataRen.CityMerge.Data
 {
@@ -9,7 +10,7 @@ namespace BrataRen.CityMerge.Data
     {
         private const int TierCount = 3;
 
-        private WinterChestState state = WinterChestState.None;
+        [SerializeField] private WinterChestState state = WinterChestState.None;
 
         /// <summary>Claim state per world and tier, at index world * 3 + tier.</summary>
         public ClaimState[] Claims = new ClaimState[TierCount * 3];
@@ -83,9 +84,9 @@ namespace BrataRen.CityMerge.Data
     /// <summary>The winter event window (EventEndTime in unix seconds) and the popups already seen.</summary>
     public class WinterEventData : PlayerDataNode
     {
-        private long eventEndTime;
-        private bool hasSeenStartPopup;
-        private bool hasSeenEndPopup;
+        [SerializeField] private long eventEndTime;
+        [SerializeField] private bool hasSeenStartPopup;
+        [SerializeField] private bool hasSeenEndPopup;
 
         public long EventEndTime { get { return eventEndTime; } set { Set(ref eventEndTime, value, "EventEndTime"); } }
         public bool HasSeenStartPopup { get { return hasSeenStartPopup; } set { Set(ref hasSeenStartPopup, value, "HasSeenStartPopup"); } }

@@ -7,9 +7,7 @@ namespace UnityEngine.EventSystems
     {
         protected virtual void Awake() { }
         protected virtual void OnEnable() { }
-        protected virtual void Start() { }
         protected virtual void OnDisable() { }
-        protected virtual void OnDestroy() { }
 
         public virtual bool IsActive()
         {
@@ -17,55 +15,23 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public abstract class AbstractEventData
+    public class BaseEventData
     {
-        protected bool m_Used;
-
-        public virtual bool used { get { return m_Used; } }
-
-        public virtual void Reset() { m_Used = false; }
-
-        public virtual void Use() { m_Used = true; }
-    }
-
-    public class BaseEventData : AbstractEventData
-    {
-        private readonly EventSystem m_EventSystem;
-
-        public BaseEventData(EventSystem eventSystem)
-        {
-            m_EventSystem = eventSystem;
-        }
-
-        public GameObject selectedObject { get; set; }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
 
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
-        {
-            eligibleForClick = false;
-            pointerId = -1;
-            button = InputButton.Left;
-        }
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
-        public GameObject rawPointerPress { get; set; }
-        public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
         public bool eligibleForClick { get; set; }
-        public int pointerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
-        public float clickTime { get; set; }
-        public int clickCount { get; set; }
         public InputButton button { get; set; }
-
-        public Camera enterEventCamera { get { return pointerCurrentRaycast.eventCamera; } }
 
         public Camera pressEventCamera { get { return pointerPressRaycast.eventCamera; } }
     }
@@ -79,19 +45,8 @@ namespace UnityEngine.EventSystems
             set { m_GameObject = value; }
         }
 
-        public float distance;
-        public int index;
-        public int depth;
         public int sortingOrder;
-        public Vector2 screenPosition;
         internal Camera eventCamera;
-
-        public bool isValid { get { return m_GameObject != null; } }
-
-        public void Clear()
-        {
-            this = default(RaycastResult);
-        }
     }
 
     public interface IEventSystemHandler { }
@@ -99,11 +54,6 @@ namespace UnityEngine.EventSystems
     public interface IPointerDownHandler : IEventSystemHandler
     {
         void OnPointerDown(PointerEventData eventData);
-    }
-
-    public interface IPointerUpHandler : IEventSystemHandler
-    {
-        void OnPointerUp(PointerEventData eventData);
     }
 
     public interface IPointerClickHandler : IEventSystemHandler
@@ -118,13 +68,10 @@ namespace UnityEngine.EventSystems
 
         private static readonly EventFunction<IPointerDownHandler> s_PointerDownHandler =
             (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d));
-        private static readonly EventFunction<IPointerUpHandler> s_PointerUpHandler =
-            (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
         private static readonly EventFunction<IPointerClickHandler> s_PointerClickHandler =
             (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
 
         public static EventFunction<IPointerDownHandler> pointerDownHandler { get { return s_PointerDownHandler; } }
-        public static EventFunction<IPointerUpHandler> pointerUpHandler { get { return s_PointerUpHandler; } }
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get { return s_PointerClickHandler; } }
 
         public static T ValidateEventData<T>(BaseEventData data) where T : class

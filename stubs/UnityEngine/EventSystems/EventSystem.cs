@@ -5,7 +5,7 @@ using UnityEngine.UI;
 namespace UnityEngine.EventSystems
 {
     /// <summary>
-    /// Raycasts the pointer against the active UI graphics and, each frame, sends pointer down/up/click
+    /// Raycasts the pointer against the active UI graphics and, each frame, sends pointer down and click
     /// from the left mouse button to the objects under it, as the standalone input module does.
     /// </summary>
     public class EventSystem : UIBehaviour
@@ -26,13 +26,6 @@ namespace UnityEngine.EventSystems
                     m_EventSystems.Insert(0, value);
                 }
             }
-        }
-
-        public GameObject currentSelectedGameObject { get; private set; }
-
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            currentSelectedGameObject = selected;
         }
 
         protected override void OnEnable()
@@ -56,7 +49,6 @@ namespace UnityEngine.EventSystems
         public bool IsPointerOverGameObject(int pointerId)
         {
             var data = new PointerEventData(this);
-            data.pointerId = pointerId;
             data.position = PointerPosition(pointerId);
             var results = new List<RaycastResult>();
             RaycastAll(data, results);
@@ -101,7 +93,6 @@ namespace UnityEngine.EventSystems
                 var result = new RaycastResult();
                 result.gameObject = graphic.gameObject;
                 result.sortingOrder = canvas.overrideSorting || canvas == root ? canvas.sortingOrder : root.sortingOrder;
-                result.screenPosition = eventData.position;
                 result.eventCamera = cam;
                 int at = 0;
                 var key = DrawOrderKey(graphic.transform);
@@ -110,12 +101,6 @@ namespace UnityEngine.EventSystems
                 }
                 raycastResults.Insert(at, result);
                 keys.Insert(at, key);
-            }
-            for (int i = 0; i < raycastResults.Count; i++) {
-                var r = raycastResults[i];
-                r.index = i;
-                r.depth = raycastResults.Count - i;
-                raycastResults[i] = r;
             }
         }
 
@@ -144,47 +129,38 @@ namespace UnityEngine.EventSystems
 
         protected virtual void Update()
         {
-            if (current != this) {
+            bool down = Input.GetMouseButtonDown(0), up = Input.GetMouseButtonUp(0);
+            if (current != this || !down && !up) {
                 return;
             }
             if (m_Pointer == null) {
                 m_Pointer = new PointerEventData(this);
             }
             var data = m_Pointer;
-            Vector2 position = PointerPosition(-1);
-            data.delta = position - data.position;
-            data.position = position;
+            data.position = PointerPosition(-1);
             data.button = PointerEventData.InputButton.Left;
-
             var results = new List<RaycastResult>();
             RaycastAll(data, results);
             var hit = results.Count > 0 ? results[0] : new RaycastResult();
-            data.pointerCurrentRaycast = hit;
-            data.pointerEnter = hit.gameObject;
 
-            if (Input.GetMouseButtonDown(0)) {
+            if (down) {
                 data.eligibleForClick = true;
-                data.delta = Vector2.zero;
-                data.pressPosition = position;
+                data.pressPosition = data.position;
                 data.pointerPressRaycast = hit;
                 var pressed = ExecuteEvents.ExecuteHierarchy(hit.gameObject, data, ExecuteEvents.pointerDownHandler);
                 if (pressed == null) {
                     pressed = ExecuteEvents.GetEventHandler<IPointerClickHandler>(hit.gameObject);
                 }
                 data.pointerPress = pressed;
-                data.rawPointerPress = hit.gameObject;
             }
 
-            if (Input.GetMouseButtonUp(0)) {
-                ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+            if (up) {
                 var clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(hit.gameObject);
                 if (data.pointerPress != null && data.pointerPress == clickHandler && data.eligibleForClick) {
-                    data.clickCount++;
                     ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
                 }
                 data.eligibleForClick = false;
                 data.pointerPress = null;
-                data.rawPointerPress = null;
             }
         }
     }

@@ -126,21 +126,6 @@ namespace UnityEngine.Events
         {
             listeners.Clear();
         }
-
-        public int GetPersistentEventCount()
-        {
-            return calls == null ? 0 : calls.Count;
-        }
-
-        public string GetPersistentMethodName(int index)
-        {
-            return calls[index].method;
-        }
-
-        public Object GetPersistentTarget(int index)
-        {
-            return calls[index].target;
-        }
     }
 
     [Serializable]
@@ -167,20 +152,6 @@ namespace UnityEngine.Events
         {
             foreach (var d in Prepare(arg0)) {
                 ((UnityAction<T0>)d)(arg0);
-            }
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) { AddDelegate(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { RemoveDelegate(call); }
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (var d in Prepare(arg0, arg1)) {
-                ((UnityAction<T0, T1>)d)(arg0, arg1);
             }
         }
     }

@@ -25,11 +25,6 @@ namespace TMPro
                 color = c;
             }
         }
-
-        public void SetText(string sourceText)
-        {
-            text = sourceText;
-        }
     }
 
     /// <summary>Text in a UI canvas.</summary>

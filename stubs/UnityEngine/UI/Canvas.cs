@@ -18,7 +18,6 @@ namespace UnityEngine
         [SerializeField] private int m_SortingOrder;
         [SerializeField] private bool m_OverrideSorting;
         [SerializeField] private float m_ScaleFactor = 1f;
-        [SerializeField] private float m_ReferencePixelsPerUnit = 100f;
         [SerializeField] private float m_PlaneDistance = 100f;
 
         public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; } }
@@ -26,7 +25,6 @@ namespace UnityEngine
         public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
         public bool overrideSorting { get { return m_OverrideSorting; } set { m_OverrideSorting = value; } }
         public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = value > 0f ? value : 1f; } }
-        public float referencePixelsPerUnit { get { return m_ReferencePixelsPerUnit; } set { m_ReferencePixelsPerUnit = value; } }
         public float planeDistance { get { return m_PlaneDistance; } set { m_PlaneDistance = value; } }
 
         public bool isRootCanvas {
@@ -44,10 +42,6 @@ namespace UnityEngine
                 }
                 return root;
             }
-        }
-
-        public Rect pixelRect {
-            get { return new Rect(0f, 0f, Screen.width, Screen.height); }
         }
 
         public static void ForceUpdateCanvases()

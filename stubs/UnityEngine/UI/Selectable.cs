@@ -84,21 +84,11 @@ namespace UnityEngine.UI
         /// <summary>Setting a different value fires onValueChanged.</summary>
         public bool isOn {
             get { return m_IsOn; }
-            set { Set(value, true); }
-        }
-
-        public void SetIsOnWithoutNotify(bool value)
-        {
-            Set(value, false);
-        }
-
-        private void Set(bool value, bool sendCallback)
-        {
-            if (m_IsOn == value) {
-                return;
-            }
-            m_IsOn = value;
-            if (sendCallback) {
+            set {
+                if (m_IsOn == value) {
+                    return;
+                }
+                m_IsOn = value;
                 onValueChanged.Invoke(m_IsOn);
             }
         }
@@ -120,42 +110,22 @@ namespace UnityEngine.UI
 
         [SerializeField] private float m_MinValue;
         [SerializeField] private float m_MaxValue = 1f;
-        [SerializeField] private bool m_WholeNumbers;
         [SerializeField] protected float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
-        public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value, true); } }
+        public float minValue { get { return m_MinValue; } set { m_MinValue = value; } }
+        public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; } }
         public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
-        /// <summary>Clamped to [minValue, maxValue] (rounded when wholeNumbers); a change fires onValueChanged.</summary>
+        /// <summary>Clamped to [minValue, maxValue]; a change fires onValueChanged.</summary>
         public virtual float value {
-            get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
-            set { Set(value, true); }
-        }
-
-        public float normalizedValue {
-            get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value); }
-            set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-        }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
-        }
-
-        protected virtual void Set(float input, bool sendCallback)
-        {
-            float newValue = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            if (m_WholeNumbers) {
-                newValue = Mathf.Round(newValue);
-            }
-            if (m_Value == newValue) {
-                return;
-            }
-            m_Value = newValue;
-            if (sendCallback) {
+            get { return m_Value; }
+            set {
+                float newValue = Mathf.Clamp(value, m_MinValue, m_MaxValue);
+                if (m_Value == newValue) {
+                    return;
+                }
+                m_Value = newValue;
                 m_OnValueChanged.Invoke(newValue);
             }
         }

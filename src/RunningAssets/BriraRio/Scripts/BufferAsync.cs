@@ -391,6 +391,7 @@ namespace BrataRen.Framework.BriraRio.SDK
         {
             m_queueRunning = false;
             taskQueueThread.Interrupt();
+            taskQueueThread.Join(1000);
         }
 
         private void startProcessingSendTasksInQueue()

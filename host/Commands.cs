@@ -1,0 +1,393 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using BrataRen.CityMerge;
+using BrataRen.Framework.DataBinding.Core;
+using BrataRen.Framework.UI;
+using CityMerge.Servers;
+using Entitas;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+using World = BrataRen.CityMerge.WorldArea.World;
+using WorldType = BrataRen.CityMerge.WorldArea.WorldType;
+
+namespace CityMerge.Host {
+    /// <summary>
+    /// Does Unity's part for one run of the game: Boot starts the servers and the scene, Run plays one player command and
+    /// returns the screen, Stop ends the run. Everything the game does happens through the scene, frames and input.
+    /// </summary>
+    public class GameHost {
+        /// <summary>Length of one frame in seconds.</summary>
+        public const float Frame = 0.05f;
+        const float BootLimit = 30f;
+
+        GameServers servers;
+        int errorsShown;
+
+        public string SaveFolder { get; private set; }
+        public bool Stopped { get; private set; }
+
+        /// <summary>Starts the server stand-in, sets the save folder and the screen, loads the scene and runs it until Main has started.</summary>
+        public void Boot(string saveFolder) {
+            EngineLoop.Reset();
+            Resources.Reset();
+            servers = new GameServers().Start(0);
+            foreach (string name in GameServers.HostNames()) HostMap.Set(name, "127.0.0.1:" + servers.Port);
+
+            SaveFolder = Path.GetFullPath(saveFolder);
+            Directory.CreateDirectory(SaveFolder);
+            Application.persistentDataPath = SaveFolder;
+            UnityEngine.Screen.width = 1080;
+            UnityEngine.Screen.height = 1920;
+
+            Scene.Load();
+            for (float t = 0f; t < BootLimit && Main.Worlds == null; t += Frame) EngineLoop.Step(Frame);
+            if (Main.Worlds == null) throw new InvalidOperationException("the game did not start within " + BootLimit + " s" + ErrorText());
+            Frames(1f);
+        }
+
+        /// <summary>Plays one command line and returns the screen after it.</summary>
+        public string Run(string line) {
+            string[] a = (line ?? "").Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (a.Length == 0) return Screen();
+            if (Stopped) return "stopped\n";
+            string note = null;
+            switch (a[0].ToLowerInvariant()) {
+                case "show": break;
+                case "click": note = Press(Arg(a, 1), false); break;
+                case "toggle": note = Press(Arg(a, 1), true); break;
+                case "tap": note = Tap(Int(a, 1), Int(a, 2)); break;
+                case "drag": note = Drag(Int(a, 1), Int(a, 2), Int(a, 3), Int(a, 4)); break;
+                case "wait": Frames(float.Parse(Arg(a, 1), CultureInfo.InvariantCulture)); break;
+                case "key": note = Key(Arg(a, 1)); break;
+                case "pause":
+                    EngineLoop.SendFocus(false);
+                    EngineLoop.SendPause(true);
+                    note = "the app is in the background";
+                    break;
+                case "resume":
+                    EngineLoop.SendPause(false);
+                    EngineLoop.SendFocus(true);
+                    Frames(1f);
+                    break;
+                case "quit": Quit(); return "saved and stopped (" + SaveFolder + ")\n";
+                default: note = "unknown command: " + a[0] + " (show, click, toggle, tap, drag, wait, key, pause, resume, quit)"; break;
+            }
+            if (Application.quitRequested) {
+                Quit();
+                return "the game quit; saved and stopped (" + SaveFolder + ")\n";
+            }
+            return (note == null ? "" : note + "\n") + Screen();
+        }
+
+        /// <summary>As Unity on quit: focus lost, pause, quit messages (the game saves), then the servers stop.</summary>
+        public void Quit() {
+            if (Stopped) return;
+            EngineLoop.SendFocus(false);
+            EngineLoop.SendPause(true);
+            EngineLoop.SendQuit();
+            Stop();
+        }
+
+        public void Stop() {
+            if (Stopped) return;
+            Stopped = true;
+            if (servers != null) servers.Stop();
+        }
+
+        static string Arg(string[] a, int i) {
+            if (i >= a.Length) throw new ArgumentException("missing argument " + i + " of " + a[0]);
+            return a[i];
+        }
+
+        static int Int(string[] a, int i) { return int.Parse(Arg(a, i), CultureInfo.InvariantCulture); }
+
+        void Frames(float seconds) {
+            int n = Math.Max(1, (int)Math.Ceiling(seconds / Frame - 1e-4));
+            for (int i = 0; i < n; i++) EngineLoop.Step(Frame);
+        }
+
+        // ---- player input ----
+
+        string Press(string path, bool toggle) {
+            GameObject go = GameObject.Find(path);
+            if (go == null) return "nothing active at " + path;
+            PointerEventData click = new PointerEventData(EventSystem.current);
+            if (toggle) {
+                Toggle t = go.GetComponent<Toggle>();
+                if (t == null) return path + " is not a toggle";
+                if (!t.IsInteractable()) return path + " is not interactable";
+                t.OnPointerClick(click);
+            } else {
+                Button b = go.GetComponent<Button>();
+                if (b == null) return path + " is not a button";
+                if (!b.IsInteractable()) return path + " is not interactable";
+                b.OnPointerClick(click);
+            }
+            Frames(1f);
+            return null;
+        }
+
+        string Tap(int x, int y) {
+            Vector3? p = CellPoint(x, y);
+            if (p == null) return "no cell " + x + "," + y;
+            Input.mousePosition = p.Value;
+            Input.SetMouseButton(0, true);
+            EngineLoop.Step(Frame);
+            Input.SetMouseButton(0, false);
+            EngineLoop.Step(Frame);
+            Frames(1f);
+            return null;
+        }
+
+        string Drag(int x1, int y1, int x2, int y2) {
+            Vector3? from = CellPoint(x1, y1), to = CellPoint(x2, y2);
+            if (from == null || to == null) return "no cell " + (from == null ? x1 + "," + y1 : x2 + "," + y2);
+            const int steps = 8;
+            Input.mousePosition = from.Value;
+            Input.SetMouseButton(0, true);
+            EngineLoop.Step(Frame);
+            for (int i = 1; i <= steps; i++) {
+                Input.mousePosition = Vector3.Lerp(from.Value, to.Value, (float)i / steps);
+                EngineLoop.Step(Frame);
+            }
+            Input.SetMouseButton(0, false);
+            EngineLoop.Step(Frame);
+            Frames(1f);
+            return null;
+        }
+
+        string Key(string name) {
+            KeyCode key;
+            if (!Enum.TryParse(name, true, out key)) return "unknown key " + name;
+            Input.SetKey(key, true);
+            EngineLoop.Step(Frame);
+            Input.SetKey(key, false);
+            EngineLoop.Step(Frame);
+            Frames(0.5f);
+            return null;
+        }
+
+        /// <summary>The active world's grid as the game laid it out: the object "Grid_Sized_{world}_{w}_{h}" with its cells row by row.</summary>
+        static GameObject GridObject(out int width, out int height) {
+            string prefix = "Grid_Sized_" + World.ActiveWorld + "_";
+            width = height = 0;
+            foreach (GameObject go in EngineLoop.RootObjects()) {
+                if (!go.name.StartsWith(prefix)) continue;
+                string[] size = go.name.Substring(prefix.Length).Split('_');
+                width = int.Parse(size[0]);
+                height = int.Parse(size[1]);
+                return go;
+            }
+            return null;
+        }
+
+        static Transform Cell(int x, int y) {
+            int w, h;
+            GameObject grid = GridObject(out w, out h);
+            if (grid == null || x < 0 || y < 0 || x >= w || y >= h || y * w + x >= grid.transform.childCount) return null;
+            return grid.transform.GetChild(y * w + x);
+        }
+
+        static Vector3? CellPoint(int x, int y) {
+            Transform cell = Cell(x, y);
+            if (cell == null || Camera.main == null) return null;
+            return Camera.main.WorldToScreenPoint(cell.position);
+        }
+
+        // ---- the screen ----
+
+        static readonly Dictionary<string, string> ViewData = new Dictionary<string, string> {
+            { "info_panel", "ui.popup.info" }, { "new_building_panel", "ui.popup.unlock" },
+            { "accumulated_currency_panel", "ui.popup.accumulated" }, { "diamond_panel", "ui.popup.diamond" },
+            { "mystery_panel", "ui.popup.mystery_box" }, { "error_panel", "ui.popup.rewarded" },
+            { "warning_panel", "ui.popup.warning" }, { "winter_chest_panel", "ui.popup.winter_chest" },
+            { "new_winter_chest_info_panel", "ui.popup.winterchest" }, { "event_panel", "ui.eventpopup" },
+            { "prestige_panel", "ui.popup.prestige" }, { "prestige_accept_panel", "ui.popup.prestige" },
+            { "prestige_info_panel", "ui.popup.prestige" }, { "double_gold_production_panel", "ui.popup.doublegoldproduction" },
+            { "shop_panel_view", "shop.building_item" }, { "shop_panel_view_Second", "shop.building_item" },
+            { "shop_panel_view_Third", "shop.building_item" }, { "achievement_panel", "achievements_item" },
+            { "settings_panel", "ui.settings" }, { "currency_shop_view", "store.currency_item" },
+            { "transitions_panel", "ui.area.transitions" },
+        };
+
+        static readonly string[][] WorldHud = {
+            new[] { "coins", GameDataContext.PLAYER_SOFT_CURR_KEY }, new[] { "level", GameDataContext.PLAYER_LEVEL_UI_KEY },
+            new[] { "xp", GameDataContext.PLAYER_EXP_TEXT_UI_KEY }, new[] { "gold/s", GameDataContext.GOLD_PER_SEC },
+            new[] { "double gold", GameDataContext.DOUBLE_GOLD_PRODUCTION_TIME_TEXT },
+        };
+
+        static readonly string[][] Timers = {
+            new[] { "crate in", "spawn.crateTimer" }, new[] { "max crates", "maxCrates" },
+            new[] { "sunset crates", GameDataContext.SUNSET_CRATE_TIMER }, new[] { "winter crates", GameDataContext.WINTER_CRATE_TIMER },
+            new[] { "starter pack", GameDataContext.STARTERPACK_REMAINING_TIME }, new[] { "gift box", GameDataContext.MYSTERY_BOX_REPLENISH_TIME },
+        };
+
+        /// <summary>The screen as text: open views (top first), the HUD of the "gamedata" context, the active world's grid.</summary>
+        public string Screen() {
+            StringBuilder s = new StringBuilder();
+            s.AppendFormat(CultureInfo.InvariantCulture, "== t={0:0.0}s world={1}\n", Time.time, World.ActiveWorld);
+            UINavigationController nav = UnityEngine.Object.FindObjectOfType<UINavigationController>();
+            List<UIView> open = OpenViews(nav);
+            s.Append("views:").Append(open.Count == 0 ? " none\n" : "\n");
+            foreach (UIView view in open) DescribeView(s, view);
+            if (nav != null) {
+                s.Append("hud buttons:");
+                for (int i = 0; i < nav.transform.childCount; i++) {
+                    Transform child = nav.transform.GetChild(i);
+                    Button b = child.GetComponent<Button>();
+                    if (b != null && child.gameObject.activeInHierarchy && b.IsInteractable()) s.Append(' ').Append(child.name);
+                }
+                s.Append('\n');
+            }
+            DescribeHud(s);
+            DescribeGrid(s);
+            s.Append(ErrorText());
+            return s.ToString();
+        }
+
+        /// <summary>The navigation stack, top first; views shown outside it (alwaysShow) come last.</summary>
+        static List<UIView> OpenViews(UINavigationController nav) {
+            List<UIView> list = new List<UIView>();
+            if (nav == null) return list;
+            FieldInfo stack = typeof(UINavigationController).GetField("navigationViews", BindingFlags.Instance | BindingFlags.NonPublic);
+            List<UIView> views = stack == null ? null : stack.GetValue(nav) as List<UIView>;
+            if (views != null) list.AddRange(Enumerable.Reverse(views).Where(v => v != null && v.gameObject.activeInHierarchy));
+            foreach (UIView v in UnityEngine.Object.FindObjectsOfType<UIView>()) {
+                if (!list.Contains(v)) list.Add(v);
+            }
+            return list;
+        }
+
+        static void DescribeView(StringBuilder s, UIView view) {
+            s.Append("  [").Append(view.viewId).Append(']').Append(view.alwaysShow ? " (hud)" : "").Append('\n');
+            List<string> texts = new List<string>();
+            foreach (Text t in view.GetComponentsInChildren<Text>()) if (!string.IsNullOrEmpty(t.text)) texts.Add(t.name + "=\"" + Plain(t.text) + "\"");
+            foreach (TMP_Text t in view.GetComponentsInChildren<TMP_Text>()) if (!string.IsNullOrEmpty(t.text)) texts.Add(t.name + "=\"" + Plain(t.text) + "\"");
+            string prefix;
+            if (ViewData.TryGetValue(view.viewId, out prefix)) {
+                Context ctx = GameData();
+                DataNode node = ctx == null ? null : ctx.GetDataNode(prefix);
+                if (node != null) Leaves(node, prefix, texts, 40);
+            }
+            if (texts.Count > 0) s.Append("    texts: ").Append(string.Join("; ", texts)).Append('\n');
+            List<string> buttons = new List<string>();
+            foreach (Selectable b in view.GetComponentsInChildren<Selectable>()) {
+                if (!(b is Button || b is Toggle)) continue;
+                string entry = PathOf(b.transform, view.transform.parent);
+                Toggle t = b as Toggle;
+                if (t != null) entry += t.isOn ? " (on)" : " (off)";
+                if (!b.IsInteractable()) entry += " (disabled)";
+                buttons.Add(entry);
+            }
+            if (buttons.Count > 0) s.Append("    buttons: ").Append(string.Join(", ", buttons)).Append('\n');
+        }
+
+        static string PathOf(Transform t, Transform above) {
+            List<string> parts = new List<string>();
+            for (; t != null && t != above; t = t.parent) parts.Insert(0, t.name);
+            return string.Join("/", parts);
+        }
+
+        static Context GameData() {
+            try { return ContextManager.Inst["gamedata"]; } catch (Exception) { return null; }
+        }
+
+        static string Value(Context ctx, string path) {
+            DataNode node = ctx == null ? null : ctx.GetDataNode(path);
+            object v = node == null ? null : node.GetValue();
+            return v == null ? "-" : Plain(Convert.ToString(v, CultureInfo.InvariantCulture));
+        }
+
+        static readonly FieldInfo NodeChildren = typeof(DataNode).GetField("children", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        static void Leaves(DataNode node, string path, List<string> into, int limit) {
+            object v = node.GetValue();
+            if (v != null && into.Count < limit && (v is string || v.GetType().IsPrimitive || v is Enum)) {
+                into.Add(path + "=\"" + Plain(Convert.ToString(v, CultureInfo.InvariantCulture)) + "\"");
+            }
+            List<DataNode> children = NodeChildren == null ? null : NodeChildren.GetValue(node) as List<DataNode>;
+            if (children == null) return;
+            foreach (DataNode child in children) Leaves(child, path + "." + child.NodeId, into, limit);
+        }
+
+        static string Plain(string text) {
+            return Regex.Replace(text ?? "", "<[^>]*>", "").Replace("\n", " ").Trim();
+        }
+
+        static void DescribeHud(StringBuilder s) {
+            Context ctx = GameData();
+            s.Append("hud: gems ").Append(Value(ctx, GameDataContext.PLAYER_HARD_CURR_KEY)).Append('\n');
+            foreach (WorldType w in Enum.GetValues(typeof(WorldType))) {
+                if ((int)w < 0 || (int)w > 2) continue;
+                string suffix = w == WorldType.First ? "" : "." + w;
+                s.Append("  ").Append(w).Append(':');
+                foreach (string[] item in WorldHud) s.Append(' ').Append(item[0]).Append(' ').Append(Value(ctx, item[1] + suffix)).Append(" |");
+                s.Length--;
+                s.Append('\n');
+            }
+            s.Append("  timers:");
+            foreach (string[] item in Timers) s.Append(' ').Append(item[0]).Append(' ').Append(Value(ctx, item[1])).Append(" |");
+            s.Length--;
+            s.Append('\n');
+        }
+
+        static void DescribeGrid(StringBuilder s) {
+            int w, h;
+            GameObject grid = GridObject(out w, out h);
+            if (grid == null) {
+                s.Append("grid: none\n");
+                return;
+            }
+            Dictionary<string, Entity> onCell = new Dictionary<string, Entity>();
+            foreach (Entity e in Pools.sharedInstance.game.GetEntities()) {
+                if (!e.hasGrid || !e.hasWorld || e.world.WorldType != World.ActiveWorld) continue;
+                onCell[e.grid.gridPosition.x + "," + e.grid.gridPosition.y] = e;
+            }
+            s.AppendFormat("grid {0} {1}x{2} (# locked, . free, B building, C crate, M mystery box):\n", World.ActiveWorld, w, h);
+            List<string> items = new List<string>();
+            for (int y = h - 1; y >= 0; y--) {
+                s.Append("  ").Append(y).Append(' ');
+                for (int x = 0; x < w; x++) {
+                    Transform cell = Cell(x, y);
+                    GridCellController gc = cell == null ? null : cell.GetComponent<GridCellController>();
+                    bool locked = gc != null && gc.lockedCellRenderer != null && gc.lockedCellRenderer.gameObject.activeSelf;
+                    Entity e;
+                    char mark = locked ? '#' : '.';
+                    if (onCell.TryGetValue(x + "," + y, out e)) {
+                        mark = e.hasMysteryBox ? 'M' : e.hasCrate ? 'C' : 'B';
+                        string what = e.hasMysteryBox ? "mystery box" : e.hasCrate ? "crate" : "building";
+                        if (e.hasBuilding) what += " " + e.building.id + " level " + e.building.level;
+                        items.Add("(" + x + "," + y + ") " + what + (locked ? " [locked cell]" : ""));
+                    }
+                    s.Append(' ').Append(mark);
+                }
+                s.Append('\n');
+            }
+            s.Append("    ");
+            for (int x = 0; x < w; x++) s.Append(' ').Append(x);
+            s.Append('\n');
+            foreach (string item in items) s.Append("  ").Append(item).Append('\n');
+        }
+
+        string ErrorText() {
+            StringBuilder s = new StringBuilder();
+            List<Exception> errors = EngineLoop.Exceptions;
+            if (errors.Count < errorsShown) errorsShown = 0;
+            for (int i = errorsShown; i < errors.Count; i++) {
+                string where = errors[i].StackTrace == null ? "" : errors[i].StackTrace.Split('\n')[0].Trim();
+                s.Append("error: ").Append(errors[i].GetType().Name).Append(": ").Append(errors[i].Message).Append(" ").Append(where).Append('\n');
+            }
+            errorsShown = errors.Count;
+            return s.ToString();
+        }
+    }
+}

@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using BrataRen.CityMerge;
+using BrataRen.CityMerge.UI;
+using BrataRen.CityMerge.UI.Views;
+using BrataRen.Framework.DataBinding.UnityComponents;
+using BrataRen.Framework.UI;
+using Game.Scripts.Controllers.UI.Panels;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace CityMerge.Host {
+    /// <summary>
+    /// The game's scene as Unity would load it, laid out in code: cameras, the terrain collider, the event systems, the UI
+    /// canvas with the HUD (MergeCityNavigationController) and one object per screen, and the object that carries Main.
+    /// Objects are built inactive and then switched on in scene order, so every Awake sees the whole scene.
+    /// </summary>
+    public static class Scene {
+        /// <summary>Every screen the code looks up by viewId, and the UIView type it casts it to.</summary>
+        public static readonly KeyValuePair<string, Type>[] Screens = {
+            View<ShopPanelView>("shop_panel_view"),
+            View<ShopPanelView>("shop_panel_view_Second"),
+            View<ShopPanelView>("shop_panel_view_Third"),
+            View<SettingsView>("settings_panel"),
+            View<CurrencyShopPanelView>("currency_shop_view"),
+            View<DiamondPanelView>("diamond_panel"),
+            View<DoubleGoldProductionPanelView>("double_gold_production_panel"),
+            View<DoubledPanelView>("doubled_panel"),
+            View<DropIncreaseShopView>("drop_increase_shop_panel"),
+            View<ErrorPanelView>("error_panel"),
+            View<EventErrorPanelView>("event_error_panel"),
+            View<AccumulatedCurrencyPanelView>("accumulated_currency_panel"),
+            View<AchievementPanelView>("achievement_panel"),
+            View<FasterCratesPanelView>("faster_crates_popup"),
+            View<CurrShopRedirectPanelView>("currency_redirect_shop_view"),
+            View<InfoPanelView>("info_panel"),
+            View<MysteryBoxPanelView>("mystery_panel"),
+            View<NewBuildingPanelView>("new_building_panel"),
+            View<RateUsPanelView>("rate_us"),
+            View<RemoveAdsPanelView>("remove_ads_popup"),
+            View<BottomPanelView>("bottom_panel_view"),
+            View<PrestigeAcceptView>("prestige_accept_panel"),
+            View<PrestigeAcceptView>("prestige_info_panel"),
+            View<PrestigePanelView>("prestige_panel"),
+            View<NewWinterChestPanel>("new_winter_chest_info_panel"),
+            View<EventPanelView>("event_panel"),
+            View<StarterPackPanelView>("starter_pack_panel"),
+            View<WarningPanelView>("warning_panel"),
+            View<WinterChestPanel>("winter_chest_panel"),
+            View<UIView>("loading_panel"),
+            View<UIView>("transitions_panel"),
+        };
+
+        /// <summary>Screens that are part of the HUD and stay shown (the inspector's alwaysShow).</summary>
+        static readonly HashSet<string> AlwaysShown = new HashSet<string> { "bottom_panel_view" };
+
+        /// <summary>HUD objects that the code finds by tag (FX fly to them), and the HUD buttons that carry a tag.</summary>
+        static readonly string[] HudTags = { "CurrencyIcon", "ExperienceBarPivot", "XpIcon" };
+        static readonly KeyValuePair<string, string>[] TaggedHudButtons = {
+            new KeyValuePair<string, string>("townSwitchBonusButton", "bonus"),
+            new KeyValuePair<string, string>("winterChestBonusButton", "winter_chest_bonus"),
+        };
+
+        /// <summary>
+        /// Screens that list context items: the view type, its field holding the list binding (null: the binding is found
+        /// as a child), its field holding the item root, the context path of the list, and the item's component type.
+        /// </summary>
+        static readonly ListSpec[] Lists = {
+            new ListSpec(typeof(ShopPanelView), "shopListComponentBinding", "shopItemRoot", "shop.items", typeof(ShopItemController)),
+            new ListSpec(typeof(CurrencyShopPanelView), null, "shopItemRoot", "currShop.items", typeof(ShopItemController)),
+            new ListSpec(typeof(AchievementPanelView), "achievementListComponentBinding", "achievementItemRoot", "achievements.items", typeof(AchievementItemController)),
+        };
+
+        sealed class ListSpec {
+            public readonly Type View, Item;
+            public readonly string BindingField, RootField, Path;
+
+            public ListSpec(Type view, string bindingField, string rootField, string path, Type item) {
+                View = view;
+                BindingField = bindingField;
+                RootField = rootField;
+                Path = path;
+                Item = item;
+            }
+        }
+
+        static KeyValuePair<string, Type> View<T>(string id) where T : UIView {
+            return new KeyValuePair<string, Type>(id, typeof(T));
+        }
+
+        /// <summary>Builds the scene and wakes it; returns the root objects in scene order.</summary>
+        public static List<GameObject> Load() {
+            List<GameObject> roots = new List<GameObject>();
+
+            Camera main = AddCamera(roots, "Main Camera", "MainCamera");
+            AddCamera(roots, "DragCamera", "DragCamera");
+            Camera ui = AddCamera(roots, "UICamera", "UICamera");
+
+            GameObject terrain = Root(roots, "Terrain");
+            terrain.layer = LayerMask.NameToLayer("Terrain");
+            BoxCollider ground = terrain.AddComponent<BoxCollider>();
+            terrain.transform.position = new Vector3(25f, 5f, 0f);
+            ground.size = new Vector3(400f, 400f, 0.01f);
+
+            Root(roots, "EventSystem").AddComponent<EventSystem>();
+
+            GameObject canvas = Root(roots, "Canvas", true);
+            canvas.layer = LayerMask.NameToLayer("UI");
+            canvas.AddComponent<Canvas>();
+            canvas.AddComponent<CanvasScaler>();
+            MergeCityNavigationController hud = canvas.AddComponent<MergeCityNavigationController>();
+            hud.cam = ui;
+            canvas.AddComponent<UIEventSystem>();
+            canvas.AddComponent<ContextComponent>().targetContextId = "gamedata";
+            GameObject prefabs = Root(roots, "Prefabs");
+            foreach (KeyValuePair<string, string> tagged in TaggedHudButtons) {
+                Transform button = canvas.transform.Find(tagged.Key);
+                if (button != null) button.gameObject.tag = tagged.Value;
+            }
+            foreach (string tag in HudTags) Child(canvas, tag).tag = tag;
+            foreach (KeyValuePair<string, Type> screen in Screens) {
+                UIView view = (UIView)Child(canvas, screen.Key).AddComponent(screen.Value);
+                view.alwaysShow = AlwaysShown.Contains(screen.Key);
+                foreach (ListSpec list in Lists) if (list.View == screen.Value) AddList(view, list, prefabs);
+            }
+
+            Root(roots, "Main").AddComponent<Main>();
+
+            foreach (GameObject root in roots) if (root != prefabs) root.SetActive(true);
+            return roots;
+        }
+
+        /// <summary>The list binding on the view's item root, with an item template (kept inactive, as a prefab) to clone per row.</summary>
+        static void AddList(UIView view, ListSpec spec, GameObject prefabs) {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            GameObject root = (GameObject)spec.View.GetField(spec.RootField, flags).GetValue(view);
+            root.AddComponent<ScrollRect>();
+            root.AddComponent<VerticalLayoutGroup>();
+            ListComponentBinding binding = root.AddComponent<ListComponentBinding>();
+            binding.path = spec.Path;
+            binding.scrollContent = root.transform;
+            binding.prefab = (ListItemComponentBinding)Child(prefabs, spec.Item.Name).AddComponent(spec.Item);
+            if (spec.BindingField != null) spec.View.GetField(spec.BindingField, flags).SetValue(view, binding);
+        }
+
+        static Camera AddCamera(List<GameObject> roots, string name, string tag) {
+            GameObject go = Root(roots, name);
+            go.tag = tag;
+            go.transform.position = new Vector3(0f, 0f, -10f);
+            Camera cam = go.AddComponent<Camera>();
+            cam.orthographic = true;
+            return cam;
+        }
+
+        static GameObject Root(List<GameObject> roots, string name, bool rect = false) {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            if (rect) go.AddComponent<RectTransform>();
+            roots.Add(go);
+            return go;
+        }
+
+        static GameObject Child(GameObject parent, string name) {
+            GameObject go = new GameObject(name);
+            go.AddComponent<RectTransform>();
+            go.layer = parent.layer;
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+    }
+}
