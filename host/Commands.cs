@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using BrataRen.CityMerge;
+using BrataRen.CityMerge.Tutorial;
 using BrataRen.Framework.DataBinding.Core;
 using BrataRen.Framework.UI;
 using CityMerge.Servers;
@@ -140,6 +141,15 @@ namespace CityMerge.Host {
             Vector3? p = CellPoint(x, y);
             if (p == null) return "no cell " + x + "," + y;
             Input.mousePosition = p.Value;
+            if (Environment.GetEnvironmentVariable("HOST_DEBUG") != null) {
+                Ray ray = Camera.main.ScreenPointToRay(p.Value);
+                List<RaycastResult> ui = new List<RaycastResult>();
+                PointerEventData ped = new PointerEventData(EventSystem.current) { position = new Vector2(p.Value.x, p.Value.y) };
+                EventSystem.current.RaycastAll(ped, ui);
+                Console.Error.WriteLine("DEBUG tap at " + p.Value + " cam " + Camera.main.transform.position + " size " + Camera.main.orthographicSize + " ray " + ray.origin + ray.direction
+                    + " hits " + string.Join(",", Physics.RaycastAll(ray).Select(h => h.collider.gameObject.name + "@" + h.collider.gameObject.layer))
+                    + " ui " + string.Join(",", ui.Select(r => PathOf(r.gameObject.transform, null))));
+            }
             Input.SetMouseButton(0, true);
             EngineLoop.Step(Frame);
             Input.SetMouseButton(0, false);
@@ -237,8 +247,9 @@ namespace CityMerge.Host {
             s.AppendFormat(CultureInfo.InvariantCulture, "== t={0:0.0}s world={1}\n", Time.time, World.ActiveWorld);
             UINavigationController nav = UnityEngine.Object.FindObjectOfType<UINavigationController>();
             List<UIView> open = OpenViews(nav);
-            s.Append("views:").Append(open.Count == 0 ? " none\n" : "\n");
-            foreach (UIView view in open) DescribeView(s, view);
+            s.Append("views (top first):\n");
+            foreach (TutorialPanel panel in UnityEngine.Object.FindObjectsOfType<TutorialPanel>()) DescribeView(s, panel, "tutorial: " + panel.name, null);
+            foreach (UIView view in open) DescribeView(s, view, view.viewId + (view.alwaysShow ? " (hud)" : ""), view.viewId);
             if (nav != null) {
                 s.Append("hud buttons:");
                 for (int i = 0; i < nav.transform.childCount; i++) {
@@ -267,13 +278,13 @@ namespace CityMerge.Host {
             return list;
         }
 
-        static void DescribeView(StringBuilder s, UIView view) {
-            s.Append("  [").Append(view.viewId).Append(']').Append(view.alwaysShow ? " (hud)" : "").Append('\n');
+        static void DescribeView(StringBuilder s, Component view, string label, string viewId) {
+            s.Append("  [").Append(label).Append("]\n");
             List<string> texts = new List<string>();
             foreach (Text t in view.GetComponentsInChildren<Text>()) if (!string.IsNullOrEmpty(t.text)) texts.Add(t.name + "=\"" + Plain(t.text) + "\"");
             foreach (TMP_Text t in view.GetComponentsInChildren<TMP_Text>()) if (!string.IsNullOrEmpty(t.text)) texts.Add(t.name + "=\"" + Plain(t.text) + "\"");
             string prefix;
-            if (ViewData.TryGetValue(view.viewId, out prefix)) {
+            if (viewId != null && ViewData.TryGetValue(viewId, out prefix)) {
                 Context ctx = GameData();
                 DataNode node = ctx == null ? null : ctx.GetDataNode(prefix);
                 if (node != null) Leaves(node, prefix, texts, 40);

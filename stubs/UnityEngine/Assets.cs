@@ -56,7 +56,6 @@ namespace UnityEngine {
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) {
             this.width = width;
             this.height = height;
-            pixels = new Color[width * height];
         }
 
         public Color GetPixel(int x, int y) { return pixels[Index(x, y)]; }
@@ -69,7 +68,10 @@ namespace UnityEngine {
             return block;
         }
 
-        public void SetPixels(Color[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
+        public void SetPixels(Color[] colors) {
+            Index(0, 0);
+            Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
+        }
 
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors) {
             for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
@@ -79,6 +81,9 @@ namespace UnityEngine {
 
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
-        int Index(int x, int y) { return Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1); }
+        int Index(int x, int y) {
+            if (pixels == null) pixels = new Color[width * height];
+            return Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1);
+        }
     }
 }

@@ -32,6 +32,8 @@ namespace UnityEngine {
 
         public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
 
+        public T GetComponentInChildren<T>(bool includeInactive) { return go.GetComponentInChildren<T>(includeInactive); }
+
         public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }

@@ -92,6 +92,9 @@ namespace UnityEngine {
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 
         public Component GetComponent(Type type) {
+            if (!typeof(Component).IsAssignableFrom(type) && !type.IsInterface) {
+                throw new ArgumentException("GetComponent requires that the requested component '" + type.Name + "' derives from MonoBehaviour or Component or is an interface.");
+            }
             foreach (Component c in components) {
                 if (!c.destroyed && type.IsInstanceOfType(c)) return c;
             }
@@ -105,6 +108,8 @@ namespace UnityEngine {
         }
 
         public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T), false); }
+
+        public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
 
         internal Component GetComponentInChildren(Type type, bool includeInactive) {
             if (!includeInactive && !activeInHierarchy && !isAsset) return null;

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.JsonUtility: Newtonsoft.Json with Unity's field rules (public and [SerializeField] fields, no properties).
+// Stand-in for UnityEngine.JsonUtility: Newtonsoft.Json with Unity's field rules (public and [SerializeField] fields, no
+// properties); the same rules read ScriptableObjects and plain prefab files in Resources.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,24 +9,10 @@ using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine {
     public static class JsonUtility {
-        public static string ToJson(object obj) { return ToJson(obj, false); }
-
-        public static string ToJson(object obj, bool prettyPrint) {
-            if (obj == null) return "";
-            return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, UnityJson.Settings(null));
-        }
-
-        public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
-
-        public static object FromJson(string json, Type type) {
-            if (string.IsNullOrEmpty(json)) return null;
-            if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-            return JsonConvert.DeserializeObject(json, type, UnityJson.Settings(null));
-        }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) {
-            if (string.IsNullOrEmpty(json) || objectToOverwrite == null) return;
-            JsonConvert.PopulateObject(json, objectToOverwrite, UnityJson.Settings(null));
+        /// <summary>Reads the public and [SerializeField] fields of T (properties are left alone), as Unity does.</summary>
+        public static T FromJson<T>(string json) {
+            if (string.IsNullOrEmpty(json)) return default(T);
+            return JsonConvert.DeserializeObject<T>(json, UnityJson.Settings(null));
         }
     }
 
@@ -107,10 +94,10 @@ namespace UnityEngine {
             return typeof(Component).IsAssignableFrom(type) ? t.gameObject.GetComponent(type) : null;
         }
 
+        public override bool CanWrite { get { return false; } }
+
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) {
-            Object o = value as Object;
-            if (o) writer.WriteValue(o.name);
-            else writer.WriteNull();
+            throw new NotSupportedException();
         }
     }
 }

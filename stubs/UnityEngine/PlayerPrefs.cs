@@ -4,10 +4,6 @@ using System.IO;
 using Newtonsoft.Json;
 
 namespace UnityEngine {
-    public class PlayerPrefsException : System.Exception {
-        public PlayerPrefsException(string error) : base(error) { }
-    }
-
     public class PlayerPrefs {
         class Store {
             public Dictionary<string, int> ints = new Dictionary<string, int>();
@@ -46,11 +42,8 @@ namespace UnityEngine {
         public static void SetFloat(string key, float value) { Remove(key); Data.floats[key] = value; dirty = true; }
         public static void SetString(string key, string value) { Remove(key); Data.strings[key] = value ?? ""; dirty = true; }
 
-        public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { int v; return Data.ints.TryGetValue(key, out v) ? v : defaultValue; }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
         public static float GetFloat(string key, float defaultValue) { float v; return Data.floats.TryGetValue(key, out v) ? v : defaultValue; }
-        public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { string v; return Data.strings.TryGetValue(key, out v) ? v : defaultValue; }
 
         public static bool HasKey(string key) {

@@ -10,7 +10,5 @@ namespace UnityEngine {
 
         /// <summary>An int in [min, max) (max excluded, as in Unity); min when max &lt;= min.</summary>
         public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
-
-        public static float value { get { return (float)rng.NextDouble(); } }
     }
 }

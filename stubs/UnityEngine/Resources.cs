@@ -81,8 +81,8 @@ namespace UnityEngine {
                 return prefab == null ? null : prefab.GetComponent(type);
             }
             if (type == typeof(Object)) {
-                if (FilesAt(path).Any(f => !IsPrefab(f))) type = typeof(TextAsset);
-                else type = typeof(GameObject);
+                if (!FilesAt(path).Any()) return null;
+                type = FilesAt(path).Any(IsPrefab) ? typeof(GameObject) : typeof(TextAsset);
             }
             string cacheKey = type.FullName + ":" + Normalize(path);
             Object cached;
@@ -141,10 +141,6 @@ namespace UnityEngine {
             }
             return result.ToArray();
         }
-
-        public static void UnloadAsset(Object assetToUnload) { }
-
-        public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
 
         /// <summary>Forgets loaded assets and the file index (tests, or after Roots changed).</summary>
         public static void Reset() {

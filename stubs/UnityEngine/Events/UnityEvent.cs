@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Events (UnityAction delegates, UnityEvent with runtime listeners).
+// Stands in for UnityEngine.Events (UnityAction delegates, UnityEvent with runtime listeners and prefab-wired persistent calls).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -104,10 +104,7 @@ namespace UnityEngine.Events
 
         protected void RemoveDelegate(Delegate d)
         {
-            int i = listeners.LastIndexOf(d);
-            if (i >= 0) {
-                listeners.RemoveAt(i);
-            }
+            listeners.RemoveAll(x => x.Equals(d));
         }
 
         /// <summary>Runs the persistent calls with the event's arguments, then hands back the runtime listeners to call.</summary>

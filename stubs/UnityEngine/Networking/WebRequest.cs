@@ -136,7 +136,7 @@ namespace UnityEngine.Networking {
 
         public string text { get { return received == null ? "" : Encoding.UTF8.GetString(received); } }
 
-        public bool isDone { get; internal set; }
+        internal bool isDone;
 
         public void Dispose() { }
     }
@@ -148,8 +148,6 @@ namespace UnityEngine.Networking {
 
         public byte[] data { get { return payload; } }
 
-        public string contentType { get; set; }
-
         public void Dispose() { }
     }
 
@@ -157,32 +155,18 @@ namespace UnityEngine.Networking {
         public UploadHandlerRaw(byte[] data) { payload = data; }
     }
 
-    public sealed class UnityWebRequestAsyncOperation : AsyncOperation {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public sealed class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest : IDisposable {
         public const string kHttpVerbGET = "GET";
         public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbDELETE = "DELETE";
-        public const string kHttpVerbHEAD = "HEAD";
 
         readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>();
         HttpCall call;
 
-        public UnityWebRequest() : this(null, kHttpVerbGET) { }
-
-        public UnityWebRequest(string url) : this(url, kHttpVerbGET) { }
-
         public UnityWebRequest(string url, string method) {
             this.url = url;
             this.method = method;
-        }
-
-        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler) : this(url, method) {
-            this.downloadHandler = downloadHandler;
-            this.uploadHandler = uploadHandler;
         }
 
         public string url { get; set; }
@@ -190,33 +174,20 @@ namespace UnityEngine.Networking {
         public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
-        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
-        public bool disposeUploadHandlerOnDispose { get; set; } = true;
 
         public static UnityWebRequest Get(string uri) {
-            return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        }
-
-        public static UnityWebRequest Post(string uri, string postData) {
-            byte[] bytes = Encoding.UTF8.GetBytes(postData ?? "");
-            UnityWebRequest r = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(bytes));
-            r.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
-            return r;
+            return new UnityWebRequest(uri, kHttpVerbGET) { downloadHandler = new DownloadHandlerBuffer() };
         }
 
         public void SetRequestHeader(string name, string value) { requestHeaders[name] = value; }
 
-        public string GetRequestHeader(string name) { string v; return requestHeaders.TryGetValue(name, out v) ? v : null; }
-
         public UnityWebRequestAsyncOperation SendWebRequest() {
             if (call != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its field cannot be altered");
             call = HttpCall.Start(method, url, requestHeaders, uploadHandler == null ? null : uploadHandler.data, timeout);
-            UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation { webRequest = this };
+            UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation();
             op.doneCheck = () => isDone;
             return op;
         }
-
-        public UnityWebRequestAsyncOperation Send() { return SendWebRequest(); }
 
         public bool isDone {
             get {
@@ -237,16 +208,8 @@ namespace UnityEngine.Networking {
 
         public bool isHttpError { get { return call != null && call.isDone && call.status >= 400; } }
 
-        public float downloadProgress { get { return isDone ? 1f : 0f; } }
-
         public Dictionary<string, string> GetResponseHeaders() {
             return call != null && call.isDone && call.status != 0 ? new Dictionary<string, string>(call.responseHeaders) : null;
-        }
-
-        public string GetResponseHeader(string name) {
-            Dictionary<string, string> h = GetResponseHeaders();
-            string v;
-            return h != null && h.TryGetValue(name, out v) ? v : null;
         }
 
         public void Abort() {
@@ -256,10 +219,6 @@ namespace UnityEngine.Networking {
         public void Dispose() {
             if (call != null && !call.isDone) call.Abort();
         }
-
-        public static string EscapeURL(string s) { return WWW.EscapeURL(s); }
-
-        public static string UnEscapeURL(string s) { return WWW.UnEscapeURL(s); }
     }
 }
 
@@ -273,11 +232,8 @@ namespace UnityEngine {
         public WWW(string url, byte[] postData) : this(url, postData, null) { }
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers) {
-            this.url = url;
             call = Networking.HttpCall.Start(postData == null ? "GET" : "POST", url, headers, postData, 0);
         }
-
-        public string url { get; private set; }
 
         public bool isDone { get { return call.isDone; } }
 
@@ -296,28 +252,15 @@ namespace UnityEngine {
             return parts.Length == 3 ? parts[2] : "";
         }
 
-        public string text { get { return call.isDone && call.body != null ? Encoding.UTF8.GetString(call.body) : ""; } }
-
-        public byte[] bytes { get { return call.isDone ? call.body ?? new byte[0] : new byte[0]; } }
-
-        public Dictionary<string, string> responseHeaders {
-            get { return call.isDone ? new Dictionary<string, string>(call.responseHeaders) : new Dictionary<string, string>(); }
-        }
-
-        public float progress { get { return isDone ? 1f : 0f; } }
-
         public void Dispose() {
             if (!call.isDone) call.Abort();
         }
 
-        public static string EscapeURL(string s) { return EscapeURL(s, Encoding.UTF8); }
-
-        /// <summary>Unity's escaping: form-style (space as '+'), %XX in upper case.</summary>
-        public static string EscapeURL(string s, Encoding e) {
+        /// <summary>Unity's escaping: form-style (space as '+'), other bytes as %XX.</summary>
+        public static string EscapeURL(string s) {
             if (s == null) return null;
-            if (s == "") return "";
             StringBuilder sb = new StringBuilder();
-            foreach (byte b in e.GetBytes(s)) {
+            foreach (byte b in Encoding.UTF8.GetBytes(s)) {
                 char c = (char)b;
                 if (c >= 'a' && c <= 'z' || c >= 'A' && c <= 'Z' || c >= '0' && c <= '9' || c == '-' || c == '_' || c == '.' || c == '*') sb.Append(c);
                 else if (c == ' ') sb.Append('+');
@@ -326,6 +269,5 @@ namespace UnityEngine {
             return sb.ToString();
         }
 
-        public static string UnEscapeURL(string s) { return s == null ? null : Uri.UnescapeDataString(s.Replace('+', ' ')); }
     }
 }

@@ -30,6 +30,8 @@ namespace BrataRen.CityMerge.UI
 
         private Data.DataProvider dataProvider;
 
+        public ShopItemController() { }
+
         public ShopItemController(ShopPanelController shopPanelController)
         {
             this.shopPanelController = shopPanelController;
