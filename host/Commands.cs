@@ -118,8 +118,47 @@ namespace CityMerge.Host {
 
         // ---- player input ----
 
+        /// <summary>
+        /// An active object by path, as GameObject.Find, starting at any object named like the first part; a part may end
+        /// in [n] to pick the n-th active sibling of that name (list rows), as the screen writes them.
+        /// </summary>
+        public static GameObject Find(string path) {
+            string[] parts = path.Trim('/').Split('/');
+            foreach (GameObject start in EngineLoop.SceneObjects()) {
+                if (!start.activeInHierarchy || !Matches(start.transform, parts[0])) continue;
+                Transform t = start.transform;
+                for (int i = 1; i < parts.Length && t != null; i++) {
+                    Transform next = null;
+                    for (int c = 0; c < t.childCount && next == null; c++) {
+                        Transform child = t.GetChild(c);
+                        if (child.gameObject.activeInHierarchy && Matches(child, parts[i])) next = child;
+                    }
+                    t = next;
+                }
+                if (t != null) return t.gameObject;
+            }
+            return null;
+        }
+
+        static bool Matches(Transform t, string part) {
+            return part == Segment(t) || part == t.name && Segment(t) == t.name;
+        }
+
+        /// <summary>The object's name, with [n] when active siblings share it.</summary>
+        static string Segment(Transform t) {
+            if (t.parent == null) return t.name;
+            int index = 0, count = 0;
+            for (int c = 0; c < t.parent.childCount; c++) {
+                Transform sibling = t.parent.GetChild(c);
+                if (sibling.name != t.name || !sibling.gameObject.activeInHierarchy) continue;
+                if (sibling == t) index = count;
+                count++;
+            }
+            return count > 1 ? t.name + "[" + index + "]" : t.name;
+        }
+
         string Press(string path, bool toggle) {
-            GameObject go = GameObject.Find(path);
+            GameObject go = Find(path);
             if (go == null) return "nothing active at " + path;
             PointerEventData click = new PointerEventData(EventSystem.current);
             if (toggle) {
@@ -138,18 +177,9 @@ namespace CityMerge.Host {
         }
 
         string Tap(int x, int y) {
-            Vector3? p = CellPoint(x, y);
+            Vector3? p = ObjectPoint(x, y) ?? CellPoint(x, y);
             if (p == null) return "no cell " + x + "," + y;
             Input.mousePosition = p.Value;
-            if (Environment.GetEnvironmentVariable("HOST_DEBUG") != null) {
-                Ray ray = Camera.main.ScreenPointToRay(p.Value);
-                List<RaycastResult> ui = new List<RaycastResult>();
-                PointerEventData ped = new PointerEventData(EventSystem.current) { position = new Vector2(p.Value.x, p.Value.y) };
-                EventSystem.current.RaycastAll(ped, ui);
-                Console.Error.WriteLine("DEBUG tap at " + p.Value + " cam " + Camera.main.transform.position + " size " + Camera.main.orthographicSize + " ray " + ray.origin + ray.direction
-                    + " hits " + string.Join(",", Physics.RaycastAll(ray).Select(h => h.collider.gameObject.name + "@" + h.collider.gameObject.layer))
-                    + " ui " + string.Join(",", ui.Select(r => PathOf(r.gameObject.transform, null))));
-            }
             Input.SetMouseButton(0, true);
             EngineLoop.Step(Frame);
             Input.SetMouseButton(0, false);
@@ -159,7 +189,7 @@ namespace CityMerge.Host {
         }
 
         string Drag(int x1, int y1, int x2, int y2) {
-            Vector3? from = CellPoint(x1, y1), to = CellPoint(x2, y2);
+            Vector3? from = ObjectPoint(x1, y1) ?? CellPoint(x1, y1), to = CellPoint(x2, y2);
             if (from == null || to == null) return "no cell " + (from == null ? x1 + "," + y1 : x2 + "," + y2);
             const int steps = 8;
             Input.mousePosition = from.Value;
@@ -213,8 +243,29 @@ namespace CityMerge.Host {
             return Camera.main.WorldToScreenPoint(cell.position);
         }
 
+        /// <summary>The active world's entities on the grid, by cell.</summary>
+        static Dictionary<string, Entity> Occupants() {
+            Dictionary<string, Entity> onCell = new Dictionary<string, Entity>();
+            foreach (Entity e in Pools.sharedInstance.game.GetEntities()) {
+                if (!e.hasGrid || !e.hasWorld || e.world.WorldType != World.ActiveWorld) continue;
+                onCell[e.grid.gridPosition.x + "," + e.grid.gridPosition.y] = e;
+            }
+            return onCell;
+        }
+
+        /// <summary>Where the player sees the building or crate on a cell: the middle of its collider, on the screen.</summary>
+        static Vector3? ObjectPoint(int x, int y) {
+            Entity e;
+            if (!Occupants().TryGetValue(x + "," + y, out e) || !e.hasView || e.view.view == null || Camera.main == null) return null;
+            Collider c = e.view.view.GetComponentInChildren<Collider>();
+            return Camera.main.WorldToScreenPoint(c != null ? c.bounds.center : e.view.view.transform.position);
+        }
+
         // ---- the screen ----
 
+        const string ShopRows = "shop.building_item|displayName,id,shopCost,state";
+
+        /// <summary>The context data each screen shows (its bindings): a path, or "list path|fields" for one line a row.</summary>
         static readonly Dictionary<string, string> ViewData = new Dictionary<string, string> {
             { "info_panel", "ui.popup.info" }, { "new_building_panel", "ui.popup.unlock" },
             { "accumulated_currency_panel", "ui.popup.accumulated" }, { "diamond_panel", "ui.popup.diamond" },
@@ -223,9 +274,9 @@ namespace CityMerge.Host {
             { "new_winter_chest_info_panel", "ui.popup.winterchest" }, { "event_panel", "ui.eventpopup" },
             { "prestige_panel", "ui.popup.prestige" }, { "prestige_accept_panel", "ui.popup.prestige" },
             { "prestige_info_panel", "ui.popup.prestige" }, { "double_gold_production_panel", "ui.popup.doublegoldproduction" },
-            { "shop_panel_view", "shop.building_item" }, { "shop_panel_view_Second", "shop.building_item" },
-            { "shop_panel_view_Third", "shop.building_item" }, { "achievement_panel", "achievements_item" },
-            { "settings_panel", "ui.settings" }, { "currency_shop_view", "store.currency_item" },
+            { "shop_panel_view", ShopRows }, { "shop_panel_view_Second", ShopRows }, { "shop_panel_view_Third", ShopRows },
+            { "achievement_panel", "achievements_item|displayName,progress,reward,buttonState" },
+            { "settings_panel", "ui.settings" }, { "currency_shop_view", "store.currency_item|id,price,state" },
             { "transitions_panel", "ui.area.transitions" },
         };
 
@@ -280,16 +331,19 @@ namespace CityMerge.Host {
 
         static void DescribeView(StringBuilder s, Component view, string label, string viewId) {
             s.Append("  [").Append(label).Append("]\n");
-            List<string> texts = new List<string>();
+            List<string> texts = new List<string>(), rows = new List<string>();
             foreach (Text t in view.GetComponentsInChildren<Text>()) if (!string.IsNullOrEmpty(t.text)) texts.Add(t.name + "=\"" + Plain(t.text) + "\"");
             foreach (TMP_Text t in view.GetComponentsInChildren<TMP_Text>()) if (!string.IsNullOrEmpty(t.text)) texts.Add(t.name + "=\"" + Plain(t.text) + "\"");
             string prefix;
             if (viewId != null && ViewData.TryGetValue(viewId, out prefix)) {
                 Context ctx = GameData();
-                DataNode node = ctx == null ? null : ctx.GetDataNode(prefix);
-                if (node != null) Leaves(node, prefix, texts, 40);
+                string[] spec = prefix.Split('|');
+                DataNode node = ctx == null ? null : ctx.GetDataNode(spec[0]);
+                if (node != null && spec.Length == 1) Leaves(node, prefix, texts, 40);
+                if (node != null && spec.Length == 2) Rows(node, spec[1].Split(','), rows);
             }
             if (texts.Count > 0) s.Append("    texts: ").Append(string.Join("; ", texts)).Append('\n');
+            foreach (string row in rows) s.Append("    row ").Append(row).Append('\n');
             List<string> buttons = new List<string>();
             foreach (Selectable b in view.GetComponentsInChildren<Selectable>()) {
                 if (!(b is Button || b is Toggle)) continue;
@@ -304,7 +358,7 @@ namespace CityMerge.Host {
 
         static string PathOf(Transform t, Transform above) {
             List<string> parts = new List<string>();
-            for (; t != null && t != above; t = t.parent) parts.Insert(0, t.name);
+            for (; t != null && t != above; t = t.parent) parts.Insert(0, Segment(t));
             return string.Join("/", parts);
         }
 
@@ -328,6 +382,20 @@ namespace CityMerge.Host {
             List<DataNode> children = NodeChildren == null ? null : NodeChildren.GetValue(node) as List<DataNode>;
             if (children == null) return;
             foreach (DataNode child in children) Leaves(child, path + "." + child.NodeId, into, limit);
+        }
+
+        static void Rows(DataNode list, string[] fields, List<string> into) {
+            List<DataNode> rows = NodeChildren == null ? null : NodeChildren.GetValue(list) as List<DataNode>;
+            if (rows == null) return;
+            foreach (DataNode row in rows) {
+                List<string> values = new List<string>();
+                foreach (string f in fields) {
+                    DataNode n = row.FindDataNode(f);
+                    object v = n == null ? null : n.GetValue();
+                    if (v != null) values.Add(Plain(Convert.ToString(v, CultureInfo.InvariantCulture)));
+                }
+                into.Add("#" + row.NodeId + " " + string.Join(" ", values));
+            }
         }
 
         static string Plain(string text) {
@@ -358,11 +426,7 @@ namespace CityMerge.Host {
                 s.Append("grid: none\n");
                 return;
             }
-            Dictionary<string, Entity> onCell = new Dictionary<string, Entity>();
-            foreach (Entity e in Pools.sharedInstance.game.GetEntities()) {
-                if (!e.hasGrid || !e.hasWorld || e.world.WorldType != World.ActiveWorld) continue;
-                onCell[e.grid.gridPosition.x + "," + e.grid.gridPosition.y] = e;
-            }
+            Dictionary<string, Entity> onCell = Occupants();
             s.AppendFormat("grid {0} {1}x{2} (# locked, . free, B building, C crate, M mystery box):\n", World.ActiveWorld, w, h);
             List<string> items = new List<string>();
             for (int y = h - 1; y >= 0; y--) {

@@ -73,6 +73,11 @@ namespace CityMerge.Host {
             new ListSpec(typeof(AchievementPanelView), "achievementListComponentBinding", "achievementItemRoot", "achievements.items", typeof(AchievementItemController)),
         };
 
+        /// <summary>Row children that the row's code reads a component from (field of the row type -> component).</summary>
+        static readonly KeyValuePair<string, Type>[] RowParts = {
+            new KeyValuePair<string, Type>("buildingImage", typeof(Image)),
+        };
+
         sealed class ListSpec {
             public readonly Type View, Item;
             public readonly string BindingField, RootField, Path;
@@ -142,6 +147,11 @@ namespace CityMerge.Host {
             binding.path = spec.Path;
             binding.scrollContent = root.transform;
             binding.prefab = (ListItemComponentBinding)Child(prefabs, spec.Item.Name).AddComponent(spec.Item);
+            foreach (KeyValuePair<string, Type> part in RowParts) {
+                FieldInfo f = spec.Item.GetField(part.Key, flags);
+                GameObject child = f == null ? null : f.GetValue(binding.prefab) as GameObject;
+                if (child != null && child.GetComponent(part.Value) == null) child.AddComponent(part.Value);
+            }
             if (spec.BindingField != null) spec.View.GetField(spec.BindingField, flags).SetValue(view, binding);
         }
 

@@ -35,7 +35,6 @@ namespace UnityEngine {
             if (endOfFrame) return false;
             if (w is WaitForSeconds) return Time.time >= resumeAt && Time.frameCount > yieldFrame;
             if (w is Coroutine) return ((Coroutine)w).done;
-            if (w is CustomYieldInstruction) return !((CustomYieldInstruction)w).keepWaiting;
             if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
             return Time.frameCount > yieldFrame;
         }
@@ -59,6 +58,7 @@ namespace UnityEngine {
                 }
                 object current = top.Current;
                 IEnumerator nested = current as IEnumerator;
+                // A nested routine (also a CustomYieldInstruction such as WWW) runs inside this one until it ends.
                 if (nested != null) {
                     stack.Push(nested);
                     continue;

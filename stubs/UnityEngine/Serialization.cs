@@ -75,7 +75,7 @@ namespace UnityEngine {
     internal static class Cloner {
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation) {
+        internal static Object Clone(Object original, Vector3? position, Quaternion? rotation) {
             if (!Object.IsAlive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject srcRoot = original as GameObject;
             Component srcComponent = original as Component;
@@ -90,26 +90,17 @@ namespace UnityEngine {
             }
             root.name = srcRoot.name + "(Clone)";
             Transform rt = root.transform;
-            if (parent != null) {
-                rt.SetParent(parent, false);
-            } else if (srcRoot.transform.parent != null) {
-                rt.localPosition = srcRoot.transform.position;
-                rt.localRotation = srcRoot.transform.rotation;
-                rt.localScale = srcRoot.transform.lossyScale;
-            }
-            if (position.HasValue) rt.position = position.Value;
-            if (rotation.HasValue) rt.rotation = rotation.Value;
+            rt.localPosition = position ?? srcRoot.transform.position;
+            rt.localRotation = rotation ?? srcRoot.transform.rotation;
+            rt.localScale = srcRoot.transform.lossyScale;
 
             List<GameObject> tree = new List<GameObject>();
             EngineLoop.Collect(root, tree);
-            bool toScene = parent == null || !parent.gameObject.isAsset;
-            if (toScene) {
-                foreach (GameObject g in tree) {
-                    g.isAsset = false;
-                    EngineLoop.Register(g);
-                }
-                EngineLoop.Activate(root);
+            foreach (GameObject g in tree) {
+                g.isAsset = false;
+                EngineLoop.Register(g);
             }
+            EngineLoop.Activate(root);
             return srcComponent == null ? (Object)root : map[srcComponent];
         }
 

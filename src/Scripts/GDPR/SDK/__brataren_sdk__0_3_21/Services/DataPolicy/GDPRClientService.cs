@@ -634,6 +634,7 @@ namespace BrataRen.Framework.Services.DataPolicy
                 delayedCall(0f, () =>
                 {
                     dialogController.ShowDialog(GDPRDialogController.DialogType.DeletedData);
+                    dialogController.HideLoading();
                 });
             }, (GGRESTErrorResponse response, string text) =>
             {
