@@ -263,9 +263,9 @@ namespace CityMerge.Host {
 
         // ---- the screen ----
 
-        const string ShopRows = "shop.building_item|displayName,id,shopCost,state";
+        const string ShopRows = "shop.items|displayName,id,shopCost,state";
 
-        /// <summary>The context data each screen shows (its bindings): a path, or "list path|fields" for one line a row.</summary>
+        /// <summary>The context data each screen shows (its bindings): a path, or "list path|fields" for one line per row of the list (the list's value names its rows' paths).</summary>
         static readonly Dictionary<string, string> ViewData = new Dictionary<string, string> {
             { "info_panel", "ui.popup.info" }, { "new_building_panel", "ui.popup.unlock" },
             { "accumulated_currency_panel", "ui.popup.accumulated" }, { "diamond_panel", "ui.popup.diamond" },
@@ -275,8 +275,8 @@ namespace CityMerge.Host {
             { "prestige_panel", "ui.popup.prestige" }, { "prestige_accept_panel", "ui.popup.prestige" },
             { "prestige_info_panel", "ui.popup.prestige" }, { "double_gold_production_panel", "ui.popup.doublegoldproduction" },
             { "shop_panel_view", ShopRows }, { "shop_panel_view_Second", ShopRows }, { "shop_panel_view_Third", ShopRows },
-            { "achievement_panel", "achievements_item|displayName,progress,reward,buttonState" },
-            { "settings_panel", "ui.settings" }, { "currency_shop_view", "store.currency_item|id,price,state" },
+            { "achievement_panel", "achievements.items|displayName,progress,reward,buttonState" },
+            { "settings_panel", "ui.settings" }, { "currency_shop_view", "currShop.items|id,title,priceText,state" },
             { "transitions_panel", "ui.area.transitions" },
         };
 
@@ -340,7 +340,7 @@ namespace CityMerge.Host {
                 string[] spec = prefix.Split('|');
                 DataNode node = ctx == null ? null : ctx.GetDataNode(spec[0]);
                 if (node != null && spec.Length == 1) Leaves(node, prefix, texts, 40);
-                if (node != null && spec.Length == 2) Rows(node, spec[1].Split(','), rows);
+                if (node != null && spec.Length == 2) Rows(ctx, spec[0], spec[1].Split(','), rows);
             }
             if (texts.Count > 0) s.Append("    texts: ").Append(string.Join("; ", texts)).Append('\n');
             foreach (string row in rows) s.Append("    row ").Append(row).Append('\n');
@@ -384,17 +384,18 @@ namespace CityMerge.Host {
             foreach (DataNode child in children) Leaves(child, path + "." + child.NodeId, into, limit);
         }
 
-        static void Rows(DataNode list, string[] fields, List<string> into) {
-            List<DataNode> rows = NodeChildren == null ? null : NodeChildren.GetValue(list) as List<DataNode>;
-            if (rows == null) return;
-            foreach (DataNode row in rows) {
+        static void Rows(Context ctx, string list, string[] fields, List<string> into) {
+            DataNode node = ctx.GetDataNode(list);
+            string paths = node == null ? null : node.GetValue() as string;
+            if (string.IsNullOrEmpty(paths)) return;
+            string[] rows = paths.Split(',');
+            for (int i = 0; i < rows.Length; i++) {
                 List<string> values = new List<string>();
                 foreach (string f in fields) {
-                    DataNode n = row.FindDataNode(f);
-                    object v = n == null ? null : n.GetValue();
-                    if (v != null) values.Add(Plain(Convert.ToString(v, CultureInfo.InvariantCulture)));
+                    string v = Value(ctx, rows[i] + "." + f);
+                    if (v != "-") values.Add(v);
                 }
-                into.Add("#" + row.NodeId + " " + string.Join(" ", values));
+                into.Add("#" + i + " " + string.Join(" ", values));
             }
         }
 

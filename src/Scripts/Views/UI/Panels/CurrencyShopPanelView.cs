@@ -19,7 +19,7 @@ namespace BrataRen.CityMerge.UI.Views
         protected override void Awake()
         {
             base.Awake();
-            currencyShopListBinding = GetComponentInChildren<ListComponentBinding>();
+            currencyShopListBinding = GetComponentInChildren<ListComponentBinding>(true);
             currencyShopListBinding.OnListItemsCreatedEvent += () =>
             {
                 shopItems = new List<ShopItemController>(shopItemRoot.GetComponentsInChildren<ShopItemController>());
