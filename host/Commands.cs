@@ -28,6 +28,9 @@ namespace CityMerge.Host {
     public class GameHost {
         /// <summary>Length of one frame in seconds.</summary>
         public const float Frame = 0.05f;
+
+        /// <summary>Frame length once a wait has run its first second (long waits then cost less; game time is the same).</summary>
+        public const float LongFrame = 0.25f;
         const float BootLimit = 30f;
 
         GameServers servers;
@@ -67,7 +70,7 @@ namespace CityMerge.Host {
                 case "toggle": note = Press(Arg(a, 1), true); break;
                 case "tap": note = Tap(Int(a, 1), Int(a, 2)); break;
                 case "drag": note = Drag(Int(a, 1), Int(a, 2), Int(a, 3), Int(a, 4)); break;
-                case "wait": Frames(float.Parse(Arg(a, 1), CultureInfo.InvariantCulture)); break;
+                case "wait": Wait(float.Parse(Arg(a, 1), CultureInfo.InvariantCulture)); break;
                 case "key": note = Key(Arg(a, 1)); break;
                 case "pause":
                     EngineLoop.SendFocus(false);
@@ -114,6 +117,15 @@ namespace CityMerge.Host {
         void Frames(float seconds) {
             int n = Math.Max(1, (int)Math.Ceiling(seconds / Frame - 1e-4));
             for (int i = 0; i < n; i++) EngineLoop.Step(Frame);
+        }
+
+        void Wait(float seconds) {
+            float first = Math.Min(seconds, 1f);
+            Frames(first);
+            int n = (int)Math.Floor((seconds - first) / LongFrame + 1e-4);
+            for (int i = 0; i < n; i++) EngineLoop.Step(LongFrame);
+            float rest = seconds - first - n * LongFrame;
+            if (rest > 1e-3f) EngineLoop.Step(rest);
         }
 
         // ---- player input ----

@@ -102,6 +102,7 @@ namespace BrataRen.CityMerge {
             gameDataContext.ListenUpdateEvent ();
             dataProvider = ServiceLocator.Instance.GetService<DataProvider>();
             version.SetupVersion ();
+            SetupVersionNumber ();
             _worlds = new BrataRen.CityMerge.WorldArea.World[3];
             Debug.Log("Initing worlds " + 3);
             Pools.sharedInstance.SetAllPools();
