@@ -59,6 +59,12 @@ namespace CityMerge.Tests {
 
         public bool Stopped { get { return (bool)hostType.GetProperty("Stopped").GetValue(host); } }
 
+        /// <summary>The billing stand-in of this session answers paid (true) or unpaid (false): AndroidStoreAdapter.AnswerPaidForTests in the session's own game code.</summary>
+        public void AnswerPaidForTests(bool paid) {
+            Type billing = context.LoadFromAssemblyName(new AssemblyName("CityMerge")).GetType("BrataRen.Framework.Services.Store.AndroidStoreAdapter", true);
+            billing.GetMethod("AnswerPaidForTests").Invoke(null, new object[] { paid });
+        }
+
         object Call(string method, params object[] args) {
             try {
                 return hostType.GetMethod(method).Invoke(host, args);

@@ -404,6 +404,7 @@ namespace BrataRen.CityMerge {
             mysteryBoxPanelController = new MysteryBoxPanelController(uiNavigationController, gameDataContext);
 			backgroundSpawnController.mysteryBoxPanelController = mysteryBoxPanelController;
             _winterChestPanelController = new WinterChestPanelController(uiNavigationController, gameDataContext);
+            new NewWinterChestController(uiNavigationController, gameDataContext);
             _eventPanelController = new EventPanelController(uiNavigationController, gameDataContext);
             _starterPackPanelController = new StarterPackPanelController(uiNavigationController, gameDataContext, _starterPackController);
 

@@ -142,6 +142,7 @@ namespace BrataRen.CityMerge.Controllers
 				}
 
 				AchievementManager.Instance.Update( AchievementType.Merge, _world.Type );
+				Trackers.MergeTracker.Track( merged.building.buildingType , merged.building.id , merged.building.level );
 				OnBuildingMergeEvent( dragged , collided );
 				OnBuildingMergeEndEvent( merged );
 

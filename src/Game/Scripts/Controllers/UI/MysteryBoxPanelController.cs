@@ -42,6 +42,7 @@ namespace BrataRen.CityMerge.UI
             dataProvider = ServiceLocator.Instance.GetService<DataProvider>();
 			panelView.BindOnCloseButton(OnPanelClose);
             panelView.BindOnRewardedButton(OnRewarded);
+            panelView.BindOnRespinButton(OnRespin);
         }
 
 		private void OnPanelClose()

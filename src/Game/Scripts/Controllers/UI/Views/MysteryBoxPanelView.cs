@@ -10,6 +10,7 @@ namespace BrataRen.CityMerge.UI.Views
     {
         public Button closeButton;
         public Button rewardedButton;
+        public Button respinButton;
         public GameObject rewardedContainer;
         public GameObject watchAdsText;
         public GameObject houseImage;
@@ -29,6 +30,11 @@ namespace BrataRen.CityMerge.UI.Views
         {
             AudioController.Inst.PlayEffect("buttonClicked");
             rewardedButton.onClick.AddListener(callback);
+        }
+
+        public void BindOnRespinButton(UnityAction callback)
+        {
+            respinButton.onClick.AddListener(callback);
         }
 
         public override bool CanClose()

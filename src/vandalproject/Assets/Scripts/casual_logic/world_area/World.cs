@@ -255,7 +255,7 @@ namespace BrataRen.CityMerge.WorldArea
 
 		public int GetCrateCount(WorldType worldType)
 		{
-			var buildings = GetAllBuildingEntities();
+			var buildings = GetAllCrateEntities();
 			return System.Linq.Enumerable.Count(buildings, ob => ob.hasCrate && ob.world.WorldType == worldType);
 		}
 
