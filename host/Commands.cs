@@ -5,10 +5,17 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using BrataRen.CityMerge;
+using BrataRen.CityMerge.Components;
+using BrataRen.CityMerge.Notifications;
 using BrataRen.CityMerge.Tutorial;
 using BrataRen.Framework.DataBinding.Core;
+using BrataRen.Framework.DataBinding.UnityComponents;
+using BrataRen.Framework.Notification;
+using BrataRen.Framework.Notification.Adapter;
+using BrataRen.Framework.Services;
 using BrataRen.Framework.UI;
 using CityMerge.Servers;
 using Entitas;
@@ -49,6 +56,9 @@ namespace CityMerge.Host {
             SaveFolder = Path.GetFullPath(saveFolder);
             Directory.CreateDirectory(SaveFolder);
             Application.persistentDataPath = SaveFolder;
+            Application.version = "1.3.0";
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+
             UnityEngine.Screen.width = 1080;
             UnityEngine.Screen.height = 1920;
 
@@ -69,9 +79,15 @@ namespace CityMerge.Host {
                 case "click": note = Press(Arg(a, 1), false); break;
                 case "toggle": note = Press(Arg(a, 1), true); break;
                 case "tap": note = Tap(Int(a, 1), Int(a, 2)); break;
-                case "drag": note = Drag(Int(a, 1), Int(a, 2), Int(a, 3), Int(a, 4)); break;
+                case "drag": note = Hold(Int(a, 1), Int(a, 2), Int(a, 3), Int(a, 4)) ?? Release(); break;
+                case "hold": note = Hold(Int(a, 1), Int(a, 2), Int(a, 3), Int(a, 4)); break;
+                case "release": note = Release(); break;
+                case "offline": note = Network(false); break;
+                case "online": note = Network(true); break;
+                case "servers": return ServersText();
                 case "wait": Wait(float.Parse(Arg(a, 1), CultureInfo.InvariantCulture)); break;
                 case "key": note = Key(Arg(a, 1)); break;
+                case "type": note = Type(Arg(a, 1), line.Trim().Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries).ElementAtOrDefault(2) ?? ""); break;
                 case "pause":
                     EngineLoop.SendFocus(false);
                     EngineLoop.SendPause(true);
@@ -83,7 +99,7 @@ namespace CityMerge.Host {
                     Frames(1f);
                     break;
                 case "quit": Quit(); return "saved and stopped (" + SaveFolder + ")\n";
-                default: note = "unknown command: " + a[0] + " (show, click, toggle, tap, drag, wait, key, pause, resume, quit)"; break;
+                default: note = "unknown command: " + a[0] + " (show, click, toggle, tap, drag, hold, release, wait, key, type, pause, resume, offline, online, servers, quit)"; break;
             }
             if (Application.quitRequested) {
                 Quit();
@@ -172,6 +188,7 @@ namespace CityMerge.Host {
         string Press(string path, bool toggle) {
             GameObject go = Find(path);
             if (go == null) return "nothing active at " + path;
+            if (SlidAway(go.transform)) return path + " is slid off the screen";
             PointerEventData click = new PointerEventData(EventSystem.current);
             if (toggle) {
                 Toggle t = go.GetComponent<Toggle>();
@@ -200,7 +217,9 @@ namespace CityMerge.Host {
             return null;
         }
 
-        string Drag(int x1, int y1, int x2, int y2) {
+        /// <summary>The first half of a drag: the finger goes down on one cell and moves to another, and stays down.</summary>
+        string Hold(int x1, int y1, int x2, int y2) {
+            if (Input.GetMouseButton(0)) return "already holding; release first";
             Vector3? from = ObjectPoint(x1, y1) ?? CellPoint(x1, y1), to = CellPoint(x2, y2);
             if (from == null || to == null) return "no cell " + (from == null ? x1 + "," + y1 : x2 + "," + y2);
             const int steps = 8;
@@ -211,9 +230,70 @@ namespace CityMerge.Host {
                 Input.mousePosition = Vector3.Lerp(from.Value, to.Value, (float)i / steps);
                 EngineLoop.Step(Frame);
             }
+            return null;
+        }
+
+        /// <summary>The end of a drag: the finger lifts where it is.</summary>
+        string Release() {
+            if (!Input.GetMouseButton(0)) return "not holding";
             Input.SetMouseButton(0, false);
             EngineLoop.Step(Frame);
             Frames(1f);
+            return null;
+        }
+
+        /// <summary>The device loses or regains the network: no host answers while offline (the server stand-in stops; its state stays).</summary>
+        string Network(bool online) {
+            if (online == servers.IsRunning) return "already " + (online ? "online" : "offline");
+            if (online) servers.Start(servers.Port);
+            else servers.Stop();
+            Application.internetReachability = online ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
+            Frames(1f);
+            return "the device is " + (online ? "online" : "offline");
+        }
+
+        static readonly Dictionary<string, string> EventKinds = new Dictionary<string, string> {
+            { "i", "install" }, { "l", "login" }, { "r", "revenue" }, { "s", "server revenue" },
+        };
+
+        /// <summary>What the server stand-in holds for this player: the mails sent to them, their GDPR record, the analytics events received, their A/B tests.</summary>
+        string ServersText() {
+            StringBuilder s = new StringBuilder("servers (" + (servers.IsRunning ? "online" : "offline") + "):\n");
+            foreach (GdprServer.Mail m in servers.Gdpr.Outbox) s.Append("  mail to ").Append(m.To).Append(": \"").Append(m.Subject).Append("\" code ").Append(m.Code ?? "-").Append('\n');
+            List<JsonObject> events = servers.Analytics.Events;
+            List<string> users = events.Select(e => (string)e["u"]).ToList();
+            try { users.Insert(0, CityMergeServices.GetUserService().GetUserID()); } catch (Exception) { }
+            foreach (string id in users.Where(u => !string.IsNullOrEmpty(u)).Distinct()) {
+                GdprServer.User u = servers.Gdpr.GetUser(id);
+                if (servers.Gdpr.DeletedUsers.Contains(id)) s.Append("  gdpr user: deleted\n");
+                else if (u != null) s.AppendFormat("  gdpr user: tos {0} consent {1} email {2} ({3})\n", u.TosAccepted, u.Consent, u.Email ?? "-", u.EmailIsVerified ? "verified" : "unverified");
+                foreach (ABTestServer.Instance i in servers.ABTest.InstancesOf(id)) {
+                    s.AppendFormat("  ab test: {0} {1} {2}{3}{4}\n", i.TestKey, i.VariantKey, i.Status, i.Reason == null ? "" : " " + i.Reason, i.LeaveTimestamp > 0 ? " left" : "");
+                }
+            }
+            Func<JsonObject, string> name = e => {
+                string kind = (string)e["e"], ev = e["d"] is JsonObject d && d["ev"] != null ? (string)d["ev"] : null;
+                return ev ?? (EventKinds.ContainsKey(kind ?? "") ? EventKinds[kind] : kind);
+            };
+            s.Append("  analytics ").Append(events.Count).Append(" events:");
+            foreach (IGrouping<string, JsonObject> g in events.GroupBy(name)) s.Append(' ').Append(g.Key).Append(" x").Append(g.Count());
+            s.Append('\n');
+            JsonObject last = events.LastOrDefault(), payload = last == null ? null : last["p"] as JsonObject;
+            if (last != null) s.Append("  last event: ").Append(name(last)).Append(" payload ").Append(payload == null ? "-" : string.Join(" ", payload.Select(p => p.Key))).Append('\n');
+
+            return s.ToString();
+        }
+
+
+
+        /// <summary>Types the text into the active InputField at the path (as the player's keyboard would).</summary>
+        string Type(string path, string text) {
+            GameObject go = Find(path);
+            InputField input = go == null ? null : go.GetComponent<InputField>();
+            if (input == null) return "no input field at " + path;
+            if (!input.IsInteractable()) return path + " is not interactable";
+            input.text = text;
+            Frames(0.5f);
             return null;
         }
 
@@ -311,18 +391,41 @@ namespace CityMerge.Host {
             UINavigationController nav = UnityEngine.Object.FindObjectOfType<UINavigationController>();
             List<UIView> open = OpenViews(nav);
             s.Append("views (top first):\n");
-            foreach (TutorialPanel panel in UnityEngine.Object.FindObjectsOfType<TutorialPanel>()) DescribeView(s, panel, "tutorial: " + panel.name, null);
+            foreach (BrataRen.Framework.Services.DataPolicy.UI.GDPRDialogController gdpr in UnityEngine.Object.FindObjectsOfType<BrataRen.Framework.Services.DataPolicy.UI.GDPRDialogController>()) {
+                if (gdpr.CurrentView != null) DescribeView(s, gdpr.CurrentView, "gdpr: " + gdpr.CurrentView.name + (gdpr.IsLoading ? " (loading)" : ""), null);
+            }
+            foreach (TutorialPanel panel in UnityEngine.Object.FindObjectsOfType<TutorialPanel>()) {
+                DescribeView(s, panel, "tutorial: " + panel.name, null);
+                DescribeTutorial(s, panel);
+            }
             foreach (UIView view in open) DescribeView(s, view, view.viewId + (view.alwaysShow ? " (hud)" : ""), view.viewId);
             if (nav != null) {
                 s.Append("hud buttons:");
                 for (int i = 0; i < nav.transform.childCount; i++) {
                     Transform child = nav.transform.GetChild(i);
+                    if (child.name.EndsWith("Holder") && child.childCount > 0) child = child.GetChild(0);
                     Button b = child.GetComponent<Button>();
-                    if (b != null && child.gameObject.activeInHierarchy && b.IsInteractable()) s.Append(' ').Append(child.name);
+                    if (b != null && child.gameObject.activeInHierarchy && b.IsInteractable() && !SlidAway(child)) s.Append(' ').Append(child.name);
                 }
                 s.Append('\n');
             }
+            if (nav != null) {
+                List<string> hudTexts = new List<string>();
+                for (int i = 0; i < nav.transform.childCount; i++) {
+                    Text t = nav.transform.GetChild(i).GetComponent<Text>();
+                    if (t != null && t.gameObject.activeInHierarchy) hudTexts.Add(t.name + "=\"" + Plain(t.text) + "\"");
+                }
+                if (hudTexts.Count > 0) s.Append("hud texts: ").Append(string.Join(" ", hudTexts)).Append('\n');
+            }
+            DescribeBadges(s);
+
             DescribeHud(s);
+            if (Camera.main != null) {
+                Vector3 c = Camera.main.transform.position;
+                s.AppendFormat(CultureInfo.InvariantCulture, "camera: size {0:0.00} at ({1:0.0},{2:0.0})\n", Camera.main.orthographicSize, c.x, c.y);
+            }
+            DescribeAudio(s);
+            DescribeNotifications(s);
             DescribeGrid(s);
             s.Append(ErrorText());
             return s.ToString();
@@ -344,7 +447,7 @@ namespace CityMerge.Host {
         static void DescribeView(StringBuilder s, Component view, string label, string viewId) {
             s.Append("  [").Append(label).Append("]\n");
             List<string> texts = new List<string>(), rows = new List<string>();
-            foreach (Text t in view.GetComponentsInChildren<Text>()) if (!string.IsNullOrEmpty(t.text)) texts.Add(t.name + "=\"" + Plain(t.text) + "\"");
+            foreach (Text t in view.GetComponentsInChildren<Text>()) if (!string.IsNullOrEmpty(t.text) && t.GetComponentInParent<ListItemComponentBinding>() == null) texts.Add(t.name + "=\"" + Plain(t.text) + "\"");
             foreach (TMP_Text t in view.GetComponentsInChildren<TMP_Text>()) if (!string.IsNullOrEmpty(t.text)) texts.Add(t.name + "=\"" + Plain(t.text) + "\"");
             string prefix;
             if (viewId != null && ViewData.TryGetValue(viewId, out prefix)) {
@@ -352,7 +455,8 @@ namespace CityMerge.Host {
                 string[] spec = prefix.Split('|');
                 DataNode node = ctx == null ? null : ctx.GetDataNode(spec[0]);
                 if (node != null && spec.Length == 1) Leaves(node, prefix, texts, 40);
-                if (node != null && spec.Length == 2) Rows(ctx, spec[0], spec[1].Split(','), rows);
+                ListComponentBinding list = view.GetComponentInChildren<ListComponentBinding>();
+                if (node != null && spec.Length == 2) Rows(ctx, spec[0], spec[1].Split(','), list == null ? null : list.GetCurrentListItems(), rows);
             }
             if (texts.Count > 0) s.Append("    texts: ").Append(string.Join("; ", texts)).Append('\n');
             foreach (string row in rows) s.Append("    row ").Append(row).Append('\n');
@@ -366,6 +470,21 @@ namespace CityMerge.Host {
                 buttons.Add(entry);
             }
             if (buttons.Count > 0) s.Append("    buttons: ").Append(string.Join(", ", buttons)).Append('\n');
+            List<string> inputs = new List<string>();
+            foreach (InputField f in view.GetComponentsInChildren<InputField>()) inputs.Add(PathOf(f.transform, view.transform.parent) + "=\"" + f.text + "\"");
+            if (inputs.Count > 0) s.Append("    inputs: ").Append(string.Join(", ", inputs)).Append('\n');
+        }
+
+        static readonly FieldInfo TutorialHighlights = typeof(TutorialPanel).GetField("highlightRectLocal", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        /// <summary>The tutorial's pointers: each highlighted rectangle (canvas pixels from the bottom left) and the arrow.</summary>
+        static void DescribeTutorial(StringBuilder s, TutorialPanel panel) {
+            List<Rect> rects = TutorialHighlights == null ? null : TutorialHighlights.GetValue(panel) as List<Rect>;
+            if (rects != null) foreach (Rect r in rects) s.AppendFormat(CultureInfo.InvariantCulture, "    highlight {0:0.#},{1:0.#} {2:0.#}x{3:0.#}\n", r.x, r.y, r.width, r.height);
+            RectTransform arrow = panel.arrowTransform;
+            if (arrow != null && arrow.gameObject.activeSelf) {
+                s.AppendFormat(CultureInfo.InvariantCulture, "    arrow at ({0:0.#},{1:0.#}) rot {2:0.#}\n", arrow.anchoredPosition.x, arrow.anchoredPosition.y, arrow.eulerAngles.z);
+            }
         }
 
         static string PathOf(Transform t, Transform above) {
@@ -396,7 +515,8 @@ namespace CityMerge.Host {
             foreach (DataNode child in children) Leaves(child, path + "." + child.NodeId, into, limit);
         }
 
-        static void Rows(Context ctx, string list, string[] fields, List<string> into) {
+        /// <summary>One line per row: its data, then the texts shown on the row object (badges such as NEW).</summary>
+        static void Rows(Context ctx, string list, string[] fields, List<ListItemComponentBinding> objects, List<string> into) {
             DataNode node = ctx.GetDataNode(list);
             string paths = node == null ? null : node.GetValue() as string;
             if (string.IsNullOrEmpty(paths)) return;
@@ -407,6 +527,7 @@ namespace CityMerge.Host {
                     string v = Value(ctx, rows[i] + "." + f);
                     if (v != "-") values.Add(v);
                 }
+                if (objects != null && i < objects.Count) values.AddRange(objects[i].GetComponentsInChildren<Text>().Where(t => !string.IsNullOrEmpty(t.text)).Select(t => Plain(t.text)));
                 into.Add("#" + i + " " + string.Join(" ", values));
             }
         }
@@ -415,7 +536,29 @@ namespace CityMerge.Host {
             return Regex.Replace(text ?? "", "<[^>]*>", "").Replace("\n", " ").Trim();
         }
 
+        /// <summary>A HUD button that the navigation slid out of the screen (ButtonAnimation: shown at x -60, away at 19 or 150).</summary>
+        static bool SlidAway(Transform t) {
+            RectTransform r = t as RectTransform;
+            return r != null && r.anchoredPosition.x > 0f && t.GetComponentInParent<UINavigationController>() != null;
+        }
+
+        /// <summary>The HUD badges that are on: the true flags under gamedata "ui.ingame.notification".</summary>
+        static void DescribeBadges(StringBuilder s) {
+            Context ctx = GameData();
+            DataNode node = ctx == null ? null : ctx.GetDataNode("ui.ingame.notification");
+            List<string> on = new List<string>();
+            if (node != null) Flags(node, "", on);
+            s.Append("badges: ").Append(on.Count == 0 ? "none" : string.Join(" ", on)).Append('\n');
+        }
+
+        static void Flags(DataNode node, string path, List<string> on) {
+            if (node.GetValue() is bool && (bool)node.GetValue()) on.Add(path);
+            List<DataNode> children = NodeChildren == null ? null : NodeChildren.GetValue(node) as List<DataNode>;
+            if (children != null) foreach (DataNode child in children) Flags(child, path.Length == 0 ? child.NodeId : path + "." + child.NodeId, on);
+        }
+
         static void DescribeHud(StringBuilder s) {
+
             Context ctx = GameData();
             s.Append("hud: gems ").Append(Value(ctx, GameDataContext.PLAYER_HARD_CURR_KEY)).Append('\n');
             foreach (WorldType w in Enum.GetValues(typeof(WorldType))) {
@@ -430,6 +573,56 @@ namespace CityMerge.Host {
             foreach (string[] item in Timers) s.Append(' ').Append(item[0]).Append(' ').Append(Value(ctx, item[1])).Append(" |");
             s.Length--;
             s.Append('\n');
+        }
+
+        /// <summary>What the player sees on a building or crate besides its kind: a party, ice, a shaking crate.</summary>
+        static string State(Entity e) {
+            string state = "";
+            if (e.hasPartyHouse && e.partyHouse.HavingFun) state += " party";
+            if (e.hasFrozenHouse && e.frozenHouse.State != FrozenHouseState.None) state += " " + e.frozenHouse.State.ToString().ToLowerInvariant();
+            if (e.hasShake) {
+                bool shaken = e.hasAnimator && e.animator.animator != null && e.animator.animator.lastTrigger == "Shake";
+                state += string.Format(CultureInfo.InvariantCulture, "{0} (next shake in {1:0.0}s)", shaken ? " shaking" : "", e.shake.nextShakeTime - Time.time);
+            }
+            return state;
+        }
+
+        /// <summary>
+        /// The music source of the game's AudioPlayer and the effects started since the last screen. The clips are blank, so a
+        /// one-shot effect has ended once shown (as a zero-length clip in Unity): it is stopped here and its source freed.
+        /// </summary>
+        static void DescribeAudio(StringBuilder s) {
+            GameObject player = GameObject.Find("AudioPlayer");
+            AudioSource[] sources = player == null ? new AudioSource[0] : player.GetComponents<AudioSource>();
+            if (sources.Length == 0) return;
+            AudioSource music = sources[0];
+            s.Append("audio: music ").Append(music.clip == null ? "-" : music.clip.name).Append(music.isPlaying ? " (playing)" : " (stopped)");
+            List<string> effects = new List<string>();
+            for (int i = 1; i < sources.Length; i++) {
+                if (!sources[i].isPlaying || sources[i].loop || sources[i].clip == null) continue;
+                effects.Add(sources[i].clip.name);
+                sources[i].Stop();
+            }
+            s.Append(" | effects since the last screen: ").Append(effects.Count == 0 ? "-" : string.Join(" ", effects)).Append('\n');
+        }
+
+        /// <summary>The local notifications scheduled on the device (the notification service's adapter), soonest first.</summary>
+        static void DescribeNotifications(StringBuilder s) {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            INotification service;
+            try { service = ServiceLocator.Instance.GetService<INotification>(); } catch (Exception) { return; }
+            object notification = service == null ? null : typeof(NotificationProvider).GetField("notification", flags).GetValue(service);
+            DefaultNotificationAdapter adapter = notification == null ? null
+                : typeof(Notification).GetField("notificationAdapter", flags).GetValue(notification) as DefaultNotificationAdapter;
+            if (adapter == null) return;
+            List<string> list = new List<string>();
+            foreach (KeyValuePair<NotificationData, DateTime> n in adapter.Scheduled) {
+                FieldInfo name = typeof(NotificationIdList).GetFields().FirstOrDefault(f => Equals(f.GetValue(null), n.Key.id));
+                TimeSpan due = n.Value - DateTime.UtcNow;
+                list.Add(string.Format(CultureInfo.InvariantCulture, "{0} in {1}:{2:00} \"{3}\"", name == null ? n.Key.id.ToString() : name.Name,
+                    (int)Math.Round(due.TotalMinutes) / 60, (int)Math.Round(due.TotalMinutes) % 60, n.Key.body));
+            }
+            s.Append("notifications: ").Append(list.Count == 0 ? "none" : string.Join("; ", list)).Append('\n');
         }
 
         static void DescribeGrid(StringBuilder s) {
@@ -454,7 +647,9 @@ namespace CityMerge.Host {
                         mark = e.hasMysteryBox ? 'M' : e.hasCrate ? 'C' : 'B';
                         string what = e.hasMysteryBox ? "mystery box" : e.hasCrate ? "crate" : "building";
                         if (e.hasBuilding) what += " " + e.building.id + " level " + e.building.level;
-                        items.Add("(" + x + "," + y + ") " + what + (locked ? " [locked cell]" : ""));
+                        bool partner = !locked && gc != null && gc.mergeHighlight != null && gc.mergeHighlight.gameObject.activeSelf;
+                        items.Add("(" + x + "," + y + ") " + what + State(e) + (locked ? " [locked cell]" : "") + (partner ? " [merge partner]" : ""));
+
                     }
                     s.Append(' ').Append(mark);
                 }

@@ -58,6 +58,46 @@ namespace CityMerge.Host {
 
         /// <summary>HUD objects that the code finds by tag (FX fly to them), and the HUD buttons that carry a tag.</summary>
         static readonly string[] HudTags = { "CurrencyIcon", "ExperienceBarPivot", "XpIcon" };
+
+        /// <summary>
+        /// The scene's data bindings: the object (a path under the Canvas, "" the Canvas, "row:<list path>" each row of that list),
+        /// where the binding sits ("" on the object; a name: a new child of that name with the component the binding drives; "^": a
+        /// holder put around the object, whose ActiveBinding shows and hides it), the binding type, its gamedata path, and for a
+        /// StateBinding its states as "state:+shown,-hidden" (children of the object).
+        /// </summary>
+        static readonly Bind[] Bindings = {
+            new Bind("changeMainWorldButton", "^", typeof(ActiveBinding), GameDataContext.UI_GREENLAND_WORLD_BUTTON_CHANGE),
+            new Bind("changeSunsetWorldButton", "^", typeof(ActiveBinding), GameDataContext.UI_SUNSETLAND_WORLD_BUTTON_CHANGE),
+            new Bind("changeWinterWorldButton", "^", typeof(ActiveBinding), GameDataContext.UI_WINTER_WORLD_BUTTON_CHANGE),
+            new Bind("", "coinsText", typeof(TextBinding), GameDataContext.PLAYER_SOFT_CURR_KEY),
+            new Bind("", "gemsText", typeof(TextBinding), GameDataContext.PLAYER_HARD_CURR_KEY),
+            new Bind("", "levelText", typeof(TextBinding), GameDataContext.PLAYER_LEVEL_UI_KEY),
+            new Bind("", "xpText", typeof(TextBinding), GameDataContext.PLAYER_EXP_TEXT_UI_KEY),
+            new Bind("settings_panel/localNotificationsToggle", "", typeof(ToggleBinding), GameDataContext.PLAYER_LOCAL_NOTIFICATIONS_KEY),
+            new Bind("settings_panel/SoundToggler", "Text", typeof(TextBinding), GameDataContext.UI_SETTINGS_SOUND_TEXT),
+            new Bind("settings_panel/SoundToggler", "", typeof(ImageColorBinding), GameDataContext.UI_SETTINGS_SOUND_IMAGE),
+            new Bind("settings_panel/MusicToggler", "Text", typeof(TextBinding), GameDataContext.UI_SETTINGS_MUSIC_TEXT),
+            new Bind("settings_panel/MusicToggler", "", typeof(ImageColorBinding), GameDataContext.UI_SETTINGS_MUSIC_IMAGE),
+            new Bind("row:shop.items", "state", typeof(StateBinding), "state", "purchasable:+buyButton,-rewardedButton",
+                "unlockedNotPurchasable:+buyButton,-rewardedButton", "unlockedRewardedVideo:+rewardedButton,-buyButton", "locked:-buyButton,-rewardedButton"),
+        };
+
+        /// <summary>Objects the scene nests (the object, its parent; paths under the Canvas), as the code shows and hides them together.</summary>
+        static readonly string[][] Nesting = {
+            new[] { "mystery_panel/watchAdsText", "mystery_panel/rewardedContainer" },
+            new[] { "mystery_panel/lockButton2", "mystery_panel/rewardedContainer" },
+            new[] { "mystery_panel/rewardedButton", "mystery_panel/rewardedContainer/watchAdsText" },
+            new[] { "mystery_panel/respinButton", "mystery_panel/rewardedContainer/watchAdsText" },
+        };
+
+        /// <summary>HUD fields that refer to an object of a screen (the field, the object's path under the Canvas): one object, not two.</summary>
+        static readonly string[][] SharedWithHud = {
+            new[] { "winterChestButton", "bottom_panel_view/winterChestButton" },
+        };
+
+        /// <summary>Row badges: a row field's object, hidden until the code shows it, and the text it shows.</summary>
+        static readonly string[][] RowBadges = { new[] { "NewImage", "NEW" } };
+
         static readonly KeyValuePair<string, string>[] TaggedHudButtons = {
             new KeyValuePair<string, string>("townSwitchBonusButton", "bonus"),
             new KeyValuePair<string, string>("winterChestBonusButton", "winter_chest_bonus"),
@@ -91,7 +131,48 @@ namespace CityMerge.Host {
             }
         }
 
+        sealed class Bind {
+            public readonly string At, Child, Path;
+            readonly Type type;
+            readonly string[] states;
+
+            public Bind(string at, string child, Type type, string path, params string[] states) {
+                At = at;
+                Child = child;
+                this.type = type;
+                Path = path;
+                this.states = states;
+            }
+
+            /// <summary>Adds the binding at the object, with the component it drives (ComponentBinding&lt;TComponent, TData&gt;) when missing.</summary>
+            public void Add(Transform target) {
+                GameObject carrier = target.gameObject;
+                if (Child == "^") {
+                    carrier = Scene.Child(target.parent.gameObject, target.name + "Holder");
+                    target.SetParent(carrier.transform, false);
+                } else if (Child.Length > 0) {
+                    carrier = Scene.Child(target.gameObject, Child);
+                }
+                Type driven = type.BaseType.IsGenericType ? type.BaseType.GetGenericArguments()[0] : null;
+                if (driven != null && typeof(Component).IsAssignableFrom(driven) && carrier.GetComponent(driven) == null) carrier.AddComponent(driven);
+                ComponentBinding binding = (ComponentBinding)carrier.AddComponent(type);
+                binding.path = Path;
+                StateBinding stateBinding = binding as StateBinding;
+                if (stateBinding == null) return;
+                stateBinding.states = new List<State>();
+                foreach (string spec in states) {
+                    string[] parts = spec.Split(':');
+                    State state = new State { stateId = parts[0] };
+                    foreach (string name in parts[1].Split(',')) {
+                        (name[0] == '+' ? state.enabledState : state.disabledState).Add(target.Find(name.Substring(1)).gameObject);
+                    }
+                    stateBinding.states.Add(state);
+                }
+            }
+        }
+
         static KeyValuePair<string, Type> View<T>(string id) where T : UIView {
+
             return new KeyValuePair<string, Type>(id, typeof(T));
         }
 
@@ -130,6 +211,14 @@ namespace CityMerge.Host {
                 view.alwaysShow = AlwaysShown.Contains(screen.Key);
                 foreach (ListSpec list in Lists) if (list.View == screen.Value) AddList(view, list, prefabs);
             }
+            foreach (string[] nest in Nesting) canvas.transform.Find(nest[0]).SetParent(canvas.transform.Find(nest[1]), false);
+            foreach (string[] shared in SharedWithHud) {
+                FieldInfo f = typeof(MergeCityNavigationController).GetField(shared[0]);
+                UnityEngine.Object.Destroy(((Component)f.GetValue(hud)).gameObject);
+                f.SetValue(hud, canvas.transform.Find(shared[1]).GetComponent(f.FieldType));
+            }
+            foreach (Bind bind in Bindings) if (!bind.At.StartsWith("row:")) bind.Add(bind.At.Length == 0 ? canvas.transform : canvas.transform.Find(bind.At));
+
 
             Root(roots, "Main").AddComponent<Main>();
 
@@ -152,6 +241,15 @@ namespace CityMerge.Host {
                 GameObject child = f == null ? null : f.GetValue(binding.prefab) as GameObject;
                 if (child != null && child.GetComponent(part.Value) == null) child.AddComponent(part.Value);
             }
+            foreach (string[] badge in RowBadges) {
+                FieldInfo f = spec.Item.GetField(badge[0], flags);
+                GameObject shown = f == null ? null : f.GetValue(binding.prefab) as GameObject;
+                if (shown == null) continue;
+                shown.SetActive(false);
+                Child(shown, "Text").AddComponent<Text>().text = badge[1];
+            }
+            foreach (Bind bind in Bindings) if (bind.At == "row:" + spec.Path) bind.Add(binding.prefab.transform);
+
             if (spec.BindingField != null) spec.View.GetField(spec.BindingField, flags).SetValue(view, binding);
         }
 

@@ -58,9 +58,9 @@ namespace UnityEngine {
             this.height = height;
         }
 
-        public Color GetPixel(int x, int y) { return pixels[Index(x, y)]; }
+        public Color GetPixel(int x, int y) { int i = Index(x, y); return pixels[i]; }
 
-        public void SetPixel(int x, int y, Color color) { pixels[Index(x, y)] = color; }
+        public void SetPixel(int x, int y, Color color) { int i = Index(x, y); pixels[i] = color; }
 
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) {
             Color[] block = new Color[blockWidth * blockHeight];

@@ -24,7 +24,9 @@ namespace UnityEngine {
         public static int touchCount { get { return touchList.Length; } }
         public static Touch GetTouch(int index) { return touchList[index]; }
 
+        public static bool GetMouseButton(int button) { return held[button]; }
         public static bool GetMouseButtonDown(int button) { return down[button]; }
+
         public static bool GetMouseButtonUp(int button) { return up[button]; }
 
         public static bool GetKey(KeyCode key) { return keysHeld.Contains(key); }

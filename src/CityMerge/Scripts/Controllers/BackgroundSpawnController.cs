@@ -126,8 +126,10 @@ namespace BrataRen.CityMerge.Controllers
             database.PersistData();
 
 
-            notificationManager.ClearAll();
-            notificationManager.CancelAll();
+            if (_world.Type == WorldType.First) {
+                notificationManager.ClearAll();
+                notificationManager.CancelAll();
+            }
 
             if (dataProvider.GetLocalNotificationsEnabled() && dataProvider.GetIsAskForLocalNotification())
             {
