@@ -40,8 +40,12 @@ namespace CityMerge.Host {
         public const float LongFrame = 0.25f;
         const float BootLimit = 30f;
 
+        /// <summary>Real seconds a command may wait at most for the answers of the web requests it sent (see Settle).</summary>
+        const double SettleLimit = 2.0;
+
         GameServers servers;
         int errorsShown;
+        long answersTaken;
 
         public string SaveFolder { get; private set; }
         public bool Stopped { get; private set; }
@@ -66,6 +70,26 @@ namespace CityMerge.Host {
             for (float t = 0f; t < BootLimit && Main.Worlds == null; t += Frame) EngineLoop.Step(Frame);
             if (Main.Worlds == null) throw new InvalidOperationException("the game did not start within " + BootLimit + " s" + ErrorText());
             Frames(1f);
+            Settle();
+        }
+
+        /// <summary>
+        /// Frames run faster than the servers answer, so after a command the host waits (real time, up to SettleLimit) while web
+        /// requests are on their way, and runs a frame after each round of answers for the game to take them: the screen then
+        /// shows what a player would see once the network has answered.
+        /// </summary>
+        void Settle() {
+            System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+            while (clock.Elapsed.TotalSeconds < SettleLimit) {
+                if (EngineLoop.RequestsRunning > 0) {
+                    System.Threading.Thread.Sleep(2);
+                    continue;
+                }
+                long answered = EngineLoop.RequestsAnswered;
+                if (answered == answersTaken) return;
+                answersTaken = answered;
+                EngineLoop.Step(Frame);
+            }
         }
 
         /// <summary>Plays one command line and returns the screen after it.</summary>
@@ -84,7 +108,7 @@ namespace CityMerge.Host {
                 case "release": note = Release(); break;
                 case "offline": note = Network(false); break;
                 case "online": note = Network(true); break;
-                case "servers": return ServersText();
+                case "servers": Settle(); return ServersText();
                 case "wait": Wait(float.Parse(Arg(a, 1), CultureInfo.InvariantCulture)); break;
                 case "key": note = Key(Arg(a, 1)); break;
                 case "type": note = Type(Arg(a, 1), line.Trim().Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries).ElementAtOrDefault(2) ?? ""); break;
@@ -105,7 +129,9 @@ namespace CityMerge.Host {
                 Quit();
                 return "the game quit; saved and stopped (" + SaveFolder + ")\n";
             }
+            Settle();
             return (note == null ? "" : note + "\n") + Screen();
+
         }
 
         /// <summary>As Unity on quit: focus lost, pause, quit messages (the game saves), then the servers stop.</summary>
@@ -210,6 +236,7 @@ namespace CityMerge.Host {
             if (p == null) return "no cell " + x + "," + y;
             Input.mousePosition = p.Value;
             Input.SetMouseButton(0, true);
+
             EngineLoop.Step(Frame);
             Input.SetMouseButton(0, false);
             EngineLoop.Step(Frame);

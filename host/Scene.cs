@@ -151,7 +151,7 @@ namespace CityMerge.Host {
                     carrier = Scene.Child(target.parent.gameObject, target.name + "Holder");
                     target.SetParent(carrier.transform, false);
                 } else if (Child.Length > 0) {
-                    carrier = Scene.Child(target.gameObject, Child);
+                    carrier = Scene.Child(target.gameObject, Child, false);
                 }
                 Type driven = type.BaseType.IsGenericType ? type.BaseType.GetGenericArguments()[0] : null;
                 if (driven != null && typeof(Component).IsAssignableFrom(driven) && carrier.GetComponent(driven) == null) carrier.AddComponent(driven);
@@ -246,7 +246,7 @@ namespace CityMerge.Host {
                 GameObject shown = f == null ? null : f.GetValue(binding.prefab) as GameObject;
                 if (shown == null) continue;
                 shown.SetActive(false);
-                Child(shown, "Text").AddComponent<Text>().text = badge[1];
+                Child(shown, "Text", false).AddComponent<Text>().text = badge[1];
             }
             foreach (Bind bind in Bindings) if (bind.At == "row:" + spec.Path) bind.Add(binding.prefab.transform);
 
@@ -270,9 +270,12 @@ namespace CityMerge.Host {
             return go;
         }
 
-        static GameObject Child(GameObject parent, string name) {
+        /// <summary>A UI child; without area (as a blank placeholder) where the scene gives no layout, so it takes no touches.</summary>
+        static GameObject Child(GameObject parent, string name, bool area = true) {
             GameObject go = new GameObject(name);
-            go.AddComponent<RectTransform>();
+            RectTransform rect = go.AddComponent<RectTransform>();
+            if (!area) rect.sizeDelta = Vector2.zero;
+
             go.layer = parent.layer;
             go.transform.SetParent(parent.transform, false);
             return go;

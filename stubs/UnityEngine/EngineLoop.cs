@@ -35,7 +35,12 @@ namespace UnityEngine {
 
         internal static void Register(GameObject go) { objects.Add(go); }
 
+        /// <summary>Web requests on their way, and the answers (or failures) come in so far: the host lets the network settle between commands.</summary>
+        public static int RequestsRunning { get { return Networking.HttpCall.Running; } }
+        public static long RequestsAnswered { get { return Networking.HttpCall.Answered; } }
+
         /// <summary>Runs one frame of the given length in seconds.</summary>
+
         public static void Step(float seconds) {
             Time.Advance(seconds);
             Canvas.UpdateAll();

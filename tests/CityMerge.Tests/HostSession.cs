@@ -45,7 +45,7 @@ namespace CityMerge.Tests {
             return new HostSession(saveFolder, false);
         }
 
-        /// <summary>Plays one command (show, click, toggle, tap, drag, wait, key, pause, resume, quit) and returns the screen.</summary>
+        /// <summary>Plays one command (show, click, toggle, tap, drag, hold, release, wait, key, type, pause, resume, offline, online, servers, quit) and returns the screen (for servers: the servers' read-out).</summary>
         public string Run(string command) {
             Screen = (string)Call("Run", command);
             return Screen;
@@ -63,6 +63,12 @@ namespace CityMerge.Tests {
         public void AnswerPaidForTests(bool paid) {
             Type billing = context.LoadFromAssemblyName(new AssemblyName("CityMerge")).GetType("BrataRen.Framework.Services.Store.AndroidStoreAdapter", true);
             billing.GetMethod("AnswerPaidForTests").Invoke(null, new object[] { paid });
+        }
+
+        /// <summary>Seeds the engine's random generator of this session (UnityEngine.Random.InitState), so that a roll of chance comes out the same each run.</summary>
+        public void Seed(int seed) {
+            Type random = context.LoadFromAssemblyName(new AssemblyName("UnityEngine")).GetType("UnityEngine.Random", true);
+            random.GetMethod("InitState").Invoke(null, new object[] { seed });
         }
 
         object Call(string method, params object[] args) {

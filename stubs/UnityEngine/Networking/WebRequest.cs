@@ -61,11 +61,25 @@ namespace UnityEngine.Networking {
         /// <summary>Done once the answer (or the failure) is in, and never in the frame the call was sent.</summary>
         internal bool isDone { get { return task != null && task.IsCompleted && Time.frameCount > startFrame; } }
 
+        static int running;
+        static long answered;
+
+        /// <summary>Requests whose answer (or failure) has not come in yet, and the answers come in so far.</summary>
+        internal static int Running { get { return Volatile.Read(ref running); } }
+        internal static long Answered { get { return Interlocked.Read(ref answered); } }
+
         internal static HttpCall Start(string method, string url, Dictionary<string, string> headers, byte[] payload, int timeoutSeconds) {
             HttpCall call = new HttpCall();
-            call.task = call.Run(method, url, headers, payload, timeoutSeconds <= 0 ? 30 : timeoutSeconds);
+            Interlocked.Increment(ref running);
+            call.task = call.Run(method, url, headers, payload, timeoutSeconds <= 0 ? 30 : timeoutSeconds)
+                .ContinueWith(t => {
+                    Interlocked.Increment(ref answered);
+                    Interlocked.Decrement(ref running);
+                }, TaskContinuationOptions.ExecuteSynchronously);
+
             return call;
         }
+
 
         internal void Abort() {
             cancel.Cancel();

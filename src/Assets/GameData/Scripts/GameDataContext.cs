@@ -319,7 +319,7 @@ using Game.Scripts.Controllers;
         public double GetNoGoldPerSecond(WorldType worldType)
         {
             var remainingTime = CityMergeServices.GetStackableService().RemainingTime[(int)worldType];
-            if (remainingTime > 0)
+            if (remainingTime <= 0)
             {
                 return currGoldPerSecond[(int)worldType];
             }
