@@ -1,5 +1,6 @@
-// Stand-in for the MoPub ad network adapter: hands on to DummyAdAdapter, so banners show and ads load and complete; each ad request and show is tracked through the project's AdUtility ("ad_request").
+// Stand-in for the MoPub ad network adapter: hands on to DummyAdAdapter, so banners show and ads load and complete; each ad request and show is tracked through the project's AdUtility ("ad_request"). While the device is offline no rewarded video is filled.
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace BrataRen.Framework.Services.Advertising
 {
@@ -27,6 +28,14 @@ namespace BrataRen.Framework.Services.Advertising
         public new void PrepareRewardedVideo(string infoId) {
             adUtility.TrackAdEvent("request", infoId, "rewarded");
             base.PrepareRewardedVideo(infoId);
+        }
+
+        public new bool CanShowRewardedVideo(string infoId) {
+            return IsRewardedVideoLoaded(infoId);
+        }
+
+        public new bool IsRewardedVideoLoaded(string infoId) {
+            return Application.internetReachability != NetworkReachability.NotReachable;
         }
 
         public new void ShowRewardedVideo(string infoId, bool reloadAfterDismiss = false) {

@@ -1,0 +1,346 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace CityMerge.Tests {
+    /// <summary>
+    /// The offer, ad, event and popup jobs played from the host. Some start from a save the game wrote after play from
+    /// the first start: Saves/offers (Greenland at 398 XP, the tutorial done, the starter pack not yet started) and
+    /// Saves/worlds (Greenland at level 15, Sunset and Winter open).
+    /// </summary>
+    public class OfferJobsTests {
+        const string Next = "click TutorialPanel(Clone)/Popup/NextButton";
+
+        /// <summary>A copy of a saved city in a temp folder, booted, with the offline-earnings panel of the start closed.</summary>
+        static HostSession StartSaved(string save) {
+            string folder = Path.Combine(Path.GetTempPath(), "citymerge-offers-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Saves", save, "PlayerPrefs.json"), Path.Combine(folder, "PlayerPrefs.json"));
+            HostSession game = HostSession.Start(folder);
+            if (game.Screen.Contains("[accumulated_currency_panel]")) game.Run("click accumulated_currency_panel/closeButton");
+            return game;
+        }
+
+        static void Delete(HostSession game) {
+            game.Dispose();
+            try { Directory.Delete(game.SaveFolder, true); } catch (IOException) { }
+        }
+
+        /// <summary>A fresh game with its first tutorial crate opened: one house earns gold.</summary>
+        static HostSession StartWithAHouse() {
+            HostSession game = HostSession.Start();
+            game.Play(Next, "wait 5", "tap 1 2");
+            return game;
+        }
+
+        static string Line(string screen, string start) {
+            Match m = Regex.Match(screen, "^" + Regex.Escape(start) + ".*$", RegexOptions.Multiline);
+            Assert.True(m.Success, "no line starting with \"" + start + "\" in\n" + screen);
+            return m.Value;
+        }
+
+        /// <summary>The number after the label on the world's HUD line ("coins", "gold/s"), with its K/M suffix applied.</summary>
+        static double Hud(string screen, string world, string label) {
+            string value = Regex.Match(Line(screen, "  " + world + ":"), Regex.Escape(label) + @" ([0-9.]*[KMB]?) ").Groups[1].Value;
+            if (value.Length == 0) return 0;
+            double scale = value.EndsWith("K") ? 1e3 : value.EndsWith("M") ? 1e6 : value.EndsWith("B") ? 1e9 : 1;
+            return double.Parse(value.TrimEnd('K', 'M', 'B'), CultureInfo.InvariantCulture) * scale;
+        }
+
+        /// <summary>A timer on the HUD's timers line ("crate in", "sunset crates"...).</summary>
+        static string Timer(string screen, string label) {
+            return Regex.Match(Line(screen, "  timers:"), Regex.Escape(label) + @" ([^|]*)").Groups[1].Value.Trim();
+        }
+
+        /// <summary>Taps every crate of the active world's grid.</summary>
+        static string TapCrates(HostSession game, string screen) {
+            foreach (Match m in Regex.Matches(screen, @"^  \((\d+),(\d+)\) crate", RegexOptions.Multiline)) {
+                screen = game.Run("tap " + m.Groups[1].Value + " " + m.Groups[2].Value);
+            }
+            return screen;
+        }
+
+        /// <summary>
+        /// Plays on as a player would until the view opens: opens a mystery box (its spin, then close), else taps the
+        /// crates and merges two equal buildings, else waits for the next crate.
+        /// </summary>
+        static string PlayUntil(HostSession game, string view, int rounds) {
+            string screen = game.Run("show");
+            for (int i = 0; i < rounds && !screen.Contains("[" + view + "]"); i++) {
+                Match box = Regex.Match(screen, @"^  \((\d+),(\d+)\) mystery box", RegexOptions.Multiline);
+                if (box.Success) {
+                    screen = game.Play("tap " + box.Groups[1].Value + " " + box.Groups[2].Value, "wait 4");
+                    if (screen.Contains("[mystery_panel]") && !screen.Contains("[" + view + "]")) screen = game.Run("click mystery_panel/closeButton");
+                    continue;
+                }
+                screen = TapCrates(game, screen);
+                Match pair = Regex.Match(screen, @"^  \((\d+),(\d+)\) (building \S+ level \d+)\n(?:.*\n)*?  \((\d+),(\d+)\) \3\n", RegexOptions.Multiline);
+                screen = pair.Success
+                    ? game.Run("drag " + pair.Groups[4].Value + " " + pair.Groups[5].Value + " " + pair.Groups[1].Value + " " + pair.Groups[2].Value)
+                    : game.Run("wait 10");
+            }
+            return screen;
+        }
+
+        static JObject Player(string folder) {
+            JObject prefs = JObject.Parse(File.ReadAllText(Path.Combine(folder, "PlayerPrefs.json")));
+            return JObject.Parse((string)prefs["strings"]["Data/defaultPlayerData"]);
+        }
+
+        [Fact]
+        public void PastFourHundredXpTheStarterPackOpensAndTheUnpaidPurchaseFails() {
+            HostSession game = StartSaved("offers");
+            try {
+                string screen = game.Screen;
+                Assert.Equal("-", Timer(screen, "starter pack"));
+                for (int i = 0; i < 8 && !screen.Contains("[starter_pack_panel]"); i++) screen = TapCrates(game, game.Run("wait 12"));
+                Assert.Contains("[starter_pack_panel]", screen);
+                Assert.StartsWith("23:59:", Timer(screen, "starter pack"));
+
+                screen = game.Run("click starter_pack_panel/buyButton");
+                Assert.Contains("ui.popup.info.title=\"Purchase Failed!\"", screen);
+                screen = game.Play("click info_panel/closeButton", "click starter_pack_panel/CancelButton");
+                Assert.DoesNotContain("[starter_pack_panel]", screen);
+                Assert.DoesNotContain("[info_panel]", screen);
+
+                game.Run("quit");
+                JObject pack = (JObject)Player(game.SaveFolder)["StarterPackData"];
+                Assert.Equal(0, (int)pack["State"]);
+                Assert.True((bool)pack["IsShowStarterPack"]);
+                Assert.DoesNotContain("error:", screen);
+            } finally {
+                Delete(game);
+            }
+        }
+
+        [Fact]
+        public void ARewardedAdForDoubleGoldAddsTimeUpToEightHoursAndDoublesGoldPerSecond() {
+            using (HostSession game = StartWithAHouse()) {
+                string screen = game.Run("show");
+                double gold = Hud(screen, "First", "gold/s");
+                Assert.True(gold > 0);
+
+                screen = game.Run("click doubleGoldButton");
+                Assert.Contains("[double_gold_production_panel]", screen);
+                screen = game.Play("click double_gold_production_panel/doubleProductionRewardedButton", "wait 2");
+                Assert.Matches(@"double gold 02:0[45]:\d\d", Line(screen, "  First:"));
+                Assert.Equal(gold * 2, Hud(screen, "First", "gold/s"), 3);
+
+                screen = game.Play("click double_gold_production_panel/doubleProductionRewardedButton",
+                    "click double_gold_production_panel/doubleProductionRewardedButton",
+                    "click double_gold_production_panel/doubleProductionRewardedButton");
+                Assert.Matches(@"double gold (08:00:00|07:59:5\d)", Line(screen, "  First:"));
+                Assert.DoesNotContain("error:", screen);
+            }
+        }
+
+        [Fact]
+        public void OfflineNoRewardedVideoComesAndTheErrorPanelSaysSoWithoutAReward() {
+            using (HostSession game = StartWithAHouse()) {
+                string screen = game.Play("offline", "click doubleGoldButton",
+                    "click double_gold_production_panel/doubleProductionRewardedButton", "wait 6");
+                Assert.Contains("[error_panel]", screen);
+                Assert.Contains("no videos available", screen);
+                Assert.DoesNotMatch(@"double gold 0[1-9]:", Line(screen, "  First:"));
+            }
+        }
+
+        [Fact]
+        public void ARewardedAdForFasterCratesHalvesTheSunsetCrateTimeForTenMinutes() {
+            HostSession game = StartSaved("worlds");
+            try {
+                string screen = game.Run("click changeSunsetWorldButton");
+                if (screen.Contains("[accumulated_currency_panel]")) screen = game.Run("click accumulated_currency_panel/closeButton");
+                TapCrates(game, screen);
+                screen = game.Play("click sunsetCrateTimerRewardedButton", "click faster_crates_popup/closeButton");
+                Assert.DoesNotContain("[faster_crates_popup]", screen);
+                Assert.Equal("-", Timer(screen, "sunset crates"));
+
+                screen = game.Play("click sunsetCrateTimerRewardedButton", "click faster_crates_popup/fasterCratesRewardedButton");
+                Assert.DoesNotContain("[faster_crates_popup]", screen);
+                Assert.Matches("^(10:00|09:5[0-9])$", Timer(screen, "sunset crates"));
+                for (int i = 0; i < 6; i++) {
+                    screen = game.Run("wait 3");
+                    Assert.True(double.Parse(Timer(screen, "crate in"), CultureInfo.InvariantCulture) <= 12.5, Line(screen, "  timers:"));
+                }
+                Assert.StartsWith("09:4", Timer(screen, "sunset crates"));
+            } finally {
+                Delete(game);
+            }
+        }
+
+        [Fact]
+        public void TheStartingDiamondsGoAtTheFirstProductionWithoutCoinsOrPanel() {
+            using (HostSession game = HostSession.Start()) {
+                Assert.Contains("hud: gems 20", game.Screen);
+                string screen = game.Play(Next, "wait 5", "tap 1 2", "wait 2");
+                Assert.True(Hud(screen, "First", "gold/s") > 0);
+                Assert.Contains("hud: gems 0", screen);
+                Assert.DoesNotContain("[diamond_panel]", screen);
+                Assert.Equal(1000, Hud(screen, "First", "coins"));
+            }
+        }
+
+        [Fact]
+        public void AfterAnInterstitialOnAWorldChangeTheTownSwitchBonusPaysProduction() {
+            HostSession game = StartSaved("worlds");
+            try {
+                string screen = game.Run("click changeSunsetWorldButton");
+                if (screen.Contains("[accumulated_currency_panel]")) game.Run("click accumulated_currency_panel/closeButton");
+                screen = game.Run("click changeMainWorldButton");
+                Assert.Contains(" townSwitchBonusButton", Line(screen, "hud buttons:"));
+                screen = game.Run("click changeSunsetWorldButton");
+                Assert.DoesNotContain(" townSwitchBonusButton", Line(screen, "hud buttons:"));
+                screen = game.Play("click changeMainWorldButton", "wait 1");
+                Assert.Contains(" townSwitchBonusButton", Line(screen, "hud buttons:"));
+
+                double coins = Hud(screen, "First", "coins"), gold = Hud(screen, "First", "gold/s");
+                screen = game.Run("click townSwitchBonusButton");
+                Assert.InRange(Hud(screen, "First", "coins") - coins, 19 * gold, 26 * gold);
+                Assert.DoesNotContain(" townSwitchBonusButton", Line(screen, "hud buttons:"));
+                screen = game.Play("click changeSunsetWorldButton", "click changeMainWorldButton");
+                Assert.DoesNotContain(" townSwitchBonusButton", Line(screen, "hud buttons:"));
+                Assert.DoesNotContain("error:", screen);
+            } finally {
+                Delete(game);
+            }
+        }
+
+        [Fact]
+        public void AClaimedAchievementPaysItsRewardAndTheNextOfTheChainTakesItsPlace() {
+            HostSession game = StartSaved("offers");
+            try {
+                string screen = game.Run("click achievementsButton");
+                Assert.Contains("row #0 Greenland Buy 1 0/3", screen);
+                Assert.Contains("row #1 Greenland Discover 1 5/5", screen);
+                Assert.Contains("row #3 Greenland Merge 1 10/10", screen);
+                const string Row = "click achievement_panel/achievementItemRoot/AchievementItemController(Clone)[{0}]/claimButton";
+
+                double coins = Hud(screen, "First", "coins");
+                screen = game.Run(string.Format(Row, 0));
+                Assert.Contains("row #0 Greenland Buy 1 0/3", screen);
+                Assert.True(Hud(screen, "First", "coins") - coins < 1000);
+
+                coins = Hud(screen, "First", "coins");
+                screen = game.Run(string.Format(Row, 1));
+                Assert.Contains("row #1 Greenland Discover 2 5/10", screen);
+                Assert.True(Hud(screen, "First", "coins") - coins >= 1000, Line(screen, "  First:") + " after " + coins);
+                Assert.Contains("achievement.new", Line(screen, "badges:"));
+
+                screen = game.Play(string.Format(Row, 3), string.Format(Row, 5), string.Format(Row, 6));
+                Assert.Contains("row #5 Greenland Tap 2 20/100", screen);
+                Assert.DoesNotContain("achievement.new", Line(screen, "badges:"));
+                screen = game.Play("click achievement_panel/closeButton", "click bottom_panel_view/progressBarButton", "click achievementsButton");
+                Assert.Contains("row #5 Greenland Tap 2 21/100", screen);
+                Assert.DoesNotContain("error:", screen);
+            } finally {
+                Delete(game);
+            }
+        }
+
+        [Fact]
+        public void PrestigeResetsTheWorldsForALastingTenPercentProductionBonus() {
+            HostSession game = StartSaved("offers-prestige");
+            try {
+                string screen = game.Play("click prestigeButton", "click prestige_panel/DoItButton");
+                Assert.Contains("ui.popup.warning.title=\"YOU SURE!\"", screen);
+                screen = game.Run("click warning_panel/Cancel");
+                Assert.Contains("level 20", Line(screen, "  First:"));
+
+                screen = game.Play("click prestigeButton", "click prestige_panel/DoItButton", "click warning_panel/Accept");
+                Assert.Contains("[prestige_accept_panel]", screen);
+                Assert.Contains("Production Boosted! 0.00% -> 10.00%", screen);
+                Assert.Contains("First: coins 0 | level 1 | xp 0/20", screen);
+                Assert.DoesNotContain("  (", screen);
+
+                screen = game.Play("click prestige_accept_panel/AcceptButton", "click PrestigeBadgeButton");
+                Assert.Contains("Current Production Boost +  10.00%", screen);
+                screen = game.Run("click prestige_info_panel/CloseButton");
+                for (int i = 0; i < 4 && !screen.Contains(") building "); i++) screen = TapCrates(game, game.Run("wait 20"));
+                Match house = Regex.Match(screen, @"^  \(\d+,\d+\) building residential_([012]) ", RegexOptions.Multiline);
+                Assert.True(house.Success, screen);
+                double[] perSecond = { 2.0 / 5, 5.0 / 5, 12.5 / 5 };
+                Assert.Equal(1.1 * perSecond[int.Parse(house.Groups[1].Value)], Hud(screen, "First", "gold/s"), 3);
+                game.Run("quit");
+                Assert.Equal(1, (int)Player(game.SaveFolder)["NewWorldData"][0]["PrestigeState"]);
+            } finally {
+                Delete(game);
+            }
+        }
+
+        [Fact]
+        public void PastFiveThousandXpRateUsOpensAndLikeOpensTheStorePage() {
+            HostSession game = StartSaved("offers-rate");
+            TextWriter console = Console.Out;
+            try {
+                string screen = PlayUntil(game, "rate_us", 60);
+                Assert.Contains("[rate_us]", screen);
+                StringWriter output = new StringWriter();
+                Console.SetOut(output);
+                screen = game.Run("click rate_us/likeButton");
+                Console.SetOut(console);
+                Assert.DoesNotContain("[rate_us]", screen);
+                Assert.Contains("OpenURL https://play.google.com/store/apps/details?id=", output.ToString());
+                game.Run("quit");
+                Assert.True((bool)Player(game.SaveFolder)["NewWorldData"][0]["HasRated"]);
+            } finally {
+                Console.SetOut(console);
+                Delete(game);
+            }
+        }
+        [Fact]
+        public void ThousandWinterCoinsReachTheBronzeChestWhoseBonusIsClaimedOnce() {
+            HostSession game = StartSaved("offers-rate");
+            try {
+                string screen = game.Run("click changeWinterWorldButton");
+                Assert.Equal(0, Hud(screen, "Third", "coins"));
+                screen = game.Run("click bottom_panel_view/winterChestButton");
+                Assert.Contains("ui.popup.winter_chest.bronze_target=\"1K\"", screen);
+                Assert.Contains("ui.popup.winter_chest.silver_target=\"10K\"", screen);
+                Assert.Contains("ui.popup.winter_chest.gold_target=\"100K\"", screen);
+
+                screen = TapCrates(game, game.Play("click winter_chest_panel/CloseButton", "click winterlandDoubleGoldProduction",
+                    "click double_gold_production_panel/doubleProductionRewardedButton", "click double_gold_production_panel/closeButton"));
+                for (int i = 0; i < 30 && !screen.Contains("[new_winter_chest_info_panel]"); i++) screen = game.Run("wait 20");
+                Assert.Contains("[new_winter_chest_info_panel]", screen);
+                Assert.Contains("ui.popup.winterchest.chest_text=\"BRONZE PRIZE REACHED!\"", screen);
+                screen = game.Run("click new_winter_chest_info_panel/CloseButton");
+                double coins = Hud(screen, "Third", "coins");
+                screen = game.Run("click winterChestBonusButton");
+                Assert.True(Hud(screen, "Third", "coins") - coins > 100, Line(screen, "  Third:") + " after " + coins);
+
+                screen = game.Run("click bottom_panel_view/winterChestButton");
+                Assert.Contains("ui.popup.winter_chest.badge_text=\"Winterland Silver\"", screen);
+                Assert.DoesNotContain("winter_chest_panel/BronzeButton", screen);
+                Assert.DoesNotContain("error:", screen);
+            } finally {
+                Delete(game);
+            }
+        }
+
+        [Fact]
+        public void TheDoubledPopupCrownsTheSecondDoublingOfTheOfflineEarnings() {
+            string folder = Path.Combine(Path.GetTempPath(), "citymerge-offers-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Saves", "worlds", "PlayerPrefs.json"), Path.Combine(folder, "PlayerPrefs.json"));
+            HostSession game = HostSession.Start(folder);
+            try {
+                Assert.Contains("[accumulated_currency_panel]", game.Screen);
+                string screen = game.Run("click accumulated_currency_panel/doubleOfflineGainRewardedButton");
+                Assert.Contains("ui.popup.accumulated.title=\"DOUBLE IT AGAIN?\"", screen);
+                Assert.DoesNotContain("[doubled_panel]", screen);
+                screen = game.Run("click accumulated_currency_panel/extraDoubleOfflineGainRewardedButton");
+                Assert.Contains("[doubled_panel]", screen);
+                screen = game.Run("click doubled_panel/closeButton");
+                Assert.DoesNotContain("[doubled_panel]", screen);
+                Assert.DoesNotContain("[accumulated_currency_panel]", screen);
+                Assert.DoesNotContain("error:", screen);
+            } finally {
+                Delete(game);
+            }
+        }
+    }
+}

@@ -1,0 +1,281 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace CityMerge.Tests {
+    /// <summary>The shop and offer jobs played from the host: building shop, free building for an ad, gift box, mystery box, gem shop, better crates, remove ads.</summary>
+    public class ShopJobsTests {
+        const string AcceptTerms = "click Notice/Accept";
+        const string Next = "click TutorialPanel(Clone)/Popup/NextButton";
+        const string Row = "shop_panel_view/shopItemRoot/ShopItemController(Clone)";
+        const string GemRow = "currency_shop_view/shopItemRoot/ShopItemController(Clone)";
+
+        /// <summary>The terms notice and the first-run tutorial up to the shop step, which gates the shop's offers: it leaves a Hut at (3,2).</summary>
+        static string PlayTutorial(HostSession game) {
+            game.Play(AcceptTerms, Next, "wait 1", "tap 1 2", "wait 1", "tap 3 2", "wait 1", "drag 1 2 3 2", Next, "click new_building_panel/closeButton");
+            string screen = game.Run(Next);
+            Assert.DoesNotContain("tutorial:", screen);
+            return screen;
+        }
+
+        /// <summary>The cells holding the given kind of object ("crate", "mystery box", "building residential_0"...).</summary>
+        static string[] Cells(string screen, string what) {
+            return Regex.Matches(screen, @"^  \((\d),(\d)\) " + Regex.Escape(what), RegexOptions.Multiline)
+                .Cast<Match>().Select(m => m.Groups[1].Value + " " + m.Groups[2].Value).ToArray();
+        }
+
+        static string Line(string screen, string start) {
+            Match m = Regex.Match(screen, "^" + Regex.Escape(start) + ".*$", RegexOptions.Multiline);
+            Assert.True(m.Success, "no line starting with \"" + start + "\" in\n" + screen);
+            return m.Value;
+        }
+
+        static JObject Prefs(string folder) {
+            return JObject.Parse(File.ReadAllText(Path.Combine(folder, "PlayerPrefs.json")));
+        }
+
+        static JObject Player(string folder) {
+            return JObject.Parse((string)Prefs(folder)["strings"]["Data/defaultPlayerData"]);
+        }
+
+        [Fact]
+        public void TheShopSellsACrateAtARisingPriceListsEachTypeAndRefusesWithoutGold() {
+            using (HostSession game = HostSession.Start()) {
+                PlayTutorial(game);
+                string screen = game.Run("click shopButton");
+                Assert.Contains("row #0 Tent residential_0 500 purchasable", screen);
+                Assert.Contains("row #2 Cabin residential_2 4.5K locked", screen);
+
+                screen = game.Run("click " + Row + "[0]/buyButton");
+                Assert.Contains("row #0 Tent residential_0 550 unlockedNotPurchasable", screen);
+                Assert.Single(Cells(screen, "crate"));
+                Assert.Matches(@"First: coins 5\d\d ", Line(screen, "  First:"));
+
+                // Too few coins for the second Tent: the info panel says so and nothing drops.
+                screen = game.Run("click " + Row + "[0]/buyButton");
+                Assert.Contains("ui.popup.info.description=\"NOT ENOUGH GOLD!\"", screen);
+                Assert.Single(Cells(screen, "crate"));
+
+                screen = game.Play("click info_panel/closeButton", "toggle shop_panel_view/servicesTabButton");
+                Assert.Contains("row #0 Well service_0 1K locked", screen);
+                Assert.Contains("row #0 Stall commercial_0", game.Run("toggle shop_panel_view/commercialTabButton"));
+                Assert.Contains("row #0 Tent residential_0 550", game.Run("toggle shop_panel_view/residentialTabButton"));
+
+                game.Run("quit");
+                Assert.Equal(1, (int)Player(game.SaveFolder)["buildingPurchaseCount"]["residential_0"]);
+            }
+        }
+
+        [Fact]
+        public void ANewBuildingToBuyIsMarkedNewAndARewardedAdGivesTheOfferedBuildingFreeInACrate() {
+            using (HostSession game = HostSession.Start()) {
+                PlayTutorial(game);
+                // A third building to buy (a Cabin from two Huts) is marked NEW and opens the ad offer in the shop.
+                string screen = game.Play("click shopButton", "click " + Row + "[0]/buyButton", "click shop_panel_view/closeButton", "wait 20");
+                string[] crates = Cells(screen, "crate");
+                Assert.Equal(2, crates.Length);
+                game.Play("tap " + crates[0], "tap " + crates[1], "drag " + crates[0] + " " + crates[1]);
+                if (game.Screen.Contains("[info_panel]")) game.Run("click info_panel/closeButton");
+                screen = game.Run("drag " + crates[1] + " 3 2");
+                Assert.Contains("ui.popup.unlock.title=\"Cabin\"", screen);
+                game.Run("click new_building_panel/closeButton");
+                if (game.Screen.Contains("[info_panel]")) game.Run("click info_panel/closeButton");
+                screen = game.Play("wait 6", "click shopButton");
+                Assert.Contains("row #0 Tent residential_0 550 unlockedRewardedVideo\n", screen);
+                Assert.Contains("row #1 Hut residential_1 1.5K unlockedNotPurchasable\n", screen);
+                Assert.Contains("row #2 Cabin residential_2 4.5K unlockedNotPurchasable NEW\n", screen);
+                Assert.Contains(Row + "[0]/rewardedButton", screen);
+                Assert.DoesNotContain(Row + "[1]/rewardedButton", screen);
+                int cratesBefore = Cells(screen, "crate").Length;
+
+                screen = game.Run("click " + Row + "[0]/rewardedButton");
+                Assert.DoesNotContain("[shop_panel_view]", screen);
+                Assert.Contains("ui.popup.info.title=\"SUCCESS!\"", screen);
+                Assert.Contains("ui.popup.info.description=\"You just received your   FREE Tent\"", screen);
+                Assert.InRange(Cells(screen, "crate").Length, cratesBefore + 1, cratesBefore + 2); // a timed crate may land in the same second
+
+                // Seen once, NEW goes; the offer moves on to the next building, and the free Tent counts as a purchase.
+                screen = game.Play("click info_panel/closeButton", "click shopButton");
+                Assert.Contains("row #0 Tent residential_0 605 unlockedNotPurchasable\n", screen);
+                Assert.Contains("row #1 Hut residential_1 1.5K unlockedRewardedVideo\n", screen);
+                Assert.Contains("row #2 Cabin residential_2 4.5K unlockedNotPurchasable\n", screen);
+                Assert.DoesNotContain("error:", screen);
+            }
+        }
+
+        /// <summary>
+        /// Saves/shops: a city the game saved after play from the first start (tutorial done, level 1), its nine open cells
+        /// taken by four houses and five crates.
+        /// </summary>
+        [Fact]
+        public void OnAFullCityTheShopAndTheGiftBoxSayNotEnoughLandAndTakeNothing() {
+            string folder = Path.Combine(Path.GetTempPath(), "citymerge-shops-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Saves", "shops", "PlayerPrefs.json"), Path.Combine(folder, "PlayerPrefs.json"));
+            try {
+                using (HostSession game = HostSession.Start(folder)) {
+                    if (game.Screen.Contains("[accumulated_currency_panel]")) game.Run("click accumulated_currency_panel/closeButton");
+                    string screen = game.Run("click shopButton");
+                    Assert.DoesNotContain("# . ", screen.Substring(screen.IndexOf("grid First")));
+                    Assert.Contains("row #0 Tent residential_0 550 purchasable", screen);
+
+                    screen = game.Run("click " + Row + "[0]/buyButton");
+                    Assert.Contains("ui.popup.info.description=\"NOT ENOUGH LAND!\"", screen);
+                    Assert.Contains("row #0 Tent residential_0 550 purchasable", screen);
+
+                    screen = game.Play("click info_panel/closeButton", "click shop_panel_view/mysteryBoxButton");
+                    Assert.Contains("ui.popup.info.description=\"NOT ENOUGH LAND!\"", screen);
+                    Assert.Contains("gift box FREE", Line(screen, "  timers:"));
+                    Assert.Empty(Cells(screen, "mystery box"));
+                    Assert.Equal(5, Cells(screen, "crate").Length);
+                    game.Run("quit");
+                }
+                Assert.Equal(1, (int)Player(folder)["buildingPurchaseCount"]["residential_0"]);
+            } finally {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void TheFreeGiftBoxDropsAGiftCrateAndThenCountsDownTwoHours() {
+            using (HostSession game = HostSession.Start()) {
+                PlayTutorial(game);
+                Assert.Contains("gift box FREE", Line(game.Run("click shopButton"), "  timers:"));
+                string screen = game.Run("click shop_panel_view/mysteryBoxButton");
+                Assert.Contains("ui.popup.info.title=\"SUCCESS!\"", screen);
+                Assert.Contains("You just received your free gift box.", screen);
+                Assert.Single(Cells(screen, "mystery box"));
+                Assert.Matches(@"gift box 01:59:5\d", Line(screen, "  timers:"));
+
+                // Claimed: the gift button gives way to the countdown, so a second gift cannot be taken.
+                screen = game.Play("click info_panel/closeButton", "click shop_panel_view/mysteryBoxButton");
+                Assert.Contains("nothing active at shop_panel_view/mysteryBoxButton", screen);
+                Assert.Contains("shop_panel_view/mysteryBoxCountDownButton", screen);
+                Assert.Single(Cells(screen, "mystery box"));
+
+                game.Run("quit");
+                long claimTicks = (long)Player(game.SaveFolder)["NewWorldData"][0]["MysteryBoxTime"];
+                double hours = (new System.DateTime(claimTicks) - System.DateTime.UtcNow).TotalHours;
+                Assert.InRange(hours, 1.9, 2.0);
+            }
+        }
+
+        [Fact]
+        public void TheMysteryPanelRollsRespinsHigherForAnAdSendsAGemRespinWithoutGemsToTheShopAndPlacesTheBuilding() {
+            const string Respin = "mystery_panel/rewardedContainer/watchAdsText/";
+            using (HostSession game = HostSession.Start()) {
+                PlayTutorial(game);
+                string screen = game.Play("click shopButton", "click shop_panel_view/mysteryBoxButton", "click info_panel/closeButton", "click shop_panel_view/closeButton");
+                string box = Assert.Single(Cells(screen, "mystery box"));
+                game.Seed(2);
+                screen = game.Run("tap " + box);
+                Assert.Contains("ui.popup.mystery_box.name=\"Spinning...\"", screen);
+                Assert.Contains("ui.popup.mystery_box.open.title=\"GIFT BOX\"", screen);
+                Assert.DoesNotContain("mystery_panel/closeButton", screen);
+
+                screen = game.Run("wait 2");
+                Assert.Contains("ui.popup.mystery_box.name=\"Tent\"", screen);
+                Assert.Contains("ui.popup.mystery_box.cost=\"3\"", screen);
+
+                // No gems for a respin: the gem shop is offered instead, and the roll stays.
+                screen = game.Run("click " + Respin + "respinButton");
+                Assert.Contains("hud: gems 0", screen);
+                Assert.Contains("[currency_redirect_shop_view]", screen);
+                Assert.Contains("[currency_shop_view]", game.Run("click currency_redirect_shop_view/shopButton"));
+                Assert.Contains("ui.popup.mystery_box.name=\"Tent\"", game.Run("click currency_shop_view/closeButton"));
+
+                // A respin for an ad rolls only higher: after the Tent only the Hut is left, the top roll, so the respin locks.
+                game.Run("click " + Respin + "rewardedButton");
+                screen = game.Run("wait 2");
+                Assert.Contains("ui.popup.mystery_box.name=\"Hut\"", screen);
+                Assert.DoesNotContain(Respin, screen);
+
+                screen = game.Run("click mystery_panel/closeButton");
+                Assert.DoesNotContain("[mystery_panel]", screen);
+                Assert.Contains("(" + box.Replace(' ', ',') + ") building residential_1 level 1", screen);
+                Assert.DoesNotContain("error:", screen);
+            }
+        }
+
+        [Fact]
+        public void TheGemShopListsItsOfferUnpaidBillingRefusesItAndAPaidPurchaseAppliesItAndPassesTheReceiptCheck() {
+            using (HostSession game = HostSession.Start()) {
+                PlayTutorial(game);
+                string screen = game.Play("click dropIncreaseButton", "wait 1");
+                Assert.Contains("row #0 mergegems_permanent_crate_tier2 BETTER CRATES LVL 2 $2.99 notPurchased", screen);
+                screen = game.Play("click " + GemRow + "/buyButton", "wait 1");
+                Assert.Contains("ui.popup.info.title=\"Purchase Failed!\"", screen);
+                screen = game.Run("click info_panel/closeButton");
+                Assert.Contains("[currency_shop_view]", screen);
+
+                game.AnswerPaidForTests(true);
+                try {
+                    screen = game.Play("click " + GemRow + "/buyButton", "wait 1");
+                    Assert.Contains("ui.popup.info.description=\"PURCHASED PERMANENT BETTER CRATES\"", screen);
+                    Assert.DoesNotContain("[currency_shop_view]", screen);
+                } finally {
+                    game.AnswerPaidForTests(false);
+                }
+                screen = game.Play("click info_panel/closeButton", "click dropIncreaseButton", "wait 1");
+                Assert.Contains("row #0 mergegems_permanent_crate_tier3 BETTER CRATES LVL 3", screen);
+
+                game.Run("quit");
+                Assert.Equal(1, (int)Player(game.SaveFolder)["BetterCrateType"]);
+                Assert.Null(Prefs(game.SaveFolder)["ints"]["revenue_cheater"]);
+            }
+        }
+
+        [Fact]
+        public void BetterCratesUpgradeTheWaitingCratesAndTheLowerBuildings() {
+            using (HostSession game = HostSession.Start()) {
+                PlayTutorial(game);
+                string screen = game.Play("click shopButton", "click " + Row + "[0]/buyButton", "click shop_panel_view/closeButton", "wait 1");
+                string bought = Assert.Single(Cells(screen, "crate"));
+                screen = game.Run("tap " + bought);
+                Assert.Contains("(" + bought.Replace(' ', ',') + ") building residential_0 level 0", screen);
+                screen = game.Run("wait 21");
+                string waiting = Assert.Single(Cells(screen, "crate"));
+
+                game.AnswerPaidForTests(true);
+                try {
+                    game.Play("click dropIncreaseButton", "wait 1", "click " + GemRow + "/buyButton", "wait 1");
+                } finally {
+                    game.AnswerPaidForTests(false);
+                }
+                screen = game.Run("click info_panel/closeButton");
+                Assert.Contains("(" + bought.Replace(' ', ',') + ") building residential_1 level 1", screen);
+                Assert.Contains("(3,2) building residential_1 level 1", screen);
+                screen = game.Run("tap " + waiting);
+                Assert.Contains("(" + waiting.Replace(' ', ',') + ") building residential_1 level 1", screen);
+                Assert.DoesNotContain("residential_0", screen);
+            }
+        }
+
+        [Fact]
+        public void RemoveAdsIsRefusedByUnpaidBillingAndAPaidPurchaseTurnsAdsOff() {
+            using (HostSession game = HostSession.Start()) {
+                PlayTutorial(game);
+                string screen = game.Play("click removeAdsButton", "wait 1");
+                Assert.Contains("[remove_ads_popup]", screen);
+                Assert.Contains("priceText=\"$3.99\"", screen);
+                screen = game.Play("click remove_ads_popup/buyRemoveAdsButton", "wait 1");
+                Assert.Contains("ui.popup.info.title=\"Purchase Failed!\"", screen);
+
+                game.AnswerPaidForTests(true);
+                try {
+                    screen = game.Play("click info_panel/closeButton", "click remove_ads_popup/buyRemoveAdsButton", "wait 1");
+                } finally {
+                    game.AnswerPaidForTests(false);
+                }
+                Assert.Contains("ui.popup.info.description=\"PURCHASED REMOVE ADS\"", screen);
+                Assert.DoesNotContain("[remove_ads_popup]", screen);
+
+                game.Run("quit");
+                Assert.Equal(1, (int)Prefs(game.SaveFolder)["ints"]["RemoveAds"]);
+            }
+        }
+    }
+}

@@ -1,0 +1,187 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace CityMerge.Tests {
+    /// <summary>The start jobs played from the host: start, save and restore, first-run tutorial, back key, version log.</summary>
+    public class StartJobsTests {
+        const string Next = "click TutorialPanel(Clone)/Popup/NextButton";
+        const string AcceptTerms = "click Notice/Accept";
+
+        /// <summary>A new save folder holding Saves/start: the game's save after the tutorial, one building and one crate.</summary>
+        static string SavedCity() {
+            string folder = Directory.CreateTempSubdirectory("citymerge-start-").FullName;
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Saves", "start", "PlayerPrefs.json"), Path.Combine(folder, "PlayerPrefs.json"));
+            return folder;
+        }
+
+        static JObject Prefs(string folder) {
+            return JObject.Parse(File.ReadAllText(Path.Combine(folder, "PlayerPrefs.json")));
+        }
+
+        static string Line(string screen, string start) {
+            Match m = Regex.Match(screen, "^" + Regex.Escape(start) + ".*$", RegexOptions.Multiline);
+            Assert.True(m.Success, "no line starting with \"" + start + "\" in\n" + screen);
+            return m.Value;
+        }
+
+        /// <summary>The coins of a HUD world line ("coins 1.03K").</summary>
+        static double Coins(string hudLine) {
+            Match m = Regex.Match(hudLine, @"coins ([0-9.]+)(K?)");
+            Assert.True(m.Success, hudLine);
+            return double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) * (m.Groups[2].Value == "K" ? 1000 : 1);
+        }
+
+        static string Items(string screen) {
+            string items = string.Join("\n", Regex.Matches(screen, @"^  \(\d,\d\) .*$", RegexOptions.Multiline));
+            return Regex.Replace(items, @"(\) crate) .*", "$1");
+        }
+
+        [Fact]
+        public void StartLaysOutTheNewCityTheHudAndTheServicesBehindThePanels() {
+            using (HostSession game = HostSession.Start()) {
+                string screen = game.Screen;
+                Assert.DoesNotContain("error:", screen);
+                Assert.Contains("hud: gems 20", screen);
+                Assert.Contains("  First: coins 1K | level 1 | xp 0/20", screen);
+                Assert.Contains("  3  # . . . # #\n  2  # . . . # #\n  1  # . . . # #", screen);
+
+                Assert.Contains("[tutorial: TutorialPanel(Clone)]", screen);
+                Assert.Contains("Title=\"Terms of Service\"", screen);
+                Assert.DoesNotContain("[gdpr: Notice]", game.Run(AcceptTerms));
+                screen = game.Play(Next, "click settingsButton");
+                Assert.Contains("[settings_panel]", screen);
+                string userId = Regex.Match(screen, "userIdText=\"([0-9a-f]+)\"").Groups[1].Value;
+                Assert.NotEmpty(userId);
+                game.Run("quit");
+                Assert.Equal(userId, (string)Prefs(game.SaveFolder)["strings"]["sttg/user/userid"]);
+            }
+        }
+
+        [Fact]
+        public void ASecondStartAfterThePauseRestoresBuildingsCratesCurrenciesAndExperience() {
+            string folder = SavedCity();
+            try {
+                string city, first;
+                using (HostSession game = HostSession.Start(folder)) {
+                    Assert.Contains("(3,3) crate", game.Screen);
+                    Assert.Contains("(3,3) building residential_0 level 0", Items(game.Run("tap 3 3")));
+                    string screen = game.Run("wait 21");
+                    Assert.Contains("crate", Items(screen));
+                    city = Items(screen);
+                    first = Line(screen, "  First:");
+                    Assert.Contains("the app is in the background", game.Run("pause"));
+                }
+                using (HostSession again = HostSession.Start(folder)) {
+                    string screen = again.Screen;
+                    Assert.DoesNotContain("tutorial:", screen);
+                    Assert.Equal(city, Items(screen));
+                    Assert.Equal(Regex.Match(first, @"xp \S+").Value, Regex.Match(Line(screen, "  First:"), @"xp \S+").Value);
+                    // The coins come back with what the city earned while away (the welcome-back panel).
+                    Assert.InRange(Coins(Line(screen, "  First:")), Coins(first), Coins(first) + 100);
+                    Assert.Contains("hud: gems 0", screen);
+                }
+            } finally {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void TheFirstRunTutorialLeadsThroughCratesMergeCrateBarAndShopAndSetsItsFlags() {
+            using (HostSession game = HostSession.Start()) {
+                Assert.Contains("Text=\"Welcome, Mayor! Let's build a city.\"", game.Run(AcceptTerms));
+                Assert.Contains("Text=\"A crate has landed. Tap it to open it!\"", game.Play(Next, "wait 1"));
+                Assert.Contains("(1,2) crate", game.Screen);
+                Assert.Contains("Text=\"Another one! Tap to open it.\"", game.Play("tap 1 2", "wait 1"));
+                string screen = game.Play("tap 3 2", "wait 1");
+                Assert.Contains("Text=\"Drag one building onto the other to merge them!\"", screen);
+
+                // A drag onto a locked cell snaps back and the merge step waits.
+                screen = game.Run("drag 1 2 0 2");
+                Assert.Contains("(1,2) building residential_0 level 0", screen);
+                Assert.Contains("Text=\"Drag one building onto the other to merge them!\"", screen);
+
+                screen = game.Run("drag 1 2 3 2");
+                Assert.Contains("(3,2) building residential_1 level 1", screen);
+                Assert.Contains("Text=\"Crates drop over time. Tap the crate bar to drop them faster!\"", screen);
+                Assert.Contains("highlight 140,20 800x160", screen);
+                Assert.Contains("arrow at (0,-640) rot 180", screen);
+
+                screen = game.Play(Next, "click new_building_panel/closeButton");
+                Assert.Contains("Text=\"You have enough gold: buy buildings in the shop!\"", screen);
+                Assert.Contains("highlight 880,20 180x180", screen);
+                Assert.Contains("arrow at (430,-640) rot 180", screen);
+
+                screen = game.Run(Next);
+                Assert.DoesNotContain("tutorial:", screen);
+                Assert.DoesNotContain("error:", screen);
+                game.Run("quit");
+                JObject flags = (JObject)Prefs(game.SaveFolder)["ints"];
+                foreach (string flag in new[] { "Welcome", "OpenSecondCrate", "Stepfff", "TapUICrate", "Shop" }) {
+                    Assert.True((int?)flags[flag] == 1, flag + " is not set");
+                }
+            }
+        }
+
+        [Fact]
+        public void BackKeyAndATapOnTheEmptyScreenCloseTheTopViewAndBackWithNoViewQuits() {
+            string folder = SavedCity();
+            using (HostSession game = HostSession.Start(folder)) {
+                const string WelcomeBack = "[accumulated_currency_panel]";
+                Assert.Contains(WelcomeBack, game.Screen);
+                Assert.Contains("[settings_panel]", game.Run("click settingsButton"));
+                string screen = game.Run("key Escape");
+                Assert.DoesNotContain("[settings_panel]", screen);
+                Assert.Contains(WelcomeBack, screen);
+
+                Assert.Contains("[shop_panel_view]", game.Run("click shopButton"));
+                screen = game.Run("tap 0 0");
+                Assert.DoesNotContain("[shop_panel_view]", screen);
+                Assert.Contains(WelcomeBack, screen);
+
+                screen = game.Run("key Escape");
+                Assert.DoesNotContain(WelcomeBack, screen);
+                Assert.Contains("[bottom_panel_view (hud)]", screen);
+                Assert.False(game.Stopped);
+
+                Assert.Contains("the game quit", game.Run("key Escape"));
+                Assert.True(game.Stopped);
+            }
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void TheStartAppendsTheAppVersionToTheLogAndUpgradesACrateOfAPreOneTwoSave() {
+            string folder = SavedCity();
+            string versionLog = Path.Combine(folder, "version.log");
+            try {
+                // The saved city made as an app older than 1.2.0 left it: that version in the log, crates without a crate id.
+                JObject prefs = Prefs(folder);
+                JObject player = JObject.Parse((string)prefs["strings"]["Data/defaultPlayerData"]);
+                string crate = null;
+                foreach (JObject b in player["NewWorldData"][0]["Buildings"]) {
+                    if (!(bool)b["IsCrate"]) continue;
+                    b["CrateId"] = null;
+                    crate = "(" + b["GridPosition"]["x"] + "," + b["GridPosition"]["y"] + ") crate";
+                }
+                Assert.NotNull(crate);
+                prefs["strings"]["Data/defaultPlayerData"] = player.ToString(Newtonsoft.Json.Formatting.None);
+                File.WriteAllText(Path.Combine(folder, "PlayerPrefs.json"), prefs.ToString());
+                File.WriteAllText(versionLog, "{\"appVersions\":[{\"version\":\"1.1.0\",\"dateInstalled\":\"2020-01-01T00:00:00Z\"}]}");
+
+                using (HostSession game = HostSession.Start(folder)) {
+                    Assert.Contains(crate, game.Screen);
+                    Assert.Contains("(3,2) building residential_1 level 1", game.Screen);
+                    Assert.DoesNotContain("error:", game.Screen);
+                }
+                JArray versions = (JArray)JObject.Parse(File.ReadAllText(versionLog))["appVersions"];
+                Assert.Equal(new[] { "1.1.0", "1.3.0" }, versions.Select(v => (string)v["version"]));
+            } finally {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
