@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
-using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static CityMerge.Tests.Screens;
 
 namespace CityMerge.Tests {
     /// <summary>
@@ -16,37 +14,6 @@ namespace CityMerge.Tests {
     public class CityJobsTests {
         static readonly int[] LevelXp = { 0, 20, 50, 100, 170, 260, 380, 530, 720, 950, 1230, 1560, 1950, 2400, 2920, 3500 };
 
-        /// <summary>A copy of the saved city in a temp folder, booted, with the start's offline-earnings panel closed.</summary>
-        static HostSession StartSavedCity(string save = "city") {
-            string folder = Path.Combine(Path.GetTempPath(), "citymerge-city-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Saves", save, "PlayerPrefs.json"), Path.Combine(folder, "PlayerPrefs.json"));
-            HostSession game = HostSession.Start(folder);
-            if (game.Screen.Contains("[accumulated_currency_panel]")) game.Run("click accumulated_currency_panel/closeButton");
-            return game;
-        }
-
-        static void Delete(HostSession game) {
-            game.Dispose();
-            try { Directory.Delete(game.SaveFolder, true); } catch (IOException) { }
-        }
-
-        static string Line(string screen, string start) {
-            Match m = Regex.Match(screen, "^" + Regex.Escape(start) + ".*$", RegexOptions.Multiline);
-            Assert.True(m.Success, "no line starting with \"" + start + "\" in\n" + screen);
-            return m.Value;
-        }
-
-        static string Item(string screen, int x, int y) {
-            Match m = Regex.Match(screen, @"^  \(" + x + "," + y + @"\) .*$", RegexOptions.Multiline);
-            return m.Success ? m.Value : "";
-        }
-
-        /// <summary>The cells "x,y" that hold the given kind ("crate", "mystery box", "building residential_0 ...").</summary>
-        static List<string> Cells(string screen, string what) {
-            return Regex.Matches(screen, @"^  \((\d,\d)\) " + Regex.Escape(what), RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToList();
-        }
-
         /// <summary>Greenland's whole experience: the level's threshold plus the XP shown within the level.</summary>
         static int Xp(string screen) {
             Match m = Regex.Match(Line(screen, "  First:"), @"level (\d+) \| xp (\d+)/");
@@ -54,7 +21,7 @@ namespace CityMerge.Tests {
         }
 
         static int CrateTimer(string screen) {
-            return int.Parse(Regex.Match(Line(screen, "  timers:"), @"crate in (\d+)").Groups[1].Value, CultureInfo.InvariantCulture);
+            return (int)double.Parse(Timer(screen, "crate in"), CultureInfo.InvariantCulture);
         }
 
         /// <summary>The mark of cell x,y in the printed grid (# locked, . free, B, C, M).</summary>
@@ -64,12 +31,12 @@ namespace CityMerge.Tests {
 
         [Fact]
         public void CratesDropOnATimerUpToTheMostCratesAndATapOnTheBarTakesTimeOff() {
-            HostSession game = StartSavedCity();
+            HostSession game = StartSaved("city");
             try {
                 // Four crates wait: the most; the timer stops and no crate drops.
                 string screen = game.Run("wait 25");
                 Assert.Contains("max crates True", screen);
-                Assert.Equal(3, Cells(screen, "crate").Count);
+                Assert.Equal(3, Cells(screen, "crate").Length);
                 Assert.Single(Cells(screen, "mystery box"));
 
                 screen = game.Run("tap 1 4");
@@ -82,8 +49,7 @@ namespace CityMerge.Tests {
                 Assert.Equal(timer - 4, CrateTimer(screen));
 
                 screen = game.Run("wait " + (timer - 2));
-                List<string> crates = Cells(screen, "crate");
-                Assert.Equal(3, crates.Count);
+                Assert.Equal(3, Cells(screen, "crate").Length);
                 Assert.Contains("max crates True", screen);
                 Assert.DoesNotContain("error:", screen);
             } finally {
@@ -95,7 +61,7 @@ namespace CityMerge.Tests {
         public void ACrateOpensIntoItsBuildingWithXpAndAMysteryBoxOpensTheMysteryPanel() {
             string[] names = { "Tent", "Hut", "Cabin", "Cottage", "House", "Villa", "Townhouse", "Apartments" };
             int[] purchaseXp = { 1, 4, 9, 16, 25, 36, 49, 64 };
-            HostSession game = StartSavedCity();
+            HostSession game = StartSaved("city");
             try {
                 int xp = Xp(game.Screen);
                 string screen = game.Run("tap 3 3");
@@ -125,7 +91,7 @@ namespace CityMerge.Tests {
 
         [Fact]
         public void ADragHighlightsMergePartnersAndMovesSwapsOrSnapsBack() {
-            HostSession game = StartSavedCity();
+            HostSession game = StartSaved("city");
             try {
                 string screen = game.Run("hold 2 4 2 3");
                 Assert.EndsWith("[merge partner]", Item(screen, 0, 2));
@@ -159,7 +125,7 @@ namespace CityMerge.Tests {
         [Fact]
         public void MergingTwoEqualBuildingsMakesTheNextLevelWithXpComboSoundAndTheMergeAchievement() {
             const string MergeRow = "achievement_panel/achievementItemRoot/AchievementItemController(Clone)[3]/claimButton";
-            HostSession game = StartSavedCity();
+            HostSession game = StartSaved("city");
             try {
                 string screen = game.Run("click achievementsButton");
                 Assert.Contains("Greenland Merge 1 10/10", screen);
@@ -189,19 +155,17 @@ namespace CityMerge.Tests {
 
         [Fact]
         public void LevelsUnlockLandZoomOutAndShowLevelUpAndSunsetOpensAtGreenlandLevelEightWinterAtFifteen() {
-            const string Next = "click TutorialPanel(Clone)/Popup/NextButton";
             using (HostSession game = HostSession.Start()) {
-                game.Play("click Notice/Accept", Next, "wait 1", "tap 1 2", "wait 1", "tap 3 2", "wait 1", "drag 1 2 3 2", Next,
-                    "click new_building_panel/closeButton", Next);
+                game.Run(AcceptTerms);
+                PlayTutorial(game);
                 // 12 XP after the tutorial; four crates (2 XP each) make 20, level 2.
                 string screen = game.Run("wait 85");
                 Assert.Contains("level 1 | xp 12/20", screen);
                 Assert.Contains("camera: size 3.56", screen);
                 Assert.Equal('#', Mark(screen, 2, 0));
                 Assert.Equal('#', Mark(screen, 0, 2));
-                List<string> crates = Cells(screen, "crate");
-                Assert.Equal(4, crates.Count);
-                foreach (string cell in crates) screen = game.Run("tap " + cell.Replace(',', ' '));
+                Assert.Equal(4, Cells(screen, "crate").Length);
+                TapCrates(game, screen);
                 screen = game.Run("wait 1");
                 Assert.Contains("level 2 | xp 0/30", screen);
                 Assert.Equal('.', Mark(screen, 2, 0));
@@ -211,7 +175,7 @@ namespace CityMerge.Tests {
                 Assert.Contains("MORE SPACE HAS BEEN UNLOCKED", screen);
             }
 
-            HostSession city = StartSavedCity();
+            HostSession city = StartSaved("city");
             try {
                 string screen = city.Run("show");
                 Assert.Equal('#', Mark(screen, 0, 0));
@@ -230,7 +194,7 @@ namespace CityMerge.Tests {
             }
 
             // Saves/city15: Greenland at level 14 with 2903 XP and two Huts (3,3) (5,3); their merge makes 2921, level 15.
-            city = StartSavedCity("city15");
+            city = StartSaved("city15");
             try {
                 string screen = city.Run("show");
                 Assert.DoesNotContain("changeWinterWorldButton", Line(screen, "hud buttons:"));

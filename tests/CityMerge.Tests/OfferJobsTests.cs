@@ -4,6 +4,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static CityMerge.Tests.Screens;
 
 namespace CityMerge.Tests {
     /// <summary>
@@ -12,55 +13,11 @@ namespace CityMerge.Tests {
     /// Saves/worlds (Greenland at level 15, Sunset and Winter open).
     /// </summary>
     public class OfferJobsTests {
-        const string Next = "click TutorialPanel(Clone)/Popup/NextButton";
-
-        /// <summary>A copy of a saved city in a temp folder, booted, with the offline-earnings panel of the start closed.</summary>
-        static HostSession StartSaved(string save) {
-            string folder = Path.Combine(Path.GetTempPath(), "citymerge-offers-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Saves", save, "PlayerPrefs.json"), Path.Combine(folder, "PlayerPrefs.json"));
-            HostSession game = HostSession.Start(folder);
-            if (game.Screen.Contains("[accumulated_currency_panel]")) game.Run("click accumulated_currency_panel/closeButton");
-            return game;
-        }
-
-        static void Delete(HostSession game) {
-            game.Dispose();
-            try { Directory.Delete(game.SaveFolder, true); } catch (IOException) { }
-        }
-
         /// <summary>A fresh game with its first tutorial crate opened: one house earns gold.</summary>
         static HostSession StartWithAHouse() {
             HostSession game = HostSession.Start();
             game.Play(Next, "wait 5", "tap 1 2");
             return game;
-        }
-
-        static string Line(string screen, string start) {
-            Match m = Regex.Match(screen, "^" + Regex.Escape(start) + ".*$", RegexOptions.Multiline);
-            Assert.True(m.Success, "no line starting with \"" + start + "\" in\n" + screen);
-            return m.Value;
-        }
-
-        /// <summary>The number after the label on the world's HUD line ("coins", "gold/s"), with its K/M suffix applied.</summary>
-        static double Hud(string screen, string world, string label) {
-            string value = Regex.Match(Line(screen, "  " + world + ":"), Regex.Escape(label) + @" ([0-9.]*[KMB]?) ").Groups[1].Value;
-            if (value.Length == 0) return 0;
-            double scale = value.EndsWith("K") ? 1e3 : value.EndsWith("M") ? 1e6 : value.EndsWith("B") ? 1e9 : 1;
-            return double.Parse(value.TrimEnd('K', 'M', 'B'), CultureInfo.InvariantCulture) * scale;
-        }
-
-        /// <summary>A timer on the HUD's timers line ("crate in", "sunset crates"...).</summary>
-        static string Timer(string screen, string label) {
-            return Regex.Match(Line(screen, "  timers:"), Regex.Escape(label) + @" ([^|]*)").Groups[1].Value.Trim();
-        }
-
-        /// <summary>Taps every crate of the active world's grid.</summary>
-        static string TapCrates(HostSession game, string screen) {
-            foreach (Match m in Regex.Matches(screen, @"^  \((\d+),(\d+)\) crate", RegexOptions.Multiline)) {
-                screen = game.Run("tap " + m.Groups[1].Value + " " + m.Groups[2].Value);
-            }
-            return screen;
         }
 
         /// <summary>
@@ -83,11 +40,6 @@ namespace CityMerge.Tests {
                     : game.Run("wait 10");
             }
             return screen;
-        }
-
-        static JObject Player(string folder) {
-            JObject prefs = JObject.Parse(File.ReadAllText(Path.Combine(folder, "PlayerPrefs.json")));
-            return JObject.Parse((string)prefs["strings"]["Data/defaultPlayerData"]);
         }
 
         [Fact]
@@ -292,6 +244,22 @@ namespace CityMerge.Tests {
             }
         }
         [Fact]
+        public void AfterTheWinterEventEndedItsPanelShowsAndGoingOfflineToWinterGivesTheEventError() {
+            string folder = SavedFolder("worlds");
+            string prefs = Path.Combine(folder, "PlayerPrefs.json");
+            File.WriteAllText(prefs, File.ReadAllText(prefs).Replace("EventEndTime\\\":2000000000", "EventEndTime\\\":1546300800"));
+            HostSession game = HostSession.Start(folder);
+            try {
+                Assert.Contains("ui.eventpopup.state=\"eventend\"", game.Screen);
+                string screen = game.Play("offline", "click event_panel/GoButton");
+                Assert.Contains("[event_error_panel]", screen);
+                Assert.Contains("world=First", screen);
+            } finally {
+                Delete(game);
+            }
+        }
+
+        [Fact]
         public void ThousandWinterCoinsReachTheBronzeChestWhoseBonusIsClaimedOnce() {
             HostSession game = StartSaved("offers-rate");
             try {
@@ -323,10 +291,7 @@ namespace CityMerge.Tests {
 
         [Fact]
         public void TheDoubledPopupCrownsTheSecondDoublingOfTheOfflineEarnings() {
-            string folder = Path.Combine(Path.GetTempPath(), "citymerge-offers-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Saves", "worlds", "PlayerPrefs.json"), Path.Combine(folder, "PlayerPrefs.json"));
-            HostSession game = HostSession.Start(folder);
+            HostSession game = StartSaved("worlds", false);
             try {
                 Assert.Contains("[accumulated_currency_panel]", game.Screen);
                 string screen = game.Run("click accumulated_currency_panel/doubleOfflineGainRewardedButton");

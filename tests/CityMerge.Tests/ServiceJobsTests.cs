@@ -5,26 +5,11 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static CityMerge.Tests.Screens;
 
 namespace CityMerge.Tests {
     /// <summary>The settings and service jobs played from the host: settings, GDPR, A/B test, analytics, data binding.</summary>
     public class ServiceJobsTests {
-        const string Next = "click TutorialPanel(Clone)/Popup/NextButton";
-
-        /// <summary>The first-run tutorial as a player plays it (the save is written only once it is done).</summary>
-        static string PlayTutorial(HostSession game) {
-            game.Play(Next, "wait 1", "tap 1 2", "wait 1", "tap 3 2", "wait 1", "drag 1 2 3 2", Next, "click new_building_panel/closeButton");
-            return game.Run(Next);
-        }
-
-        static JObject Prefs(string folder) {
-            return JObject.Parse(File.ReadAllText(Path.Combine(folder, "PlayerPrefs.json")));
-        }
-
-        static JObject PlayerData(string folder) {
-            return JObject.Parse((string)Prefs(folder)["strings"]["Data/defaultPlayerData"]);
-        }
-
         static string Block(string screen, string label) {
             Match m = Regex.Match(screen, @"^  \[" + Regex.Escape(label) + @"\]\n((?:    .*\n)*)", RegexOptions.Multiline);
             Assert.True(m.Success, "no view [" + label + "] in\n" + screen);
@@ -82,7 +67,7 @@ namespace CityMerge.Tests {
                 Assert.Contains("[gdpr: PrivacySettings]", game.Run("click settings_panel/privacySettingsButton"));
                 game.Play("click PrivacySettings/Close", "quit");
 
-                JObject player = PlayerData(game.SaveFolder);
+                JObject player = Player(game.SaveFolder);
                 Assert.False((bool)player["AudioEnabled"]);
                 Assert.False((bool)player["MusicEnabled"]);
                 Assert.False((bool)player["LocalNotifications"]);

@@ -1,50 +1,17 @@
-using System;
 using System.IO;
-using System.Linq;
-using System.Text.RegularExpressions;
-using Newtonsoft.Json.Linq;
 using Xunit;
+using static CityMerge.Tests.Screens;
 
 namespace CityMerge.Tests {
     /// <summary>The shop and offer jobs played from the host: building shop, free building for an ad, gift box, mystery box, gem shop, better crates, remove ads.</summary>
     public class ShopJobsTests {
-        const string AcceptTerms = "click Notice/Accept";
-        const string Next = "click TutorialPanel(Clone)/Popup/NextButton";
         const string Row = "shop_panel_view/shopItemRoot/ShopItemController(Clone)";
         const string GemRow = "currency_shop_view/shopItemRoot/ShopItemController(Clone)";
-
-        /// <summary>The terms notice and the first-run tutorial up to the shop step, which gates the shop's offers: it leaves a Hut at (3,2).</summary>
-        static string PlayTutorial(HostSession game) {
-            game.Play(AcceptTerms, Next, "wait 1", "tap 1 2", "wait 1", "tap 3 2", "wait 1", "drag 1 2 3 2", Next, "click new_building_panel/closeButton");
-            string screen = game.Run(Next);
-            Assert.DoesNotContain("tutorial:", screen);
-            return screen;
-        }
-
-        /// <summary>The cells holding the given kind of object ("crate", "mystery box", "building residential_0"...).</summary>
-        static string[] Cells(string screen, string what) {
-            return Regex.Matches(screen, @"^  \((\d),(\d)\) " + Regex.Escape(what), RegexOptions.Multiline)
-                .Cast<Match>().Select(m => m.Groups[1].Value + " " + m.Groups[2].Value).ToArray();
-        }
-
-        static string Line(string screen, string start) {
-            Match m = Regex.Match(screen, "^" + Regex.Escape(start) + ".*$", RegexOptions.Multiline);
-            Assert.True(m.Success, "no line starting with \"" + start + "\" in\n" + screen);
-            return m.Value;
-        }
-
-        static JObject Prefs(string folder) {
-            return JObject.Parse(File.ReadAllText(Path.Combine(folder, "PlayerPrefs.json")));
-        }
-
-        static JObject Player(string folder) {
-            return JObject.Parse((string)Prefs(folder)["strings"]["Data/defaultPlayerData"]);
-        }
 
         [Fact]
         public void TheShopSellsACrateAtARisingPriceListsEachTypeAndRefusesWithoutGold() {
             using (HostSession game = HostSession.Start()) {
-                PlayTutorial(game);
+                PlayTutorial(game, true);
                 string screen = game.Run("click shopButton");
                 Assert.Contains("row #0 Tent residential_0 500 purchasable", screen);
                 Assert.Contains("row #2 Cabin residential_2 4.5K locked", screen);
@@ -72,7 +39,7 @@ namespace CityMerge.Tests {
         [Fact]
         public void ANewBuildingToBuyIsMarkedNewAndARewardedAdGivesTheOfferedBuildingFreeInACrate() {
             using (HostSession game = HostSession.Start()) {
-                PlayTutorial(game);
+                PlayTutorial(game, true);
                 // A third building to buy (a Cabin from two Huts) is marked NEW and opens the ad offer in the shop.
                 string screen = game.Play("click shopButton", "click " + Row + "[0]/buyButton", "click shop_panel_view/closeButton", "wait 20");
                 string[] crates = Cells(screen, "crate");
@@ -112,9 +79,7 @@ namespace CityMerge.Tests {
         /// </summary>
         [Fact]
         public void OnAFullCityTheShopAndTheGiftBoxSayNotEnoughLandAndTakeNothing() {
-            string folder = Path.Combine(Path.GetTempPath(), "citymerge-shops-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Saves", "shops", "PlayerPrefs.json"), Path.Combine(folder, "PlayerPrefs.json"));
+            string folder = SavedFolder("shops");
             try {
                 using (HostSession game = HostSession.Start(folder)) {
                     if (game.Screen.Contains("[accumulated_currency_panel]")) game.Run("click accumulated_currency_panel/closeButton");
@@ -135,14 +100,14 @@ namespace CityMerge.Tests {
                 }
                 Assert.Equal(1, (int)Player(folder)["buildingPurchaseCount"]["residential_0"]);
             } finally {
-                Directory.Delete(folder, true);
+                try { Directory.Delete(folder, true); } catch (IOException) { }
             }
         }
 
         [Fact]
         public void TheFreeGiftBoxDropsAGiftCrateAndThenCountsDownTwoHours() {
             using (HostSession game = HostSession.Start()) {
-                PlayTutorial(game);
+                PlayTutorial(game, true);
                 Assert.Contains("gift box FREE", Line(game.Run("click shopButton"), "  timers:"));
                 string screen = game.Run("click shop_panel_view/mysteryBoxButton");
                 Assert.Contains("ui.popup.info.title=\"SUCCESS!\"", screen);
@@ -167,7 +132,7 @@ namespace CityMerge.Tests {
         public void TheMysteryPanelRollsRespinsHigherForAnAdSendsAGemRespinWithoutGemsToTheShopAndPlacesTheBuilding() {
             const string Respin = "mystery_panel/rewardedContainer/watchAdsText/";
             using (HostSession game = HostSession.Start()) {
-                PlayTutorial(game);
+                PlayTutorial(game, true);
                 string screen = game.Play("click shopButton", "click shop_panel_view/mysteryBoxButton", "click info_panel/closeButton", "click shop_panel_view/closeButton");
                 string box = Assert.Single(Cells(screen, "mystery box"));
                 game.Seed(2);
@@ -203,7 +168,7 @@ namespace CityMerge.Tests {
         [Fact]
         public void TheGemShopListsItsOfferUnpaidBillingRefusesItAndAPaidPurchaseAppliesItAndPassesTheReceiptCheck() {
             using (HostSession game = HostSession.Start()) {
-                PlayTutorial(game);
+                PlayTutorial(game, true);
                 string screen = game.Play("click dropIncreaseButton", "wait 1");
                 Assert.Contains("row #0 mergegems_permanent_crate_tier2 BETTER CRATES LVL 2 $2.99 notPurchased", screen);
                 screen = game.Play("click " + GemRow + "/buyButton", "wait 1");
@@ -231,7 +196,7 @@ namespace CityMerge.Tests {
         [Fact]
         public void BetterCratesUpgradeTheWaitingCratesAndTheLowerBuildings() {
             using (HostSession game = HostSession.Start()) {
-                PlayTutorial(game);
+                PlayTutorial(game, true);
                 string screen = game.Play("click shopButton", "click " + Row + "[0]/buyButton", "click shop_panel_view/closeButton", "wait 1");
                 string bought = Assert.Single(Cells(screen, "crate"));
                 screen = game.Run("tap " + bought);
@@ -257,7 +222,7 @@ namespace CityMerge.Tests {
         [Fact]
         public void RemoveAdsIsRefusedByUnpaidBillingAndAPaidPurchaseTurnsAdsOff() {
             using (HostSession game = HostSession.Start()) {
-                PlayTutorial(game);
+                PlayTutorial(game, true);
                 string screen = game.Play("click removeAdsButton", "wait 1");
                 Assert.Contains("[remove_ads_popup]", screen);
                 Assert.Contains("priceText=\"$3.99\"", screen);

@@ -1,33 +1,16 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static CityMerge.Tests.Screens;
 
 namespace CityMerge.Tests {
-    /// <summary>The start jobs played from the host: start, save and restore, first-run tutorial, back key, version log.</summary>
+    /// <summary>
+    /// The start jobs played from the host: start, save and restore, first-run tutorial, back key, version log. Some start
+    /// from Saves/start: the game's save after the tutorial, one building and one crate.
+    /// </summary>
     public class StartJobsTests {
-        const string Next = "click TutorialPanel(Clone)/Popup/NextButton";
-        const string AcceptTerms = "click Notice/Accept";
-
-        /// <summary>A new save folder holding Saves/start: the game's save after the tutorial, one building and one crate.</summary>
-        static string SavedCity() {
-            string folder = Directory.CreateTempSubdirectory("citymerge-start-").FullName;
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Saves", "start", "PlayerPrefs.json"), Path.Combine(folder, "PlayerPrefs.json"));
-            return folder;
-        }
-
-        static JObject Prefs(string folder) {
-            return JObject.Parse(File.ReadAllText(Path.Combine(folder, "PlayerPrefs.json")));
-        }
-
-        static string Line(string screen, string start) {
-            Match m = Regex.Match(screen, "^" + Regex.Escape(start) + ".*$", RegexOptions.Multiline);
-            Assert.True(m.Success, "no line starting with \"" + start + "\" in\n" + screen);
-            return m.Value;
-        }
-
         /// <summary>The coins of a HUD world line ("coins 1.03K").</summary>
         static double Coins(string hudLine) {
             Match m = Regex.Match(hudLine, @"coins ([0-9.]+)(K?)");
@@ -63,7 +46,7 @@ namespace CityMerge.Tests {
 
         [Fact]
         public void ASecondStartAfterThePauseRestoresBuildingsCratesCurrenciesAndExperience() {
-            string folder = SavedCity();
+            string folder = SavedFolder("start");
             try {
                 string city, first;
                 using (HostSession game = HostSession.Start(folder)) {
@@ -85,7 +68,7 @@ namespace CityMerge.Tests {
                     Assert.Contains("hud: gems 0", screen);
                 }
             } finally {
-                Directory.Delete(folder, true);
+                try { Directory.Delete(folder, true); } catch (IOException) { }
             }
         }
 
@@ -128,7 +111,7 @@ namespace CityMerge.Tests {
 
         [Fact]
         public void BackKeyAndATapOnTheEmptyScreenCloseTheTopViewAndBackWithNoViewQuits() {
-            string folder = SavedCity();
+            string folder = SavedFolder("start");
             using (HostSession game = HostSession.Start(folder)) {
                 const string WelcomeBack = "[accumulated_currency_panel]";
                 Assert.Contains(WelcomeBack, game.Screen);
@@ -150,12 +133,12 @@ namespace CityMerge.Tests {
                 Assert.Contains("the game quit", game.Run("key Escape"));
                 Assert.True(game.Stopped);
             }
-            Directory.Delete(folder, true);
+            try { Directory.Delete(folder, true); } catch (IOException) { }
         }
 
         [Fact]
         public void TheStartAppendsTheAppVersionToTheLogAndUpgradesACrateOfAPreOneTwoSave() {
-            string folder = SavedCity();
+            string folder = SavedFolder("start");
             string versionLog = Path.Combine(folder, "version.log");
             try {
                 // The saved city made as an app older than 1.2.0 left it: that version in the log, crates without a crate id.
@@ -180,7 +163,7 @@ namespace CityMerge.Tests {
                 JArray versions = (JArray)JObject.Parse(File.ReadAllText(versionLog))["appVersions"];
                 Assert.Equal(new[] { "1.1.0", "1.3.0" }, versions.Select(v => (string)v["version"]));
             } finally {
-                Directory.Delete(folder, true);
+                try { Directory.Delete(folder, true); } catch (IOException) { }
             }
         }
     }

@@ -1,10 +1,10 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static CityMerge.Tests.Screens;
 
 namespace CityMerge.Tests {
     /// <summary>
@@ -15,47 +15,9 @@ namespace CityMerge.Tests {
     /// from more than the two minutes that give offline earnings.
     /// </summary>
     public class WorldJobsTests {
-        const string Next = "click TutorialPanel(Clone)/Popup/NextButton";
-
-        /// <summary>A copy of the saved city in a temp folder, booted; the offline-earnings panel of the start is left open.</summary>
-        static HostSession StartSavedCity() {
-            string folder = Path.Combine(Path.GetTempPath(), "citymerge-worlds-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Saves", "worlds", "PlayerPrefs.json"), Path.Combine(folder, "PlayerPrefs.json"));
-            return HostSession.Start(folder);
-        }
-
-        static void Delete(HostSession game) {
-            game.Dispose();
-            try { Directory.Delete(game.SaveFolder, true); } catch (IOException) { }
-        }
-
-        static string Line(string screen, string start) {
-            Match m = Regex.Match(screen, "^" + Regex.Escape(start) + ".*$", RegexOptions.Multiline);
-            Assert.True(m.Success, "no line starting with \"" + start + "\" in\n" + screen);
-            return m.Value;
-        }
-
-        /// <summary>The number after the label on the world's HUD line ("coins", "gold/s"), with its K/M suffix applied.</summary>
-        static double Hud(string screen, string world, string label) {
-            string value = Regex.Match(Line(screen, "  " + world + ":"), Regex.Escape(label) + @" ([0-9.]*[KMB]?) ").Groups[1].Value;
-            if (value.Length == 0) return 0;
-            double scale = value.EndsWith("K") ? 1e3 : value.EndsWith("M") ? 1e6 : value.EndsWith("B") ? 1e9 : 1;
-            return double.Parse(value.TrimEnd('K', 'M', 'B'), CultureInfo.InvariantCulture) * scale;
-        }
-
-        static string Item(string screen, int x, int y) {
-            return Line(screen, "  (" + x + "," + y + ")");
-        }
-
-        static JObject Player(string folder) {
-            JObject prefs = JObject.Parse(File.ReadAllText(Path.Combine(folder, "PlayerPrefs.json")));
-            return JObject.Parse((string)prefs["strings"]["Data/defaultPlayerData"]);
-        }
-
         [Fact]
         public void EachBuildingEarnsItsGoldPerPeriodAndTheHudShowsGoldPerSecondPerWorld() {
-            HostSession game = StartSavedCity();
+            HostSession game = StartSaved("worlds", false);
             try {
                 string screen = game.Run("click accumulated_currency_panel/closeButton");
                 // Greenland: levels 7, 5, 3, 2 and 1 make (1220.7 + 195.31 + 31.25 + 12.5 + 5) every 5 s; its crates and mystery box earn nothing.
@@ -73,7 +35,7 @@ namespace CityMerge.Tests {
 
         [Fact]
         public void TheWorldButtonsSwitchWorldWithTheTransitionPanelMusicAndCamera() {
-            HostSession game = StartSavedCity();
+            HostSession game = StartSaved("worlds", false);
             try {
                 game.Run("click accumulated_currency_panel/closeButton");
                 string screen = game.Run("click changeSunsetWorldButton");
@@ -120,7 +82,7 @@ namespace CityMerge.Tests {
 
         [Fact]
         public void TheHighestSunsetBuildingPartiesAndTheBuildingsInItsAuraProduceDouble() {
-            HostSession game = StartSavedCity();
+            HostSession game = StartSaved("worlds", false);
             try {
                 game.Run("click accumulated_currency_panel/closeButton");
                 game.Run("click changeSunsetWorldButton");
@@ -130,7 +92,7 @@ namespace CityMerge.Tests {
                 Assert.Contains("building sunset_residential_2 level 2 party", Item(screen, 3, 1));
                 Assert.Contains("party", Item(screen, 2, 1));
                 Assert.Contains("party", Item(screen, 3, 2));
-                Assert.DoesNotContain("party", Item(screen, 1, 2));
+                Assert.DoesNotContain("party", Item(screen, 1, 2, true));
                 Assert.Equal(2 * 3.75 + 2 * 1.2 + 0.6, Hud(screen, "Second", "gold/s"), 2);
 
                 // A tent moved into the aura joins the party; the save keeps who has fun.
@@ -148,7 +110,7 @@ namespace CityMerge.Tests {
 
         [Fact]
         public void WinterHousesFreezeAfterTheCoolDownProduceHalfAndAMergeBreaksTheIce() {
-            HostSession game = StartSavedCity();
+            HostSession game = StartSaved("worlds", false);
             try {
                 game.Run("click accumulated_currency_panel/closeButton");
                 game.Run("click changeWinterWorldButton");
@@ -180,19 +142,19 @@ namespace CityMerge.Tests {
             using (HostSession game = HostSession.Start()) {
                 string screen = game.Play(Next, "wait 1");
                 Assert.Contains("(1,2) crate", screen);
-                Assert.DoesNotContain("shaking", Item(screen, 1, 2));
+                Assert.DoesNotContain("shaking", Item(screen, 1, 2, true));
                 screen = game.Run("wait 5");
                 Assert.Contains("shaking", Item(screen, 1, 2));
                 double next = double.Parse(Regex.Match(Item(screen, 1, 2), @"next shake in ([0-9.]+)s").Groups[1].Value, CultureInfo.InvariantCulture);
                 Assert.InRange(next, 0, 5);
                 screen = game.Run("tap 1 2");
-                Assert.DoesNotContain("shak", Item(screen, 1, 2));
+                Assert.DoesNotContain("shak", Item(screen, 1, 2, true));
             }
         }
 
         [Fact]
         public void ComingBackGivesTheCoinsEarnedAwayAndARewardedAdDoublesThem() {
-            HostSession game = StartSavedCity();
+            HostSession game = StartSaved("worlds", false);
             try {
                 string screen = game.Screen;
                 Assert.Contains("ui.popup.accumulated.title=\"WELCOME BACK\"", screen);
@@ -211,7 +173,7 @@ namespace CityMerge.Tests {
 
         [Fact]
         public void ABriefPauseGivesNoOfflineEarnings() {
-            HostSession game = StartSavedCity();
+            HostSession game = StartSaved("worlds", false);
             try {
                 game.Run("click accumulated_currency_panel/closeButton");
                 game.Run("pause");
@@ -224,7 +186,7 @@ namespace CityMerge.Tests {
 
         [Fact]
         public void APauseSchedulesTheLocalNotificationsOnceThePlayerHasBeenAskedForThem() {
-            HostSession game = StartSavedCity();
+            HostSession game = StartSaved("worlds", false);
             try {
                 game.Run("click accumulated_currency_panel/closeButton");
                 game.Play("click doubleGoldButton", "click double_gold_production_panel/doubleProductionRewardedButton");
@@ -246,7 +208,7 @@ namespace CityMerge.Tests {
 
         [Fact]
         public void EffectsAndMusicPlayFromTheAudioMapAndTheSettingsMuteThem() {
-            HostSession game = StartSavedCity();
+            HostSession game = StartSaved("worlds", false);
             try {
                 string screen = game.Run("click accumulated_currency_panel/closeButton");
                 Assert.Contains("music music_greenland (playing)", screen);
