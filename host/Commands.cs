@@ -11,7 +11,6 @@ using BrataRen.CityMerge;
 using BrataRen.CityMerge.Components;
 using BrataRen.CityMerge.Notifications;
 using BrataRen.CityMerge.Tutorial;
-using BrataRen.Framework.DataBinding.Core;
 using BrataRen.Framework.DataBinding.UnityComponents;
 using BrataRen.Framework.Notification;
 using BrataRen.Framework.Notification.Adapter;
@@ -181,17 +180,26 @@ namespace CityMerge.Host {
             foreach (GameObject start in EngineLoop.SceneObjects()) {
                 if (!start.activeInHierarchy || !Matches(start.transform, parts[0])) continue;
                 Transform t = start.transform;
-                for (int i = 1; i < parts.Length && t != null; i++) {
-                    Transform next = null;
-                    for (int c = 0; c < t.childCount && next == null; c++) {
-                        Transform child = t.GetChild(c);
-                        if (child.gameObject.activeInHierarchy && Matches(child, parts[i])) next = child;
-                    }
-                    t = next;
-                }
+                for (int i = 1; i < parts.Length && t != null; i++) t = ActiveChild(t, parts[i]);
                 if (t != null) return t.gameObject;
             }
             return null;
+        }
+
+        /// <summary>The active child that the path part names, looking through holders (the objects an ActiveBinding sits on).</summary>
+        static Transform ActiveChild(Transform t, string part) {
+            for (int c = 0; c < t.childCount; c++) {
+                Transform child = t.GetChild(c);
+                if (!child.gameObject.activeInHierarchy) continue;
+                if (Matches(child, part)) return child;
+                Transform inside = Holder(child) ? ActiveChild(child, part) : null;
+                if (inside != null) return inside;
+            }
+            return null;
+        }
+
+        static bool Holder(Transform t) {
+            return t.name.EndsWith("Holder") && t.GetComponent<ActiveBinding>() != null;
         }
 
         static bool Matches(Transform t, string part) {
@@ -215,6 +223,8 @@ namespace CityMerge.Host {
             GameObject go = Find(path);
             if (go == null) return "nothing active at " + path;
             if (SlidAway(go.transform)) return path + " is slid off the screen";
+            string cover = Cover(go.transform);
+            if (cover != null) return path + " is under " + cover;
             PointerEventData click = new PointerEventData(EventSystem.current);
             if (toggle) {
                 Toggle t = go.GetComponent<Toggle>();
@@ -229,6 +239,16 @@ namespace CityMerge.Host {
             }
             Frames(1f);
             return null;
+        }
+
+        /// <summary>The open view whose background a tap at the object's place would hit first, when the object is not part of it.</summary>
+        static string Cover(Transform t) {
+            PointerEventData at = new PointerEventData(EventSystem.current) { position = new Vector2(t.position.x, t.position.y) };
+            List<RaycastResult> hits = new List<RaycastResult>();
+            if (EventSystem.current != null) EventSystem.current.RaycastAll(at, hits);
+            UIView top = hits.Count == 0 ? null : hits[0].gameObject.GetComponentInParent<UIView>();
+            for (Transform p = t; top != null && p != null; p = p.parent) if (p == top.transform) return null;
+            return top == null ? null : top.viewId;
         }
 
         string Tap(int x, int y) {
@@ -382,36 +402,7 @@ namespace CityMerge.Host {
 
         // ---- the screen ----
 
-        const string ShopRows = "shop.items|displayName,id,shopCost,state";
-
-        /// <summary>The context data each screen shows (its bindings): a path, or "list path|fields" for one line per row of the list (the list's value names its rows' paths).</summary>
-        static readonly Dictionary<string, string> ViewData = new Dictionary<string, string> {
-            { "info_panel", "ui.popup.info" }, { "new_building_panel", "ui.popup.unlock" },
-            { "accumulated_currency_panel", "ui.popup.accumulated" }, { "diamond_panel", "ui.popup.diamond" },
-            { "mystery_panel", "ui.popup.mystery_box" }, { "error_panel", "ui.popup.rewarded" },
-            { "warning_panel", "ui.popup.warning" }, { "winter_chest_panel", "ui.popup.winter_chest" },
-            { "new_winter_chest_info_panel", "ui.popup.winterchest" }, { "event_panel", "ui.eventpopup" },
-            { "prestige_panel", "ui.popup.prestige" }, { "prestige_accept_panel", "ui.popup.prestige" },
-            { "prestige_info_panel", "ui.popup.prestige" }, { "double_gold_production_panel", "ui.popup.doublegoldproduction" },
-            { "shop_panel_view", ShopRows }, { "shop_panel_view_Second", ShopRows }, { "shop_panel_view_Third", ShopRows },
-            { "achievement_panel", "achievements.items|displayName,progress,reward,buttonState" },
-            { "settings_panel", "ui.settings" }, { "currency_shop_view", "currShop.items|id,title,priceText,state" },
-            { "transitions_panel", "ui.area.transitions" },
-        };
-
-        static readonly string[][] WorldHud = {
-            new[] { "coins", GameDataContext.PLAYER_SOFT_CURR_KEY }, new[] { "level", GameDataContext.PLAYER_LEVEL_UI_KEY },
-            new[] { "xp", GameDataContext.PLAYER_EXP_TEXT_UI_KEY }, new[] { "gold/s", GameDataContext.GOLD_PER_SEC },
-            new[] { "double gold", GameDataContext.DOUBLE_GOLD_PRODUCTION_TIME_TEXT },
-        };
-
-        static readonly string[][] Timers = {
-            new[] { "crate in", "spawn.crateTimer" }, new[] { "max crates", "maxCrates" },
-            new[] { "sunset crates", GameDataContext.SUNSET_CRATE_TIMER }, new[] { "winter crates", GameDataContext.WINTER_CRATE_TIMER },
-            new[] { "starter pack", GameDataContext.STARTERPACK_REMAINING_TIME }, new[] { "gift box", GameDataContext.MYSTERY_BOX_REPLENISH_TIME },
-        };
-
-        /// <summary>The screen as text: open views (top first), the HUD of the "gamedata" context, the active world's grid.</summary>
+        /// <summary>The screen as text: open views (top first), the HUD, the active world's grid.</summary>
         public string Screen() {
             StringBuilder s = new StringBuilder();
             s.AppendFormat(CultureInfo.InvariantCulture, "== t={0:0.0}s world={1}\n", Time.time, World.ActiveWorld);
@@ -419,34 +410,14 @@ namespace CityMerge.Host {
             List<UIView> open = OpenViews(nav);
             s.Append("views (top first):\n");
             foreach (BrataRen.Framework.Services.DataPolicy.UI.GDPRDialogController gdpr in UnityEngine.Object.FindObjectsOfType<BrataRen.Framework.Services.DataPolicy.UI.GDPRDialogController>()) {
-                if (gdpr.CurrentView != null) DescribeView(s, gdpr.CurrentView, "gdpr: " + gdpr.CurrentView.name + (gdpr.IsLoading ? " (loading)" : ""), null);
+                if (gdpr.CurrentView != null) DescribeView(s, gdpr.CurrentView, "gdpr: " + gdpr.CurrentView.name + (gdpr.IsLoading ? " (loading)" : ""));
             }
             foreach (TutorialPanel panel in UnityEngine.Object.FindObjectsOfType<TutorialPanel>()) {
-                DescribeView(s, panel, "tutorial: " + panel.name, null);
+                DescribeView(s, panel, "tutorial: " + panel.name);
                 DescribeTutorial(s, panel);
             }
-            foreach (UIView view in open) DescribeView(s, view, view.viewId + (view.alwaysShow ? " (hud)" : ""), view.viewId);
-            if (nav != null) {
-                s.Append("hud buttons:");
-                for (int i = 0; i < nav.transform.childCount; i++) {
-                    Transform child = nav.transform.GetChild(i);
-                    if (child.name.EndsWith("Holder") && child.childCount > 0) child = child.GetChild(0);
-                    Button b = child.GetComponent<Button>();
-                    if (b != null && child.gameObject.activeInHierarchy && b.IsInteractable() && !SlidAway(child)) s.Append(' ').Append(child.name);
-                }
-                s.Append('\n');
-            }
-            if (nav != null) {
-                List<string> hudTexts = new List<string>();
-                for (int i = 0; i < nav.transform.childCount; i++) {
-                    Text t = nav.transform.GetChild(i).GetComponent<Text>();
-                    if (t != null && t.gameObject.activeInHierarchy) hudTexts.Add(t.name + "=\"" + Plain(t.text) + "\"");
-                }
-                if (hudTexts.Count > 0) s.Append("hud texts: ").Append(string.Join(" ", hudTexts)).Append('\n');
-            }
-            DescribeBadges(s);
-
-            DescribeHud(s);
+            foreach (UIView view in open) DescribeView(s, view, view.viewId + (view.alwaysShow ? " (hud)" : ""));
+            if (nav != null) DescribeHud(s, nav.transform);
             if (Camera.main != null) {
                 Vector3 c = Camera.main.transform.position;
                 s.AppendFormat(CultureInfo.InvariantCulture, "camera: size {0:0.00} at ({1:0.0},{2:0.0})\n", Camera.main.orthographicSize, c.x, c.y);
@@ -456,6 +427,45 @@ namespace CityMerge.Host {
             DescribeGrid(s);
             s.Append(ErrorText());
             return s.ToString();
+        }
+
+        /// <summary>
+        /// The HUD: the objects on the Canvas outside the views (the tutorial's and the views' own objects are listed with them):
+        /// the buttons that can be pressed (not slid away nor under a popup), the texts shown, and what the data bindings show (world bars, badges).
+        /// </summary>
+        static void DescribeHud(StringBuilder s, Transform canvas) {
+            List<Transform> hud = new List<Transform>();
+            Collect(canvas, hud);
+            s.Append("hud buttons:");
+            foreach (Transform t in hud) {
+                Button b = t.GetComponent<Button>();
+                if (b != null && b.IsInteractable() && !SlidAway(t) && Cover(t) == null) s.Append(' ').Append(t.name);
+            }
+            s.Append('\n');
+            List<string> texts = hud.Select(t => t.GetComponent<Text>()).Where(t => t != null && Plain(t.text).Length > 0).Select(t => t.name + "=\"" + Plain(t.text) + "\"").ToList();
+            s.Append("hud texts: ").Append(string.Join(" ", texts)).Append('\n');
+            s.Append("hud shows: ").Append(string.Join(" ", Shown(canvas).Where(hud.Contains).Select(t => PathOf(t, canvas)))).Append('\n');
+        }
+
+        /// <summary>The active objects under the HUD, leaving out the views and the tutorial panel.</summary>
+        static void Collect(Transform t, List<Transform> into) {
+            for (int i = 0; i < t.childCount; i++) {
+                Transform child = t.GetChild(i);
+                if (!child.gameObject.activeInHierarchy || child.GetComponent<UIView>() != null || child.GetComponent<TutorialPanel>() != null) continue;
+                into.Add(child);
+                Collect(child, into);
+            }
+        }
+
+        /// <summary>The active objects that the data bindings under root show (an ActiveBinding's object, a StateBinding's states), but for buttons and texts, listed apart.</summary>
+        static List<Transform> Shown(Transform root) {
+            List<GameObject> driven = new List<GameObject>();
+            foreach (ActiveBinding a in root.GetComponentsInChildren<ActiveBinding>(true)) if (a.transform.childCount > 0) driven.Add(a.transform.GetChild(0).gameObject);
+            foreach (StateBinding b in root.GetComponentsInChildren<StateBinding>(true)) {
+                if (b.states != null) foreach (State state in b.states) driven.AddRange(state.enabledState.Concat(state.disabledState));
+            }
+            return driven.Distinct().Where(g => g != null && g.activeInHierarchy && g.GetComponent<Button>() == null && g.GetComponent<Toggle>() == null && g.GetComponent<Text>() == null)
+                .Select(g => g.transform).ToList();
         }
 
         /// <summary>The navigation stack, top first; views shown outside it (alwaysShow) come last.</summary>
@@ -471,22 +481,20 @@ namespace CityMerge.Host {
             return list;
         }
 
-        static void DescribeView(StringBuilder s, Component view, string label, string viewId) {
+        /// <summary>A view: its texts, one line per row of its list (the row's texts and what its bindings show), its buttons, input fields and what its bindings show.</summary>
+        static void DescribeView(StringBuilder s, Component view, string label) {
             s.Append("  [").Append(label).Append("]\n");
-            List<string> texts = new List<string>(), rows = new List<string>();
-            foreach (Text t in view.GetComponentsInChildren<Text>()) if (!string.IsNullOrEmpty(t.text) && t.GetComponentInParent<ListItemComponentBinding>() == null) texts.Add(t.name + "=\"" + Plain(t.text) + "\"");
-            foreach (TMP_Text t in view.GetComponentsInChildren<TMP_Text>()) if (!string.IsNullOrEmpty(t.text)) texts.Add(t.name + "=\"" + Plain(t.text) + "\"");
-            string prefix;
-            if (viewId != null && ViewData.TryGetValue(viewId, out prefix)) {
-                Context ctx = GameData();
-                string[] spec = prefix.Split('|');
-                DataNode node = ctx == null ? null : ctx.GetDataNode(spec[0]);
-                if (node != null && spec.Length == 1) Leaves(node, prefix, texts, 40);
-                ListComponentBinding list = view.GetComponentInChildren<ListComponentBinding>();
-                if (node != null && spec.Length == 2) Rows(ctx, spec[0], spec[1].Split(','), list == null ? null : list.GetCurrentListItems(), rows);
-            }
+            List<string> texts = new List<string>();
+            foreach (Text t in view.GetComponentsInChildren<Text>()) if (Plain(t.text).Length > 0 && t.GetComponentInParent<ListItemComponentBinding>() == null) texts.Add(t.name + "=\"" + Plain(t.text) + "\"");
+            foreach (TMP_Text t in view.GetComponentsInChildren<TMP_Text>()) if (Plain(t.text).Length > 0) texts.Add(t.name + "=\"" + Plain(t.text) + "\"");
             if (texts.Count > 0) s.Append("    texts: ").Append(string.Join("; ", texts)).Append('\n');
-            foreach (string row in rows) s.Append("    row ").Append(row).Append('\n');
+            ListComponentBinding list = view.GetComponentInChildren<ListComponentBinding>();
+            List<ListItemComponentBinding> rows = list == null ? new List<ListItemComponentBinding>() : list.GetCurrentListItems();
+            for (int i = 0; i < rows.Count; i++) {
+                IEnumerable<string> values = rows[i].GetComponentsInChildren<Text>().Select(t => Plain(t.text)).Where(t => t.Length > 0)
+                    .Concat(Shown(rows[i].transform).Select(t => PathOf(t, rows[i].transform)));
+                s.Append("    row #").Append(i).Append(' ').Append(string.Join(" ", values)).Append('\n');
+            }
             List<string> buttons = new List<string>();
             foreach (Selectable b in view.GetComponentsInChildren<Selectable>()) {
                 if (!(b is Button || b is Toggle)) continue;
@@ -500,6 +508,8 @@ namespace CityMerge.Host {
             List<string> inputs = new List<string>();
             foreach (InputField f in view.GetComponentsInChildren<InputField>()) inputs.Add(PathOf(f.transform, view.transform.parent) + "=\"" + f.text + "\"");
             if (inputs.Count > 0) s.Append("    inputs: ").Append(string.Join(", ", inputs)).Append('\n');
+            List<string> shown = Shown(view.transform).Where(t => t.GetComponentInParent<ListItemComponentBinding>() == null).Select(t => PathOf(t, view.transform)).ToList();
+            if (shown.Count > 0) s.Append("    shows: ").Append(string.Join(" ", shown)).Append('\n');
         }
 
         static readonly FieldInfo TutorialHighlights = typeof(TutorialPanel).GetField("highlightRectLocal", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -516,47 +526,8 @@ namespace CityMerge.Host {
 
         static string PathOf(Transform t, Transform above) {
             List<string> parts = new List<string>();
-            for (; t != null && t != above; t = t.parent) parts.Insert(0, Segment(t));
+            for (; t != null && t != above; t = t.parent) if (!Holder(t)) parts.Insert(0, Segment(t));
             return string.Join("/", parts);
-        }
-
-        static Context GameData() {
-            try { return ContextManager.Inst["gamedata"]; } catch (Exception) { return null; }
-        }
-
-        static string Value(Context ctx, string path) {
-            DataNode node = ctx == null ? null : ctx.GetDataNode(path);
-            object v = node == null ? null : node.GetValue();
-            return v == null ? "-" : Plain(Convert.ToString(v, CultureInfo.InvariantCulture));
-        }
-
-        static readonly FieldInfo NodeChildren = typeof(DataNode).GetField("children", BindingFlags.Instance | BindingFlags.NonPublic);
-
-        static void Leaves(DataNode node, string path, List<string> into, int limit) {
-            object v = node.GetValue();
-            if (v != null && into.Count < limit && (v is string || v.GetType().IsPrimitive || v is Enum)) {
-                into.Add(path + "=\"" + Plain(Convert.ToString(v, CultureInfo.InvariantCulture)) + "\"");
-            }
-            List<DataNode> children = NodeChildren == null ? null : NodeChildren.GetValue(node) as List<DataNode>;
-            if (children == null) return;
-            foreach (DataNode child in children) Leaves(child, path + "." + child.NodeId, into, limit);
-        }
-
-        /// <summary>One line per row: its data, then the texts shown on the row object (badges such as NEW).</summary>
-        static void Rows(Context ctx, string list, string[] fields, List<ListItemComponentBinding> objects, List<string> into) {
-            DataNode node = ctx.GetDataNode(list);
-            string paths = node == null ? null : node.GetValue() as string;
-            if (string.IsNullOrEmpty(paths)) return;
-            string[] rows = paths.Split(',');
-            for (int i = 0; i < rows.Length; i++) {
-                List<string> values = new List<string>();
-                foreach (string f in fields) {
-                    string v = Value(ctx, rows[i] + "." + f);
-                    if (v != "-") values.Add(v);
-                }
-                if (objects != null && i < objects.Count) values.AddRange(objects[i].GetComponentsInChildren<Text>().Where(t => !string.IsNullOrEmpty(t.text)).Select(t => Plain(t.text)));
-                into.Add("#" + i + " " + string.Join(" ", values));
-            }
         }
 
         static string Plain(string text) {
@@ -566,40 +537,7 @@ namespace CityMerge.Host {
         /// <summary>A HUD button that the navigation slid out of the screen (ButtonAnimation: shown at x -60, away at 19 or 150).</summary>
         static bool SlidAway(Transform t) {
             RectTransform r = t as RectTransform;
-            return r != null && r.anchoredPosition.x > 0f && t.GetComponentInParent<UINavigationController>() != null;
-        }
-
-        /// <summary>The HUD badges that are on: the true flags under gamedata "ui.ingame.notification".</summary>
-        static void DescribeBadges(StringBuilder s) {
-            Context ctx = GameData();
-            DataNode node = ctx == null ? null : ctx.GetDataNode("ui.ingame.notification");
-            List<string> on = new List<string>();
-            if (node != null) Flags(node, "", on);
-            s.Append("badges: ").Append(on.Count == 0 ? "none" : string.Join(" ", on)).Append('\n');
-        }
-
-        static void Flags(DataNode node, string path, List<string> on) {
-            if (node.GetValue() is bool && (bool)node.GetValue()) on.Add(path);
-            List<DataNode> children = NodeChildren == null ? null : NodeChildren.GetValue(node) as List<DataNode>;
-            if (children != null) foreach (DataNode child in children) Flags(child, path.Length == 0 ? child.NodeId : path + "." + child.NodeId, on);
-        }
-
-        static void DescribeHud(StringBuilder s) {
-
-            Context ctx = GameData();
-            s.Append("hud: gems ").Append(Value(ctx, GameDataContext.PLAYER_HARD_CURR_KEY)).Append('\n');
-            foreach (WorldType w in Enum.GetValues(typeof(WorldType))) {
-                if ((int)w < 0 || (int)w > 2) continue;
-                string suffix = w == WorldType.First ? "" : "." + w;
-                s.Append("  ").Append(w).Append(':');
-                foreach (string[] item in WorldHud) s.Append(' ').Append(item[0]).Append(' ').Append(Value(ctx, item[1] + suffix)).Append(" |");
-                s.Length--;
-                s.Append('\n');
-            }
-            s.Append("  timers:");
-            foreach (string[] item in Timers) s.Append(' ').Append(item[0]).Append(' ').Append(Value(ctx, item[1])).Append(" |");
-            s.Length--;
-            s.Append('\n');
+            return r != null && r.anchoredPosition.x > 0f && r.anchoredPosition.x <= 150f && t.GetComponentInParent<UINavigationController>() != null;
         }
 
         /// <summary>What the player sees on a building or crate besides its kind: a party, ice, a shaking crate.</summary>

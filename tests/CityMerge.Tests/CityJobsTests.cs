@@ -16,8 +16,7 @@ namespace CityMerge.Tests {
 
         /// <summary>Greenland's whole experience: the level's threshold plus the XP shown within the level.</summary>
         static int Xp(string screen) {
-            Match m = Regex.Match(Line(screen, "  First:"), @"level (\d+) \| xp (\d+)/");
-            return LevelXp[int.Parse(m.Groups[1].Value) - 1] + int.Parse(m.Groups[2].Value);
+            return LevelXp[int.Parse(Shown(screen, "levelText")) - 1] + int.Parse(Shown(screen, "xpText").Split('/')[0]);
         }
 
         static int CrateTimer(string screen) {
@@ -35,12 +34,12 @@ namespace CityMerge.Tests {
             try {
                 // Four crates wait: the most; the timer stops and no crate drops.
                 string screen = game.Run("wait 25");
-                Assert.Contains("max crates True", screen);
+                Assert.Contains("progressBarButton/maxCrates", screen);
                 Assert.Equal(3, Cells(screen, "crate").Length);
                 Assert.Single(Cells(screen, "mystery box"));
 
                 screen = game.Run("tap 1 4");
-                Assert.Contains("max crates False", screen);
+                Assert.DoesNotContain("progressBarButton/maxCrates", screen);
                 int timer = CrateTimer(screen);
                 Assert.InRange(timer, 17, 20);
 
@@ -48,9 +47,10 @@ namespace CityMerge.Tests {
                 screen = game.Play("click bottom_panel_view/progressBarButton", "click bottom_panel_view/progressBarButton");
                 Assert.Equal(timer - 4, CrateTimer(screen));
 
+                // The crate that drops may come as a mystery box (its spawn chance).
                 screen = game.Run("wait " + (timer - 2));
-                Assert.Equal(3, Cells(screen, "crate").Length);
-                Assert.Contains("max crates True", screen);
+                Assert.Equal(4, Cells(screen, "crate").Length + Cells(screen, "mystery box").Length);
+                Assert.Contains("progressBarButton/maxCrates", screen);
                 Assert.DoesNotContain("error:", screen);
             } finally {
                 Delete(game);
@@ -71,9 +71,13 @@ namespace CityMerge.Tests {
 
                 screen = game.Run("tap 1 2");
                 Assert.Contains("[mystery_panel]", screen);
-                Assert.Contains("ui.popup.mystery_box.name=\"Spinning...\"", screen);
+                Assert.Contains("nameText=\"Spinning...\"", screen);
+                // The panel takes the taps while it spins: one on the grid closes nothing, and the box stays.
+                screen = game.Run("tap 2 3");
+                Assert.Contains("[mystery_panel]", screen);
+                Assert.Equal("  (1,2) mystery box", Item(screen, 1, 2));
                 screen = game.Run("wait 3");
-                string name = Regex.Match(screen, "ui.popup.mystery_box.name=\"([^\"]*)\"").Groups[1].Value;
+                string name = Shown(screen, "nameText");
                 int level = Array.IndexOf(names, name);
                 Assert.True(level >= 0, "mystery roll " + name);
 
@@ -81,7 +85,7 @@ namespace CityMerge.Tests {
                 screen = game.Run("click mystery_panel/closeButton");
                 Assert.StartsWith("  (1,2) building residential_" + level + " level " + level, Item(screen, 1, 2));
                 Assert.Equal(xp + 2 + purchaseXp[level], Xp(screen));
-                if (level > 4) Assert.Contains("ui.popup.unlock.title=\"" + name + "\"", screen);
+                if (level > 4) Assert.Contains("titleText=\"" + name + "\"", screen);
                 else Assert.DoesNotContain("[new_building_panel]", screen);
                 Assert.DoesNotContain("error:", screen);
             } finally {
@@ -145,6 +149,7 @@ namespace CityMerge.Tests {
                 Assert.Equal(xp + 8 + 32, Xp(screen));
                 Assert.Contains("merge_combo2", Line(screen, "audio:"));
 
+                if (screen.Contains("[info_panel]")) game.Run("click info_panel/closeButton");
                 screen = game.Run("click achievementsButton");
                 Assert.Contains("Greenland Merge 2 12/50", screen);
                 Assert.DoesNotContain("error:", screen);
@@ -160,18 +165,18 @@ namespace CityMerge.Tests {
                 PlayTutorial(game);
                 // 12 XP after the tutorial; four crates (2 XP each) make 20, level 2.
                 string screen = game.Run("wait 85");
-                Assert.Contains("level 1 | xp 12/20", screen);
+                Assert.Contains("levelText=\"1\" xpText=\"12/20\"", screen);
                 Assert.Contains("camera: size 3.56", screen);
                 Assert.Equal('#', Mark(screen, 2, 0));
                 Assert.Equal('#', Mark(screen, 0, 2));
                 Assert.Equal(4, Cells(screen, "crate").Length);
                 TapCrates(game, screen);
                 screen = game.Run("wait 1");
-                Assert.Contains("level 2 | xp 0/30", screen);
+                Assert.Contains("levelText=\"2\" xpText=\"0/30\"", screen);
                 Assert.Equal('.', Mark(screen, 2, 0));
                 Assert.Equal('.', Mark(screen, 0, 2));
                 Assert.Contains("camera: size 4.44", screen);
-                Assert.Contains("ui.popup.info.title=\"LEVEL UP!\"", screen);
+                Assert.Contains("titleText=\"LEVEL UP!\"", screen);
                 Assert.Contains("MORE SPACE HAS BEEN UNLOCKED", screen);
             }
 
@@ -182,12 +187,12 @@ namespace CityMerge.Tests {
                 Assert.DoesNotContain("changeSunsetWorldButton", Line(screen, "hud buttons:"));
                 // Two Cabins make a Cottage: 32 XP, 536, level 8.
                 screen = city.Run("drag 3 2 3 1");
-                Assert.Contains("level 8 |", screen);
+                Assert.Contains("levelText=\"8\"", screen);
                 Assert.Equal('.', Mark(screen, 0, 0));
                 Assert.Equal('.', Mark(screen, 4, 0));
-                Assert.Contains("ui.popup.info.title=\"NEW AREA\"", screen);
+                Assert.Contains("titleText=\"NEW AREA\"", screen);
                 Assert.Contains("MOONLAND UNLOCKED!", screen);
-                Assert.Contains("changeSunsetWorldButton", Line(screen, "hud buttons:"));
+                Assert.Contains("changeSunsetWorldButton", Line(city.Run("click info_panel/closeButton"), "hud buttons:"));
                 Assert.DoesNotContain("error:", screen);
             } finally {
                 Delete(city);
@@ -199,10 +204,10 @@ namespace CityMerge.Tests {
                 string screen = city.Run("show");
                 Assert.DoesNotContain("changeWinterWorldButton", Line(screen, "hud buttons:"));
                 screen = city.Run("drag 3 3 5 3");
-                Assert.Contains("level 15 |", screen);
-                Assert.Contains("ui.popup.info.title=\"NEW AREA\"", screen);
+                Assert.Contains("levelText=\"15\"", screen);
+                Assert.Contains("titleText=\"NEW AREA\"", screen);
                 Assert.Contains("AZTECLAND UNLOCKED!", screen);
-                Assert.Contains("changeWinterWorldButton", Line(screen, "hud buttons:"));
+                Assert.Contains("changeWinterWorldButton", Line(city.Run("click info_panel/closeButton"), "hud buttons:"));
             } finally {
                 Delete(city);
             }

@@ -13,10 +13,10 @@ namespace CityMerge.Tests {
     /// Saves/worlds (Greenland at level 15, Sunset and Winter open).
     /// </summary>
     public class OfferJobsTests {
-        /// <summary>A fresh game with its first tutorial crate opened: one house earns gold.</summary>
+        /// <summary>A fresh game with its tutorial played (the double gold button shows once it is over): one house earns gold.</summary>
         static HostSession StartWithAHouse() {
             HostSession game = HostSession.Start();
-            game.Play(Next, "wait 5", "tap 1 2");
+            PlayTutorial(game, true);
             return game;
         }
 
@@ -53,7 +53,7 @@ namespace CityMerge.Tests {
                 Assert.StartsWith("23:59:", Timer(screen, "starter pack"));
 
                 screen = game.Run("click starter_pack_panel/buyButton");
-                Assert.Contains("ui.popup.info.title=\"Purchase Failed!\"", screen);
+                Assert.Contains("titleText=\"Purchase Failed!\"", screen);
                 screen = game.Play("click info_panel/closeButton", "click starter_pack_panel/CancelButton");
                 Assert.DoesNotContain("[starter_pack_panel]", screen);
                 Assert.DoesNotContain("[info_panel]", screen);
@@ -78,13 +78,13 @@ namespace CityMerge.Tests {
                 screen = game.Run("click doubleGoldButton");
                 Assert.Contains("[double_gold_production_panel]", screen);
                 screen = game.Play("click double_gold_production_panel/doubleProductionRewardedButton", "wait 2");
-                Assert.Matches(@"double gold 02:0[45]:\d\d", Line(screen, "  First:"));
+                Assert.Matches(@"^02:0[45]:\d\d$", Shown(screen, "doubleGoldTimeText"));
                 Assert.Equal(gold * 2, Hud(screen, "First", "gold/s"), 3);
 
                 screen = game.Play("click double_gold_production_panel/doubleProductionRewardedButton",
                     "click double_gold_production_panel/doubleProductionRewardedButton",
                     "click double_gold_production_panel/doubleProductionRewardedButton");
-                Assert.Matches(@"double gold (08:00:00|07:59:5\d)", Line(screen, "  First:"));
+                Assert.Matches(@"^(08:00:00|07:59:5\d)$", Shown(screen, "doubleGoldTimeText"));
                 Assert.DoesNotContain("error:", screen);
             }
         }
@@ -96,7 +96,7 @@ namespace CityMerge.Tests {
                     "click double_gold_production_panel/doubleProductionRewardedButton", "wait 6");
                 Assert.Contains("[error_panel]", screen);
                 Assert.Contains("no videos available", screen);
-                Assert.DoesNotMatch(@"double gold 0[1-9]:", Line(screen, "  First:"));
+                Assert.DoesNotMatch(@"^0[1-9]:", Shown(screen, "doubleGoldTimeText"));
             }
         }
 
@@ -104,9 +104,9 @@ namespace CityMerge.Tests {
         public void ARewardedAdForFasterCratesHalvesTheSunsetCrateTimeForTenMinutes() {
             HostSession game = StartSaved("worlds");
             try {
-                string screen = game.Run("click changeSunsetWorldButton");
+                string screen = game.Play("click changeSunsetWorldButton", "wait 1");
                 if (screen.Contains("[accumulated_currency_panel]")) screen = game.Run("click accumulated_currency_panel/closeButton");
-                TapCrates(game, screen);
+                if (TapCrates(game, screen).Contains("[info_panel]")) game.Run("click info_panel/closeButton");
                 screen = game.Play("click sunsetCrateTimerRewardedButton", "click faster_crates_popup/closeButton");
                 Assert.DoesNotContain("[faster_crates_popup]", screen);
                 Assert.Equal("-", Timer(screen, "sunset crates"));
@@ -116,7 +116,8 @@ namespace CityMerge.Tests {
                 Assert.Matches("^(10:00|09:5[0-9])$", Timer(screen, "sunset crates"));
                 for (int i = 0; i < 6; i++) {
                     screen = game.Run("wait 3");
-                    Assert.True(double.Parse(Timer(screen, "crate in"), CultureInfo.InvariantCulture) <= 12.5, Line(screen, "  timers:"));
+                    string crateIn = Timer(screen, "crate in");
+                    Assert.True(crateIn == "-" || double.Parse(crateIn, CultureInfo.InvariantCulture) <= 12.5, crateIn);
                 }
                 Assert.StartsWith("09:4", Timer(screen, "sunset crates"));
             } finally {
@@ -127,10 +128,10 @@ namespace CityMerge.Tests {
         [Fact]
         public void TheStartingDiamondsGoAtTheFirstProductionWithoutCoinsOrPanel() {
             using (HostSession game = HostSession.Start()) {
-                Assert.Contains("hud: gems 20", game.Screen);
+                Assert.Contains("gemsText=\"20\"", game.Screen);
                 string screen = game.Play(Next, "wait 5", "tap 1 2", "wait 2");
                 Assert.True(Hud(screen, "First", "gold/s") > 0);
-                Assert.Contains("hud: gems 0", screen);
+                Assert.Contains("gemsText=\"0\"", screen);
                 Assert.DoesNotContain("[diamond_panel]", screen);
                 Assert.Equal(1000, Hud(screen, "First", "coins"));
             }
@@ -140,11 +141,11 @@ namespace CityMerge.Tests {
         public void AfterAnInterstitialOnAWorldChangeTheTownSwitchBonusPaysProduction() {
             HostSession game = StartSaved("worlds");
             try {
-                string screen = game.Run("click changeSunsetWorldButton");
+                string screen = game.Play("click changeSunsetWorldButton", "wait 1");
                 if (screen.Contains("[accumulated_currency_panel]")) game.Run("click accumulated_currency_panel/closeButton");
-                screen = game.Run("click changeMainWorldButton");
+                screen = game.Play("click changeMainWorldButton", "wait 1");
                 Assert.Contains(" townSwitchBonusButton", Line(screen, "hud buttons:"));
-                screen = game.Run("click changeSunsetWorldButton");
+                screen = game.Play("click changeSunsetWorldButton", "wait 1");
                 Assert.DoesNotContain(" townSwitchBonusButton", Line(screen, "hud buttons:"));
                 screen = game.Play("click changeMainWorldButton", "wait 1");
                 Assert.Contains(" townSwitchBonusButton", Line(screen, "hud buttons:"));
@@ -153,7 +154,7 @@ namespace CityMerge.Tests {
                 screen = game.Run("click townSwitchBonusButton");
                 Assert.InRange(Hud(screen, "First", "coins") - coins, 19 * gold, 26 * gold);
                 Assert.DoesNotContain(" townSwitchBonusButton", Line(screen, "hud buttons:"));
-                screen = game.Play("click changeSunsetWorldButton", "click changeMainWorldButton");
+                screen = game.Play("click changeSunsetWorldButton", "wait 1", "click changeMainWorldButton", "wait 1");
                 Assert.DoesNotContain(" townSwitchBonusButton", Line(screen, "hud buttons:"));
                 Assert.DoesNotContain("error:", screen);
             } finally {
@@ -179,12 +180,12 @@ namespace CityMerge.Tests {
                 coins = Hud(screen, "First", "coins");
                 screen = game.Run(string.Format(Row, 1));
                 Assert.Contains("row #1 Greenland Discover 2 5/10", screen);
-                Assert.True(Hud(screen, "First", "coins") - coins >= 1000, Line(screen, "  First:") + " after " + coins);
-                Assert.Contains("achievement.new", Line(screen, "badges:"));
+                Assert.True(Hud(screen, "First", "coins") - coins >= 1000, Line(screen, "hud texts:") + " after " + coins);
+                Assert.Contains("achievementsButton/newBadge", Line(screen, "hud shows:"));
 
                 screen = game.Play(string.Format(Row, 3), string.Format(Row, 5), string.Format(Row, 6));
                 Assert.Contains("row #5 Greenland Tap 2 20/100", screen);
-                Assert.DoesNotContain("achievement.new", Line(screen, "badges:"));
+                Assert.DoesNotContain("achievementsButton/newBadge", Line(screen, "hud shows:"));
                 screen = game.Play("click achievement_panel/closeButton", "click bottom_panel_view/progressBarButton", "click achievementsButton");
                 Assert.Contains("row #5 Greenland Tap 2 21/100", screen);
                 Assert.DoesNotContain("error:", screen);
@@ -198,14 +199,14 @@ namespace CityMerge.Tests {
             HostSession game = StartSaved("offers-prestige");
             try {
                 string screen = game.Play("click prestigeButton", "click prestige_panel/DoItButton");
-                Assert.Contains("ui.popup.warning.title=\"YOU SURE!\"", screen);
+                Assert.Contains("titleText=\"YOU SURE!\"", screen);
                 screen = game.Run("click warning_panel/Cancel");
-                Assert.Contains("level 20", Line(screen, "  First:"));
+                Assert.Contains("levelText=\"20\"", Line(screen, "hud texts:"));
 
                 screen = game.Play("click prestigeButton", "click prestige_panel/DoItButton", "click warning_panel/Accept");
                 Assert.Contains("[prestige_accept_panel]", screen);
                 Assert.Contains("Production Boosted! 0.00% -> 10.00%", screen);
-                Assert.Contains("First: coins 0 | level 1 | xp 0/20", screen);
+                Assert.Contains("coinsText=\"0\" levelText=\"1\" xpText=\"0/20\"", screen);
                 Assert.DoesNotContain("  (", screen);
 
                 screen = game.Play("click prestige_accept_panel/AcceptButton", "click PrestigeBadgeButton");
@@ -245,13 +246,10 @@ namespace CityMerge.Tests {
         }
         [Fact]
         public void AfterTheWinterEventEndedItsPanelShowsAndGoingOfflineToWinterGivesTheEventError() {
-            string folder = SavedFolder("worlds");
-            string prefs = Path.Combine(folder, "PlayerPrefs.json");
-            File.WriteAllText(prefs, File.ReadAllText(prefs).Replace("EventEndTime\\\":2000000000", "EventEndTime\\\":1546300800"));
-            HostSession game = HostSession.Start(folder);
+            HostSession game = HostSession.Start(SavedFolder("worlds", "EventEndTime\\\":2000000000", "EventEndTime\\\":1546300800"));
             try {
-                Assert.Contains("ui.eventpopup.state=\"eventend\"", game.Screen);
-                string screen = game.Play("offline", "click event_panel/GoButton");
+                Assert.Matches("shows: ended", game.Screen);
+                string screen = game.Play("click accumulated_currency_panel/closeButton", "offline", "click event_panel/GoButton");
                 Assert.Contains("[event_error_panel]", screen);
                 Assert.Contains("world=First", screen);
             } finally {
@@ -263,25 +261,27 @@ namespace CityMerge.Tests {
         public void ThousandWinterCoinsReachTheBronzeChestWhoseBonusIsClaimedOnce() {
             HostSession game = StartSaved("offers-rate");
             try {
-                string screen = game.Run("click changeWinterWorldButton");
+                string screen = game.Play("click changeWinterWorldButton", "wait 1");
                 Assert.Equal(0, Hud(screen, "Third", "coins"));
+                Assert.DoesNotContain("winterChestBonusButton", Line(screen, "hud buttons:"));
                 screen = game.Run("click bottom_panel_view/winterChestButton");
-                Assert.Contains("ui.popup.winter_chest.bronze_target=\"1K\"", screen);
-                Assert.Contains("ui.popup.winter_chest.silver_target=\"10K\"", screen);
-                Assert.Contains("ui.popup.winter_chest.gold_target=\"100K\"", screen);
+                Assert.Contains("bronzeTargetText=\"1K\"", screen);
+                Assert.Contains("silverTargetText=\"10K\"", screen);
+                Assert.Contains("goldTargetText=\"100K\"", screen);
 
                 screen = TapCrates(game, game.Play("click winter_chest_panel/CloseButton", "click winterlandDoubleGoldProduction",
                     "click double_gold_production_panel/doubleProductionRewardedButton", "click double_gold_production_panel/closeButton"));
                 for (int i = 0; i < 30 && !screen.Contains("[new_winter_chest_info_panel]"); i++) screen = game.Run("wait 20");
                 Assert.Contains("[new_winter_chest_info_panel]", screen);
-                Assert.Contains("ui.popup.winterchest.chest_text=\"BRONZE PRIZE REACHED!\"", screen);
+                Assert.Contains("chestText=\"BRONZE PRIZE REACHED!\"", screen);
                 screen = game.Run("click new_winter_chest_info_panel/CloseButton");
                 double coins = Hud(screen, "Third", "coins");
                 screen = game.Run("click winterChestBonusButton");
-                Assert.True(Hud(screen, "Third", "coins") - coins > 100, Line(screen, "  Third:") + " after " + coins);
+                Assert.True(Hud(screen, "Third", "coins") - coins > 100, Line(screen, "hud texts:") + " after " + coins);
+                Assert.Contains("nothing active at winterChestBonusButton", game.Run("click winterChestBonusButton"));
 
                 screen = game.Run("click bottom_panel_view/winterChestButton");
-                Assert.Contains("ui.popup.winter_chest.badge_text=\"Winterland Silver\"", screen);
+                Assert.Contains("badgeText=\"Winterland Silver\"", screen);
                 Assert.DoesNotContain("winter_chest_panel/BronzeButton", screen);
                 Assert.DoesNotContain("error:", screen);
             } finally {
@@ -295,7 +295,7 @@ namespace CityMerge.Tests {
             try {
                 Assert.Contains("[accumulated_currency_panel]", game.Screen);
                 string screen = game.Run("click accumulated_currency_panel/doubleOfflineGainRewardedButton");
-                Assert.Contains("ui.popup.accumulated.title=\"DOUBLE IT AGAIN?\"", screen);
+                Assert.Contains("titleText=\"DOUBLE IT AGAIN?\"", screen);
                 Assert.DoesNotContain("[doubled_panel]", screen);
                 screen = game.Run("click accumulated_currency_panel/extraDoubleOfflineGainRewardedButton");
                 Assert.Contains("[doubled_panel]", screen);

@@ -12,10 +12,11 @@ namespace CityMerge.Tests {
         public const string Next = "click TutorialPanel(Clone)/Popup/NextButton";
         public const string AcceptTerms = "click Notice/Accept";
 
-        /// <summary>A new temp save folder holding a copy of Saves/&lt;save&gt;/PlayerPrefs.json.</summary>
-        public static string SavedFolder(string save) {
+        /// <summary>A new temp save folder holding a copy of Saves/&lt;save&gt;/PlayerPrefs.json (with find replaced, when given).</summary>
+        public static string SavedFolder(string save, string find = null, string replace = null) {
             string folder = Directory.CreateTempSubdirectory("citymerge-" + save + "-").FullName;
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Saves", save, "PlayerPrefs.json"), Path.Combine(folder, "PlayerPrefs.json"));
+            string prefs = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Saves", save, "PlayerPrefs.json"));
+            File.WriteAllText(Path.Combine(folder, "PlayerPrefs.json"), find == null ? prefs : prefs.Replace(find, replace));
             return folder;
         }
 
@@ -59,25 +60,34 @@ namespace CityMerge.Tests {
                 .Select(m => m.Groups[1].Value + " " + m.Groups[2].Value).ToArray();
         }
 
-        /// <summary>Taps every crate of the active world's grid.</summary>
+        /// <summary>Taps every crate of the active world's grid, closing first the info panel (a level up) that the last one brought.</summary>
         public static string TapCrates(HostSession game, string screen) {
             foreach (Match m in Regex.Matches(screen, @"^  \((\d+),(\d+)\) crate", RegexOptions.Multiline)) {
+                if (screen.Contains("[info_panel]")) game.Run("click info_panel/closeButton");
                 screen = game.Run("tap " + m.Groups[1].Value + " " + m.Groups[2].Value);
             }
             return screen;
         }
 
-        /// <summary>The number after the label on the world's HUD line ("coins", "gold/s"), with its K/M suffix applied.</summary>
+        /// <summary>The text that the named object shows, the topmost view's first ("" when no such text shows).</summary>
+        public static string Shown(string screen, string name) {
+            return Regex.Match(screen, @"(?<![\w/])" + Regex.Escape(name) + "=\"([^\"]*)\"").Groups[1].Value;
+        }
+
+        /// <summary>A number that the HUD's top bar of the world shows ("coins", "gold/s"), with its K/M suffix applied; the world must be the one shown.</summary>
         public static double Hud(string screen, string world, string label) {
-            string value = Regex.Match(Line(screen, "  " + world + ":"), Regex.Escape(label) + @" ([0-9.]*[KMB]?) ").Groups[1].Value;
+            Assert.Contains("world=" + world, Line(screen, "== "));
+            string value = Regex.Match(Line(screen, "hud texts:"), (label == "coins" ? "coinsText" : "goldPerSecondText") + "=\"([0-9.]*[KMB]?)\"").Groups[1].Value;
             if (value.Length == 0) return 0;
             double scale = value.EndsWith("K") ? 1e3 : value.EndsWith("M") ? 1e6 : value.EndsWith("B") ? 1e9 : 1;
             return double.Parse(value.TrimEnd('K', 'M', 'B'), CultureInfo.InvariantCulture) * scale;
         }
 
-        /// <summary>A timer on the HUD's timers line ("crate in", "sunset crates"...).</summary>
+        /// <summary>A timer that the screen shows ("crate in", "starter pack", "sunset crates", "gift box"), "-" when none shows.</summary>
         public static string Timer(string screen, string label) {
-            return Regex.Match(Line(screen, "  timers:"), Regex.Escape(label) + @" ([^|]*)").Groups[1].Value.Trim();
+            string name = label == "crate in" ? "crateTimerText" : label == "starter pack" ? "starterPackTimeText" : label == "sunset crates" ? "sunsetCrateTimerText" : "giftBoxTimeText";
+            string value = Shown(screen, name);
+            return value.Length == 0 ? "-" : value;
         }
 
         public static JObject Prefs(string folder) {

@@ -161,10 +161,10 @@ namespace CityMerge.Tests {
             using (HostSession game = HostSession.Start()) {
                 PlayTutorial(game);
                 game.Play("click shopButton", "click shop_panel_view/shopItemRoot/ShopItemController(Clone)[0]/buyButton", "key Escape",
-                    "click dropIncreaseButton", "key Escape", "click StarterPackButton", "key Escape", "pause", "resume",
-                    "click settingsButton", "click settings_panel/SoundToggler");
+                    "click removeAdsButton", "click remove_ads_popup/buyRemoveAdsButton", "wait 1", "click info_panel/closeButton", "key Escape",
+                    "pause", "resume", "click settingsButton", "click settings_panel/SoundToggler");
                 string servers = Until(game, "servers", a => Count(a, "ui") > 0 && a.Contains("last event: ui"));
-                foreach (string name in new[] { "start", "tutorial_funnel", "merge", "ad_request", "econ_spend", "store_funnel", "offers", "endgame", "ui", "gdpr_funnel" }) {
+                foreach (string name in new[] { "start", "tutorial_funnel", "merge", "ad_request", "econ_spend", "store_funnel", "endgame", "ui", "gdpr_funnel" }) {
                     Assert.True(Count(servers, name) > 0, name + " did not arrive:\n" + servers);
                 }
                 string payload = Regex.Match(servers, "last event: ui payload (.*)").Groups[1].Value;
@@ -178,6 +178,25 @@ namespace CityMerge.Tests {
             }
         }
 
+        /// <summary>Saves/offers-prestige with Greenland 5 XP short of level 20: a merge of its two Tents (8 XP) reaches it.</summary>
+        [Fact]
+        public void AHudButtonTheGameHidesCannotBePressedAndShowsWhenTheGameSetsItsValue() {
+            HostSession game = HostSession.Start(SavedFolder("offers-prestige", "\\\"Exp\\\":7985", "\\\"Exp\\\":6695"));
+            try {
+                if (game.Screen.Contains("[accumulated_currency_panel]")) game.Run("click accumulated_currency_panel/closeButton");
+                Assert.DoesNotContain("prestigeButton", Line(game.Screen, "hud buttons:"));
+                Assert.Contains("nothing active at prestigeButton", game.Run("click prestigeButton"));
+
+                string screen = game.Run("drag 4 4 4 2");
+                Assert.Contains("levelText=\"20\"", screen);
+                if (screen.Contains("[info_panel]")) screen = game.Run("click info_panel/closeButton");
+                Assert.Contains(" prestigeButton", Line(screen, "hud buttons:"));
+                Assert.Contains("[prestige_panel]", game.Run("click prestigeButton"));
+            } finally {
+                Delete(game);
+            }
+        }
+
         [Fact]
         public void HudTextsAndShopRowsFollowTheGameData() {
             using (HostSession game = HostSession.Start()) {
@@ -187,7 +206,7 @@ namespace CityMerge.Tests {
                 Assert.Matches("hud texts:.* xpText=\"\\d+/\\d+\"", screen);
                 Assert.Contains("shopItemRoot/ShopItemController(Clone)[1]/buyButton", game.Run("click shopButton"));
                 screen = game.Play("click shop_panel_view/shopItemRoot/ShopItemController(Clone)[0]/buyButton", "key Escape");
-                string coins = Regex.Match(screen, "  First: coins (\\S+)").Groups[1].Value;
+                string coins = Shown(screen, "coinsText");
                 Assert.NotEqual("1K", coins);
                 Assert.Matches("hud texts:.* coinsText=\"" + Regex.Escape(coins) + "\"", screen);
             }

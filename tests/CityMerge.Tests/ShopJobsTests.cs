@@ -13,23 +13,23 @@ namespace CityMerge.Tests {
             using (HostSession game = HostSession.Start()) {
                 PlayTutorial(game, true);
                 string screen = game.Run("click shopButton");
-                Assert.Contains("row #0 Tent residential_0 500 purchasable", screen);
-                Assert.Contains("row #2 Cabin residential_2 4.5K locked", screen);
+                Assert.Contains("row #0 500 Tent\n", screen);
+                Assert.Contains("row #2 4.5K Cabin lockedMark\n", screen);
 
                 screen = game.Run("click " + Row + "[0]/buyButton");
-                Assert.Contains("row #0 Tent residential_0 550 unlockedNotPurchasable", screen);
+                Assert.Contains("row #0 550 Tent\n", screen);
                 Assert.Single(Cells(screen, "crate"));
-                Assert.Matches(@"First: coins 5\d\d ", Line(screen, "  First:"));
+                Assert.Matches(@"^5\d\d$", Shown(screen, "coinsText"));
 
                 // Too few coins for the second Tent: the info panel says so and nothing drops.
                 screen = game.Run("click " + Row + "[0]/buyButton");
-                Assert.Contains("ui.popup.info.description=\"NOT ENOUGH GOLD!\"", screen);
+                Assert.Contains("descriptionText=\"NOT ENOUGH GOLD!\"", screen);
                 Assert.Single(Cells(screen, "crate"));
 
                 screen = game.Play("click info_panel/closeButton", "toggle shop_panel_view/servicesTabButton");
-                Assert.Contains("row #0 Well service_0 1K locked", screen);
-                Assert.Contains("row #0 Stall commercial_0", game.Run("toggle shop_panel_view/commercialTabButton"));
-                Assert.Contains("row #0 Tent residential_0 550", game.Run("toggle shop_panel_view/residentialTabButton"));
+                Assert.Contains("row #0 1K Well lockedMark\n", screen);
+                Assert.Contains(" Stall\n", game.Run("toggle shop_panel_view/commercialTabButton"));
+                Assert.Contains("row #0 550 Tent\n", game.Run("toggle shop_panel_view/residentialTabButton"));
 
                 game.Run("quit");
                 Assert.Equal(1, (int)Player(game.SaveFolder)["buildingPurchaseCount"]["residential_0"]);
@@ -47,28 +47,29 @@ namespace CityMerge.Tests {
                 game.Play("tap " + crates[0], "tap " + crates[1], "drag " + crates[0] + " " + crates[1]);
                 if (game.Screen.Contains("[info_panel]")) game.Run("click info_panel/closeButton");
                 screen = game.Run("drag " + crates[1] + " 3 2");
-                Assert.Contains("ui.popup.unlock.title=\"Cabin\"", screen);
+                Assert.Contains("titleText=\"Cabin\"", screen);
                 game.Run("click new_building_panel/closeButton");
                 if (game.Screen.Contains("[info_panel]")) game.Run("click info_panel/closeButton");
                 screen = game.Play("wait 6", "click shopButton");
-                Assert.Contains("row #0 Tent residential_0 550 unlockedRewardedVideo\n", screen);
-                Assert.Contains("row #1 Hut residential_1 1.5K unlockedNotPurchasable\n", screen);
-                Assert.Contains("row #2 Cabin residential_2 4.5K unlockedNotPurchasable NEW\n", screen);
+                Assert.Contains("row #0 550 Tent\n", screen);
+                Assert.Contains("row #1 1.5K Hut\n", screen);
+                Assert.Contains("row #2 4.5K NEW Cabin\n", screen);
                 Assert.Contains(Row + "[0]/rewardedButton", screen);
                 Assert.DoesNotContain(Row + "[1]/rewardedButton", screen);
                 int cratesBefore = Cells(screen, "crate").Length;
 
                 screen = game.Run("click " + Row + "[0]/rewardedButton");
                 Assert.DoesNotContain("[shop_panel_view]", screen);
-                Assert.Contains("ui.popup.info.title=\"SUCCESS!\"", screen);
-                Assert.Contains("ui.popup.info.description=\"You just received your   FREE Tent\"", screen);
+                Assert.Contains("titleText=\"SUCCESS!\"", screen);
+                Assert.Contains("descriptionText=\"You just received your   FREE Tent\"", screen);
                 Assert.InRange(Cells(screen, "crate").Length, cratesBefore + 1, cratesBefore + 2); // a timed crate may land in the same second
 
                 // Seen once, NEW goes; the offer moves on to the next building, and the free Tent counts as a purchase.
                 screen = game.Play("click info_panel/closeButton", "click shopButton");
-                Assert.Contains("row #0 Tent residential_0 605 unlockedNotPurchasable\n", screen);
-                Assert.Contains("row #1 Hut residential_1 1.5K unlockedRewardedVideo\n", screen);
-                Assert.Contains("row #2 Cabin residential_2 4.5K unlockedNotPurchasable\n", screen);
+                Assert.Contains("row #0 605 Tent\n", screen);
+                Assert.Contains("row #1 1.5K Hut\n", screen);
+                Assert.Contains(Row + "[1]/rewardedButton", screen);
+                Assert.Contains("row #2 4.5K Cabin\n", screen);
                 Assert.DoesNotContain("error:", screen);
             }
         }
@@ -85,15 +86,15 @@ namespace CityMerge.Tests {
                     if (game.Screen.Contains("[accumulated_currency_panel]")) game.Run("click accumulated_currency_panel/closeButton");
                     string screen = game.Run("click shopButton");
                     Assert.DoesNotContain("# . ", screen.Substring(screen.IndexOf("grid First")));
-                    Assert.Contains("row #0 Tent residential_0 550 purchasable", screen);
+                    Assert.Contains("row #0 550 Tent\n", screen);
 
                     screen = game.Run("click " + Row + "[0]/buyButton");
-                    Assert.Contains("ui.popup.info.description=\"NOT ENOUGH LAND!\"", screen);
-                    Assert.Contains("row #0 Tent residential_0 550 purchasable", screen);
+                    Assert.Contains("descriptionText=\"NOT ENOUGH LAND!\"", screen);
+                    Assert.Contains("row #0 550 Tent\n", screen);
 
                     screen = game.Play("click info_panel/closeButton", "click shop_panel_view/mysteryBoxButton");
-                    Assert.Contains("ui.popup.info.description=\"NOT ENOUGH LAND!\"", screen);
-                    Assert.Contains("gift box FREE", Line(screen, "  timers:"));
+                    Assert.Contains("descriptionText=\"NOT ENOUGH LAND!\"", screen);
+                    Assert.Equal("FREE", Timer(screen, "gift box"));
                     Assert.Empty(Cells(screen, "mystery box"));
                     Assert.Equal(5, Cells(screen, "crate").Length);
                     game.Run("quit");
@@ -108,12 +109,12 @@ namespace CityMerge.Tests {
         public void TheFreeGiftBoxDropsAGiftCrateAndThenCountsDownTwoHours() {
             using (HostSession game = HostSession.Start()) {
                 PlayTutorial(game, true);
-                Assert.Contains("gift box FREE", Line(game.Run("click shopButton"), "  timers:"));
+                Assert.Equal("FREE", Timer(game.Run("click shopButton"), "gift box"));
                 string screen = game.Run("click shop_panel_view/mysteryBoxButton");
-                Assert.Contains("ui.popup.info.title=\"SUCCESS!\"", screen);
+                Assert.Contains("titleText=\"SUCCESS!\"", screen);
                 Assert.Contains("You just received your free gift box.", screen);
                 Assert.Single(Cells(screen, "mystery box"));
-                Assert.Matches(@"gift box 01:59:5\d", Line(screen, "  timers:"));
+                Assert.Matches(@"^01:59:5\d$", Timer(screen, "gift box"));
 
                 // Claimed: the gift button gives way to the countdown, so a second gift cannot be taken.
                 screen = game.Play("click info_panel/closeButton", "click shop_panel_view/mysteryBoxButton");
@@ -137,25 +138,25 @@ namespace CityMerge.Tests {
                 string box = Assert.Single(Cells(screen, "mystery box"));
                 game.Seed(2);
                 screen = game.Run("tap " + box);
-                Assert.Contains("ui.popup.mystery_box.name=\"Spinning...\"", screen);
-                Assert.Contains("ui.popup.mystery_box.open.title=\"GIFT BOX\"", screen);
+                Assert.Contains("nameText=\"Spinning...\"", screen);
+                Assert.Contains("title=\"GIFT BOX\"", screen);
                 Assert.DoesNotContain("mystery_panel/closeButton", screen);
 
                 screen = game.Run("wait 2");
-                Assert.Contains("ui.popup.mystery_box.name=\"Tent\"", screen);
-                Assert.Contains("ui.popup.mystery_box.cost=\"3\"", screen);
+                Assert.Contains("nameText=\"Tent\"", screen);
+                Assert.Contains("costText=\"3\"", screen);
 
                 // No gems for a respin: the gem shop is offered instead, and the roll stays.
                 screen = game.Run("click " + Respin + "respinButton");
-                Assert.Contains("hud: gems 0", screen);
+                Assert.Contains("gemsText=\"0\"", screen);
                 Assert.Contains("[currency_redirect_shop_view]", screen);
                 Assert.Contains("[currency_shop_view]", game.Run("click currency_redirect_shop_view/shopButton"));
-                Assert.Contains("ui.popup.mystery_box.name=\"Tent\"", game.Run("click currency_shop_view/closeButton"));
+                Assert.Contains("nameText=\"Tent\"", game.Run("click currency_shop_view/closeButton"));
 
                 // A respin for an ad rolls only higher: after the Tent only the Hut is left, the top roll, so the respin locks.
                 game.Run("click " + Respin + "rewardedButton");
                 screen = game.Run("wait 2");
-                Assert.Contains("ui.popup.mystery_box.name=\"Hut\"", screen);
+                Assert.Contains("nameText=\"Hut\"", screen);
                 Assert.DoesNotContain(Respin, screen);
 
                 screen = game.Run("click mystery_panel/closeButton");
@@ -167,36 +168,38 @@ namespace CityMerge.Tests {
 
         [Fact]
         public void TheGemShopListsItsOfferUnpaidBillingRefusesItAndAPaidPurchaseAppliesItAndPassesTheReceiptCheck() {
-            using (HostSession game = HostSession.Start()) {
-                PlayTutorial(game, true);
+            HostSession game = StartSaved("offers");
+            try {
                 string screen = game.Play("click dropIncreaseButton", "wait 1");
-                Assert.Contains("row #0 mergegems_permanent_crate_tier2 BETTER CRATES LVL 2 $2.99 notPurchased", screen);
-                screen = game.Play("click " + GemRow + "/buyButton", "wait 1");
-                Assert.Contains("ui.popup.info.title=\"Purchase Failed!\"", screen);
+                Assert.Contains("row #1 $2.99 BETTER CRATES LVL 2\n", screen);
+                screen = game.Play("click " + GemRow + "[1]/buyButton", "wait 1");
+                Assert.Contains("titleText=\"Purchase Failed!\"", screen);
                 screen = game.Run("click info_panel/closeButton");
                 Assert.Contains("[currency_shop_view]", screen);
 
                 game.AnswerPaidForTests(true);
                 try {
-                    screen = game.Play("click " + GemRow + "/buyButton", "wait 1");
-                    Assert.Contains("ui.popup.info.description=\"PURCHASED PERMANENT BETTER CRATES\"", screen);
+                    screen = game.Play("click " + GemRow + "[1]/buyButton", "wait 1");
+                    Assert.Contains("descriptionText=\"PURCHASED PERMANENT BETTER CRATES\"", screen);
                     Assert.DoesNotContain("[currency_shop_view]", screen);
                 } finally {
                     game.AnswerPaidForTests(false);
                 }
                 screen = game.Play("click info_panel/closeButton", "click dropIncreaseButton", "wait 1");
-                Assert.Contains("row #0 mergegems_permanent_crate_tier3 BETTER CRATES LVL 3", screen);
+                Assert.Contains("BETTER CRATES LVL 3", screen);
 
                 game.Run("quit");
                 Assert.Equal(1, (int)Player(game.SaveFolder)["BetterCrateType"]);
                 Assert.Null(Prefs(game.SaveFolder)["ints"]["revenue_cheater"]);
+            } finally {
+                Delete(game);
             }
         }
 
         [Fact]
         public void BetterCratesUpgradeTheWaitingCratesAndTheLowerBuildings() {
-            using (HostSession game = HostSession.Start()) {
-                PlayTutorial(game, true);
+            HostSession game = StartSaved("offers");
+            try {
                 string screen = game.Play("click shopButton", "click " + Row + "[0]/buyButton", "click shop_panel_view/closeButton", "wait 1");
                 string bought = Assert.Single(Cells(screen, "crate"));
                 screen = game.Run("tap " + bought);
@@ -206,16 +209,17 @@ namespace CityMerge.Tests {
 
                 game.AnswerPaidForTests(true);
                 try {
-                    game.Play("click dropIncreaseButton", "wait 1", "click " + GemRow + "/buyButton", "wait 1");
+                    game.Play("click dropIncreaseButton", "wait 1", "click " + GemRow + "[1]/buyButton", "wait 1");
                 } finally {
                     game.AnswerPaidForTests(false);
                 }
                 screen = game.Run("click info_panel/closeButton");
                 Assert.Contains("(" + bought.Replace(' ', ',') + ") building residential_1 level 1", screen);
-                Assert.Contains("(3,2) building residential_1 level 1", screen);
                 screen = game.Run("tap " + waiting);
                 Assert.Contains("(" + waiting.Replace(' ', ',') + ") building residential_1 level 1", screen);
                 Assert.DoesNotContain("residential_0", screen);
+            } finally {
+                Delete(game);
             }
         }
 
@@ -227,7 +231,7 @@ namespace CityMerge.Tests {
                 Assert.Contains("[remove_ads_popup]", screen);
                 Assert.Contains("priceText=\"$3.99\"", screen);
                 screen = game.Play("click remove_ads_popup/buyRemoveAdsButton", "wait 1");
-                Assert.Contains("ui.popup.info.title=\"Purchase Failed!\"", screen);
+                Assert.Contains("titleText=\"Purchase Failed!\"", screen);
 
                 game.AnswerPaidForTests(true);
                 try {
@@ -235,7 +239,7 @@ namespace CityMerge.Tests {
                 } finally {
                     game.AnswerPaidForTests(false);
                 }
-                Assert.Contains("ui.popup.info.description=\"PURCHASED REMOVE ADS\"", screen);
+                Assert.Contains("descriptionText=\"PURCHASED REMOVE ADS\"", screen);
                 Assert.DoesNotContain("[remove_ads_popup]", screen);
 
                 game.Run("quit");

@@ -11,13 +11,6 @@ namespace CityMerge.Tests {
     /// from Saves/start: the game's save after the tutorial, one building and one crate.
     /// </summary>
     public class StartJobsTests {
-        /// <summary>The coins of a HUD world line ("coins 1.03K").</summary>
-        static double Coins(string hudLine) {
-            Match m = Regex.Match(hudLine, @"coins ([0-9.]+)(K?)");
-            Assert.True(m.Success, hudLine);
-            return double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) * (m.Groups[2].Value == "K" ? 1000 : 1);
-        }
-
         static string Items(string screen) {
             string items = string.Join("\n", Regex.Matches(screen, @"^  \(\d,\d\) .*$", RegexOptions.Multiline));
             return Regex.Replace(items, @"(\) crate) .*", "$1");
@@ -28,8 +21,8 @@ namespace CityMerge.Tests {
             using (HostSession game = HostSession.Start()) {
                 string screen = game.Screen;
                 Assert.DoesNotContain("error:", screen);
-                Assert.Contains("hud: gems 20", screen);
-                Assert.Contains("  First: coins 1K | level 1 | xp 0/20", screen);
+                Assert.Contains("gemsText=\"20\"", screen);
+                Assert.Contains("coinsText=\"1K\" levelText=\"1\" xpText=\"0/20\"", screen);
                 Assert.Contains("  3  # . . . # #\n  2  # . . . # #\n  1  # . . . # #", screen);
 
                 Assert.Contains("[tutorial: TutorialPanel(Clone)]", screen);
@@ -48,24 +41,27 @@ namespace CityMerge.Tests {
         public void ASecondStartAfterThePauseRestoresBuildingsCratesCurrenciesAndExperience() {
             string folder = SavedFolder("start");
             try {
-                string city, first;
+                string city, xp;
+                double coins;
                 using (HostSession game = HostSession.Start(folder)) {
                     Assert.Contains("(3,3) crate", game.Screen);
+                    game.Run("click accumulated_currency_panel/closeButton");
                     Assert.Contains("(3,3) building residential_0 level 0", Items(game.Run("tap 3 3")));
                     string screen = game.Run("wait 21");
                     Assert.Contains("crate", Items(screen));
                     city = Items(screen);
-                    first = Line(screen, "  First:");
+                    xp = Shown(screen, "xpText");
+                    coins = Hud(screen, "First", "coins");
                     Assert.Contains("the app is in the background", game.Run("pause"));
                 }
                 using (HostSession again = HostSession.Start(folder)) {
                     string screen = again.Screen;
                     Assert.DoesNotContain("tutorial:", screen);
                     Assert.Equal(city, Items(screen));
-                    Assert.Equal(Regex.Match(first, @"xp \S+").Value, Regex.Match(Line(screen, "  First:"), @"xp \S+").Value);
+                    Assert.Equal(xp, Shown(screen, "xpText"));
                     // The coins come back with what the city earned while away (the welcome-back panel).
-                    Assert.InRange(Coins(Line(screen, "  First:")), Coins(first), Coins(first) + 100);
-                    Assert.Contains("hud: gems 0", screen);
+                    Assert.InRange(Hud(screen, "First", "coins"), coins, coins + 100);
+                    Assert.Contains("gemsText=\"0\"", screen);
                 }
             } finally {
                 try { Directory.Delete(folder, true); } catch (IOException) { }
@@ -115,18 +111,21 @@ namespace CityMerge.Tests {
             using (HostSession game = HostSession.Start(folder)) {
                 const string WelcomeBack = "[accumulated_currency_panel]";
                 Assert.Contains(WelcomeBack, game.Screen);
-                Assert.Contains("[settings_panel]", game.Run("click settingsButton"));
+                // The popup takes the taps: neither the HUD nor the grid under it is reached, and nothing closes.
+                Assert.Contains("settingsButton is under accumulated_currency_panel", game.Run("click settingsButton"));
+                Assert.Contains(WelcomeBack, game.Run("tap 2 3"));
                 string screen = game.Run("key Escape");
-                Assert.DoesNotContain("[settings_panel]", screen);
-                Assert.Contains(WelcomeBack, screen);
-
-                Assert.Contains("[shop_panel_view]", game.Run("click shopButton"));
-                screen = game.Run("tap 0 0");
-                Assert.DoesNotContain("[shop_panel_view]", screen);
-                Assert.Contains(WelcomeBack, screen);
-
-                screen = game.Run("key Escape");
                 Assert.DoesNotContain(WelcomeBack, screen);
+
+                Assert.Contains("[settings_panel]", game.Run("click settingsButton"));
+                screen = game.Run("key Escape");
+                Assert.DoesNotContain("[settings_panel]", screen);
+
+                // The shop covers the lower part of the screen: a tap on the grid above it closes it.
+                Assert.Contains("[shop_panel_view]", game.Run("click shopButton"));
+                Assert.Contains("[shop_panel_view]", game.Run("tap 1 1"));
+                screen = game.Run("tap 2 3");
+                Assert.DoesNotContain("[shop_panel_view]", screen);
                 Assert.Contains("[bottom_panel_view (hud)]", screen);
                 Assert.False(game.Stopped);
 

@@ -23,11 +23,11 @@ namespace CityMerge.Tests {
                 // Greenland: levels 7, 5, 3, 2 and 1 make (1220.7 + 195.31 + 31.25 + 12.5 + 5) every 5 s; its crates and mystery box earn nothing.
                 Assert.Equal(292.95, Hud(screen, "First", "gold/s"), 2);
                 Assert.Contains("crate", screen);
-                Assert.True(Hud(screen, "Second", "gold/s") > 0);
-                Assert.True(Hud(screen, "Third", "gold/s") > 0);
                 double before = Hud(screen, "First", "coins");
                 double after = Hud(game.Run("wait 10"), "First", "coins");
                 Assert.InRange(after - before, 2500, 3500);
+                Assert.True(Hud(game.Play("click changeSunsetWorldButton", "wait 2"), "Second", "gold/s") > 0);
+                Assert.True(Hud(game.Play("click accumulated_currency_panel/closeButton", "click changeWinterWorldButton", "wait 2"), "Third", "gold/s") > 0);
             } finally {
                 Delete(game);
             }
@@ -40,7 +40,7 @@ namespace CityMerge.Tests {
                 game.Run("click accumulated_currency_panel/closeButton");
                 string screen = game.Run("click changeSunsetWorldButton");
                 Assert.Contains("world=Second", screen);
-                Assert.Contains("ui.area.transitions=\"sunsetland\"", screen);
+                Assert.Contains("shows: sunsetland", screen);
                 Assert.Contains("grid Second 6x6", screen);
                 Assert.Contains("music music_sunset (playing)", screen);
                 game.Run("wait 2");
@@ -48,26 +48,31 @@ namespace CityMerge.Tests {
                 Assert.DoesNotContain("[transitions_panel]", screen);
 
                 // The button of the world on screen does nothing.
-                screen = game.Run("click changeSunsetWorldButton");
+                screen = game.Play("click changeSunsetWorldButton", "wait 1");
                 Assert.Contains("world=Second", screen);
                 Assert.DoesNotContain("[transitions_panel]", screen);
 
-                // The camera is on the Sunset grid: a tap on its crate opens it.
+                // The camera is on the Sunset grid: a tap on its crate opens it (and the level up that it brings is shown).
                 screen = game.Run("tap 2 2");
                 Assert.Contains("building sunset_residential_0 level 0", Item(screen, 2, 2));
+                Assert.Contains("changeWinterWorldButton is under info_panel", game.Run("click changeWinterWorldButton"));
+                game.Run("click info_panel/closeButton");
 
                 screen = game.Run("click changeWinterWorldButton");
                 Assert.Contains("world=Third", screen);
-                Assert.Contains("ui.area.transitions=\"winterland\"", screen);
+                Assert.Contains("shows: winterland", screen);
                 Assert.Contains("music music_winter (playing)", screen);
-                game.Run("wait 2");
+                if (game.Run("wait 2").Contains("[accumulated_currency_panel]")) game.Run("click accumulated_currency_panel/closeButton");
+                game.Run("click new_winter_chest_info_panel/CloseButton");
 
                 screen = game.Run("click changeMainWorldButton");
                 Assert.Contains("world=First", screen);
-                Assert.Contains("ui.area.transitions=\"greenland\"", screen);
+                Assert.Contains("shows: greenland", screen);
                 Assert.Contains("music music_greenland (playing)", screen);
                 Assert.Contains("grid First 6x6", screen);
-                Assert.EndsWith(" changeSunsetWorldButton changeWinterWorldButton", Line(screen, "hud buttons:"));
+                screen = game.Run("wait 1");
+                Assert.Contains(" changeSunsetWorldButton changeWinterWorldButton", Line(screen, "hud buttons:"));
+                Assert.DoesNotContain("changeMainWorldButton", Line(screen, "hud buttons:"));
             } finally {
                 Delete(game);
             }
@@ -85,7 +90,7 @@ namespace CityMerge.Tests {
             HostSession game = StartSaved("worlds", false);
             try {
                 game.Run("click accumulated_currency_panel/closeButton");
-                game.Run("click changeSunsetWorldButton");
+                game.Play("click changeSunsetWorldButton", "wait 1");
                 string screen = game.Run("wait 2");
                 if (screen.Contains("[accumulated_currency_panel]")) screen = game.Run("click accumulated_currency_panel/closeButton");
                 // The level-2 house at (3,1) parties: it and the tents at (2,1) and (3,2) beside it make double; (1,2) is outside.
@@ -113,9 +118,10 @@ namespace CityMerge.Tests {
             HostSession game = StartSaved("worlds", false);
             try {
                 game.Run("click accumulated_currency_panel/closeButton");
-                game.Run("click changeWinterWorldButton");
+                game.Play("click changeWinterWorldButton", "wait 1");
                 string screen = game.Run("wait 2");
                 if (screen.Contains("[accumulated_currency_panel]")) screen = game.Run("click accumulated_currency_panel/closeButton");
+                if (screen.Contains("[new_winter_chest_info_panel]")) screen = game.Run("click new_winter_chest_info_panel/CloseButton");
                 // The save is older than a cool-down (2 min) and a tent's freeze (300 s): at least one tent is frozen.
                 string[] tents = Regex.Matches(screen, @"^  \((\d),(\d)\) building winter_residential_0 level 0(.*)$", RegexOptions.Multiline)
                     .Cast<Match>().Select(m => m.Groups[1].Value + " " + m.Groups[2].Value + m.Groups[3].Value).ToArray();
@@ -157,13 +163,13 @@ namespace CityMerge.Tests {
             HostSession game = StartSaved("worlds", false);
             try {
                 string screen = game.Screen;
-                Assert.Contains("ui.popup.accumulated.title=\"WELCOME BACK\"", screen);
-                Match earned = Regex.Match(screen, "ui.popup.accumulated.description=\"You earned : ([0-9.]+K?)\"");
+                Assert.Contains("titleText=\"WELCOME BACK\"", screen);
+                Match earned = Regex.Match(screen, "descriptionText=\"You earned : ([0-9.]+K?)\"");
                 Assert.True(earned.Success, screen);
                 double coins = Hud(screen, "First", "coins");
 
                 screen = game.Run("click accumulated_currency_panel/doubleOfflineGainRewardedButton");
-                Assert.Contains("ui.popup.accumulated.title=\"DOUBLE IT AGAIN?\"", screen);
+                Assert.Contains("titleText=\"DOUBLE IT AGAIN?\"", screen);
                 double amount = double.Parse(earned.Groups[1].Value.TrimEnd('K'), CultureInfo.InvariantCulture) * (earned.Groups[1].Value.EndsWith("K") ? 1e3 : 1);
                 Assert.InRange(Hud(screen, "First", "coins") - coins, amount * 0.98, amount * 1.02 + 1500);
             } finally {

@@ -4,7 +4,7 @@ using BrataRen.Framework.DataBinding.Utils;
 
 namespace BrataRen.Framework.DataBinding.UnityComponents
 {
-    public class StateBinding : ComponentBinding<GameObject, string>
+    public class StateBinding : ComponentBinding<Transform, string>
     {
         public List<State> states;     
 
