@@ -283,7 +283,7 @@ namespace CityMerge.Host {
             { "i", "install" }, { "l", "login" }, { "r", "revenue" }, { "s", "server revenue" },
         };
 
-        /// <summary>What the server stand-in holds for this player: the mails sent to them, their GDPR record, the analytics events received, their A/B tests.</summary>
+        /// <summary>What the server stand-in holds for this player: the mails sent to them, their GDPR record, the analytics events received, their A/B tests, the purchase receipts received.</summary>
         string ServersText() {
             StringBuilder s = new StringBuilder("servers (" + (servers.IsRunning ? "online" : "offline") + "):\n");
             foreach (GdprServer.Mail m in servers.Gdpr.Outbox) s.Append("  mail to ").Append(m.To).Append(": \"").Append(m.Subject).Append("\" code ").Append(m.Code ?? "-").Append('\n');
@@ -307,6 +307,7 @@ namespace CityMerge.Host {
             s.Append('\n');
             JsonObject last = events.LastOrDefault(), payload = last == null ? null : last["p"] as JsonObject;
             if (last != null) s.Append("  last event: ").Append(name(last)).Append(" payload ").Append(payload == null ? "-" : string.Join(" ", payload.Select(p => p.Key))).Append('\n');
+            s.Append("  receipts ").Append(servers.Receipts.ReceivedCount).Append(" received, all refused\n");
 
             return s.ToString();
         }

@@ -12,22 +12,13 @@ namespace BrataRen.Framework.Services.Store
     /// Answers on a later frame, as the device's billing does. Nothing is ever paid unless a test calls AnswerPaidForTests.
     public class AndroidStoreAdapter : StoreProvider {
         private static bool answersPaid;
-        private static readonly HashSet<string> paidTokens = new HashSet<string>();
 
         private readonly List<GooglePurchase> ownedPurchases = new List<GooglePurchase>();
         private ICoroutineController coroutines;
 
-        /// For tests only: makes this billing, and the receipt check, answer paid (true) or unpaid (false).
+        /// For tests only: makes this billing answer paid (true) or unpaid (false).
         public static void AnswerPaidForTests(bool paid) {
             answersPaid = paid;
-            if (!paid) {
-                paidTokens.Clear();
-            }
-        }
-
-        /// True only for a purchase token this billing issued while a test had it answer paid.
-        internal static bool IsPaidReceipt(string purchaseToken) {
-            return answersPaid && purchaseToken != null && paidTokens.Contains(purchaseToken);
         }
 
         protected override void QueryProducts(List<StoreItemData> products, Action onSuccess, Action<StoreError> onFail) {
@@ -67,7 +58,6 @@ namespace BrataRen.Framework.Services.Store
                 if (item.storeData == null) {
                     item.PopulateFromStore(SkuInfo(item));
                 }
-                paidTokens.Add(purchase.purchaseToken);
                 ownedPurchases.Add(purchase);
                 item.purchaseData = purchase;
                 onSuccess(purchase.orderId);

@@ -166,7 +166,7 @@ namespace CityMerge.Tests {
         }
 
         [Fact]
-        public void TheGemShopListsItsOfferUnpaidBillingRefusesItAndAPaidPurchaseAppliesItAndPassesTheReceiptCheck() {
+        public void TheGemShopListsItsOfferUnpaidBillingRefusesItAndAPaidPurchaseIsAppliedAndMarkedAsRevenueCheaterWhenTheServerRefusesItsReceipt() {
             using (HostSession game = HostSession.Start()) {
                 PlayTutorial(game, true);
                 string screen = game.Play("click dropIncreaseButton", "wait 1");
@@ -186,10 +186,11 @@ namespace CityMerge.Tests {
                 }
                 screen = game.Play("click info_panel/closeButton", "click dropIncreaseButton", "wait 1");
                 Assert.Contains("row #0 mergegems_permanent_crate_tier3 BETTER CRATES LVL 3", screen);
+                Assert.Contains("  receipts 1 received, all refused", game.Run("servers"));
 
                 game.Run("quit");
                 Assert.Equal(1, (int)Player(game.SaveFolder)["BetterCrateType"]);
-                Assert.Null(Prefs(game.SaveFolder)["ints"]["revenue_cheater"]);
+                Assert.Equal(1, (int)Prefs(game.SaveFolder)["ints"]["revenue_cheater"]);
             }
         }
 

@@ -73,33 +73,6 @@ namespace CityMerge.Tests.Store
         }
 
         [Fact]
-        public void PaidByTheTestTheSamePurchaseSucceedsAndItsReceiptPassesTheCheckOnlyWhilePaid()
-        {
-            Boot.Services();
-            try {
-                AndroidStoreAdapter.AnswerPaidForTests(true);
-                List<StoreError> failures = new List<StoreError>();
-                List<string> transactions = new List<string>();
-                BuyRemoveAds(failures, transactions);
-
-                Assert.Empty(failures);
-                string transaction = Assert.Single(transactions);
-                Assert.True(ServiceLocator.Instance.GetService<DataProvider>().IsRemoveAds());
-
-                StoreItemData item = ServiceLocator.Instance.GetService<StoreProvider>().GetStoreItemWithID(RemoveAds);
-                List<bool> verdicts = new List<bool>();
-                new PurchaseVerifier().VerifyPurchase(item, transaction, verdicts.Add);
-                Boot.Frames(3);
-                AndroidStoreAdapter.AnswerPaidForTests(false);
-                new PurchaseVerifier().VerifyPurchase(item, transaction, verdicts.Add);
-                Boot.Frames(3);
-                Assert.Equal(new[] { true, false }, verdicts);
-            } finally {
-                AndroidStoreAdapter.AnswerPaidForTests(false);
-            }
-        }
-
-        [Fact]
         public void ARewardedVideoFromMoPubRewardsTheAdServiceCaller()
         {
             Boot.Services();
