@@ -634,21 +634,14 @@ namespace CityMerge.Host {
             s.Append(" | effects since the last screen: ").Append(effects.Count == 0 ? "-" : string.Join(" ", effects)).Append('\n');
         }
 
-        /// <summary>The local notifications scheduled on the device (the notification service's adapter), soonest first.</summary>
+        /// <summary>The local notifications scheduled on the device (the Area730 stand-in, where the Android adapter schedules them), soonest first.</summary>
         static void DescribeNotifications(StringBuilder s) {
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
-            INotification service;
-            try { service = ServiceLocator.Instance.GetService<INotification>(); } catch (Exception) { return; }
-            object notification = service == null ? null : typeof(NotificationProvider).GetField("notification", flags).GetValue(service);
-            DefaultNotificationAdapter adapter = notification == null ? null
-                : typeof(Notification).GetField("notificationAdapter", flags).GetValue(notification) as DefaultNotificationAdapter;
-            if (adapter == null) return;
             List<string> list = new List<string>();
-            foreach (KeyValuePair<NotificationData, DateTime> n in adapter.Scheduled) {
-                FieldInfo name = typeof(NotificationIdList).GetFields().FirstOrDefault(f => Equals(f.GetValue(null), n.Key.id));
-                TimeSpan due = n.Value - DateTime.UtcNow;
-                list.Add(string.Format(CultureInfo.InvariantCulture, "{0} in {1}:{2:00} \"{3}\"", name == null ? n.Key.id.ToString() : name.Name,
-                    (int)Math.Round(due.TotalMinutes) / 60, (int)Math.Round(due.TotalMinutes) % 60, n.Key.body));
+            foreach (Area730.Notifications.Notification n in Area730.Notifications.AndroidNotifications.Scheduled.OrderBy(x => x.fireTime)) {
+                FieldInfo name = typeof(NotificationIdList).GetFields().FirstOrDefault(f => Equals(f.GetValue(null), n.id));
+                TimeSpan due = n.fireTime - DateTime.UtcNow;
+                list.Add(string.Format(CultureInfo.InvariantCulture, "{0} in {1}:{2:00} \"{3}\"", name == null ? n.id.ToString() : name.Name,
+                    (int)Math.Round(due.TotalMinutes) / 60, (int)Math.Round(due.TotalMinutes) % 60, n.body));
             }
             s.Append("notifications: ").Append(list.Count == 0 ? "none" : string.Join("; ", list)).Append('\n');
         }
