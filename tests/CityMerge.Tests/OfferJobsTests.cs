@@ -69,16 +69,16 @@ namespace CityMerge.Tests {
         }
 
         [Fact]
-        public void ARewardedAdForDoubleGoldAddsTimeUpToEightHoursAndDoublesGoldPerSecond() {
+        public void ARewardedAdForDoubleGoldAfterIdlePlayAddsItsFullTimeUpToEightHoursAndDoublesGoldPerSecond() {
             using (HostSession game = StartWithAHouse()) {
-                string screen = game.Run("show");
+                string screen = game.Run("wait 600");
                 double gold = Hud(screen, "First", "gold/s");
                 Assert.True(gold > 0);
 
                 screen = game.Run("click doubleGoldButton");
                 Assert.Contains("[double_gold_production_panel]", screen);
                 screen = game.Play("click double_gold_production_panel/doubleProductionRewardedButton", "wait 2");
-                Assert.Matches(@"double gold 02:0[45]:\d\d", Line(screen, "  First:"));
+                Assert.Matches(@"double gold 02:04:5\d", Line(screen, "  First:"));
                 Assert.Equal(gold * 2, Hud(screen, "First", "gold/s"), 3);
 
                 screen = game.Play("click double_gold_production_panel/doubleProductionRewardedButton",

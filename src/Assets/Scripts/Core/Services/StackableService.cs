@@ -48,10 +48,10 @@ namespace BrataRen.CityMerge {
           if(this.RemainingTime[(int)worldType] > 0) {
             this.EnableGoldProduction[(int)worldType] = true;
             RemainingTime[(int)worldType] -= timeElapsed;
-            timeElapsed = 0;
           } else {
             this.EnableGoldProduction[(int)worldType] = false;
           }
+          timeElapsed = 0;
           update();
         }
 
