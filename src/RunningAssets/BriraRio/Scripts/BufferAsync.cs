@@ -154,7 +154,7 @@ namespace BrataRen.Framework.BriraRio.SDK
                 m_isInProgress = true;
                 // we attempt to send the event
                 HTTPAdapter.SendEvent(m_adapter, m_config, m_buffer[0],
-                                      OnSuccess, OnFailure);
+                                      () => { lock (syncLock) OnSuccess(); }, OnFailure);
             }
             else
             {
@@ -324,7 +324,7 @@ namespace BrataRen.Framework.BriraRio.SDK
         {
             while (m_queueRunning)
             {
-                processNextTask();
+                lock (syncLock) processNextTask(); // a SEND taken here never lands after OnSuccess queued the sent head's removal
                 Thread.Sleep(1);
                 if (!m_queueRunning)
                 {
