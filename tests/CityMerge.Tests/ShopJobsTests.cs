@@ -167,7 +167,7 @@ namespace CityMerge.Tests {
         }
 
         [Fact]
-        public void TheGemShopListsItsOfferUnpaidBillingRefusesItAndAPaidPurchaseAppliesItAndPassesTheReceiptCheck() {
+        public void TheGemShopListsItsOfferUnpaidBillingRefusesItAndAPaidPurchaseIsAppliedAndMarkedAsRevenueCheaterWhenTheServerRefusesItsReceipt() {
             HostSession game = StartSaved("offers");
             try {
                 string screen = game.Play("click dropIncreaseButton", "wait 1");
@@ -187,10 +187,11 @@ namespace CityMerge.Tests {
                 }
                 screen = game.Play("click info_panel/closeButton", "click dropIncreaseButton", "wait 1");
                 Assert.Contains("BETTER CRATES LVL 3", screen);
+                Assert.Contains("  receipts 1 received, all refused", game.Run("servers"));
 
                 game.Run("quit");
                 Assert.Equal(1, (int)Player(game.SaveFolder)["BetterCrateType"]);
-                Assert.Null(Prefs(game.SaveFolder)["ints"]["revenue_cheater"]);
+                Assert.Equal(1, (int)Prefs(game.SaveFolder)["ints"]["revenue_cheater"]);
             } finally {
                 Delete(game);
             }
