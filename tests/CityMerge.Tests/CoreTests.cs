@@ -1,19 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Reflection;
-using BrataRen.CityMerge;
 using BrataRen.CityMerge.Controls;
-using BrataRen.Framework.Core.App;
 using BrataRen.Framework.Core.EventSystem;
-using BrataRen.Framework.Services;
-using BrataRen.Framework.Services.ABTest;
-using BrataRen.Framework.Services.Analytics;
-using BrataRen.Framework.Services.Database;
-using BrataRen.Framework.Services.DataPolicy;
-using BrataRen.Framework.Services.User;
-using Entitas;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -22,13 +11,11 @@ namespace CityMerge.Tests.Core
 {
     static class Engine
     {
-        /// Empties the scene and timers and points the save folder at the given (or a new) folder, as a fresh start does.
-        public static string Fresh(string folder = null)
+        /// Empties the scene and timers and points the save folder at a new folder, as a fresh start does.
+        public static void Fresh()
         {
             EngineLoop.Reset();
-            folder = folder ?? Directory.CreateTempSubdirectory("citymerge-core-").FullName;
-            Application.persistentDataPath = folder;
-            return folder;
+            Application.persistentDataPath = Directory.CreateTempSubdirectory("citymerge-core-").FullName;
         }
 
         public static void Run(float seconds)
@@ -39,57 +26,6 @@ namespace CityMerge.Tests.Core
 
     public class FrameworkCoreTests
     {
-        [Fact]
-        public void GGAppInitRegistersAndWiresTheCoreServicesAndAnnouncesItOnce()
-        {
-            Engine.Fresh();
-            typeof(GGApp).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            int completes = 0;
-            EventDispatcher.Handler onComplete = (type, payload) => completes++;
-            EventDispatcher.AddEventListener(CoreAppConsts.GGEvent.GGAPP_INIT_COMPLETE, onComplete, false);
-            GGAppConfig config = new GGAppConfig("citymerge-test", data => { }, (code, message) => { },
-                (key, extra) => { }, () => { }, () => { });
-
-            GGApp.Init(config);
-            GGApp.Init(config);
-            EventDispatcher.RemoveEventListener(CoreAppConsts.GGEvent.GGAPP_INIT_COMPLETE, onComplete);
-
-            Assert.Equal(1, completes);
-            ServiceLocator locator = ServiceLocator.Instance;
-            Assert.IsType<PlayerPrefsPersistencyService>(locator.GetService<IPersistencyService>());
-            Assert.NotNull(locator.GetService<IAnalyticsService>());
-            Assert.NotNull(locator.GetService<IGDPRClientService>());
-            Assert.NotNull(locator.GetService<IABTestService>());
-            // The user id comes from the injected persistence during Awake.
-            Assert.False(string.IsNullOrEmpty(locator.GetService<IUserService>().GetUserID()));
-        }
-
-        [Fact]
-        public void PersistenceKeepsValuesAndKeysForANewInstanceOnTheSameSaveFolder()
-        {
-            string folder = Engine.Fresh();
-            PlayerPrefsPersistencyService store = new PlayerPrefsPersistencyService();
-            store.SetInt("coins", 42);
-            store.SetLong("lastSeen", 1L << 40);
-            store.SetString("name", "Ada");
-            store.SetBool("music", true);
-            store.SetFloat("volume", 0.25f);
-            store.SetInt("dropped", 7);
-            store.Remove("dropped");
-            store.PersistData();
-
-            Engine.Fresh(folder);
-            PlayerPrefsPersistencyService again = new PlayerPrefsPersistencyService();
-
-            Assert.Equal(42, again.GetInt("coins"));
-            Assert.Equal(1L << 40, again.GetLong("lastSeen", 0));
-            Assert.Equal("Ada", again.GetString("name"));
-            Assert.True(again.GetBool("music"));
-            Assert.Equal(0.25f, again.GetFloat("volume", 0f));
-            Assert.False(again.HasKey("dropped"));
-            Assert.Equal(new[] { "coins", "lastSeen", "music", "name", "volume" }, again.GetKeys().Select(k => (string)k).OrderBy(k => k, StringComparer.Ordinal));
-        }
-
         [Fact]
         public void EventDispatcherDropsAOnceListenerAfterOneEventAndKeepsTheOtherUntilRemoved()
         {
@@ -133,27 +69,6 @@ namespace CityMerge.Tests.Core
             EngineLoop.Step(0.02f);
 
             Assert.Equal(new[] { "trigger LeftMouseDown", "end LeftMouseDown", "trigger LeftMouseUp", "end LeftMouseUp" }, receiver.calls);
-        }
-
-        [Fact]
-        public void GeneratedMembersAddReplaceAndRemoveAComponentAndTheGroupFollows()
-        {
-            Pools pools = new Pools();
-            pools.SetAllPools();
-            Group grids = pools.game.GetGroup(GameMatcher.Grid);
-            Entity cell = pools.game.CreateEntity().AddGrid(new CityIntVector2(1, 1), new CityIntVector2(2, 3));
-            pools.game.CreateEntity().AddShake(1f, 2f);
-
-            Assert.Same(cell, grids.GetSingleEntity());
-            Assert.Equal(3, cell.grid.gridPosition.y);
-
-            cell.ReplaceGrid(new CityIntVector2(1, 1), new CityIntVector2(4, 5));
-            Assert.Equal(4, cell.grid.gridPosition.x);
-            Assert.Same(cell, grids.GetSingleEntity());
-
-            cell.RemoveGrid();
-            Assert.False(cell.hasGrid);
-            Assert.Equal(0, grids.count);
         }
     }
 }

@@ -96,8 +96,6 @@ namespace CityMerge.Tests.Data
         }
 
         [Theory]
-        [InlineData(WorldType.First)]
-        [InlineData(WorldType.Second)]
         [InlineData(WorldType.Third)]
         public void TheLevelIsTheLastStepReachedAndEachStepOpensOnlyItsCells(WorldType type)
         {

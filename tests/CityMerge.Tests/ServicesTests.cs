@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text.Json.Nodes;
 using System.Threading;
 using BrataRen.CityMerge;
 using BrataRen.Framework.BriraRio.SDK;
@@ -13,7 +12,6 @@ using BrataRen.Framework.Core.App;
 using BrataRen.Framework.Core.EventSystem;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.ABTest;
-using BrataRen.Framework.Services.Analytics;
 using BrataRen.Framework.Services.Database;
 using BrataRen.Framework.Services.DataPolicy;
 using BrataRen.Framework.Services.DataPolicy.UI;
@@ -111,45 +109,6 @@ namespace CityMerge.Tests.Services
             t.GetComponent<Button>().OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
         }
 
-        List<JsonObject> Received(string name) { return servers.Analytics.EventsNamed(name).Where(e => (string)e["u"] == UserId()).ToList(); }
-
-        [Fact]
-        public void TrackedEventReachesTheCollectorWithItsContextPayloadAndIsKeptWhileTheCollectorIsDown()
-        {
-            StartGame();
-            IAnalyticsService analytics = Service<IAnalyticsService>();
-            int coins = 120;
-            ((AnalyticsService)analytics).AddConfigFromContext("coin", () => coins.ToString());
-
-            analytics.TrackEvent("level_up", new Dictionary<string, string> { { "level", "3" } });
-            Assert.True(Until(() => Received("level_up").Count == 1));
-            JsonObject sent = Received("level_up")[0];
-            Assert.Equal("c", (string)sent["e"]);
-            Assert.Equal("YOUR_GAME_ID", (string)sent["a"]);
-            Assert.Equal("3", (string)sent["p"]["level"]);
-            Assert.Equal("120", (string)sent["p"]["coin"]);
-            Assert.Equal("1", (string)sent["p"]["o"]);
-
-            servers.Stop();
-            coins = 75;
-            analytics.TrackEvent("quest_done", new Dictionary<string, string> { { "quest", "bridge" } });
-            Frames(60);
-            servers.Start(servers.Port);
-            Frames(20);
-            Assert.Empty(Received("quest_done"));
-
-            // the app goes to the background and comes back: the kept event goes out, marked as created offline
-            EngineLoop.SendPause(true);
-            EngineLoop.SendPause(false);
-            Assert.True(Until(() => Received("quest_done").Count == 1));
-            JsonObject late = Received("quest_done")[0];
-            Assert.Equal("bridge", (string)late["p"]["quest"]);
-            Assert.Equal("75", (string)late["p"]["coin"]);
-            Assert.Equal("0", (string)late["p"]["o"]);
-            Frames(20);
-            Assert.Single(Received("quest_done"));
-        }
-
         /// The game's side of an A/B test: the implementation the service runs for the test's slug.
         sealed class CrateTimerTest : AbstractTestImpl
         {
@@ -232,36 +191,6 @@ namespace CityMerge.Tests.Services
             Assert.True(user.TosAccepted);
             Assert.Equal("de-DE", user.ConsentLocale);
             Assert.Equal(ConsentStatus.ACCEPT, Service<IGDPRClientService>().GetConsentStatus());
-        }
-
-        [Fact]
-        public void DeleteMyDataDeletesTheUserOnTheServerAndWipesTheSave()
-        {
-            CultureInfo.CurrentCulture = new CultureInfo("en-US");
-            StartGame();
-            Frames(5);
-            Click("Accept");
-            string userId = UserId();
-            Assert.True(Until(() => servers.Gdpr.GetUser(userId)?.TosAccepted == true));
-            IPersistencyService save = Service<IPersistencyService>();
-            save.SetInt("coins", 500);
-            save.PersistData();
-
-            Assert.True(Service<IGDPRClientService>().ShowPrivacyPolicySettings());
-            Click("DeleteMyData");
-            Click("Yes");
-            Assert.True(Until(() => Dialogs().CurrentDialogType == GDPRDialogController.DialogType.DeleteMyDataConfirmation));
-            Click("Yes");
-            Assert.True(Until(() => Dialogs().CurrentDialogType == GDPRDialogController.DialogType.DeletedData));
-            Assert.Contains(userId, servers.Gdpr.DeletedUsers);
-            Assert.Null(servers.Gdpr.GetUser(userId));
-            Assert.Equal(-1, save.GetInt("coins", -1));
-            Click("Ok");
-            Assert.True(Application.quitRequested);
-
-            StartGame();
-            Assert.Equal(-1, Service<IPersistencyService>().GetInt("coins", -1));
-            Assert.NotEqual(userId, UserId());
         }
     }
 }

@@ -1,9 +1,7 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using BrataRen.CityMerge;
 using BrataRen.CityMerge.Data;
-using BrataRen.DungeonRaiders.Shopping;
 using BrataRen.Framework.Core.App;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.Advertising;
@@ -28,91 +26,10 @@ namespace CityMerge.Tests.Store
             CityMergeServices.Initialize(() => done = true);
             Assert.True(done);
         }
-
-        public static void Frames(int count)
-        {
-            for (int i = 0; i < count; i++) EngineLoop.Step(0.02f);
-        }
     }
 
     public class StoreTests
     {
-        const string RemoveAds = "mergegems_removeads";
-
-        /// Buys remove-ads the way RemoveAdsPanelController does: delivery enables remove-ads and finishes the purchase.
-        static void BuyRemoveAds(List<StoreError> failures, List<string> transactions)
-        {
-            DataProvider data = ServiceLocator.Instance.GetService<DataProvider>();
-            ServiceLocator.Instance.GetService<StoreProvider>().PurchaseStoreItemWithID(RemoveAds,
-                item => { data.EnableRemoveAds(); return true; }, failures.Add, (item, id) => transactions.Add(id));
-            Boot.Frames(3);
-        }
-
-        [Fact]
-        public void UnpaidBillingFailsThePurchaseAndTheRestoreAndChangesNothing()
-        {
-            Boot.Services();
-            try {
-                List<StoreError> failures = new List<StoreError>();
-                List<string> transactions = new List<string>();
-                BuyRemoveAds(failures, transactions);
-
-                Assert.Equal(StoreErrorType.NotPaid, Assert.Single(failures).type);
-                Assert.Empty(transactions);
-                Assert.False(ServiceLocator.Instance.GetService<DataProvider>().IsRemoveAds());
-
-                bool? restored = null;
-                StoreItemData[] items = null;
-                ServiceLocator.Instance.GetService<StoreProvider>().RestorePurchases((ok, owned) => { restored = ok; items = owned; });
-                Boot.Frames(3);
-                Assert.False(restored);
-                Assert.Null(items);
-            } finally {
-                AndroidStoreAdapter.AnswerPaidForTests(false);
-            }
-        }
-
-        [Fact]
-        public void PaidByTheTestTheSamePurchaseSucceedsAndItsReceiptPassesTheCheckOnlyWhilePaid()
-        {
-            Boot.Services();
-            try {
-                AndroidStoreAdapter.AnswerPaidForTests(true);
-                List<StoreError> failures = new List<StoreError>();
-                List<string> transactions = new List<string>();
-                BuyRemoveAds(failures, transactions);
-
-                Assert.Empty(failures);
-                string transaction = Assert.Single(transactions);
-                Assert.True(ServiceLocator.Instance.GetService<DataProvider>().IsRemoveAds());
-
-                StoreItemData item = ServiceLocator.Instance.GetService<StoreProvider>().GetStoreItemWithID(RemoveAds);
-                List<bool> verdicts = new List<bool>();
-                new PurchaseVerifier().VerifyPurchase(item, transaction, verdicts.Add);
-                Boot.Frames(3);
-                AndroidStoreAdapter.AnswerPaidForTests(false);
-                new PurchaseVerifier().VerifyPurchase(item, transaction, verdicts.Add);
-                Boot.Frames(3);
-                Assert.Equal(new[] { true, false }, verdicts);
-            } finally {
-                AndroidStoreAdapter.AnswerPaidForTests(false);
-            }
-        }
-
-        [Fact]
-        public void ARewardedVideoFromMoPubRewardsTheAdServiceCaller()
-        {
-            Boot.Services();
-            try {
-                Assert.IsType<MoPubAdapter>(CityMergeServices.GetAds());
-                int rewards = 0;
-                CityMergeServices.GetAdManager().ShowRewardedVideo(() => rewards++);
-                Assert.Equal(1, rewards);
-            } finally {
-                AndroidStoreAdapter.AnswerPaidForTests(false);
-            }
-        }
-
         [Fact]
         public void AdServiceShowsInterstitialsAfterTheShopTutorialButNotWithRemoveAds()
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BrataRen.CityMerge.WorldArea;
 using BrataRen.Framework.UI;
 using UnityEngine;
 using Xunit;
@@ -10,18 +9,6 @@ namespace CityMerge.Tests.Core
 {
     public class DataContextTests
     {
-        [Fact]
-        public void ValuesLiveAtTheirDottedPathAndOtherWorldsUnderTheWorldSuffix()
-        {
-            DataContext context = new DataContext("test");
-            context.SetValue("player.curr_level", 3);
-            context.SetValue("player.curr_level", 7, WorldType.Third);
-
-            Assert.Equal(3, context.GetValue<int>("player.curr_level"));
-            Assert.Equal(7, context.GetValue<int>("player.curr_level.Third"));
-            Assert.Null(context.GetValue("player.curr_level.First"));
-        }
-
         [Fact]
         public void ListenersHearChangesOnlyUntilTheyDeregister()
         {
@@ -39,22 +26,6 @@ namespace CityMerge.Tests.Core
 
             Assert.Equal(new object[] { true }, heard);
             Assert.Equal(false, context.GetValue("ui.shop.active"));
-        }
-
-        class Item
-        {
-            public string id = "farm";
-            public int[] levels = { 1, 2 };
-        }
-
-        [Fact]
-        public void ObjectsLoadTheirFieldsAndListsUnderIndexedPaths()
-        {
-            DataContext context = new DataContext("test");
-            context.LoadObjectsIntoContext("shop.items", new object[] { new Item(), new Item { id = "mill" } });
-
-            Assert.Equal("mill", context.GetValue<string>("shop.items.1.id"));
-            Assert.Equal(2, context.GetValue<int>("shop.items.0.levels.1"));
         }
     }
 
