@@ -102,15 +102,6 @@ namespace Entitas {
             return true;
         }
 
-        public bool HasAnyComponent(int[] indices) {
-            for (int i = 0; i < indices.Length; i++) {
-                if (_components[indices[i]] != null) {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         public IComponent[] GetComponents() {
             var components = new List<IComponent>();
             for (int i = 0; i < _components.Length; i++) {

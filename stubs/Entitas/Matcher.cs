@@ -13,23 +13,9 @@ namespace Entitas {
 
         public string[] componentNames;
 
-        public int[] indices {
-            get {
-                if (_indices == null) {
-                    _indices = _allOfIndices.Concat(_anyOfIndices).Concat(_noneOfIndices).Distinct().OrderBy(i => i).ToArray();
-                }
-                return _indices;
-            }
-        }
+        public int[] indices { get { return _allOfIndices; } }
 
-        public int[] allOfIndices { get { return _allOfIndices; } }
-        public int[] anyOfIndices { get { return _anyOfIndices; } }
-        public int[] noneOfIndices { get { return _noneOfIndices; } }
-
-        int[] _indices;
         int[] _allOfIndices = new int[0];
-        int[] _anyOfIndices = new int[0];
-        int[] _noneOfIndices = new int[0];
 
         Matcher() {
         }
@@ -38,20 +24,8 @@ namespace Entitas {
             return new Matcher { _allOfIndices = Distinct(indices) };
         }
 
-        public static Matcher AnyOf(params int[] indices) {
-            return new Matcher { _anyOfIndices = Distinct(indices) };
-        }
-
-        public Matcher NoneOf(params int[] indices) {
-            _noneOfIndices = Distinct(indices);
-            _indices = null;
-            return this;
-        }
-
         public bool Matches(Entity entity) {
-            return entity.HasComponents(_allOfIndices)
-                && (_anyOfIndices.Length == 0 || entity.HasAnyComponent(_anyOfIndices))
-                && !entity.HasAnyComponent(_noneOfIndices);
+            return entity.HasComponents(_allOfIndices);
         }
 
         static int[] Distinct(IEnumerable<int> indices) {
@@ -60,26 +34,17 @@ namespace Entitas {
 
         public override bool Equals(object obj) {
             var other = obj as Matcher;
-            return other != null
-                && _allOfIndices.SequenceEqual(other._allOfIndices)
-                && _anyOfIndices.SequenceEqual(other._anyOfIndices)
-                && _noneOfIndices.SequenceEqual(other._noneOfIndices);
+            return other != null && _allOfIndices.SequenceEqual(other._allOfIndices);
         }
 
         public override int GetHashCode() {
             int hash = 17;
             foreach (var i in _allOfIndices) hash = hash * 31 + i;
-            foreach (var i in _anyOfIndices) hash = hash * 37 + i;
-            foreach (var i in _noneOfIndices) hash = hash * 41 + i;
             return hash;
         }
 
         public override string ToString() {
-            var parts = new List<string>();
-            if (_allOfIndices.Length > 0) parts.Add("AllOf(" + Names(_allOfIndices) + ")");
-            if (_anyOfIndices.Length > 0) parts.Add("AnyOf(" + Names(_anyOfIndices) + ")");
-            if (_noneOfIndices.Length > 0) parts.Add("NoneOf(" + Names(_noneOfIndices) + ")");
-            return string.Join(".", parts);
+            return "AllOf(" + Names(_allOfIndices) + ")";
         }
 
         string Names(int[] indices) {

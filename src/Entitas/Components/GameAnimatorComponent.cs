@@ -14,31 +14,8 @@ namespace Entitas {
             return AddComponent(GameComponentIds.Animator, component);
         }
 
-        public Entity ReplaceAnimator(UnityEngine.Animator newAnimator) {
-            var component = CreateComponent<BrataRen.CityMerge.Components.AnimatorComponent>(GameComponentIds.Animator);
-            component.animator = newAnimator;
-            ReplaceComponent(GameComponentIds.Animator, component);
-            return this;
-        }
-
         public Entity RemoveAnimator() {
             return RemoveComponent(GameComponentIds.Animator);
-        }
-    }
-}
-
-public partial class GameMatcher {
-
-    static IMatcher _matcherAnimator;
-
-    public static IMatcher Animator {
-        get {
-            if (_matcherAnimator == null) {
-                var matcher = Matcher.AllOf(GameComponentIds.Animator);
-                matcher.componentNames = GameComponentIds.componentNames;
-                _matcherAnimator = matcher;
-            }
-            return _matcherAnimator;
         }
     }
 }

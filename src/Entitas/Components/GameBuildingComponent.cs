@@ -17,34 +17,8 @@ namespace Entitas {
             return AddComponent(GameComponentIds.Building, component);
         }
 
-        public Entity ReplaceBuilding(string newId, int newLevel, string newPrefabPath, BrataRen.CityMerge.BuildingType newBuildingType) {
-            var component = CreateComponent<BrataRen.CityMerge.Components.BuildingComponent>(GameComponentIds.Building);
-            component.id = newId;
-            component.level = newLevel;
-            component.prefabPath = newPrefabPath;
-            component.buildingType = newBuildingType;
-            ReplaceComponent(GameComponentIds.Building, component);
-            return this;
-        }
-
         public Entity RemoveBuilding() {
             return RemoveComponent(GameComponentIds.Building);
-        }
-    }
-}
-
-public partial class GameMatcher {
-
-    static IMatcher _matcherBuilding;
-
-    public static IMatcher Building {
-        get {
-            if (_matcherBuilding == null) {
-                var matcher = Matcher.AllOf(GameComponentIds.Building);
-                matcher.componentNames = GameComponentIds.componentNames;
-                _matcherBuilding = matcher;
-            }
-            return _matcherBuilding;
         }
     }
 }

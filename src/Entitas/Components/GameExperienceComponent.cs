@@ -14,31 +14,8 @@ namespace Entitas {
             return AddComponent(GameComponentIds.Experience, component);
         }
 
-        public Entity ReplaceExperience(int newExpGain) {
-            var component = CreateComponent<BrataRen.CityMerge.Components.ExperienceComponent>(GameComponentIds.Experience);
-            component.expGain = newExpGain;
-            ReplaceComponent(GameComponentIds.Experience, component);
-            return this;
-        }
-
         public Entity RemoveExperience() {
             return RemoveComponent(GameComponentIds.Experience);
-        }
-    }
-}
-
-public partial class GameMatcher {
-
-    static IMatcher _matcherExperience;
-
-    public static IMatcher Experience {
-        get {
-            if (_matcherExperience == null) {
-                var matcher = Matcher.AllOf(GameComponentIds.Experience);
-                matcher.componentNames = GameComponentIds.componentNames;
-                _matcherExperience = matcher;
-            }
-            return _matcherExperience;
         }
     }
 }

@@ -14,18 +14,6 @@ namespace Entitas {
             component.gridPosition = newGridPosition;
             return AddComponent(GameComponentIds.Grid, component);
         }
-
-        public Entity ReplaceGrid(BrataRen.CityMerge.CityIntVector2 newDimensions, BrataRen.CityMerge.CityIntVector2 newGridPosition) {
-            var component = CreateComponent<BrataRen.CityMerge.Components.GridComponent>(GameComponentIds.Grid);
-            component.dimensions = newDimensions;
-            component.gridPosition = newGridPosition;
-            ReplaceComponent(GameComponentIds.Grid, component);
-            return this;
-        }
-
-        public Entity RemoveGrid() {
-            return RemoveComponent(GameComponentIds.Grid);
-        }
     }
 }
 

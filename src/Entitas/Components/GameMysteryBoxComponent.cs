@@ -15,32 +15,8 @@ namespace Entitas {
             return AddComponent(GameComponentIds.MysteryBox, component);
         }
 
-        public Entity ReplaceMysteryBox(string newPrefabPath, string newCrateId) {
-            var component = CreateComponent<BrataRen.CityMerge.Components.MysteryBoxComponent>(GameComponentIds.MysteryBox);
-            component.prefabPath = newPrefabPath;
-            component.crateId = newCrateId;
-            ReplaceComponent(GameComponentIds.MysteryBox, component);
-            return this;
-        }
-
         public Entity RemoveMysteryBox() {
             return RemoveComponent(GameComponentIds.MysteryBox);
-        }
-    }
-}
-
-public partial class GameMatcher {
-
-    static IMatcher _matcherMysteryBox;
-
-    public static IMatcher MysteryBox {
-        get {
-            if (_matcherMysteryBox == null) {
-                var matcher = Matcher.AllOf(GameComponentIds.MysteryBox);
-                matcher.componentNames = GameComponentIds.componentNames;
-                _matcherMysteryBox = matcher;
-            }
-            return _matcherMysteryBox;
         }
     }
 }

@@ -14,31 +14,8 @@ namespace Entitas {
             return AddComponent(GameComponentIds.PartyHouse, component);
         }
 
-        public Entity ReplacePartyHouse(bool newHavingFun) {
-            var component = CreateComponent<BrataRen.CityMerge.Components.PartyHouseComponent>(GameComponentIds.PartyHouse);
-            component.HavingFun = newHavingFun;
-            ReplaceComponent(GameComponentIds.PartyHouse, component);
-            return this;
-        }
-
         public Entity RemovePartyHouse() {
             return RemoveComponent(GameComponentIds.PartyHouse);
-        }
-    }
-}
-
-public partial class GameMatcher {
-
-    static IMatcher _matcherPartyHouse;
-
-    public static IMatcher PartyHouse {
-        get {
-            if (_matcherPartyHouse == null) {
-                var matcher = Matcher.AllOf(GameComponentIds.PartyHouse);
-                matcher.componentNames = GameComponentIds.componentNames;
-                _matcherPartyHouse = matcher;
-            }
-            return _matcherPartyHouse;
         }
     }
 }

@@ -15,32 +15,8 @@ namespace Entitas {
             return AddComponent(GameComponentIds.Shake, component);
         }
 
-        public Entity ReplaceShake(float newShakeWaitTime, float newNextShakeTime) {
-            var component = CreateComponent<BrataRen.CityMerge.Components.ShakeComponent>(GameComponentIds.Shake);
-            component.shakeWaitTime = newShakeWaitTime;
-            component.nextShakeTime = newNextShakeTime;
-            ReplaceComponent(GameComponentIds.Shake, component);
-            return this;
-        }
-
         public Entity RemoveShake() {
             return RemoveComponent(GameComponentIds.Shake);
-        }
-    }
-}
-
-public partial class GameMatcher {
-
-    static IMatcher _matcherShake;
-
-    public static IMatcher Shake {
-        get {
-            if (_matcherShake == null) {
-                var matcher = Matcher.AllOf(GameComponentIds.Shake);
-                matcher.componentNames = GameComponentIds.componentNames;
-                _matcherShake = matcher;
-            }
-            return _matcherShake;
         }
     }
 }

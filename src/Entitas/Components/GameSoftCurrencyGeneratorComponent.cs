@@ -16,33 +16,8 @@ namespace Entitas {
             return AddComponent(GameComponentIds.SoftCurrencyGenerator, component);
         }
 
-        public Entity ReplaceSoftCurrencyGenerator(double newSoftCurrencyGen, float newSoftCurrencyGenPeriod, float newNextSoftCurrGenTime) {
-            var component = CreateComponent<BrataRen.CityMerge.Components.SoftCurrencyGenerator>(GameComponentIds.SoftCurrencyGenerator);
-            component.softCurrencyGen = newSoftCurrencyGen;
-            component.softCurrencyGenPeriod = newSoftCurrencyGenPeriod;
-            component.nextSoftCurrGenTime = newNextSoftCurrGenTime;
-            ReplaceComponent(GameComponentIds.SoftCurrencyGenerator, component);
-            return this;
-        }
-
         public Entity RemoveSoftCurrencyGenerator() {
             return RemoveComponent(GameComponentIds.SoftCurrencyGenerator);
-        }
-    }
-}
-
-public partial class GameMatcher {
-
-    static IMatcher _matcherSoftCurrencyGenerator;
-
-    public static IMatcher SoftCurrencyGenerator {
-        get {
-            if (_matcherSoftCurrencyGenerator == null) {
-                var matcher = Matcher.AllOf(GameComponentIds.SoftCurrencyGenerator);
-                matcher.componentNames = GameComponentIds.componentNames;
-                _matcherSoftCurrencyGenerator = matcher;
-            }
-            return _matcherSoftCurrencyGenerator;
         }
     }
 }

@@ -15,32 +15,8 @@ namespace Entitas {
             return AddComponent(GameComponentIds.View, component);
         }
 
-        public Entity ReplaceView(UnityEngine.GameObject newView, int newEntityId) {
-            var component = CreateComponent<BrataRen.CityMerge.Components.ViewComponent>(GameComponentIds.View);
-            component.view = newView;
-            component.entityId = newEntityId;
-            ReplaceComponent(GameComponentIds.View, component);
-            return this;
-        }
-
         public Entity RemoveView() {
             return RemoveComponent(GameComponentIds.View);
-        }
-    }
-}
-
-public partial class GameMatcher {
-
-    static IMatcher _matcherView;
-
-    public static IMatcher View {
-        get {
-            if (_matcherView == null) {
-                var matcher = Matcher.AllOf(GameComponentIds.View);
-                matcher.componentNames = GameComponentIds.componentNames;
-                _matcherView = matcher;
-            }
-            return _matcherView;
         }
     }
 }
