@@ -59,13 +59,6 @@ namespace CityMerge.Servers
             }
         }
 
-        public void RemoveAllTests()
-        {
-            lock (gate) {
-                tests.Clear();
-            }
-        }
-
         /// <summary>Ends the test for its users: its status becomes USERS_RELEASED.</summary>
         public bool ReleaseTest(string key)
         {
@@ -86,14 +79,6 @@ namespace CityMerge.Servers
                     }
                 }
                 return true;
-            }
-        }
-
-        public string TestStatus(string key)
-        {
-            lock (gate) {
-                Test t;
-                return tests.TryGetValue(key, out t) ? t.Status : null;
             }
         }
 
@@ -123,10 +108,6 @@ namespace CityMerge.Servers
                     }
                     if (parts.Length == 4 && method == "POST" && parts[3] == "notify-status") {
                         return NotifyStatus(test, GameServers.ParseObject(body));
-                    }
-                    if (parts.Length == 4 && method == "POST" && parts[3] == "release") {
-                        ReleaseTest(key);
-                        return Reply.Ok(new JsonObject { ["testKey"] = key, ["testStatus"] = test.Status });
                     }
                 }
             }

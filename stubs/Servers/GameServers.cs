@@ -114,7 +114,7 @@ namespace CityMerge.Servers
                     body = reader.ReadToEnd();
                 }
                 string path = NormalizePath(context.Request.Url.AbsolutePath);
-                reply = Route(context.Request.HttpMethod, path, body, context.Request);
+                reply = Route(context.Request.HttpMethod, path, body);
             } catch (Exception e) {
                 reply = Reply.Error(500, 10000, e.Message);
             }
@@ -140,17 +140,11 @@ namespace CityMerge.Servers
             return path;
         }
 
-        private Reply Route(string method, string path, string body, HttpListenerRequest request)
+        private Reply Route(string method, string path, string body)
         {
             // connectivity probe (e.g. http://google.com) and the collector's event endpoint share "/"
             if (path == "/") {
                 return method == "GET" ? Reply.Text(200, "ok") : Analytics.Receive(body);
-            }
-            if (path == "/id-mapping") {
-                return Analytics.ReceiveAttribution(body);
-            }
-            if (path == "/_collector/events") {
-                return Analytics.List(request.QueryString["name"]);
             }
             if (path == "/verify" || path.StartsWith("/verify/")) {
                 return Receipts.Verify(body);
@@ -158,8 +152,8 @@ namespace CityMerge.Servers
             if (path.StartsWith("/v2/register") || path.StartsWith("/v2/test/")) {
                 return ABTest.Handle(method, path, body);
             }
-            if (path.StartsWith("/v2/") || path.StartsWith("/_gdpr/")) {
-                return Gdpr.Handle(method, path, body, request.QueryString["email"]);
+            if (path.StartsWith("/v2/")) {
+                return Gdpr.Handle(method, path, body);
             }
             return Reply.Error(404, 10001, "No endpoint " + method + " " + path);
         }

@@ -11,11 +11,9 @@ namespace CityMerge.Servers
         public class User
         {
             public string UserId;
-            public string AppId;
             public bool TosAccepted;
             public string Consent = "NO_RESPONSE"; // NO_RESPONSE|ACCEPT|DENY
             public string ConsentLocale;
-            public string Language;
             public string Email;
             public bool EmailIsVerified;
             public string PendingCode;
@@ -32,7 +30,6 @@ namespace CityMerge.Servers
             public string To;
             public string Subject;
             public string Code;
-            public string Body;
         }
 
         private static readonly Dictionary<string, JsonObject> texts = new Dictionary<string, JsonObject> {
@@ -59,26 +56,13 @@ namespace CityMerge.Servers
             get { lock (gate) { return outbox.ToList(); } }
         }
 
-        /// <summary>The last verification code mailed to the address, or null.</summary>
-        public string LastCodeFor(string email)
-        {
-            lock (gate) {
-                Mail m = outbox.LastOrDefault(x => x.To == email && x.Code != null);
-                return m == null ? null : m.Code;
-            }
-        }
-
         public List<string> DeletedUsers
         {
             get { lock (gate) { return deleted.ToList(); } }
         }
 
-        internal Reply Handle(string method, string path, string body, string emailQuery)
+        internal Reply Handle(string method, string path, string body)
         {
-            if (path == "/_gdpr/mail" && method == "GET") {
-                string code = LastCodeFor(emailQuery);
-                return code == null ? Reply.Error(404, 10001, "No mail to " + emailQuery) : Reply.Ok(new JsonObject { ["email"] = emailQuery, ["code"] = code });
-            }
             if (method != "POST") {
                 return Reply.Error(404, 10001, "No endpoint " + method + " " + path);
             }
@@ -90,11 +74,11 @@ namespace CityMerge.Servers
             lock (gate) {
                 switch (path) {
                     case "/v2/accept":
-                        Get(userId, req).TosAccepted = true;
+                        Get(userId).TosAccepted = true;
                         return Reply.Ok(new JsonObject());
                     case "/v2/consent/accept":
                     case "/v2/consent/deny": {
-                        User u = Get(userId, req);
+                        User u = Get(userId);
                         u.Consent = path.EndsWith("accept") ? "ACCEPT" : "DENY";
                         u.ConsentLocale = GameServers.Str(req, "locale");
                         return Reply.Ok(new JsonObject { ["consent"] = u.Consent });
@@ -104,7 +88,7 @@ namespace CityMerge.Servers
                         if (string.IsNullOrEmpty(email) || email.IndexOf('@') < 1 || email.IndexOf('@') == email.Length - 1) {
                             return Reply.Error(400, 10007, "Invalid e-mail address");
                         }
-                        User u = Get(userId, req);
+                        User u = Get(userId);
                         u.Email = email;
                         u.EmailIsVerified = false;
                         u.PendingCode = random.Next(100000, 1000000).ToString();
@@ -122,7 +106,7 @@ namespace CityMerge.Servers
                         }
                         u.EmailIsVerified = true;
                         u.PendingCode = null;
-                        outbox.Add(new Mail { To = email, Subject = "Your personal data", Body = UserData(u).ToJsonString() });
+                        outbox.Add(new Mail { To = email, Subject = "Your personal data" });
                         return Reply.Ok(new JsonObject());
                     }
                     case "/v2/personal-data/delete":
@@ -152,14 +136,13 @@ namespace CityMerge.Servers
             return Reply.Error(404, 10001, "No endpoint " + method + " " + path);
         }
 
-        private User Get(string userId, JsonObject req)
+        private User Get(string userId)
         {
             User u;
             if (!users.TryGetValue(userId, out u)) {
-                u = new User { UserId = userId, AppId = GameServers.Str(req, "appId") };
+                u = new User { UserId = userId };
                 users[userId] = u;
             }
-            u.Language = GameServers.Str(req, "language") ?? u.Language;
             return u;
         }
 
