@@ -8,7 +8,7 @@ namespace Entitas {
 
         public bool hasBuilding { get { return HasComponent(GameComponentIds.Building); } }
 
-        public Entity AddBuilding(string newId, int newLevel, string newPrefabPath, BrataRen.CityMerge.BuildingType newBuildingType) {
+        public Entity AddBuilding(BrataRen.CityMerge.BuildingType newBuildingType, string newId, int newLevel, string newPrefabPath) {
             var component = CreateComponent<BrataRen.CityMerge.Components.BuildingComponent>(GameComponentIds.Building);
             component.id = newId;
             component.level = newLevel;

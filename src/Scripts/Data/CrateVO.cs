@@ -179,7 +179,7 @@ namespace BrataRen.CityMerge
                 entity.RemoveFrozenHouse();
             }
 
-            entity.AddBuilding(id, level, prefabPath, buildingType);
+            entity.AddBuilding(buildingType, id, level, prefabPath);
             entity.AddExperience(expGain);
             entity.AddPartyHouse(false);
             entity.AddFrozenHouse(0, 0, 0);
