@@ -45,6 +45,7 @@ namespace CityMerge.Host {
 
         GameServers servers;
         int errorsShown;
+        readonly Dictionary<AudioSource, int> effectsShown = new Dictionary<AudioSource, int>();
         long answersTaken;
 
         public string SaveFolder { get; private set; }
@@ -615,10 +616,10 @@ namespace CityMerge.Host {
         }
 
         /// <summary>
-        /// The music source of the game's AudioPlayer and the effects started since the last screen. The clips are blank, so a
-        /// one-shot effect has ended once shown (as a zero-length clip in Unity): it is stopped here and its source freed.
+        /// The music source of the game's AudioPlayer and the effects its other sources started since the last screen (the
+        /// engine stand-in ends a blank one-shot clip itself; the screen only reads).
         /// </summary>
-        static void DescribeAudio(StringBuilder s) {
+        void DescribeAudio(StringBuilder s) {
             GameObject player = GameObject.Find("AudioPlayer");
             AudioSource[] sources = player == null ? new AudioSource[0] : player.GetComponents<AudioSource>();
             if (sources.Length == 0) return;
@@ -626,9 +627,8 @@ namespace CityMerge.Host {
             s.Append("audio: music ").Append(music.clip == null ? "-" : music.clip.name).Append(music.isPlaying ? " (playing)" : " (stopped)");
             List<string> effects = new List<string>();
             for (int i = 1; i < sources.Length; i++) {
-                if (!sources[i].isPlaying || sources[i].loop || sources[i].clip == null) continue;
-                effects.Add(sources[i].clip.name);
-                sources[i].Stop();
+                effects.AddRange(sources[i].played.Skip(effectsShown.GetValueOrDefault(sources[i])).Select(c => c.name));
+                effectsShown[sources[i]] = sources[i].played.Count;
             }
             s.Append(" | effects since the last screen: ").Append(effects.Count == 0 ? "-" : string.Join(" ", effects)).Append('\n');
         }

@@ -1,5 +1,7 @@
 // Stand-in for Unity's renderers, Animator, ParticleSystem and AudioSource: they keep the state the code sets and draw or
 // play nothing, so the host's screen can show it.
+using System.Collections.Generic;
+
 namespace UnityEngine {
     public class Renderer : Component {
         public bool enabled = true;
@@ -30,10 +32,24 @@ namespace UnityEngine {
         public float pitch = 1f;
         public bool loop;
 
-        /// <summary>True from Play (with a clip) until Stop; a looping or one-shot clip both count as playing.</summary>
-        public bool isPlaying { get; private set; }
+        /// <summary>
+        /// True from Play (with a clip) until Stop. The clips are blank: one that does not loop has ended once a frame has run
+        /// after its Play (as a zero-length clip in Unity); a looping one plays on.
+        /// </summary>
+        public bool isPlaying { get { return playing && (loop || Time.frameCount == playFrame); } }
 
-        public void Play() { isPlaying = clip != null; }
-        public void Stop() { isPlaying = false; }
+        /// <summary>The clips that Play started here, oldest first (nothing is heard; the host's screen lists them).</summary>
+        public readonly List<AudioClip> played = new List<AudioClip>();
+
+        bool playing;
+        int playFrame;
+
+        public void Play() {
+            playing = clip != null;
+            playFrame = Time.frameCount;
+            if (playing) played.Add(clip);
+        }
+
+        public void Stop() { playing = false; }
     }
 }
