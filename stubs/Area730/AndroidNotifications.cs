@@ -6,33 +6,26 @@ namespace Area730.Notifications
 {
     public class Notification {
         public readonly int id;
-        public readonly string title;
         public readonly string body;
         public readonly DateTime fireTime; // UTC
         public readonly bool repeating;
-        public readonly long interval;
 
-        public Notification(int id, string title, string body, DateTime fireTime, bool repeating, long interval) {
+        public Notification(int id, string body, DateTime fireTime, bool repeating) {
             this.id = id;
-            this.title = title;
             this.body = body;
             this.fireTime = fireTime;
             this.repeating = repeating;
-            this.interval = interval;
         }
     }
 
     public class NotificationBuilder {
         private readonly int id;
-        private readonly string title;
         private readonly string body;
         private long delay;
         private bool repeating;
-        private long interval;
 
         public NotificationBuilder(int id, string title, string body) {
             this.id = id;
-            this.title = title;
             this.body = body;
         }
 
@@ -48,10 +41,7 @@ namespace Area730.Notifications
         }
 
         /// Repeat interval in milliseconds.
-        public NotificationBuilder setInterval(long interval) {
-            this.interval = interval;
-            return this;
-        }
+        public NotificationBuilder setInterval(long interval) { return this; }
 
         public NotificationBuilder setSmallIcon(string icon) { return this; }
         public NotificationBuilder setLargeIcon(string icon) { return this; }
@@ -66,7 +56,7 @@ namespace Area730.Notifications
         public NotificationBuilder setSortKey(string sortKey) { return this; }
 
         public Notification build() {
-            return new Notification(id, title, body, DateTime.UtcNow.AddMilliseconds(delay), repeating, interval);
+            return new Notification(id, body, DateTime.UtcNow.AddMilliseconds(delay), repeating);
         }
     }
 
