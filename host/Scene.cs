@@ -67,6 +67,7 @@ namespace CityMerge.Host {
             new[] { "WinterBar", GameDataContext.UI_WORLD_WINTER, ".Third", "Third" },
         };
 
+        /// <summary>The two states of a rewarded-video button (gamedata SetRewardedButtonState): the ad offered, or the video loading.</summary>
         const string RewardedButton = "watchRewarded:watchAd", RewardedLoading = "loadingVideo:loading";
 
         /// <summary>
