@@ -12,6 +12,7 @@ using BrataRen.CityMerge.Components;
 using BrataRen.CityMerge.Notifications;
 using BrataRen.CityMerge.Tutorial;
 using BrataRen.Framework.DataBinding.UnityComponents;
+using BrataRen.Framework.Services.DataPolicy.UI;
 using BrataRen.Framework.UI;
 using CityMerge.Servers;
 using Entitas;
@@ -239,14 +240,16 @@ namespace CityMerge.Host {
             return null;
         }
 
-        /// <summary>The open view whose background a tap at the object's place would hit first, when the object is not part of it.</summary>
+        /// <summary>The open view (or GDPR dialog) whose background a tap at the object's place would hit first, when the object is not part of it.</summary>
         static string Cover(Transform t) {
             PointerEventData at = new PointerEventData(EventSystem.current) { position = new Vector2(t.position.x, t.position.y) };
             List<RaycastResult> hits = new List<RaycastResult>();
             if (EventSystem.current != null) EventSystem.current.RaycastAll(at, hits);
-            UIView top = hits.Count == 0 ? null : hits[0].gameObject.GetComponentInParent<UIView>();
+            GameObject hit = hits.Count == 0 ? null : hits[0].gameObject;
+            UIView view = hit == null ? null : hit.GetComponentInParent<UIView>();
+            Component top = view != null ? view : hit == null ? null : hit.GetComponentInParent<GDPRDialogView>();
             for (Transform p = t; top != null && p != null; p = p.parent) if (p == top.transform) return null;
-            return top == null ? null : top.viewId;
+            return top == null ? null : view != null ? view.viewId : top.name;
         }
 
         string Tap(int x, int y) {
@@ -406,16 +409,18 @@ namespace CityMerge.Host {
             StringBuilder s = new StringBuilder();
             s.AppendFormat(CultureInfo.InvariantCulture, "== t={0:0.0}s world={1}\n", Time.time, World.ActiveWorld);
             UINavigationController nav = UnityEngine.Object.FindObjectOfType<UINavigationController>();
-            List<UIView> open = OpenViews(nav);
+            List<KeyValuePair<Component, string>> open = new List<KeyValuePair<Component, string>>();
+            foreach (GDPRDialogController gdpr in UnityEngine.Object.FindObjectsOfType<GDPRDialogController>()) {
+                if (gdpr.CurrentView != null) open.Add(new KeyValuePair<Component, string>(gdpr.CurrentView, "gdpr: " + gdpr.CurrentView.name + (gdpr.IsLoading ? " (loading)" : "")));
+            }
+            foreach (TutorialPanel panel in UnityEngine.Object.FindObjectsOfType<TutorialPanel>()) open.Add(new KeyValuePair<Component, string>(panel, "tutorial: " + panel.name));
+            foreach (UIView view in UnityEngine.Object.FindObjectsOfType<UIView>()) open.Add(new KeyValuePair<Component, string>(view, view.viewId + (view.alwaysShow ? " (hud)" : "")));
+            open.Sort((a, b) => DrawnAbove(b.Key.transform, a.Key.transform));
             s.Append("views (top first):\n");
-            foreach (BrataRen.Framework.Services.DataPolicy.UI.GDPRDialogController gdpr in UnityEngine.Object.FindObjectsOfType<BrataRen.Framework.Services.DataPolicy.UI.GDPRDialogController>()) {
-                if (gdpr.CurrentView != null) DescribeView(s, gdpr.CurrentView, "gdpr: " + gdpr.CurrentView.name + (gdpr.IsLoading ? " (loading)" : ""));
+            foreach (KeyValuePair<Component, string> view in open) {
+                DescribeView(s, view.Key, view.Value);
+                if (view.Key is TutorialPanel) DescribeTutorial(s, (TutorialPanel)view.Key);
             }
-            foreach (TutorialPanel panel in UnityEngine.Object.FindObjectsOfType<TutorialPanel>()) {
-                DescribeView(s, panel, "tutorial: " + panel.name);
-                DescribeTutorial(s, panel);
-            }
-            foreach (UIView view in open) DescribeView(s, view, view.viewId + (view.alwaysShow ? " (hud)" : ""));
             if (nav != null) DescribeHud(s, nav.transform);
             if (Camera.main != null) {
                 Vector3 c = Camera.main.transform.position;
@@ -467,17 +472,19 @@ namespace CityMerge.Host {
                 .Select(g => g.transform).ToList();
         }
 
-        /// <summary>The navigation stack, top first; views shown outside it (alwaysShow) come last.</summary>
-        static List<UIView> OpenViews(UINavigationController nav) {
-            List<UIView> list = new List<UIView>();
-            if (nav == null) return list;
-            FieldInfo stack = typeof(UINavigationController).GetField("navigationViews", BindingFlags.Instance | BindingFlags.NonPublic);
-            List<UIView> views = stack == null ? null : stack.GetValue(nav) as List<UIView>;
-            if (views != null) list.AddRange(Enumerable.Reverse(views).Where(v => v != null && v.gameObject.activeInHierarchy));
-            foreach (UIView v in UnityEngine.Object.FindObjectsOfType<UIView>()) {
-                if (!list.Contains(v)) list.Add(v);
-            }
-            return list;
+        /// <summary>Positive when a is drawn above b, so a tap hits it first: a higher canvas sorting order, else a later place in the hierarchy.</summary>
+        static int DrawnAbove(Transform a, Transform b) {
+            int order = a.GetComponentInParent<Canvas>().rootCanvas.sortingOrder - b.GetComponentInParent<Canvas>().rootCanvas.sortingOrder;
+            if (order != 0) return order;
+            List<int> ka = SiblingPath(a), kb = SiblingPath(b);
+            for (int i = 0; i < ka.Count && i < kb.Count; i++) if (ka[i] != kb[i]) return ka[i] - kb[i];
+            return ka.Count - kb.Count;
+        }
+
+        static List<int> SiblingPath(Transform t) {
+            List<int> path = new List<int>();
+            for (; t != null; t = t.parent) path.Insert(0, t.GetSiblingIndex());
+            return path;
         }
 
         /// <summary>A view: its texts, one line per row of its list (the row's texts and what its bindings show), its buttons, input fields and what its bindings show.</summary>

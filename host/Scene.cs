@@ -115,7 +115,7 @@ namespace CityMerge.Host {
 
             new Bind("info_panel", "titleText", typeof(TextBinding), GameDataContext.INFO_POPUP_TITLE_KEY),
             new Bind("info_panel", "descriptionText", typeof(TextBinding), GameDataContext.INFO_POPUP_DESCRIPTION_KEY),
-            new Bind("info_panel", "", typeof(StateBinding), GameDataContext.INFO_POPUP_TITLE_IMAGE_KEY, "off:", "onGift:gift", "onSunset:sunset", "onWinter:winter"),
+            new Bind("info_panel", "", typeof(StateBinding), GameDataContext.INFO_POPUP_TITLE_IMAGE_KEY, "off:", "onGift:gift", "onSunset:sunset", "onWinter:winter", "onMovie:movie"),
             new Bind("warning_panel", "titleText", typeof(TextBinding), GameDataContext.WARNING_POPUP_TITLE_KEY),
             new Bind("warning_panel", "descriptionText", typeof(TextBinding), GameDataContext.WARNING_POPUP_DESCRIPTION_KEY),
             new Bind("warning_panel/Accept", "Text", typeof(TextBinding), GameDataContext.WARNING_POPUP_ACCEPT_KEY),

@@ -129,7 +129,7 @@ namespace CityMerge.Tests {
         public void TheStartingDiamondsGoAtTheFirstProductionWithoutCoinsOrPanel() {
             using (HostSession game = HostSession.Start()) {
                 Assert.Contains("gemsText=\"20\"", game.Screen);
-                string screen = game.Play(Next, "wait 5", "tap 1 2", "wait 2");
+                string screen = game.Play(AcceptTerms, Next, "wait 5", "tap 1 2", "wait 2");
                 Assert.True(Hud(screen, "First", "gold/s") > 0);
                 Assert.Contains("gemsText=\"0\"", screen);
                 Assert.DoesNotContain("[diamond_panel]", screen);

@@ -47,7 +47,7 @@ namespace CityMerge.Tests {
             StringWriter console = new StringWriter();
             TextWriter stdout = Console.Out;
             using (HostSession game = HostSession.Start()) {
-                PlayTutorial(game);
+                PlayTutorial(game, true);
                 string panel = Block(game.Run("click settingsButton"), "settings_panel");
                 string userId = (string)Prefs(game.SaveFolder)["strings"]["sttg/user/userid"];
                 Assert.Contains("userIdText=\"" + userId + "\"", panel);
@@ -159,7 +159,7 @@ namespace CityMerge.Tests {
         [Fact]
         public void TrackerEventsReachTheCollectorWithTheContextPayloadAndWaitInTheBufferWhileOffline() {
             using (HostSession game = HostSession.Start()) {
-                PlayTutorial(game);
+                PlayTutorial(game, true);
                 game.Play("click shopButton", "click shop_panel_view/shopItemRoot/ShopItemController(Clone)[0]/buyButton", "key Escape",
                     "click removeAdsButton", "click remove_ads_popup/buyRemoveAdsButton", "wait 1", "click info_panel/closeButton", "key Escape",
                     "pause", "resume", "click settingsButton", "click settings_panel/SoundToggler");
@@ -202,7 +202,7 @@ namespace CityMerge.Tests {
             using (HostSession game = HostSession.Start()) {
                 Assert.Matches("hud texts:.* coinsText=\"1K\"", game.Screen);
                 Assert.Matches("hud texts:.* gemsText=\"20\"", game.Screen);
-                string screen = PlayTutorial(game);
+                string screen = PlayTutorial(game, true);
                 Assert.Matches("hud texts:.* xpText=\"\\d+/\\d+\"", screen);
                 Assert.Contains("shopItemRoot/ShopItemController(Clone)[1]/buyButton", game.Run("click shopButton"));
                 screen = game.Play("click shop_panel_view/shopItemRoot/ShopItemController(Clone)[0]/buyButton", "key Escape");

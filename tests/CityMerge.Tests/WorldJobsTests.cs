@@ -146,7 +146,7 @@ namespace CityMerge.Tests {
         [Fact]
         public void AWaitingCrateShakesEveryShakeWaitTimeAndStopsOnceOpened() {
             using (HostSession game = HostSession.Start()) {
-                string screen = game.Play(Next, "wait 1");
+                string screen = game.Play(AcceptTerms, Next, "wait 1");
                 Assert.Contains("(1,2) crate", screen);
                 Assert.DoesNotContain("shaking", Item(screen, 1, 2, true));
                 screen = game.Run("wait 5");

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 namespace BrataRen.Framework.Services.DataPolicy.UI
 {
     /// <summary>
-    /// One GDPR dialog panel: a title, a body, optional input field, toggle and error line, and its buttons, each a
+    /// One GDPR dialog panel, over the whole screen (its image takes the taps, as a modal dialog's): a title, a body, optional input field, toggle and error line, and its buttons, each a
     /// child object named after its role (e.g. "Consent/Allow").
     /// </summary>
     public class GDPRDialogView : MonoBehaviour, IGDPRControllerAware
@@ -24,7 +24,10 @@ namespace BrataRen.Framework.Services.DataPolicy.UI
             GameObject panel = new GameObject(i_type.ToString());
             panel.layer = i_parent.gameObject.layer;
             panel.transform.SetParent(i_parent, false);
-            panel.AddComponent<Image>();
+            RectTransform rect = panel.AddComponent<Image>().rectTransform;
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = Vector2.one;
+            rect.sizeDelta = Vector2.zero;
             GDPRDialogView view = panel.AddComponent<GDPRDialogView>();
             view.dialogType = i_type;
             view.SetGDPRDialogController(i_controller);
@@ -76,9 +79,7 @@ namespace BrataRen.Framework.Services.DataPolicy.UI
             GameObject go = child(i_name);
             go.AddComponent<Image>();
             Button button = go.AddComponent<Button>();
-            GameObject label = new GameObject("Text");
-            label.transform.SetParent(go.transform, false);
-            label.AddComponent<Text>().text = i_label;
+            child("Text", go).AddComponent<Text>().text = i_label;
             button.onClick.AddListener(i_onClick);
             buttons[i_name] = button;
             return button;
@@ -96,9 +97,7 @@ namespace BrataRen.Framework.Services.DataPolicy.UI
             GameObject go = child(i_name);
             toggle = go.AddComponent<Toggle>();
             toggle.isOn = i_isOn;
-            GameObject label = new GameObject("Label");
-            label.transform.SetParent(go.transform, false);
-            label.AddComponent<Text>().text = i_label;
+            child("Label", go).AddComponent<Text>().text = i_label;
             return toggle;
         }
 
@@ -133,11 +132,13 @@ namespace BrataRen.Framework.Services.DataPolicy.UI
             }
         }
 
-        private GameObject child(string i_name)
+        /// <summary>A part of the dialog (or of one of its parts); it has no layout of its own, so only the panel's image takes the taps.</summary>
+        private GameObject child(string i_name, GameObject i_parent = null)
         {
             GameObject go = new GameObject(i_name);
             go.layer = gameObject.layer;
-            go.transform.SetParent(transform, false);
+            go.AddComponent<RectTransform>().sizeDelta = Vector2.zero;
+            go.transform.SetParent((i_parent ?? gameObject).transform, false);
             return go;
         }
     }
