@@ -245,11 +245,9 @@ namespace CityMerge.Host {
             PointerEventData at = new PointerEventData(EventSystem.current) { position = new Vector2(t.position.x, t.position.y) };
             List<RaycastResult> hits = new List<RaycastResult>();
             if (EventSystem.current != null) EventSystem.current.RaycastAll(at, hits);
-            GameObject hit = hits.Count == 0 ? null : hits[0].gameObject;
-            UIView view = hit == null ? null : hit.GetComponentInParent<UIView>();
-            Component top = view != null ? view : hit == null ? null : hit.GetComponentInParent<GDPRDialogView>();
+            Component top = hits.Count == 0 ? null : (Component)hits[0].gameObject.GetComponentInParent<UIView>() ?? hits[0].gameObject.GetComponentInParent<GDPRDialogView>();
             for (Transform p = t; top != null && p != null; p = p.parent) if (p == top.transform) return null;
-            return top == null ? null : view != null ? view.viewId : top.name;
+            return top == null ? null : top is UIView ? ((UIView)top).viewId : top.name;
         }
 
         string Tap(int x, int y) {

@@ -6,8 +6,8 @@ using UnityEngine.UI;
 namespace BrataRen.Framework.Services.DataPolicy.UI
 {
     /// <summary>
-    /// One GDPR dialog panel, over the whole screen (its image takes the taps, as a modal dialog's): a title, a body, optional input field, toggle and error line, and its buttons, each a
-    /// child object named after its role (e.g. "Consent/Allow").
+    /// One GDPR dialog panel over the whole screen (its image takes the taps): a title, a body, optional input field,
+    /// toggle and error line, and its buttons, each a child object named after its role (e.g. "Consent/Allow").
     /// </summary>
     public class GDPRDialogView : MonoBehaviour, IGDPRControllerAware
     {
