@@ -201,6 +201,8 @@ namespace CityMerge.Tests {
         public void BetterCratesUpgradeTheWaitingCratesAndTheLowerBuildings() {
             HostSession game = StartSaved("offers");
             try {
+                // Past level 3 a timed crate may come as a mystery box: a seed under which the one waited for is a crate.
+                game.Seed(1);
                 string screen = game.Play("click shopButton", "click " + Row + "[0]/buyButton", "click shop_panel_view/closeButton", "wait 1");
                 string bought = Assert.Single(Cells(screen, "crate"));
                 screen = game.Run("tap " + bought);
