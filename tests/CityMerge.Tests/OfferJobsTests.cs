@@ -249,7 +249,8 @@ namespace CityMerge.Tests {
             HostSession game = HostSession.Start(SavedFolder("worlds", "EventEndTime\\\":2000000000", "EventEndTime\\\":1546300800"));
             try {
                 Assert.Matches("shows: ended", game.Screen);
-                string screen = game.Play("click accumulated_currency_panel/closeButton", "offline", "click event_panel/GoButton");
+                // offline, the connection check gives up only after 10 s of game time: waited out, so a slow machine still sees the error
+                string screen = game.Play("click accumulated_currency_panel/closeButton", "offline", "click event_panel/GoButton", "wait 10");
                 Assert.Contains("[event_error_panel]", screen);
                 Assert.Contains("world=First", screen);
             } finally {
