@@ -108,6 +108,8 @@ namespace CityMerge.Host {
             new Bind("SunsetBar/sunsetCrateTimerRewardedButton", "sunsetCrateTimerText", typeof(TextBinding), GameDataContext.SUNSET_CRATE_TIMER),
             new Bind("WinterBar/winterlandDoubleGoldProduction", "", typeof(ActiveBinding), GameDataContext.DOUBLE_GOLD_PRODUCTION_ACTIVE + ".Third"),
             new Bind("WinterBar/winterlandDoubleGoldProduction", "doubleGoldTimeText", typeof(TextBinding), GameDataContext.DOUBLE_GOLD_PRODUCTION_TIME_TEXT + ".Third"),
+            new Bind("WinterBar", "winterCrateTimerText", typeof(ActiveBinding), GameDataContext.WINTER_CRATE_TIMER_ACTIVE),
+            new Bind("WinterBar", "winterCrateTimerText", typeof(TextBinding), GameDataContext.WINTER_CRATE_TIMER),
 
             new Bind("bottom_panel_view/progressBarButton", "crateTimerText", typeof(TextBinding), "spawn.crateTimer"),
             new Bind("bottom_panel_view/progressBarButton", "maxCrates", typeof(ActiveBinding), "maxCrates"),

@@ -150,8 +150,12 @@ namespace CityMerge.Tests {
                 Assert.Contains("merge_combo2", Line(screen, "audio:"));
 
                 if (screen.Contains("[info_panel]")) game.Run("click info_panel/closeButton");
+                // Past the combo's 3 s (real time) a merge begins a new combo: the next quick one is its second.
+                System.Threading.Thread.Sleep(3100);
+                Assert.Matches("effects since the last screen:.* merge( |$)", Line(game.Run("drag 0 1 0 2"), "audio:"));
+                Assert.Contains("merge_combo2", Line(game.Run("drag 4 1 3 1"), "audio:"));
                 screen = game.Run("click achievementsButton");
-                Assert.Contains("Greenland Merge 2 12/50", screen);
+                Assert.Contains("Greenland Merge 2 14/50", screen);
                 Assert.DoesNotContain("error:", screen);
             } finally {
                 Delete(game);

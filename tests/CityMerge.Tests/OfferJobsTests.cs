@@ -120,6 +120,8 @@ namespace CityMerge.Tests {
                     Assert.True(crateIn == "-" || double.Parse(crateIn, CultureInfo.InvariantCulture) <= 12.5, crateIn);
                 }
                 Assert.StartsWith("09:4", Timer(screen, "sunset crates"));
+                // The Winter crates run on the same faster timer.
+                Assert.StartsWith("09:4", Shown(game.Run("click changeWinterWorldButton"), "winterCrateTimerText"));
             } finally {
                 Delete(game);
             }
@@ -219,6 +221,8 @@ namespace CityMerge.Tests {
                 Assert.Equal(1.1 * perSecond[int.Parse(house.Groups[1].Value)], Hud(screen, "First", "gold/s"), 3);
                 game.Run("quit");
                 Assert.Equal(1, (int)Player(game.SaveFolder)["NewWorldData"][0]["PrestigeState"]);
+                // Greenland and Sunset are reset; the Winter city stays.
+                Assert.Equal(9, ((JArray)Player(game.SaveFolder)["NewWorldData"][2]["Buildings"]).Count);
             } finally {
                 Delete(game);
             }

@@ -54,6 +54,9 @@ namespace CityMerge.Tests {
                     coins = Hud(screen, "First", "coins");
                     Assert.Contains("the app is in the background", game.Run("pause"));
                 }
+                // The restored ids stay taken and the new crates take the next free ones: no id is skipped.
+                int[] ids = Player(folder)["NewWorldData"][0]["Buildings"].Select(b => (int)b["EntityId"]).OrderBy(i => i).ToArray();
+                Assert.Equal(Enumerable.Range(0, ids.Length), ids);
                 using (HostSession again = HostSession.Start(folder)) {
                     string screen = again.Screen;
                     Assert.DoesNotContain("tutorial:", screen);

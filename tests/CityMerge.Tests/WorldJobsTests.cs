@@ -122,6 +122,8 @@ namespace CityMerge.Tests {
                 string screen = game.Run("wait 2");
                 if (screen.Contains("[accumulated_currency_panel]")) screen = game.Run("click accumulated_currency_panel/closeButton");
                 if (screen.Contains("[new_winter_chest_info_panel]")) screen = game.Run("click new_winter_chest_info_panel/CloseButton");
+                // Away longer than the 2 h offline cap, a frozen tent earns within it too: four tents (4 per 5 s, 10%, the ice counted double) bring at most 2.88K to the 44 saved.
+                Assert.InRange(Hud(screen, "Third", "coins"), 44, 2924 + 50);
                 // The save is older than a cool-down (2 min) and a tent's freeze (300 s): at least one tent is frozen.
                 string[] tents = Regex.Matches(screen, @"^  \((\d),(\d)\) building winter_residential_0 level 0(.*)$", RegexOptions.Multiline)
                     .Cast<Match>().Select(m => m.Groups[1].Value + " " + m.Groups[2].Value + m.Groups[3].Value).ToArray();

@@ -167,7 +167,8 @@ namespace Game.Scripts.Controllers
 
         public void Cleanup()
         {
-            _isRunning = false;
+            if (_isRunning) return;
+            SceneAttachment.RemovePauseListener(OnApplicationPause);
             if (_timer != null)
             {
                 _timer.Stop();

@@ -48,7 +48,7 @@ namespace BrataRen.CityMerge.Controllers {
             LeanTween.cancel(mainCamera.gameObject, true);
             LeanTween.value(
                 mainCamera.gameObject,
-                currCameraSize,
+                mainCamera.orthographicSize,
                 cameraSize,
                 dataProvider.GetSingleData<GameConfig>("Data/gameConfig").cameraZoomOutTime
             ).setOnUpdate(
@@ -64,7 +64,8 @@ namespace BrataRen.CityMerge.Controllers {
             var cameraXPos = dataProvider.GetCameraXPosition(WorldArea.World.ActiveWorld);
             var cameraYPos = dataProvider.GetCameraYPosition(WorldArea.World.ActiveWorld);
             LeanTween.value(
-                currYPos,
+                mainCamera.gameObject,
+                mainCamera.transform.position.y,
                 cameraYPos,
                 dataProvider.GetSingleData<GameConfig>("Data/gameConfig").cameraZoomOutTime
             ).setOnUpdate(
@@ -84,6 +85,7 @@ namespace BrataRen.CityMerge.Controllers {
         public void UpdateSizeAndPositionInstant()
         {
             var cameraSize = dataProvider.GetCameraSize(WorldArea.World.ActiveWorld);
+            LeanTween.cancel(mainCamera.gameObject);
             currCameraSize = cameraSize;
             mainCamera.orthographicSize = cameraSize;
             dragCamera.orthographicSize = cameraSize;

@@ -182,7 +182,10 @@ namespace BrataRen.CityMerge.Controllers
             }
 
             if (selectedObject != null && _world.GridController.IsCellTempLocked(selectedObject.grid.gridPosition))
+            {
+                selectedObject = null;
                 return false;
+            }
 
             if (selectedObject != null)
                 selectedObject.view.SetSpriteRendererSortLayer(80);

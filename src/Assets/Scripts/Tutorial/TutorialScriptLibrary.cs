@@ -140,6 +140,7 @@ namespace BrataRen.CityMerge.Tutorial
                 }
                 if (string.IsNullOrEmpty(tutorial))
                 {
+                    CrateSpawnController.Pause = false;
                     return;
                 }
                 TutorialController.context.AddTrigger(tutorial);

@@ -207,15 +207,15 @@ namespace BrataRen.CityMerge.Controllers
                         int posY = y;
                         int posX = x;
 
-                        if (!IsValidPosition(posY, posX, dimension))
+                        if (!IsValidPosition(posX, posY, dimension))
                         {
                             if (!IsValidY(posY, dimension.y))
                             {
-                                posY -= posY + dimension.y - gridSize.y - 2;
+                                posY -= posY + dimension.y - gridSize.y;
                             }
                             if (!IsValidX(posX, dimension.x))
                             {
-                                posX -= posX + dimension.x - gridSize.x - 2;
+                                posX -= posX + dimension.x - gridSize.x;
                             }
                         }
 
@@ -312,7 +312,7 @@ namespace BrataRen.CityMerge.Controllers
 
         public bool IsCellUnlocked(CityIntVector2 coord)
         {
-            return dataProvider.IsCellUnlocked(playerData.GetExperience(WorldType.Second), coord, "Data/player_progression_data");
+            return dataProvider.IsCellUnlocked(playerData.GetExperience(WorldType.First), coord, "Data/player_progression_data");
         }
 
         public void TryUnlockCells()

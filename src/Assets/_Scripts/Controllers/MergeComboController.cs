@@ -42,6 +42,8 @@ namespace Game.Scripts.Controllers
                 } else {
                     PersistComboPerks();
                     Reset();
+                    _comboCount = 1;
+                    _lastMergeTime = DateTime.UtcNow.Ticks;
                     AudioController.Inst.PlayEffect( "buildingsMerged", false );
                 }
             }

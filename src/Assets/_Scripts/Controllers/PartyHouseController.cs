@@ -144,8 +144,7 @@ namespace Game.Scripts.Controllers
                         AudioController.Inst.PlayEffect("MergePartyHouse");
                     }
                 }
-
-                if (IsActive)
+                else
                 {
                     if (dragged == _partyHouse || collided == _partyHouse)
                     {

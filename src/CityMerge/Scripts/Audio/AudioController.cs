@@ -78,7 +78,7 @@ namespace BrataRen.CityMerge.Audio
             sfxBinding.Init("game.sfx", gameData);
             musicBinding.Init("game.bg", gameData);
 
-            sfxBinding.RegisterValueChangedListener((obj) => { isSfxOn = sfxBinding.GetValue<bool>(); });
+            sfxBinding.RegisterValueChangedListener((obj) => { OnSfxSettingsChanged(obj, sfxBinding.GetValue<bool>()); });
             musicBinding.RegisterValueChangedListener((obj) => 
             {
                 isMusicOn = musicBinding.GetValue<bool>();
@@ -177,15 +177,14 @@ namespace BrataRen.CityMerge.Audio
 
 		public void StopEffect(string eventId)
 		{
-			if (isSfxOn) {
-				AudioClip clip = GetEffectClip (eventId);
+			AudioClip clip = GetEffectClip (eventId);
 
-				if (clip != null) {
-					for (int i = 1; i < audioSources.Count; i++) {
-						if (audioSources [i].clip.Equals(clip)) {
-							audioSources [i].Stop ();
-							break;
-						}
+			if (clip != null) {
+				for (int i = 1; i < audioSources.Count; i++) {
+					if (audioSources [i].clip.Equals(clip)) {
+						audioSources [i].loop = false;
+						audioSources [i].Stop ();
+						break;
 					}
 				}
 			}

@@ -408,6 +408,7 @@ namespace BrataRen.CityMerge.Controllers
                     else
                     {
                         totalEarnedAccumulated = totalWinCount;
+                        World.WorldChangeEventHandler -= OnWorldChange;
                         World.WorldChangeEventHandler += OnWorldChange;
                     }
                 }
@@ -430,8 +431,9 @@ namespace BrataRen.CityMerge.Controllers
                 string timeString   = database.GetString(QUIT_TIME_KEY, DateTime.Now.ToBinary().ToString());
                 long temp           = Convert.ToInt64(timeString);
                 DateTime oldDate    = DateTime.FromBinary(temp);
+                if (currentTime.Subtract(oldDate).TotalSeconds > gameConfig.maxOfflineTime) currentTime = oldDate.AddSeconds(gameConfig.maxOfflineTime);
 
-                double timeFromQuitToEndTime = endTime.Subtract(oldDate).TotalSeconds;
+                double timeFromQuitToEndTime = (endTime < currentTime ? endTime : currentTime).Subtract(oldDate).TotalSeconds;
 
 
                 if (timeFromQuitToEndTime > 0)
@@ -495,7 +497,7 @@ namespace BrataRen.CityMerge.Controllers
                     string.Format("You earned : <color=#FF8700FF>{0}{1}</color>", newVal.ToString("#.##"), formatChar), 
                     "Watch an ad to double it to", string.Format("<color=#A266FBFF>{0}</color><color=#A266FBFF>{1}</color>", newVal2x.ToString("#.##"), nextFormatChar), "extraDoubleOffline");
 
-                gameDataContext.SetTotalEarnedCoin(totalEarnedAccumulated);
+                gameDataContext.SetTotalEarnedCoin(doubleCoinAmount * 2);
 
                 PlayerPrefs.SetString("newValhack", newVal.ToString("#.##"));
                 PlayerPrefs.SetString("formatCharhack", formatChar);

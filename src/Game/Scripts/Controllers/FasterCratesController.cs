@@ -55,6 +55,7 @@ namespace Game.Scripts.Controllers
                     timeCounter = 0;
                     
                     gameDataContext.UpdateCrateTimerRemaining(RemainingTime);
+                    gameDataContext.UpdateWinterCrateTimerRemaining(RemainingTime);
 
                     if (RemainingTime <= 0)
                     {

@@ -120,7 +120,7 @@ namespace BrataRen.CityMerge.Tutorial
 				activeTutorial.loop.MoveNext();
 			} else if (tutorials.Count > 0) {
 				CheckAwaitingTutorials();
-			} else {
+			} else if (awaitingTutorials.Count == 0) {
 				Disable();
 			}
 		}
@@ -259,6 +259,8 @@ namespace BrataRen.CityMerge.Tutorial
 			}
 
 			var finishTutorial = false;
+			CrateOpenerController.TutorialOpenCrate onCrateOpen = () => finishTutorial = true;
+			GameController.Merge onMerge = () => finishTutorial = true;
 			if (tutorial.dismissWhen.Equals("tap_anywhere"))
 			{
 				panel.OnClickOther += () => { finishTutorial = true; };
@@ -280,11 +282,11 @@ namespace BrataRen.CityMerge.Tutorial
 			}
 			else if (tutorial.dismissWhen.Equals("open_crate"))
 			{
-				CrateOpenerController.OnTutorialCrateOpen += () => finishTutorial = true;
+				CrateOpenerController.OnTutorialCrateOpen += onCrateOpen;
 			}
 			else if (tutorial.dismissWhen.Equals("merge_building"))
 			{
-				GameController.OnTutorialMerge += () => finishTutorial = true;
+				GameController.OnTutorialMerge += onMerge;
 			}
 
 			if (tutorial.id.Equals("ChestIntroduction4"))
@@ -302,6 +304,8 @@ namespace BrataRen.CityMerge.Tutorial
 			while (!finishTutorial) {
 				yield return null;
 			}
+			CrateOpenerController.OnTutorialCrateOpen -= onCrateOpen;
+			GameController.OnTutorialMerge -= onMerge;
 
 			Debug.Log(tutorial.id + " ended");
 			isRunning = false;

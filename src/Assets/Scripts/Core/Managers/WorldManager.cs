@@ -52,7 +52,7 @@ namespace BrataRen.CityMerge {
           tag = entity.building.id;
         }
       }
-      LockId(Id);
+      LockId(entity.view.entityId);
 
       if (persistChange) {
         // Save Player world;
@@ -170,7 +170,9 @@ namespace BrataRen.CityMerge {
     public List<Entity> GetAllEntities (WorldType type) {
       List<Entity> entities = new List<Entity>();
       foreach (var item in this.worldEntities) {
-        entities.Add(item);
+        if (item.hasWorld && item.world.WorldType == type) {
+          entities.Add(item);
+        }
       }
 
       return entities;

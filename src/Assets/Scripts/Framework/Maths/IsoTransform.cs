@@ -47,7 +47,7 @@ namespace BrataRen.Framework.Maths {
 
     public Vector2 getCartesianGridCoordinatesAt(Vector2 mouseClick, bool cellLock = true) {
       float mult = mouseClick.x / 2;
-      float uhhMyAng = mouseClick.y * mViewAngle;
+      float uhhMyAng = mouseClick.y / (2 * mViewAngle);
       float y = mult + uhhMyAng;
       float x = mult - uhhMyAng;
 

@@ -41,7 +41,7 @@ namespace BrataRen.CityMerge.WorldArea
             var gridCellController = cell.view.GetComponent<GridCellController>();
             gridCellController.SetSortOrder(sortOrder);
             gridCellController.SetUnlocked(isUnlocked);
-            gridCellController.SetState(isUnlocked ? GridCellController.CellState.Normal : GridCellController.CellState.Hidden);
+            gridCellController.SetState(isUnlocked ? state : GridCellController.CellState.Hidden);
         }
 
         #region Grid
@@ -174,16 +174,16 @@ namespace BrataRen.CityMerge.WorldArea
                     {
                         var posY = y;
                         var posX = x;
-                        if (IsValidPosition(posY, posX, dimension) == false)
+                        if (IsValidPosition(posX, posY, dimension) == false)
                         {
                             if (IsValidY(posY, dimension.y) == false)
                             {
-                                posY -= posY + dimension.y - GridSize.y - 2;
+                                posY -= posY + dimension.y - GridSize.y;
                             }
 
                             if (IsValidX(posX, dimension.x) == false)
                             {
-                                posX -= posX + dimension.x - GridSize.x - 2;
+                                posX -= posX + dimension.x - GridSize.x;
                             }
                         }
 
