@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using BrataRen.CityMerge;
 using BrataRen.Framework.BriraRio.SDK;
 using BrataRen.Framework.Context;
@@ -146,6 +149,16 @@ namespace CityMerge.Tests.Services
                 Assert.Equal(test.VariantKey, onServer.VariantKey);
                 Assert.Equal("ACCEPTED", onServer.Status);
 
+                // a start that lost its local A/B data gets its accepted test back at register: the game's side runs it again
+                IPersistencyService prefs = Service<IPersistencyService>();
+                prefs.Remove("sttg/abservice/abconfig");
+                prefs.Remove("sttg/abservice/config");
+                prefs.PersistData();
+                StartGame();
+                ab = Service<IABTestService>();
+                Assert.True(Until(() => ab.IsABTestLoaded()));
+                Assert.Equal(new[] { "register " + test.VariantKey, "register " + test.VariantKey }, impl.Calls);
+
                 // the service reads the test status at its next start
                 Assert.True(servers.ABTest.ReleaseTest("cm_crate_timer"));
                 StartGame();
@@ -159,6 +172,41 @@ namespace CityMerge.Tests.Services
                 Assert.False(string.IsNullOrEmpty((string)left["LeaveTimestamp"]));
             } finally {
                 SetTestImplementations(new List<ITestImpl>());
+            }
+        }
+
+        [Fact]
+        public void ABServiceEndsWithAnErrorWhenTheServerAnswersAPageThatIsNotJson()
+        {
+            // a captive portal: every request gets a sign-in page with 200 OK
+            int port = GameServers.FreePort();
+            HttpListener portal = new HttpListener();
+            portal.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            portal.Start();
+            Task.Run(() => {
+                byte[] page = Encoding.UTF8.GetBytes("<html><body>Sign in to the network</body></html>");
+                try {
+                    while (true) {
+                        HttpListenerContext context = portal.GetContext();
+                        context.Response.OutputStream.Write(page, 0, page.Length);
+                        context.Response.Close();
+                    }
+                } catch (HttpListenerException) { } catch (ObjectDisposedException) { }
+            });
+            HostMap.Set("ab.abtest-service.example", "127.0.0.1:" + port);
+            List<object> errors = new List<object>();
+            EventDispatcher.Handler onError = (type, payload) => errors.Add(payload["errorMessage"]);
+            EventDispatcher.AddEventListener("ab-register-test-error", onError, false);
+            try {
+                StartGame();
+                IABTestService ab = Service<IABTestService>();
+                Assert.True(Until(() => ab.IsABTestLoaded()));
+                Assert.False(ab.IsInABTest());
+                Assert.Equal("INVALID_JSON", Assert.Single(errors));
+            } finally {
+                EventDispatcher.RemoveEventListener("ab-register-test-error", onError);
+                HostMap.Set("ab.abtest-service.example", "127.0.0.1:" + servers.Port);
+                portal.Close();
             }
         }
 

@@ -181,8 +181,10 @@ namespace BrataRen.CityMerge.Trackers {
         }
 
         public static void TrackTutorial(string type, int step) {
-            if (analytics == null || trackedTutorials.Contains(type))
+            if (analytics == null)
                 Init();
+            if (trackedTutorials.Contains(type))
+                return;
             trackedTutorials.Add(type);
             var eventType  = "tutorial_funnel";
             var eventPayload = new Dictionary<string, string>();

@@ -23,7 +23,7 @@ namespace BrataRen.CityMerge.Trackers
             parameters.Add("item_fid", type.ToString());
             parameters.Add("item", id);
             parameters.Add("item_level", level.ToString());
-            parameters.Add("amount", amount.ToString("#"));
+            parameters.Add("amount", amount.ToString("0"));
             analytics.TrackEvent(events, parameters);
         }
 
@@ -36,7 +36,7 @@ namespace BrataRen.CityMerge.Trackers
             parameters.Add("item_fid", type.ToString());
             parameters.Add("item", rerolledBuildingId);
             parameters.Add("item_level", buildingLevel.ToString());
-            parameters.Add("amount", amount.ToString("#"));
+            parameters.Add("amount", amount.ToString("0"));
             analytics.TrackEvent(events, parameters);
         }
 
@@ -47,7 +47,7 @@ namespace BrataRen.CityMerge.Trackers
             parameters.Add("type", "buy");
             parameters.Add("currency", "gem");
             parameters.Add("item", "mystery_box");
-            parameters.Add("amount", amount.ToString("#"));
+            parameters.Add("amount", amount.ToString("0"));
             analytics.TrackEvent(events, parameters);
         }
 
@@ -58,7 +58,7 @@ namespace BrataRen.CityMerge.Trackers
             parameters.Add("type", "convert");
             parameters.Add("currency", "gem");
             parameters.Add("item", itemId);
-            parameters.Add("amount", amount.ToString("#"));
+            parameters.Add("amount", amount.ToString("0"));
             analytics.TrackEvent(events, parameters);
         }
     }

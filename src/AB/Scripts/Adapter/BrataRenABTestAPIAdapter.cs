@@ -178,7 +178,7 @@ namespace BrataRen.Framework.Services.ABTest
                         {
                             ResponseStatus = ABTestServiceConsts.API.PAYLOAD_KEY__RESPONSE_STATUS__ERROR,
                             ErrorCode = 10000,
-                            ErrorMessage = i_responseText
+                            ErrorMessage = i_errorPayload
                         };
                     }
                 }
@@ -198,7 +198,14 @@ namespace BrataRen.Framework.Services.ABTest
                 {
                     // The idea here is to deserialize the json and if the object is null
                     // then construct an ErrorResponse with the correct error code. The response is not valid.
-                    ABTestInstanceData o = JsonConvert.DeserializeObject<ABTestInstanceData>(i_responseText);
+                    ABTestInstanceData o = null;
+                    try
+                    {
+                        o = JsonConvert.DeserializeObject<ABTestInstanceData>(i_responseText);
+                    }
+                    catch (Exception)
+                    {
+                    }
                     if (o == null)
                     {
                         errorResponse = new ErrorResponse()

@@ -51,8 +51,9 @@ namespace Game.Scripts.Controllers
             }
             else
             {
-                SceneAttachment.AttachCoroutine(Connect(url, resolve, reject, null));
+                SceneAttachment.AttachCoroutine(Connect(url, resolve, reject, postData));
             }
+            www.Dispose();
         }
     }
 }

@@ -365,6 +365,8 @@ namespace BrataRen.Framework.Services.ABTest
 
                                 persistLocalCurrentABTestInstanceData();
 
+                                runCurrentTestClientImplementationRegisterSuccess(abTestUserData.currentInstance);
+
                                 setABTestDataToAnalyticsPayload();
 
                                 finishWithSuccess();

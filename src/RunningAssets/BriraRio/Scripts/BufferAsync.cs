@@ -204,9 +204,10 @@ namespace BrataRen.Framework.BriraRio.SDK
         {
             lock (syncLock)
             {
+                EncryptedLocalReader reader = null;
                 try
                 {
-                    EncryptedLocalReader reader = new EncryptedLocalReader(m_filename, encryptionkey, encryptioniv);
+                    reader = new EncryptedLocalReader(m_filename, encryptionkey, encryptioniv);
                     string line = reader.ReadLine();
                     while (line != null)
                     {
@@ -214,11 +215,17 @@ namespace BrataRen.Framework.BriraRio.SDK
                         m_buffer.Add(anEvent);
                         line = reader.ReadLine();
                     }
-                    reader.Close();
                 }
                 catch (System.Exception e)
                 {
                     logger.Critical("Failed to load from buffer: " + e);
+                }
+                finally
+                {
+                    if (reader != null)
+                    {
+                        reader.Close();
+                    }
                 }
             }
         }
@@ -231,13 +238,19 @@ namespace BrataRen.Framework.BriraRio.SDK
             lock (syncLock)
             {
                 m_isWriteFileInProgress = true;
-                EncryptedLocalWriter writer = new EncryptedLocalWriter(m_filename, encryptionkey, encryptioniv);
-                for (int i = 0; i < m_buffer.Count; i++)
+                try
                 {
-                    writer.WriteLine(JsonConvert.SerializeObject(m_buffer[i]));
+                    EncryptedLocalWriter writer = new EncryptedLocalWriter(m_filename, encryptionkey, encryptioniv);
+                    for (int i = 0; i < m_buffer.Count; i++)
+                    {
+                        writer.WriteLine(JsonConvert.SerializeObject(m_buffer[i]));
+                    }
+                    writer.Close();
                 }
-                writer.Close();
-                m_isWriteFileInProgress = false;
+                finally
+                {
+                    m_isWriteFileInProgress = false;
+                }
             }
         }
 

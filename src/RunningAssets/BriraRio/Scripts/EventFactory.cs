@@ -38,8 +38,8 @@ namespace BrataRen.Framework.BriraRio.SDK
                         logger.Warning("Key collusion on key: " + item.Key +" . Ignoring payload addition, continue with parameter provided.");
                     }
                 }
-                payload.Add(GAConfig.ANALYTICS_EVENT_PAYLOAD_KEY__EVENT_CREATE_IS_CLIENT_ONLINE, config.IsSDKOnline);
-                payload.Add(GAConfig.ANALYTICS_EVENT_PAYLOAD_KEY__EVENT_CREATE_TIMESTAMP, i_timestamp.ToString());
+                payload[GAConfig.ANALYTICS_EVENT_PAYLOAD_KEY__EVENT_CREATE_IS_CLIENT_ONLINE] = config.IsSDKOnline;
+                payload[GAConfig.ANALYTICS_EVENT_PAYLOAD_KEY__EVENT_CREATE_TIMESTAMP] = i_timestamp.ToString();
             }
         }
 

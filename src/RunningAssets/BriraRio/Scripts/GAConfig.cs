@@ -130,7 +130,7 @@ namespace BrataRen.Framework.BriraRio.SDK
         {
             get
             {
-                return AnalyticsEndpoint + "/id-mapping";
+                return AnalyticsEndpoint + "id-mapping";
             }
         }
         #endregion

@@ -243,7 +243,7 @@ namespace BrataRen.Framework.Services.Advertising
 				} else if (foundAdUnitInfo.adType == AdType.BANNER && deviceType == AdDeviceType.TABLET && !screenHasEnoughSpaceToShowBanner) { // IMPLICIT: We found tablet but there is no enough space and ad type is banner => Replace it with mobile
 					deviceType = AdDeviceType.MOBILE;
 					foundAdUnitInfo = adUnitIdStack.GetAdUnitInfo (AdDeviceType.MOBILE, infoId);
-					DebugLog ("[Fallback] Replacing Tablet Unit ID with Mobile Unit ID, because we don't have enough space to show banner. Replaced AdUnitID: " + foundAdUnitInfo.adUnitId);
+					DebugLog ("[Fallback] Replacing Tablet Unit ID with Mobile Unit ID, because we don't have enough space to show banner. Replaced AdUnitID: " + (foundAdUnitInfo != null ? foundAdUnitInfo.adUnitId : null));
 				}
 			} else { // Match not found
 				if (testMode) { // Lets try from test config

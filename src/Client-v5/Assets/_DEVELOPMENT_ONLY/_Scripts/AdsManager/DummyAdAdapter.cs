@@ -172,7 +172,7 @@ namespace BrataRen.Framework.Services.Advertising
 				_oneTimeListeners[eventType].Dequeue().Invoke(eventType, eventData);
 			}
 			
-			foreach(Action<AdEvent, AdEventData> action in _listeners[eventType])
+			foreach(Action<AdEvent, AdEventData> action in _listeners[eventType].ToArray())
 			{
 				action.Invoke(eventType, eventData);
 			}

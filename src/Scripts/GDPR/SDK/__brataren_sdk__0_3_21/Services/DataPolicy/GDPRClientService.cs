@@ -657,7 +657,7 @@ namespace BrataRen.Framework.Services.DataPolicy
 
                 ConsentStatus localConsentStatus = GetConsentStatus();
 
-                if (buildDialogQueue(true, localConsentStatus, screenOrientation))
+                if ((dialogController != null || createDialog()) && buildDialogQueue(true, localConsentStatus, screenOrientation))
                 {
                     dialogController.Dequeue();
                 }
