@@ -77,7 +77,7 @@ namespace BrataRen.Framework.DataBinding.UnityComponents
             if (ComponentContext != null) { return; }
             
             // Check if parent is a component binding as well as it has a context 
-            parentComponent = transform.GetComponentInParent<ComponentBinding>();
+            parentComponent = transform.parent != null ? transform.parent.GetComponentInParent<ComponentBinding>() : null;
             if(parentComponent != null && parentComponent.context != null)
             {
                 ComponentContext = parentComponent.context;

@@ -69,7 +69,7 @@ namespace BrataRen.Framework.DataBinding.UnityComponents
         private void CreateListObjects(string newValue)
         {
             // If no data provided, just return
-            if (string.IsNullOrEmpty(newValue)) { return; }
+            if (string.IsNullOrEmpty(newValue)) { oldValue = newValue; return; }
 
             string[] paths = newValue.Split(',');
 

@@ -17,6 +17,7 @@ namespace BrataRen.CityMerge {
     public readonly bool [] EnableGoldProduction = new bool[3];
 
     private Coroutine _timeCoroutine;
+    private Coroutine _winterTimeCoroutine;
     private System.Action _showCallback;
 
     private IPersistencyService _database;
@@ -38,7 +39,7 @@ namespace BrataRen.CityMerge {
     private void StartTimeTracking() {
       const int everySecond = 1;
       _timeCoroutine = SceneAttachment.AttachCoroutine(UnscaledUpdateLoop(HandleTimeUpdate, everySecond, WorldType.First));
-      _timeCoroutine = SceneAttachment.AttachCoroutine(UnscaledUpdateLoop(HandleTimeUpdate, everySecond, WorldType.Third));
+      _winterTimeCoroutine = SceneAttachment.AttachCoroutine(UnscaledUpdateLoop(HandleTimeUpdate, everySecond, WorldType.Third));
     }
 
     private System.Collections.IEnumerator UnscaledUpdateLoop(System.Action update, int everySecond, WorldType worldType) {
@@ -88,6 +89,10 @@ namespace BrataRen.CityMerge {
       if(_timeCoroutine != null) {
         SceneAttachment.KillCoroutine(_timeCoroutine);
         _timeCoroutine = null;
+      }
+      if(_winterTimeCoroutine != null) {
+        SceneAttachment.KillCoroutine(_winterTimeCoroutine);
+        _winterTimeCoroutine = null;
       }
     }
     #region IProvider implementation

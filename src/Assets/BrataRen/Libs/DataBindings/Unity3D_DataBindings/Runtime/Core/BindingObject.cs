@@ -45,7 +45,7 @@ namespace BrataRen.Framework.DataBinding.Core
         {
             targetContext.DeregisterListener(path, OnValueChanged);
             targetContext = context;
-            targetContext.RegisterListener(path, OnValueChanged);
+            value = targetContext.RegisterListener(path, OnValueChanged);
         }
 
         public object GetValue()
@@ -59,7 +59,7 @@ namespace BrataRen.Framework.DataBinding.Core
             {
                return value == null ? default(T) : (T)GetValue(typeof(T));
             }
-            catch (System.InvalidCastException)
+            catch (System.Exception e) when (e is System.InvalidCastException || e is System.NullReferenceException)
             {
                 throw new System.InvalidCastException(string.Format("Can't cast value '{0}' of binding '{1}' to type '{2}'", value, path, typeof(T)));                
             }        

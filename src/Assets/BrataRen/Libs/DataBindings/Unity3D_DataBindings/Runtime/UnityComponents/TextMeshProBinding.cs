@@ -46,6 +46,10 @@ namespace BrataRen.Framework.DataBinding.UnityComponents
                 }
                 else
                 {
+                    if (container != null)
+                    {
+                        container.gameObject.SetActive(true);
+                    }
                     component.text = t;
                 }
             }
