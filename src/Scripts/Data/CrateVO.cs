@@ -39,6 +39,10 @@ namespace BrataRen.CityMerge
             {
                 entity.AddGrid(buildingData.dimensions, playerBuilding.GridPosition);
             }
+            else
+            {
+                entity.grid.gridPosition = playerBuilding.GridPosition;
+            }
 
             return entity;
         }

@@ -423,7 +423,7 @@ namespace BrataRen.CityMerge.Data
         public void ToggleSpawnSpecialBuildings() {
             IPersistencyService persistencyService = ServiceLocator.Instance.GetService<IPersistencyService>();
             bool spawn = persistencyService.GetBool(SPAWN_SPECIAL_BUILDINGS, true);
-            persistencyService.SetBool(SPAWN_SPECIAL_BUILDINGS, !spawn, false);
+            SetCanSpawnSpecialBuilding(!spawn);
         }
 
         public void GainExperience(int expGain, WorldType type) {
@@ -1223,7 +1223,7 @@ namespace BrataRen.CityMerge.Data
             if (value)
             {
                 GetSingleData<PlayerData>(PLAYER_DATA).PurchasedDropIncreaseBooster = true;
-                gameDataContext.UpdateStarterpackButtonActive();
+                DataContext.UpdateStarterpackButtonActive();
             }
         }
 
@@ -1243,7 +1243,7 @@ namespace BrataRen.CityMerge.Data
             if (value)
             {
                 GetSingleData<PlayerData>(PLAYER_DATA).PurchasedMoreMysteryBooster = true;
-                gameDataContext.UpdateStarterpackButtonActive();
+                DataContext.UpdateStarterpackButtonActive();
             }
         }
 
@@ -1435,11 +1435,11 @@ namespace BrataRen.CityMerge.Data
 
             if (worldtype == WorldType.Second && oldLevel == 1)
             {
-                gameDataContext.UpdateCrateTimerRewardedActive(true);
+                DataContext.UpdateCrateTimerRewardedActive(true);
             }
 
             if (worldtype == WorldType.Third && oldLevel == 1) {
-                gameDataContext.UpdateDoubleGoldProductionActive(true, WorldType.Third);
+                DataContext.UpdateDoubleGoldProductionActive(true, WorldType.Third);
             }
         }
 

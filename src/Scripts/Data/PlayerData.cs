@@ -226,6 +226,11 @@ namespace BrataRen.CityMerge.Data
         }
 
         private void OnAchievementsChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) {
+            if (e.NewItems != null) {
+                foreach (PlayerAchievementData achievement in e.NewItems) {
+                    Watch(achievement);
+                }
+            }
             IsDirty = true;
         }
 

@@ -355,7 +355,7 @@ using Game.Scripts.Controllers;
 
         public double GetCurrPlayerSoftCurrency(WorldType worldType)
         {
-            PlayerData data = _dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
+            PlayerData data = DataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
             return data.NewWorldData[(int)worldType].Currency;
         }
 
@@ -418,7 +418,7 @@ using Game.Scripts.Controllers;
                     currTime = Mathf.CeilToInt(currTime);
                 }
             }
-            SetValue("spawn.crateTimer", string.Format("<color={0}>{1:#.#}</color>", color, currTime), WorldType.First);
+            SetValue("spawn.crateTimer", string.Format("<color={0}>{1:0.#}</color>", color, currTime), WorldType.First);
         }
 
         public void SetHasHitMaxCrates(bool maxCrates)
@@ -706,34 +706,34 @@ using Game.Scripts.Controllers;
             }
 			
 			//Shop purchase condition. Player have to be lvl 7 to activate max chance of mystery box;
-			int playerLevel = _dataProvider.GetRealPlayerLevel(WorldType.First);
+			int playerLevel = DataProvider.GetRealPlayerLevel(WorldType.First);
 			for (int i = storeList.Count - 1; i >= 0; i--)
 			{
 				var storeItemData = storeList[i];
 				if (storeItemData.id == "mergegems_permanent_mystery_chance")
 				{
-					if (_dataProvider.HasPurchasedMoreMystery() || playerLevel < 7)
+					if (DataProvider.HasPurchasedMoreMystery() || playerLevel < 7)
 					{
 						storeList.RemoveAt(i);
 					}
 				}
 				else if (storeItemData.id == "mergegems_permanent_mystery_chance_tier2")
 				{
-					if (!_dataProvider.HasPurchasedMoreMystery() || _dataProvider.HasPurchasedMoreMystery75() || playerLevel < 7)
+					if (!DataProvider.HasPurchasedMoreMystery() || DataProvider.HasPurchasedMoreMystery75() || playerLevel < 7)
 					{
 						storeList.RemoveAt(i);
 					}
 				}
 				else if (storeItemData.id == "mergegems_permanent_crate_2x")
 				{
-					if (_dataProvider.HasPurchasedDropIncrease() || playerLevel < World.SunsetWorldActivationLevel)
+					if (DataProvider.HasPurchasedDropIncrease() || playerLevel < World.SunsetWorldActivationLevel)
 					{
 						storeList.RemoveAt(i);
 					}
 				}
 				else if (storeItemData.id == "mergegems_permanent_crate_4x")
 				{
-					if (!_dataProvider.HasPurchasedDropIncrease() || _dataProvider.HasPurchasedDropIncrease4X() || playerLevel < World.SunsetWorldActivationLevel)
+					if (!DataProvider.HasPurchasedDropIncrease() || DataProvider.HasPurchasedDropIncrease4X() || playerLevel < World.SunsetWorldActivationLevel)
 					{
 						storeList.RemoveAt(i);
 					}
@@ -788,8 +788,8 @@ using Game.Scripts.Controllers;
 		public bool UpdateShopButton()
 		{
 			bool activate = true;
-			BetterCrateType betterCrateType = _dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData").BetterCrateType;
-			int playerLevel = _dataProvider.GetRealPlayerLevel(WorldType.First);
+			BetterCrateType betterCrateType = DataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData").BetterCrateType;
+			int playerLevel = DataProvider.GetRealPlayerLevel(WorldType.First);
 			if (playerLevel < 5)
 			{
 				activate = false;
@@ -801,12 +801,12 @@ using Game.Scripts.Controllers;
 				{
 					if (playerLevel >= 7)
 					{
-						activate = !_dataProvider.HasPurchasedMoreMystery75();
+						activate = !DataProvider.HasPurchasedMoreMystery75();
 					}
 										
 					if (!activate && playerLevel >=8)
 					{
-						activate = !_dataProvider.HasPurchasedDropIncrease4X();
+						activate = !DataProvider.HasPurchasedDropIncrease4X();
 					}
 				}
 			}
@@ -825,7 +825,7 @@ using Game.Scripts.Controllers;
 		{
 			bool activate = false;
 			IPersistencyService persistenceService = ServiceLocator.Instance.GetService<IPersistencyService>();
-			if (_dataProvider.GetRealPlayerLevel(WorldType.First) < 5 && !_dataProvider.IsRemoveAds() && persistenceService.GetBool("Shop", false))
+			if (DataProvider.GetRealPlayerLevel(WorldType.First) < 5 && !DataProvider.IsRemoveAds() && persistenceService.GetBool("Shop", false))
 			{
 				activate = true;
 			}
@@ -1066,10 +1066,10 @@ using Game.Scripts.Controllers;
 		public void UpdateFasterCratesPopupSlowFastTexts()
 		{
 			var defaultSpawnTime = DataProvider.GetSingleData<GameConfig>("Data/second_world_data").crateSpawnTime;
-			if (_dataProvider.HasPurchasedDropIncrease())
+			if (DataProvider.HasPurchasedDropIncrease())
 			{
 				defaultSpawnTime *= 0.5f;
-				if (_dataProvider.HasPurchasedDropIncrease4X())
+				if (DataProvider.HasPurchasedDropIncrease4X())
 				{
 					defaultSpawnTime *= 0.5f;
 				}
@@ -1220,7 +1220,7 @@ using Game.Scripts.Controllers;
 
 		public void UpdateRemoveAdsText()
 		{
-			SetValue(REMOVEADS_TEXT_ACTIVE, !_dataProvider.IsRemoveAds(), WorldType.First);
+			SetValue(REMOVEADS_TEXT_ACTIVE, !DataProvider.IsRemoveAds(), WorldType.First);
         }
 
         public void UpdateShopNotification(List<StoreItemData> storeListItems, bool forceNotification)
@@ -1258,7 +1258,7 @@ using Game.Scripts.Controllers;
 
         public void UpdateSettingsMusicSoundButtons()
         {
-            PlayerData playerData = _dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
+            PlayerData playerData = DataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
             Color32 colorNormal = new Color32(55, 177, 102,255);
 			Color32 colorDisabled = new Color32(109, 120, 113, 255);
 			string sound;
@@ -1373,7 +1373,7 @@ using Game.Scripts.Controllers;
 
 	    public void UpdatePrestigeBadges(int prestigeState)
 		{
-			PlayerData playerData = _dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
+			PlayerData playerData = DataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
 			if (playerData != null)
 			{
 				if (playerData.PrestigeTutorial == 0)
@@ -1382,7 +1382,7 @@ using Game.Scripts.Controllers;
 					{
 						playerData.PrestigeTutorial = 1;
 						UpdatePrestigeBadgeButtonAnimation(true);
-						_dataProvider.PersistPlayerData();
+						DataProvider.PersistPlayerData();
 					}
 				}
 			}
@@ -1393,7 +1393,7 @@ using Game.Scripts.Controllers;
 
 	    private int IterateLoopCountFunc()
 	    {
-		    PlayerData playerData = _dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
+		    PlayerData playerData = DataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
 		    int tempIndex = playerData.StarterPackData.LoopCount - 1;
 		    tempIndex += _gameDataContext.AvailablePacks.Count;
 		    tempIndex %= _gameDataContext.AvailablePacks.Count;
@@ -1406,7 +1406,7 @@ using Game.Scripts.Controllers;
 			PlayerData playerData = DataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
 			var isBuckAvailable = playerData.GetExperience(WorldType.Second) > 0;
             var isWinterAvailable = playerData.GetExperience(WorldType.Third) > 0;
-            var isRemoveAdsActive = _dataProvider.IsRemoveAds();
+            var isRemoveAdsActive = DataProvider.IsRemoveAds();
 
             var index = -1;
 			if (isWinterAvailable)
@@ -1444,13 +1444,13 @@ using Game.Scripts.Controllers;
 		
 		public void UpdateStarterpackPopup(string titleText, string state)
 		{
-			PlayerData playerData = _dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
+			PlayerData playerData = DataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
 			var isBuckAvailable = playerData.GetExperience(WorldType.Second) > 0;
             var isWinterAvailable = playerData.GetExperience(WorldType.Third) > 0;
 
 			SetValue(STARTERPACK_POPUP_TITLE_TEXT, titleText, WorldType.First);
 			
-			if(state == null) { state =  _dataProvider.IsRemoveAds() ?  "disableRemoveAds" :  "enableRemoveAds";}
+			if(state == null) { state =  DataProvider.IsRemoveAds() ?  "disableRemoveAds" :  "enableRemoveAds";}
 			else { Debug.Log("STATE STATE STATE "+state);}
 			SetValue(STARTERPACK_POPUP_ITEM_STATE, state, WorldType.First);
 			
@@ -1464,7 +1464,7 @@ using Game.Scripts.Controllers;
 				SetValue(STARTERPACK_POPUP_ITEM_COINSBUCKS_STATE, itemState, WorldType.First);
 			}
 
-			float remainingTime = _dataProvider.IsRemoveAds() ? 7200 : 5400;
+			float remainingTime = DataProvider.IsRemoveAds() ? 7200 : 5400;
 			double CoinRewardBasedOnEarning = _gameDataContext.GetCurrentGoldPerSecond(WorldType.First) * remainingTime;
 			double dollarRewardBasedOnEarning = _gameDataContext.GetCurrentGoldPerSecond(WorldType.Second) * remainingTime;
 			double westCoinRewardBasedOnEarning = _gameDataContext.GetCurrentGoldPerSecond(WorldType.Third) * remainingTime;
@@ -1488,7 +1488,7 @@ using Game.Scripts.Controllers;
 			string WinterCoins = $"<color={winterCoinColor}>{string.Format(winterCoinNumberFormat, temWinterCoin.ToString("#.##"), winterCoinPostFix)}</color>";
 			if (isWinterAvailable)
 			{
-				SetValue(STARTERPACK_POPUP_ITEM_COINSBUCKS_DESCRIPTION_TEXT, Coins + " COINS\n" + Dollars+ " DIAMONDS\n" + WinterCoins + "AZTEC COINS", WorldType.First);
+				SetValue(STARTERPACK_POPUP_ITEM_COINSBUCKS_DESCRIPTION_TEXT, Coins + " COINS\n" + Dollars+ " DIAMONDS\n" + WinterCoins + " AZTEC COINS", WorldType.First);
 			}
 			else if (isBuckAvailable)
 			{

@@ -46,8 +46,13 @@ namespace Game.Scripts.Controllers.GAchievement
                                     .GetSingleData<PlayerData>("Data/defaultPlayerData").Achievements;
             foreach (var playerData in playerDataList)
             {
+                var achievement = achievements.Find(a => a.Id == playerData.Id);
+                if (achievement == null)
+                {
+                    continue;
+                }
                 Controllers.Add(new AchievementController(
-                    achievements.Find(a => a.Id == playerData.Id),
+                    achievement,
                     playerData.Value,
                     playerData.State));
             }

@@ -17,11 +17,12 @@ namespace Game.Scripts.Data.GAchievement
             get => _id;
             set
             {
-                if (_id != value)
+                var old = _id;
+                _id = value;
+                if (old != value)
                 {
                     OnPropertyChanged(null);
                 }
-                _id = value;
             }
         }
 
@@ -30,11 +31,12 @@ namespace Game.Scripts.Data.GAchievement
             get => _state;
             set
             {
-                if (_state != value)
+                var old = _state;
+                _state = value;
+                if (old != value)
                 {
                     OnPropertyChanged(null);
                 }
-                _state = value;
             }
         }
 
@@ -43,11 +45,12 @@ namespace Game.Scripts.Data.GAchievement
             get => _value;
             set
             {
-                if (Math.Abs(_value - value) > PlayerData.Tolerance)
+                var old = _value;
+                _value = value;
+                if (Math.Abs(old - value) > PlayerData.Tolerance)
                 {
                     OnPropertyChanged(null);
                 }
-                _value = value;
             }
         }
 
