@@ -297,6 +297,7 @@ namespace CityMerge.Host {
                 GameObject carrier = target.gameObject;
                 if (type == typeof(ActiveBinding)) {
                     carrier = Scene.Child(target.parent.gameObject, target.name + "Holder", false);
+                    carrier.transform.SetSiblingIndex(target.GetSiblingIndex());
                     target.SetParent(carrier.transform, false);
                 }
                 Type driven = type.BaseType.IsGenericType ? type.BaseType.GetGenericArguments()[0] : null;

@@ -58,6 +58,12 @@ namespace UnityEngine {
 
         public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
 
+        public void SetSiblingIndex(int index) {
+            if (parentTransform == null) return;
+            parentTransform.children.Remove(this);
+            parentTransform.children.Insert(System.Math.Min(System.Math.Max(index, 0), parentTransform.children.Count), this);
+        }
+
         /// <summary>Finds a child by name or by path ("a/b"); inactive children are found too, as in Unity.</summary>
         public Transform Find(string n) {
             Transform t = this;

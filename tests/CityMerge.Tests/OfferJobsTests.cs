@@ -53,6 +53,7 @@ namespace CityMerge.Tests {
                 Assert.StartsWith("23:59:", Timer(screen, "starter pack"));
 
                 screen = game.Run("click starter_pack_panel/buyButton");
+                Assert.Contains("button_click", Line(screen, "audio:"));
                 Assert.Contains("titleText=\"Purchase Failed!\"", screen);
                 screen = game.Play("click info_panel/closeButton", "click starter_pack_panel/CancelButton");
                 Assert.DoesNotContain("[starter_pack_panel]", screen);
@@ -203,6 +204,7 @@ namespace CityMerge.Tests {
                 string screen = game.Play("click prestigeButton", "click prestige_panel/DoItButton");
                 Assert.Contains("titleText=\"YOU SURE!\"", screen);
                 screen = game.Run("click warning_panel/Cancel");
+                Assert.Contains("button_click", Line(screen, "audio:"));
                 Assert.Contains("levelText=\"20\"", Line(screen, "hud texts:"));
 
                 screen = game.Play("click prestigeButton", "click prestige_panel/DoItButton", "click warning_panel/Accept");
@@ -221,8 +223,8 @@ namespace CityMerge.Tests {
                 Assert.Equal(1.1 * perSecond[int.Parse(house.Groups[1].Value)], Hud(screen, "First", "gold/s"), 3);
                 game.Run("quit");
                 Assert.Equal(1, (int)Player(game.SaveFolder)["NewWorldData"][0]["PrestigeState"]);
-                // Greenland and Sunset are reset; the Winter city stays.
-                Assert.Equal(9, ((JArray)Player(game.SaveFolder)["NewWorldData"][2]["Buildings"]).Count);
+                // the Winter city is reset with the others (its 9 tents go)
+                Assert.Empty((JArray)Player(game.SaveFolder)["NewWorldData"][2]["Buildings"]);
             } finally {
                 Delete(game);
             }
@@ -254,7 +256,8 @@ namespace CityMerge.Tests {
             try {
                 Assert.Matches("shows: ended", game.Screen);
                 // offline, the connection check gives up only after 10 s of game time: waited out, so a slow machine still sees the error
-                string screen = game.Play("click accumulated_currency_panel/closeButton", "offline", "click event_panel/GoButton", "wait 10");
+                Assert.Contains("button_click", Line(game.Play("click accumulated_currency_panel/closeButton", "offline", "click event_panel/GoButton"), "audio:"));
+                string screen = game.Run("wait 10");
                 Assert.Contains("[event_error_panel]", screen);
                 Assert.Contains("world=First", screen);
             } finally {
@@ -274,7 +277,8 @@ namespace CityMerge.Tests {
                 Assert.Contains("silverTargetText=\"10K\"", screen);
                 Assert.Contains("goldTargetText=\"100K\"", screen);
 
-                screen = TapCrates(game, game.Play("click winter_chest_panel/CloseButton", "click winterlandDoubleGoldProduction",
+                Assert.Contains("button_click", Line(game.Run("click winter_chest_panel/CloseButton"), "audio:"));
+                screen = TapCrates(game, game.Play("click winterlandDoubleGoldProduction",
                     "click double_gold_production_panel/doubleProductionRewardedButton", "click double_gold_production_panel/closeButton"));
                 for (int i = 0; i < 30 && !screen.Contains("[new_winter_chest_info_panel]"); i++) screen = game.Run("wait 20");
                 Assert.Contains("[new_winter_chest_info_panel]", screen);

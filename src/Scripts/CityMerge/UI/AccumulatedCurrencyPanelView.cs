@@ -14,25 +14,25 @@ namespace BrataRen.CityMerge.UI.Views
 
 		public void BindOnCloseButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked");
+			closeButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
 			closeButton.onClick.AddListener(callback);
 		}
 		
 		public void BindOnExtraCloseButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked");
+			ExtraCloseButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
 			ExtraCloseButton.onClick.AddListener(callback);
 		}
 
 		public void BindOnRewardedButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked");
+			doubleOfflineGainRewardedButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
 			doubleOfflineGainRewardedButton.onClick.AddListener(callback);
 		}
 		
 		public void BindOnExtraRewardedButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked");
+			extraDoubleOfflineGainRewardedButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
 			extraDoubleOfflineGainRewardedButton.onClick.AddListener(callback);
 		}
 	}

@@ -233,6 +233,7 @@ namespace BrataRen.CityMerge.UI
 
         private void OnRewardedFailedToPlay()
         {
+            IsWatchingRewardingVideo = false;
             ErrorPanelController.Show(navigationController, gameDataContext, true);
         }
 

@@ -247,14 +247,14 @@ namespace BrataRen.CityMerge.Tutorial
 					worldPixel.a = roundedSprite.texture.GetPixel(x, y).a;
 					highlightSprite.texture.SetPixel((int)highlightRect.xMin + x, (int)highlightRect.yMin + y, worldPixel);
 
-					worldPixel.a = roundedSprite.texture.GetPixel(x, (int)roundedSprite.rect.height - y).a;
-					highlightSprite.texture.SetPixel((int)highlightRect.xMin + x, (int)highlightRect.yMax - y, worldPixel);
+					worldPixel.a = roundedSprite.texture.GetPixel(x, (int)roundedSprite.rect.height - 1 - y).a;
+					highlightSprite.texture.SetPixel((int)highlightRect.xMin + x, (int)highlightRect.yMax - 1 - y, worldPixel);
 
-					worldPixel.a = roundedSprite.texture.GetPixel((int)roundedSprite.rect.width - x, (int)roundedSprite.rect.height - y).a;
-					highlightSprite.texture.SetPixel((int)highlightRect.xMax - x, (int)highlightRect.yMax - y, worldPixel);
+					worldPixel.a = roundedSprite.texture.GetPixel((int)roundedSprite.rect.width - 1 - x, (int)roundedSprite.rect.height - 1 - y).a;
+					highlightSprite.texture.SetPixel((int)highlightRect.xMax - 1 - x, (int)highlightRect.yMax - 1 - y, worldPixel);
 
-					worldPixel.a = roundedSprite.texture.GetPixel((int)roundedSprite.rect.width - x, y).a;
-					highlightSprite.texture.SetPixel((int)highlightRect.xMax - x, (int)highlightRect.yMin + y, worldPixel);
+					worldPixel.a = roundedSprite.texture.GetPixel((int)roundedSprite.rect.width - 1 - x, y).a;
+					highlightSprite.texture.SetPixel((int)highlightRect.xMax - 1 - x, (int)highlightRect.yMin + y, worldPixel);
 				}
 			}
 

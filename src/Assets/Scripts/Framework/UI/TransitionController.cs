@@ -28,18 +28,16 @@ namespace BrataRen.Framework.UI
 
 		public void	TransitionInView(UIView view, Action<UIView> onComplete)
 		{			
-			TransitionParameters tp = view.GetTransitionInParameters();
-			tp.onComplete = onComplete;
-			tp.targetView = view;
+			TransitionParameters registered = view.GetTransitionInParameters();
+			TransitionParameters tp = new TransitionParameters { startVal = registered.startVal, endVal = registered.endVal, transitionType = registered.transitionType, onComplete = registered.onComplete + onComplete, targetView = view };
 
 			PerformTransition(view, tp);
 		}
 
 		public void TransitionOutView(UIView view, Action<UIView> onComplete)
 		{
-			TransitionParameters tp = view.GetTransitionOutParameters();
-			tp.onComplete = onComplete;
-			tp.targetView = view;
+			TransitionParameters registered = view.GetTransitionOutParameters();
+			TransitionParameters tp = new TransitionParameters { startVal = registered.startVal, endVal = registered.endVal, transitionType = registered.transitionType, onComplete = registered.onComplete + onComplete, targetView = view };
 
 			PerformTransition(view, tp);
 		}

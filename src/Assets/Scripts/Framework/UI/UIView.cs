@@ -58,7 +58,7 @@ namespace BrataRen.Framework.UI
 			transitionOutParams.startVal = start;
 			transitionOutParams.transitionType = type;
 			transitionOutParams.onComplete = onComplete;
-			transitionInParams.targetView = this;
+			transitionOutParams.targetView = this;
 		}
 
 		public TransitionParameters GetTransitionInParameters()

@@ -14,13 +14,13 @@ namespace BrataRen.CityMerge.UI.Views
 
     public void BindOnCloseButton(UnityEngine.Events.UnityAction callback)
     {
-      AudioController.Inst.PlayEffect("buttonClicked");
+      closeButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
       closeButton.onClick.AddListener(callback);
     }
 
     public void BindOnShopButton(UnityEngine.Events.UnityAction callback)
     {
-      AudioController.Inst.PlayEffect("buttonClicked");
+      shopButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
       shopButton.onClick.AddListener(callback);
     }
   }

@@ -218,6 +218,7 @@ namespace BrataRen.CityMerge.UI
             {
                 var cost = dataProvider.GetMysteryBoxRespinCost(buildingEntity.mysteryBox.crateId);
                 EconomyTracker.TrackGemSpendForRespin(building.buildingType, building.id, building.level + 1, cost);
+                hasRespinned = false;
             }
 
             panelView.IsClosable = true;

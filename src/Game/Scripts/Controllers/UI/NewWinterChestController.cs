@@ -73,11 +73,11 @@ namespace Game.Scripts.Controllers.UI.Panels
             
             var prize = data.CoinPrizeSec;
             var amount = AchievementManager.Instance.GetRawCurrencyPerSecond(WorldType.First) * prize;
-            _gameDataContext.SetValue("ui.popup.winterchest.new_chest_coin", amount.ToString("#.##"), WorldType.First);
+            _gameDataContext.SetValue("ui.popup.winterchest.new_chest_coin", amount.ToString("0.##"), WorldType.First);
             
             prize = data.BucksPrizeSec;
             amount = AchievementManager.Instance.GetRawCurrencyPerSecond(WorldType.Second) * prize;
-            _gameDataContext.SetValue("ui.popup.winterchest.new_chest_bucks", amount.ToString("#.##"), WorldType.First);
+            _gameDataContext.SetValue("ui.popup.winterchest.new_chest_bucks", amount.ToString("0.##"), WorldType.First);
 
             EventRewardTracker.SendEvent(EventRewardStepType.Unlock, winterChestData.State);
 

@@ -27,13 +27,13 @@ namespace BrataRen.CityMerge.UI.Views
         
         public void BindOnCloseButton(UnityAction callback)
         {
-            AudioController.Inst.PlayEffect("buttonClicked");
+            closeButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
             closeButton.onClick.AddListener(callback);
         }
 
         public void BindOnRewardedButton(UnityAction callback)
         {
-            AudioController.Inst.PlayEffect("buttonClicked");
+            doubleProductionRewardedButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
             doubleProductionRewardedButton.onClick.AddListener(callback);
         }
         

@@ -13,13 +13,13 @@ namespace BrataRen.CityMerge.UI.Views
 
         public void BindOnCloseButton(UnityAction callback)
         {
-            AudioController.inst.PlayEffect("buttonClicked");
+            closeButton.onClick.AddListener(() => AudioController.inst.PlayEffect("buttonClicked"));
             closeButton.onClick.AddListener(callback);
         }
 
         public void BindOnPurchaseButton(UnityAction callback)
         {
-            AudioController.Inst.PlayEffect("buttonClicked");
+            purchaseButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
             purchaseButton.onClick.AddListener(callback);
         }
     }

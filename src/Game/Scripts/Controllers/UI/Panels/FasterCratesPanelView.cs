@@ -29,13 +29,13 @@ namespace BrataRen.CityMerge.UI.Views
 
         public void BindOnCloseButton(UnityAction callback)
         {
-            AudioController.Inst.PlayEffect("buttonClicked");
+            closeButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
             closeButton.onClick.AddListener(callback);
         }
 
         public void BindOnRewardedButton(UnityAction callback)
         {
-            AudioController.Inst.PlayEffect("buttonClicked");
+            fasterCratesRewardedButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
             fasterCratesRewardedButton.onClick.AddListener(callback);
         }
     }

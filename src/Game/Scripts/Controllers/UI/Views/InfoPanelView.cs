@@ -15,7 +15,7 @@ namespace BrataRen.CityMerge.UI.Views
         
 		public void BindOnCloseButton(UnityAction callback)
         {
-            AudioController.Inst.PlayEffect("buttonClicked");
+            closeButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
             closeButton.onClick.AddListener(callback);
         }
     }

@@ -29,19 +29,19 @@ namespace BrataRen.CityMerge.UI.Views
 		
 		public void BindOnCloseButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked");
+			closeButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
 			closeButton.onClick.AddListener(callback);
 		}
 
 		public void BindOnLikeButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked");
+			likeButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
 			likeButton.onClick.AddListener(callback);
 		}
 
 		public void BindOnUnlikeButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked");
+			unlikeButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
 			unlikeButton.onClick.AddListener(callback);
 		}
 	}

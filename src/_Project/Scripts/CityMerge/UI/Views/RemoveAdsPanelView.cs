@@ -13,13 +13,13 @@ namespace BrataRen.CityMerge.UI.Views
 		
 		public void BindOnCloseButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked");
+			closeButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
 			closeButton.onClick.AddListener(callback);
 		}
 		
 		public void BindOnBuyRemoveAdsButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked");
+			buyRemoveAdsButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
 			buyRemoveAdsButton.onClick.AddListener(callback);
 		}
 	}

@@ -163,7 +163,7 @@ namespace Game.Scripts.Controllers.UI.Panels
 
 		void CleanBuildings()
 		{
-			for(int i = 0; i < 2; i++)
+			for(int i = 0; i < 3; i++)
 			{
 				World world = _worlds[i];
 				

@@ -22,25 +22,25 @@ namespace Game.Scripts.Controllers.UI.Panels
         
         public void BindOnCloseButton(UnityAction callback)
         {
-            AudioController.Inst.PlayEffect("buttonClicked");
+            CloseButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
             CloseButton.onClick.AddListener(callback);
         }
 
         public void BindOnCancelButton(UnityAction callback)
         {
-            AudioController.Inst.PlayEffect("buttonClicked");
+            CancelButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
             CancelButton.onClick.AddListener(callback);
         }
 
         public void BindOnGoButton(UnityAction callback)
         {
-            AudioController.Inst.PlayEffect("buttonClicked");
+            GoButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
             GoButton.onClick.AddListener(callback);
         }
 
         public void BindOnPrizeButton(UnityAction callback)
         {
-            AudioController.Inst.PlayEffect("buttonClicked");
+            PrizeButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked"));
             PrizeButton.onClick.AddListener(callback);
         }
     }

@@ -17,13 +17,13 @@ namespace Game.Scripts.Controllers.UI.Panels
 
 		public void BindOnCancelButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked", false, 1f, 1f);
+			this.CancelButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked", false, 1f, 1f));
 			this.CancelButton.onClick.AddListener(callback);
 		}
 
 		public void BindOnBuyButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked", false, 1f, 1f);
+			this.buyButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked", false, 1f, 1f));
 			this.buyButton.onClick.AddListener(callback);
 		}
 	}

@@ -12,13 +12,13 @@ namespace Game.Scripts.Controllers.UI.Panels
 
 		public void BindAcceptButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked", false, 1f, 1f);
+			this.Accept.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked", false, 1f, 1f));
 			this.Accept.onClick.AddListener(callback);
 		}
 
 		public void BindCancelButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked", false, 1f, 1f);
+			this.Cancel.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked", false, 1f, 1f));
 			this.Cancel.onClick.AddListener(callback);
 		}
 

@@ -35,25 +35,25 @@ namespace Game.Scripts.Controllers.UI.Panels
 
 		public void BindOnCloseButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked", false, 1f, 1f);
+			this.CloseButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked", false, 1f, 1f));
 			this.CloseButton.onClick.AddListener(callback);
 		}
 
 		public void BindOnBronzeButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked", false, 1f, 1f);
+			this.BronzeButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked", false, 1f, 1f));
 			this.BronzeButton.onClick.AddListener(callback);
 		}
 
 		public void BindOnSilverButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked", false, 1f, 1f);
+			this.SilverButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked", false, 1f, 1f));
 			this.SilverButton.onClick.AddListener(callback);
 		}
 
 		public void BindOnGoldButton(UnityAction callback)
 		{
-			AudioController.Inst.PlayEffect("buttonClicked", false, 1f, 1f);
+			this.GoldButton.onClick.AddListener(() => AudioController.Inst.PlayEffect("buttonClicked", false, 1f, 1f));
 			this.GoldButton.onClick.AddListener(callback);
 		}
 
