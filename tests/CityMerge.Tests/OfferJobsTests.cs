@@ -223,7 +223,7 @@ namespace CityMerge.Tests {
                 Assert.Equal(1.1 * perSecond[int.Parse(house.Groups[1].Value)], Hud(screen, "First", "gold/s"), 3);
                 game.Run("quit");
                 Assert.Equal(1, (int)Player(game.SaveFolder)["NewWorldData"][0]["PrestigeState"]);
-                // the Winter city is reset with the others (its 9 tents go)
+                // The Winter city is reset with the others: its 9 tents go.
                 Assert.Empty((JArray)Player(game.SaveFolder)["NewWorldData"][2]["Buildings"]);
             } finally {
                 Delete(game);
