@@ -177,7 +177,7 @@ namespace BrataRen.Framework.Services.ABTest
                         errorResponse = new ErrorResponse()
                         {
                             ResponseStatus = ABTestServiceConsts.API.PAYLOAD_KEY__RESPONSE_STATUS__ERROR,
-                            ErrorCode = 10000,
+                            ErrorCode = GGRESTConsts.CommonResponseCodes.UNKNWOWN,
                             ErrorMessage = i_errorPayload
                         };
                     }
@@ -187,7 +187,7 @@ namespace BrataRen.Framework.Services.ABTest
                     errorResponse = new ErrorResponse()
                     {
                         ResponseStatus = ABTestServiceConsts.API.PAYLOAD_KEY__RESPONSE_STATUS__ERROR,
-                        ErrorCode = 10000,
+                        ErrorCode = GGRESTConsts.CommonResponseCodes.UNKNWOWN,
                         ErrorMessage = ABTestServiceConsts.TestRejectReason.UNKNOWN
                     };
                 }
@@ -211,7 +211,7 @@ namespace BrataRen.Framework.Services.ABTest
                         errorResponse = new ErrorResponse()
                         {
                             ResponseStatus = ABTestServiceConsts.API.PAYLOAD_KEY__RESPONSE_STATUS__ERROR,
-                            ErrorCode = 10000,
+                            ErrorCode = GGRESTConsts.CommonResponseCodes.UNKNWOWN,
                             ErrorMessage = ABTestServiceConsts.TestRejectReason.INVALID_JSON
                         };
                     }
@@ -226,7 +226,7 @@ namespace BrataRen.Framework.Services.ABTest
                     errorResponse = new ErrorResponse()
                     {
                         ResponseStatus = ABTestServiceConsts.API.PAYLOAD_KEY__RESPONSE_STATUS__ERROR,
-                        ErrorCode = 10000,
+                        ErrorCode = GGRESTConsts.CommonResponseCodes.UNKNWOWN,
                         ErrorMessage = ABTestServiceConsts.TestRejectReason.INVALID_JSON
                     };
                 }

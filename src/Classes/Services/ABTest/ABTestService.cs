@@ -109,7 +109,7 @@ namespace BrataRen.Framework.Services.ABTest
 
             object timeoutValue = Context.Context.GetInstance().GetData("ctx/abservice", "abservicetimeoutvalue");
 
-            float registerCallTimeoutValue = timeoutValue != null && timeoutValue is float ? (float)timeoutValue : 15f;
+            float registerCallTimeoutValue = timeoutValue != null && timeoutValue is float ? (float)timeoutValue : ABTestServiceConsts.API.HTTP_TIMEOUT;
 
             adapter = new BrataRenABTestAPIAdapter(registerCallTimeoutValue);
 
@@ -149,11 +149,11 @@ namespace BrataRen.Framework.Services.ABTest
                     }
                     else
                     {
-                        long elaspedTimeRemaining = 43200L;
+                        long elaspedTimeRemaining = ABTestServiceConsts.DEFAULT_CALL_REGISTER_TIME_RATE_LIMIT_SECONDS;
                         
                         if (abTestServiceConfigData.LastRegisterCalledTimestamp != -1L)
                         {
-                            elaspedTimeRemaining = 43200L - (TimeUtils.GetEpochTimestamp() - abTestServiceConfigData.LastRegisterCalledTimestamp);
+                            elaspedTimeRemaining = ABTestServiceConsts.DEFAULT_CALL_REGISTER_TIME_RATE_LIMIT_SECONDS - (TimeUtils.GetEpochTimestamp() - abTestServiceConfigData.LastRegisterCalledTimestamp);
                         }
                         
                         logger.Info("AB test register call is throttled (for another " + elaspedTimeRemaining + " seconds)...");
@@ -384,13 +384,13 @@ namespace BrataRen.Framework.Services.ABTest
                         else
                         {
                             callNotifyStatus(i_response.TestData.TestKey, "REJECTED", "INVALID_VARIANT");
-                            finishWithError(905, "INVALID_VARIANT");
+                            finishWithError(ABTestServiceConsts.ClientErrorCodes.INVALID_VARIANT, "INVALID_VARIANT");
                         }
                     }
                     else
                     {
                         callNotifyStatus(i_response.TestData.TestKey, "REJECTED", "NO_CLIENT_TEST_INSTANCE_IMPL");
-                        finishWithError(906, "NO_CLIENT_TEST_INSTANCE_IMPL");
+                        finishWithError(ABTestServiceConsts.ClientErrorCodes.NO_CLIENT_TEST_INSTANCE_IMPL, "NO_CLIENT_TEST_INSTANCE_IMPL");
                     }
                 }
                 else
@@ -400,7 +400,7 @@ namespace BrataRen.Framework.Services.ABTest
                         callNotifyStatus(i_response.TestData.TestKey, "REJECTED", "INVALID_JSON");
                     }
 
-                    finishWithError(904, "INVALID_JSON");
+                    finishWithError(ABTestServiceConsts.ClientErrorCodes.INVALID_JSON, "INVALID_JSON");
                 }
             }
             // Ongoing test in local memory

@@ -630,7 +630,7 @@ namespace BrataRen.Framework.Services.DataPolicy
                     onDeleteDataFromDevice.Invoke();
                 }
 
-                delayedCall(10f, QuitApplication); //after 10s force quit
+                delayedCall(GDPRClientServiceConsts.WAIT_TIME_BEFORE_CLOSE, QuitApplication); //after 10s force quit
                 delayedCall(0f, () =>
                 {
                     dialogController.ShowDialog(GDPRDialogController.DialogType.DeletedData);
