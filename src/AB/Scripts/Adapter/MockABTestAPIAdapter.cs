@@ -56,8 +56,7 @@ namespace BrataRen.Framework.Services.ABTest
 
         private static string getAPIEndpoint()
         {
-            string endpoint = "mock://ab_service_mock";
-            return endpoint;
+            return "mock://ab_service_mock";
         }
         private static string getRegisterURL()
         {

@@ -20,12 +20,11 @@ namespace BrataRen.Framework.Services.ABTest
 
         public ABTestConfigData Clone()
         {
-            ABTestConfigData c = new ABTestConfigData()
+            return new ABTestConfigData()
             {
                 LastRegisterCalledTimestamp = this.LastRegisterCalledTimestamp,
                 ForcedExitButNotNotifiedTestKeyList = new List<string>(this.ForcedExitButNotNotifiedTestKeyList)
             };
-            return c;
         }
     }
 

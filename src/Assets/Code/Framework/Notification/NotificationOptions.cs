@@ -69,7 +69,7 @@ namespace BrataRen.Framework.Notification
 
         public override string ToString()
         {
-            return string.Format("NotificationOptions(smallIcon: {0}, largeIcon: {1}, autoCancel: {2}, sound: {3}, ticker: {4}, vibratePattern: {5}, isRepeating: {6}, interval: {7}, number: {8}, alertOnce: {9}, color: {10}, group: {11}, sortKey: {12})", this.smallIcon, this.largeIcon, this.autoCancel, this.sound, this.ticker, this.vibratePattern != null ? string.Join(", ", Array.ConvertAll(this.vibratePattern, i => i.ToString())) : (string)null, this.isRepeating, this.interval, this.number, this.alertOnce, this.color, this.group, this.sortKey);
+            return string.Format("NotificationOptions(smallIcon: {0}, largeIcon: {1}, autoCancel: {2}, sound: {3}, ticker: {4}, vibratePattern: {5}, isRepeating: {6}, interval: {7}, number: {8}, alertOnce: {9}, color: {10}, group: {11}, sortKey: {12})", this.smallIcon, this.largeIcon, this.autoCancel, this.sound, this.ticker, this.vibratePattern != null ? string.Join(", ", Array.ConvertAll(this.vibratePattern, i => i.ToString())) : null, this.isRepeating, this.interval, this.number, this.alertOnce, this.color, this.group, this.sortKey);
         }
     }
 }

@@ -109,8 +109,8 @@ namespace BrataRen.Framework.Services.Advertising
 		
 		private float GetDeviceDiagonalSizeInInches ()
 		{
-			float screenWidth = (float)Screen.width / Screen.dpi; 
-			float screenHeight = (float)Screen.height / Screen.dpi; 
+			float screenWidth = Screen.width / Screen.dpi; 
+			float screenHeight = Screen.height / Screen.dpi; 
 			float diagonalInches = Mathf.Sqrt (Mathf.Pow (screenWidth, 2F) + Mathf.Pow (screenHeight, 2F));
 
 			DebugLog ("Screen DPI: " + Screen.dpi + ", WxH: " + Screen.width + "x" + Screen.height);

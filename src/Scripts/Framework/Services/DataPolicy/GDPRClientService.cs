@@ -802,8 +802,7 @@ namespace BrataRen.Framework.Services.DataPolicy
                 setLastNetworkListCheckedAppVersion(GGApp.AppVersion);
             }
 
-            bool result = !compare;
-            return result;
+            return !compare;
         }
 
         private void setLastReadAdNetworks()
