@@ -365,12 +365,12 @@ namespace BrataRen.CityMerge {
         }
 
         private void InitAudio() {
-            var p = dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
+            var playerData = dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
 
             AudioController.Inst.PlayBackgroundMusic("backgroundMusic", true);
 
-            gameDataContext.SetBGEnabled (p.MusicEnabled);
-            gameDataContext.SetSFXEnabled (p.AudioEnabled);
+            gameDataContext.SetBGEnabled (playerData.MusicEnabled);
+            gameDataContext.SetSFXEnabled (playerData.AudioEnabled);
         }
 
         private void InitUI()
@@ -450,12 +450,12 @@ namespace BrataRen.CityMerge {
             gameDataContext.SetLocalNotificationsEnabled(playerData.LocalNotifications);
 
             var persistencyService = ServiceLocator.Instance.GetService<IPersistencyService>();
-            bool byMerging = persistencyService.GetBool("Shop", false);
-            gameDataContext.UpdateDoubleGoldProductionActive(byMerging, WorldType.First);
+            bool shopTutorialDone = persistencyService.GetBool("Shop", false);
+            gameDataContext.UpdateDoubleGoldProductionActive(shopTutorialDone, WorldType.First);
             gameDataContext.UpdateDoubleGoldProductionActive(dataProvider.GetRealPlayerLevel(WorldType.Third) > 1, WorldType.Third);
 
-            bool byWinterLevel = dataProvider.GetRealPlayerLevel(WorldType.Second) > 1;
-            gameDataContext.UpdateCrateTimerRewardedActive(byWinterLevel);
+            bool isCrateTimerRewardedActiveSunset = dataProvider.GetRealPlayerLevel(WorldType.Second) > 1;
+            gameDataContext.UpdateCrateTimerRewardedActive(isCrateTimerRewardedActiveSunset);
 
             bool isCrateTimerRewardedActiveWinter = dataProvider.GetRealPlayerLevel(WorldType.Third) > 1;
             gameDataContext.UpdateCrateTimerRewardedActiveWinter(isCrateTimerRewardedActiveWinter);
@@ -472,9 +472,9 @@ namespace BrataRen.CityMerge {
             storeCurrencyPanelController.TutorialScriptLibrary = tutorialScriptLibrary;
             settingsPanelController.TutorialScriptLibrary = tutorialScriptLibrary;
 
-            var newFirstLevel = dataProvider.GetRealPlayerLevel(WorldType.First);
-            var nextSecondLevel = dataProvider.GetRealPlayerLevel(WorldType.Second);
-            gameDataContext.SetValue("ui.button.world.prestige", newFirstLevel >= PrestigePanelController.MaxLevel || nextSecondLevel >= PrestigePanelController.MaxLevel, WorldType.First);
+            var firstWorldLevel = dataProvider.GetRealPlayerLevel(WorldType.First);
+            var secondWorldLevel = dataProvider.GetRealPlayerLevel(WorldType.Second);
+            gameDataContext.SetValue("ui.button.world.prestige", firstWorldLevel >= PrestigePanelController.MaxLevel || secondWorldLevel >= PrestigePanelController.MaxLevel, WorldType.First);
         }
 
 

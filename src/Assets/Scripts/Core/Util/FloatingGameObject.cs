@@ -85,9 +85,9 @@ namespace BrataRen.CityMerge {
     public void SetImageType(FloatingGameObjectType type) {
 
       for (int i = 0; i < _gameObjects.Length; i++) {
-        GameObject giobj = _gameObjects[i];
-        if (giobj != null) {
-          giobj.SetActive(i == (int) type);
+        GameObject imageObject = _gameObjects[i];
+        if (imageObject != null) {
+          imageObject.SetActive(i == (int) type);
         }
       }
     }
