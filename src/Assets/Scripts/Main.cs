@@ -297,18 +297,15 @@ namespace BrataRen.CityMerge {
 
             stackableService = CityMergeServices.GetStackableService();
 
-            WorldArea.World world0 = _worlds[(int)BrataRen.CityMerge.WorldArea.World.ActiveWorld];
-
             SpecialBuildingController specialBuildingController =
-                    new SpecialBuildingController((world0.CrateSpawnController));
+                    new SpecialBuildingController(_worlds[(int)World.ActiveWorld].CrateSpawnController);
 
             coreGameSystem.Add(specialBuildingController);
                                                     
             _diamondPanelController = DiamondPanelController.Create(uiNavigationController, gameDataContext);
 
             WorldArea.World activeWorld0 = _worlds[(int)WorldArea.World.ActiveWorld];
-            CrateSpawnController activeCrateSpawnController = activeWorld0.CrateSpawnController;
-            tutorialScriptLibrary = new TutorialScriptLibrary(activeCrateSpawnController, activeWorld0.GridController,
+            tutorialScriptLibrary = new TutorialScriptLibrary(activeWorld0.CrateSpawnController, activeWorld0.GridController,
                 uiNavigationController,_mergeCityNavigationController, gameDataContext);
             coreGameSystem.Add(tutorialScriptLibrary);
 

@@ -7,7 +7,6 @@ namespace BrataRen.CityMerge.FPS {
 
     public void Update () {
       deltaTime += (Time.deltaTime - deltaTime) * 0.1f;
-      float msec = deltaTime * 1000.0f;
       fps = 1.0f / deltaTime;
     }
   }

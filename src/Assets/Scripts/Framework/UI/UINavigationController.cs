@@ -106,15 +106,15 @@ namespace BrataRen.Framework.UI
 			allViews.Add(view);
 			if (!view.alwaysShow)
 			{
-				(view).gameObject.SetActive(false);
+				view.gameObject.SetActive(false);
 			}
 
 			view.GetTransitionInParameters().onComplete += delegate(UIView v) { 
-				(view).gameObject.SetActive(true);
+				view.gameObject.SetActive(true);
 			};
 
 			view.GetTransitionOutParameters().onComplete += delegate(UIView v) { 
-				(view).gameObject.SetActive(false);
+				view.gameObject.SetActive(false);
 			};
 		}
 
@@ -168,7 +168,7 @@ namespace BrataRen.Framework.UI
 			if (controller != null){
 				controller.OnViewAppear();
 			}
-			(screen).gameObject.SetActive(true);
+			screen.gameObject.SetActive(true);
 			navigationViews.Add(screen);
 			if (animated) {
 				AddViewInTransition(top);
@@ -289,7 +289,7 @@ namespace BrataRen.Framework.UI
 
 		protected virtual void OnTransitionOutComplete(UIView view)
 		{
-			(view).gameObject.SetActive(false);
+			view.gameObject.SetActive(false);
 			inTransition.Remove(view);
 		}
 	}

@@ -40,10 +40,9 @@ namespace BrataRen.Framework.DataBinding.UnityComponents
             if(string.IsNullOrEmpty(newValue)) { return false; }
 
             DBLogger.LogFormat("Processing resource link string: {0} in Context from component {1}", newValue, this.name);
-            string val = newValue;
-            if(val[0] == '@') // Attempt to load a resource
+            if(newValue[0] == '@') // Attempt to load a resource
             {
-                context.SetValue(internalPath, LoadResource(val.Substring(1)));
+                context.SetValue(internalPath, LoadResource(newValue.Substring(1)));
                 DBLogger.LogFormat("Processing resource link string: {0} in Context", newValue);
                 return true;
             }

@@ -26,11 +26,9 @@ namespace BrataRen.Framework.DataBinding.UnityComponents
         {        
             if (string.IsNullOrEmpty(newValue)) { return false; }
 
-            string val = newValue;
-
-            if (val[0] == '@') // Attempt to load a resource
+            if (newValue[0] == '@') // Attempt to load a resource
             {
-                Sprite loadedSprite = LoadResource(val.Substring(1));
+                Sprite loadedSprite = LoadResource(newValue.Substring(1));
                 context.SetValue(internalPath, loadedSprite);
 
                 DBLogger.LogFormat("Processing resource link string: {0} in Context", newValue);
