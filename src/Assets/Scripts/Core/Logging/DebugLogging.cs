@@ -5,7 +5,7 @@ namespace BrataRen.CityMerge.Logging {
   public class DebugLogging {
 
     public static void DebugFormat(string log) {
-      MelvoLia.GetLogWriter("Global").Debug(log);
+      GGLogger.GetLogWriter("Global").Debug(log);
     }
   }
 }
