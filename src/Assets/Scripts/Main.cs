@@ -297,18 +297,15 @@ namespace BrataRen.CityMerge {
 
             stackableService = CityMergeServices.GetStackableService();
 
-            WorldArea.World world0 = _worlds[(int)BrataRen.CityMerge.WorldArea.World.ActiveWorld];
-
             SpecialBuildingController specialBuildingController =
-                    new SpecialBuildingController((world0.CrateSpawnController));
+                    new SpecialBuildingController(_worlds[(int)World.ActiveWorld].CrateSpawnController);
 
             coreGameSystem.Add(specialBuildingController);
                                                     
             _diamondPanelController = DiamondPanelController.Create(uiNavigationController, gameDataContext);
 
             WorldArea.World activeWorld0 = _worlds[(int)WorldArea.World.ActiveWorld];
-            CrateSpawnController activeCrateSpawnController = activeWorld0.CrateSpawnController;
-            tutorialScriptLibrary = new TutorialScriptLibrary(activeCrateSpawnController, activeWorld0.GridController,
+            tutorialScriptLibrary = new TutorialScriptLibrary(activeWorld0.CrateSpawnController, activeWorld0.GridController,
                 uiNavigationController,_mergeCityNavigationController, gameDataContext);
             coreGameSystem.Add(tutorialScriptLibrary);
 
@@ -365,12 +362,12 @@ namespace BrataRen.CityMerge {
         }
 
         private void InitAudio() {
-            var p = dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
+            var playerData = dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
 
             AudioController.Inst.PlayBackgroundMusic("backgroundMusic", true);
 
-            gameDataContext.SetBGEnabled (p.MusicEnabled);
-            gameDataContext.SetSFXEnabled (p.AudioEnabled);
+            gameDataContext.SetBGEnabled (playerData.MusicEnabled);
+            gameDataContext.SetSFXEnabled (playerData.AudioEnabled);
         }
 
         private void InitUI()
@@ -450,12 +447,12 @@ namespace BrataRen.CityMerge {
             gameDataContext.SetLocalNotificationsEnabled(playerData.LocalNotifications);
 
             var persistencyService = ServiceLocator.Instance.GetService<IPersistencyService>();
-            bool byMerging = persistencyService.GetBool("Shop", false);
-            gameDataContext.UpdateDoubleGoldProductionActive(byMerging, WorldType.First);
+            bool shopTutorialDone = persistencyService.GetBool("Shop", false);
+            gameDataContext.UpdateDoubleGoldProductionActive(shopTutorialDone, WorldType.First);
             gameDataContext.UpdateDoubleGoldProductionActive(dataProvider.GetRealPlayerLevel(WorldType.Third) > 1, WorldType.Third);
 
-            bool byWinterLevel = dataProvider.GetRealPlayerLevel(WorldType.Second) > 1;
-            gameDataContext.UpdateCrateTimerRewardedActive(byWinterLevel);
+            bool isCrateTimerRewardedActiveSunset = dataProvider.GetRealPlayerLevel(WorldType.Second) > 1;
+            gameDataContext.UpdateCrateTimerRewardedActive(isCrateTimerRewardedActiveSunset);
 
             bool isCrateTimerRewardedActiveWinter = dataProvider.GetRealPlayerLevel(WorldType.Third) > 1;
             gameDataContext.UpdateCrateTimerRewardedActiveWinter(isCrateTimerRewardedActiveWinter);
@@ -472,9 +469,9 @@ namespace BrataRen.CityMerge {
             storeCurrencyPanelController.TutorialScriptLibrary = tutorialScriptLibrary;
             settingsPanelController.TutorialScriptLibrary = tutorialScriptLibrary;
 
-            var newFirstLevel = dataProvider.GetRealPlayerLevel(WorldType.First);
-            var nextSecondLevel = dataProvider.GetRealPlayerLevel(WorldType.Second);
-            gameDataContext.SetValue("ui.button.world.prestige", newFirstLevel >= PrestigePanelController.MaxLevel || nextSecondLevel >= PrestigePanelController.MaxLevel, WorldType.First);
+            var firstWorldLevel = dataProvider.GetRealPlayerLevel(WorldType.First);
+            var secondWorldLevel = dataProvider.GetRealPlayerLevel(WorldType.Second);
+            gameDataContext.SetValue("ui.button.world.prestige", firstWorldLevel >= PrestigePanelController.MaxLevel || secondWorldLevel >= PrestigePanelController.MaxLevel, WorldType.First);
         }
 
 
