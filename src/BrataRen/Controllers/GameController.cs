@@ -56,20 +56,20 @@ namespace BrataRen.CityMerge.Controllers
 		{
 			var position = DraggingController.GetMouseTerrainPos ();
 			var gridController = _world.GridController;
-			var nerbyCell = gridController.GetNerbyCell( position );
+			var nearbyCell = gridController.GetNearbyCell( position );
 
 			if ( entity.hasBuilding )
 			{
-				var isLocked = gridController.IsCellTempLocked( nerbyCell.coordinate.x , nerbyCell.coordinate.y );
+				var isLocked = gridController.IsCellTempLocked( nearbyCell.coordinate.x , nearbyCell.coordinate.y );
 				if ( isLocked )
 				{
 					gridController.PositionEntity( entity , true );
 					return false;
 				}
 
-				if ( gridController.IsOccupied( nerbyCell ) )
+				if ( gridController.IsOccupied( nearbyCell ) )
 				{
-					var occupyingEntity = gridController.GetEntity( nerbyCell.coordinate );
+					var occupyingEntity = gridController.GetEntity( nearbyCell.coordinate );
 					if ( occupyingEntity != null 
 						&& occupyingEntity.hasBuilding 
                         && entity.building.buildingType == occupyingEntity.building.buildingType 
@@ -94,13 +94,13 @@ namespace BrataRen.CityMerge.Controllers
 				}
 				else
 				{
-					if ( gridController.IsCellUnlocked( nerbyCell.coordinate ) )
+					if ( gridController.IsCellUnlocked( nearbyCell.coordinate ) )
 					{
-						gridController.LerpEntityToPosition( entity , nerbyCell.coordinate.x , nerbyCell.coordinate.y , true , entity );
+						gridController.LerpEntityToPosition( entity , nearbyCell.coordinate.x , nearbyCell.coordinate.y , true , entity );
 						AchievementManager.Instance.Update( AchievementType.Move , _world.Type );
 						OnBuildingMoveEvent( entity , entity.grid.gridPosition );
 					}
-					else if ( !gridController.IsCellUnlocked( nerbyCell.coordinate ) )
+					else if ( !gridController.IsCellUnlocked( nearbyCell.coordinate ) )
 					{
 						gridController.PositionEntity( entity , true );
 					}

@@ -150,7 +150,7 @@ namespace Game.Scripts.Controllers
             _updateView = false;
         }
 
-        public void ClaimMisteryBox()
+        public void ClaimMysteryBox()
         {
             var now = DateTime.UtcNow;
             _claimTime = now.AddHours(CoolDown);

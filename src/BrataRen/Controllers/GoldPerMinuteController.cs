@@ -27,7 +27,7 @@ namespace BrataRen.CityMerge.Controllers
 
         public void Execute()
         {
-            double currentCurrencyPerMinuteGreemLand = 0;
+            double currentCurrencyPerMinuteGreenLand = 0;
 			double currentCurrencyPerMinuteSunset = 0;
 			double currentCurrencyPerMinuteWinter = 0;
 
@@ -38,28 +38,28 @@ namespace BrataRen.CityMerge.Controllers
 					switch ( entity.world.WorldType )
 					{
 						case WorldType.First:
-							currentCurrencyPerMinuteGreemLand += SoftCurrencyGenFactory.Instance.GetsoftCurrencyGen( entity , entity.world.WorldType ) / entity.softCurrencyGenerator.softCurrencyGenPeriod * 60;
+							currentCurrencyPerMinuteGreenLand += SoftCurrencyGenFactory.Instance.GetSoftCurrencyGen( entity , entity.world.WorldType ) / entity.softCurrencyGenerator.softCurrencyGenPeriod * 60;
 							break;
 						case WorldType.Second:
-							currentCurrencyPerMinuteSunset += SoftCurrencyGenFactory.Instance.GetsoftCurrencyGen( entity , entity.world.WorldType ) / entity.softCurrencyGenerator.softCurrencyGenPeriod * 60;
+							currentCurrencyPerMinuteSunset += SoftCurrencyGenFactory.Instance.GetSoftCurrencyGen( entity , entity.world.WorldType ) / entity.softCurrencyGenerator.softCurrencyGenPeriod * 60;
 							break;
 						case WorldType.Third:
-							currentCurrencyPerMinuteWinter += SoftCurrencyGenFactory.Instance.GetsoftCurrencyGen( entity , entity.world.WorldType ) / entity.softCurrencyGenerator.softCurrencyGenPeriod * 60;
+							currentCurrencyPerMinuteWinter += SoftCurrencyGenFactory.Instance.GetSoftCurrencyGen( entity , entity.world.WorldType ) / entity.softCurrencyGenerator.softCurrencyGenPeriod * 60;
 							break;
 					}
                 }
             }
 			
 			if (CityMergeServices.GetStackableService().EnableGoldProduction[0]) {
-				currentCurrencyPerMinuteGreemLand *= 2;
+				currentCurrencyPerMinuteGreenLand *= 2;
 			}
 			if (CityMergeServices.GetStackableService().EnableGoldProduction[2]) {
 				currentCurrencyPerMinuteWinter *= 2;
 			}
 
-            TrackerPayload.SetCurrencyPerMinute( currentCurrencyPerMinuteGreemLand );
+            TrackerPayload.SetCurrencyPerMinute( currentCurrencyPerMinuteGreenLand );
 			double prev_greenland = gameDataContext.GetCurrentGoldPerSecond( WorldType.First );
-			double greenland = currentCurrencyPerMinuteGreemLand / 60d;
+			double greenland = currentCurrencyPerMinuteGreenLand / 60d;
 
 			TrackerPayload.SetCurrencyPerMinuteSunset( currentCurrencyPerMinuteSunset );
 			double sunset = currentCurrencyPerMinuteSunset / 60d;

@@ -214,10 +214,10 @@ namespace BrataRen.CityMerge.Controllers {
             };
 
             float rand = Random.Range(0.0f, totalWeight);
-            float cummulativeWeight = 0.0f;
+            float cumulativeWeight = 0.0f;
 
             foreach (var cargo in buildingSpawning.buildings) {
-                cummulativeWeight += cargo.weight;
+                cumulativeWeight += cargo.weight;
                 //Building level changes if player has the upgrade
                 if(dataProvider.HasPurchasedTierTwoBetterCratesIncrease())
                 {
@@ -257,7 +257,7 @@ namespace BrataRen.CityMerge.Controllers {
                 }
 
                 //Crate in this case is selected randomly from all of the available crates.
-                if (cummulativeWeight > rand) {
+                if (cumulativeWeight > rand) {
                     BuildingVO buildingData = dataProvider.GetBuildingDataByTypeAndLevel(cargo.type, _world.Type, cargo.level);
                     buildingData.worldType = _world.Type;
                     return buildingData;

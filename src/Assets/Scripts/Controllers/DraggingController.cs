@@ -139,7 +139,7 @@ namespace BrataRen.CityMerge.Controllers
         private void UpdateGridHighlightPosition()
         {
             var mousePos = GetMouseTerrainPos();
-            var cell = _world.GridController.GetNerbyCell(mousePos);
+            var cell = _world.GridController.GetNearbyCell(mousePos);
 
             if (cell != lastCellDrag)
             {

@@ -279,7 +279,7 @@ namespace Game.Scripts.Controllers
 
             foreach (var entity in entities)
             {
-                var progress = entity.frozenHouse.Process;
+                var progress = entity.frozenHouse.Progress;
 
                 if (progress > 0)
                     entity.view.UpdateFreezeAnimation(progress);
@@ -306,10 +306,10 @@ namespace Game.Scripts.Controllers
                         case FrozenHouseState.Freezing:
                             freezingEntity = entity;
 
-                            var process = entity.frozenHouse.Process;
-                            if (process > 0)
-                                entity.view.UpdateFreezeAnimation(process);
-                            state = process < 1 ? FrozenHouseState.Freezing : FrozenHouseState.Frozen;
+                            var progress = entity.frozenHouse.Progress;
+                            if (progress > 0)
+                                entity.view.UpdateFreezeAnimation(progress);
+                            state = progress < 1 ? FrozenHouseState.Freezing : FrozenHouseState.Frozen;
                                 
                             break;
                         case FrozenHouseState.Frozen:

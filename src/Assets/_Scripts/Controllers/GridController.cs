@@ -121,7 +121,7 @@ namespace BrataRen.CityMerge.Controllers
             return emptyCells;
         }
 
-        public Cell GetNerbyCell(Vector3 worldPosition)
+        public Cell GetNearbyCell(Vector3 worldPosition)
         {
             float closestDistance = Mathf.Infinity;
             Cell closestCell = null;

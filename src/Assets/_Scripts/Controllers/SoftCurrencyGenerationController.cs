@@ -82,7 +82,7 @@ namespace BrataRen.CityMerge.Controllers
 
                 SoftCurrencyGenerator gen = e.softCurrencyGenerator;
 
-                double generate = SoftCurrencyGenFactory.Instance.GetsoftCurrencyGen(e, _world.Type);
+                double generate = SoftCurrencyGenFactory.Instance.GetSoftCurrencyGen(e, _world.Type);
 
                 if (CityMergeServices.GetStackableService().EnableGoldProduction[(int) _world.Type])
                 {

@@ -179,7 +179,7 @@ namespace Game.Scripts.Controllers.GAchievement
             {
                 if (!entity.hasCrate && entity.hasSoftCurrencyGenerator)
                 {
-                    double currenctProduction = SoftCurrencyGenFactory.Instance.GetsoftCurrencyGen(entity, entity.world.WorldType) / entity.softCurrencyGenerator.softCurrencyGenPeriod * 60;
+                    double currenctProduction = SoftCurrencyGenFactory.Instance.GetSoftCurrencyGen(entity, entity.world.WorldType) / entity.softCurrencyGenerator.softCurrencyGenPeriod * 60;
                     if (entity.hasPartyHouse && entity.partyHouse.HavingFun)
                     {
                         currenctProduction /= 2;

@@ -44,9 +44,9 @@ namespace BrataRen.CityMerge.Controllers
 
         bool lastEndGameFromInterstitial = false;
 
-        public long firstWorldOfllineCoin;
+        public long firstWorldOfflineCoin;
 
-        public int firstWorldOfllineBox;
+        public int firstWorldOfflineBox;
 
         public BackgroundSpawnController(World[] worlds, WorldType worldType, CrateSpawnController crateSpawnController, GameDataContext gameDataContext)
         {
@@ -156,7 +156,7 @@ namespace BrataRen.CityMerge.Controllers
             notificationManager.Notify(NotificationIdList.Day1Retention, null);
         }
 
-        private bool IsReadyForGiftNotificatin()
+        private bool IsReadyForGiftNotification()
         {
             return _worlds.Aggregate(true, (bool current, World world) => current && world.GiftBoxReplenishController.ReadyForClaim);
         }
@@ -165,7 +165,7 @@ namespace BrataRen.CityMerge.Controllers
         {
             bool hasGiftBefore = dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData").HasGiftBefore;
 
-            if (IsReadyForGiftNotificatin() && hasGiftBefore)
+            if (IsReadyForGiftNotification() && hasGiftBefore)
             {
                 if (!notificationManager.HasNotificationWithId(NotificationIdList.GiftBox))
                 {
@@ -303,8 +303,8 @@ namespace BrataRen.CityMerge.Controllers
                 switch (_world.Type) {
                     case WorldType.First:
                         {
-                            firstWorldOfllineCoin = GiveAccumulatedSoftCurrency(diffSeconds, 0);
-                            firstWorldOfllineBox = GiveAccumulatedCrates(diffSeconds);
+                            firstWorldOfflineCoin = GiveAccumulatedSoftCurrency(diffSeconds, 0);
+                            firstWorldOfflineBox = GiveAccumulatedCrates(diffSeconds);
                             CityMergeServices.GetStackableService().DecreaseOfflineRemainingTime(diffSeconds, _world.Type);
                             break;
                         }
@@ -312,8 +312,8 @@ namespace BrataRen.CityMerge.Controllers
                         {
                             LeanTween.delayedCall(1, (Action)(() => {
 
-                                StartGameTracker.Track(_worlds[0].BackgroundSpawnController.firstWorldOfllineCoin, 
-                                    _worlds[0].BackgroundSpawnController.firstWorldOfllineBox,
+                                StartGameTracker.Track(_worlds[0].BackgroundSpawnController.firstWorldOfflineCoin, 
+                                    _worlds[0].BackgroundSpawnController.firstWorldOfflineBox,
                                 GiveAccumulatedSoftCurrency(diffSeconds, partyDiff), GiveAccumulatedCrates(diffSeconds));
                             }));
 
@@ -349,7 +349,7 @@ namespace BrataRen.CityMerge.Controllers
                     bool isHavingFun = building.hasPartyHouse && (building.partyHouse.HavingFun);
                     bool isFrozen = building.hasFrozenHouse && (building.frozenHouse.State == FrozenHouseState.Frozen);
                     int count = (int)(quitTime / building.softCurrencyGenerator.softCurrencyGenPeriod);
-                    double rawBuildingEarning = SoftCurrencyGenFactory.Instance.GetsoftCurrencyGen(building, _world.Type);
+                    double rawBuildingEarning = SoftCurrencyGenFactory.Instance.GetSoftCurrencyGen(building, _world.Type);
                     rawBuildingEarning /= isHavingFun ? 2 : 1;
                     rawBuildingEarning *= isFrozen ? 2 : 1;
 
@@ -370,7 +370,7 @@ namespace BrataRen.CityMerge.Controllers
                     if (isFrozen)
                     {
                         buildingEarning -= (double)count * rawBuildingEarning;
-                        buildingEarning += GiveFroozenBuildingCurrency(building, rawBuildingEarning);
+                        buildingEarning += GiveFrozenBuildingCurrency(building, rawBuildingEarning);
                     }
 
                     totalWinCount += buildingEarning;
@@ -419,7 +419,7 @@ namespace BrataRen.CityMerge.Controllers
             
         public double ThirdWorldTotalWin{ get; set;}
 
-        double GiveFroozenBuildingCurrency(Entity building, double rawBuildingEarning)
+        double GiveFrozenBuildingCurrency(Entity building, double rawBuildingEarning)
         {
             double result = 0;
             if (building.hasFrozenHouse)

@@ -14,7 +14,7 @@ namespace Game.Scripts.Controllers
 
 		public double RemoteLocalTimeDelta { get; private set; }
 
-		public bool remoteTimerDityFlag = true;
+		public bool remoteTimerDirtyFlag = true;
 
 		public static TimerManager Instance
 		{
@@ -30,17 +30,17 @@ namespace Game.Scripts.Controllers
 
 		public bool IsRemoteTimeDirty()
 		{
-			return this.remoteTimerDityFlag;
+			return this.remoteTimerDirtyFlag;
 		}
 
 		public void MarkRemoteTimeDirty()
 		{
-			this.remoteTimerDityFlag = true;
+			this.remoteTimerDirtyFlag = true;
 		}
 
 		public void MarkRemoteTimeClear()
 		{
-			this.remoteTimerDityFlag = false;
+			this.remoteTimerDirtyFlag = false;
 		}
 
 		protected virtual void OnTimeUpdatedResponse(bool success)

@@ -79,7 +79,7 @@ namespace BrataRen.CityMerge.WorldArea
             return count;
         }
 
-        public Cell GetNerbyCell(Vector3 worldPosition)
+        public Cell GetNearbyCell(Vector3 worldPosition)
         {
             var shortestPath = float.PositiveInfinity;
             Cell foundCell = null;

@@ -109,7 +109,7 @@ namespace BrataRen.CityMerge.UI
                 if (GiftBoxReplenishController.ReadyForClaim)
                 {
                     CrateSpawnController.SpawnCrate(data, true, DataProvider.GIFT_BOX_SHOP_ID, false);
-                    GiftBoxReplenishController.ClaimMisteryBox();
+                    GiftBoxReplenishController.ClaimMysteryBox();
 
                     dataProvider.SetPlayerRewardedVideoFlag();
                     gameDataContext.SetInfoPopup("SUCCESS!", "You just received your free\ngift box. Come back\nlater for another!", "onGift");

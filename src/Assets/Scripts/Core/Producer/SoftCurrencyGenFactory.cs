@@ -25,10 +25,10 @@ namespace BrataRen.CityMerge {
       }
     }
 
-    public double GetsoftCurrencyGen (Entity entitiy, WorldType worldType) {
-      int currLevel = entitiy.building.level;
-      int partyout = (entitiy.hasPartyHouse && entitiy.partyHouse.HavingFun) ? 2 : 1;
-      float frozen = (entitiy.hasFrozenHouse && entitiy.frozenHouse.State == FrozenHouseState.Frozen) ? 0.5f : 1f;
+    public double GetSoftCurrencyGen (Entity entity, WorldType worldType) {
+      int currLevel = entity.building.level;
+      int partyout = (entity.hasPartyHouse && entity.partyHouse.HavingFun) ? 2 : 1;
+      float frozen = (entity.hasFrozenHouse && entity.frozenHouse.State == FrozenHouseState.Frozen) ? 0.5f : 1f;
       DataProvider dataProvider = ServiceLocator.Instance.GetService<DataProvider>();
       PlayerData playerData = dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
       double softCurrGen = 0;

@@ -61,7 +61,7 @@ namespace BrataRen.CityMerge
                 {typeof(StackableService), new StackableService()},
                 {typeof(IAdProvider), new AdService()}
             });
-            SetupDependecies();
+            SetupDependencies();
             
             isInitialized = true;
             
@@ -71,7 +71,7 @@ namespace BrataRen.CityMerge
             }
         }
 
-        private static void SetupDependecies()
+        private static void SetupDependencies()
         {
             ServiceLocator.Instance.GetService<DataProvider>().RegisterProvider(ServiceLocator.Instance.GetService<IPersistencyService>());
             ServiceLocator.Instance.GetService<StoreProvider>().RegisterProvider(ServiceLocator.Instance.GetService<DataProvider>());

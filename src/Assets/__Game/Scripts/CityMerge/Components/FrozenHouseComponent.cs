@@ -10,7 +10,7 @@ namespace BrataRen.CityMerge.Components
         public long CoolDownTime;
         public long BeginTime;
         public long EndTime;
-        public float Process
+        public float Progress
         {
             get
             {
@@ -29,7 +29,7 @@ namespace BrataRen.CityMerge.Components
         {
             get
             {
-                var progress = Process;
+                var progress = Progress;
                 var coolDownSpan = (TimeSpan)(DateTime.Now - new DateTime(CoolDownTime));
 
                 if (CoolDownTime == 0)

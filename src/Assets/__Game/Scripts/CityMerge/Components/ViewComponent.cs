@@ -109,11 +109,11 @@ namespace BrataRen.CityMerge.Components
             }
         }
         
-        public void UpdateFreezeAnimation(float process){
+        public void UpdateFreezeAnimation(float progress){
             Transform icon = view.transform.Find("ice");
             SpriteRenderer iceRenderer = icon.GetComponent<SpriteRenderer>();
 
-            float h = (float)iceRenderer.sprite.rect.size.y * process;
+            float h = (float)iceRenderer.sprite.rect.size.y * progress;
             if(h > iceRenderer.sprite.rect.size.y){
                 h = (float)iceRenderer.sprite.rect.size.y;
             }
