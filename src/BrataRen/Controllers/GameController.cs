@@ -81,15 +81,15 @@ namespace BrataRen.CityMerge.Controllers
 					}
 					else
 					{
-						var oldoccuCoor = occupyingEntity.grid.gridPosition;
-						var olddragCoor = entity.grid.gridPosition;
-						gridController.LerpEntityToPosition( entity , oldoccuCoor.x , oldoccuCoor.y , true , occupyingEntity );
-						gridController.LerpEntityToPosition( occupyingEntity , olddragCoor.x , olddragCoor.y , true , entity );
+						var oldOccupyingPosition = occupyingEntity.grid.gridPosition;
+						var oldDraggedPosition = entity.grid.gridPosition;
+						gridController.LerpEntityToPosition( entity , oldOccupyingPosition.x , oldOccupyingPosition.y , true , occupyingEntity );
+						gridController.LerpEntityToPosition( occupyingEntity , oldDraggedPosition.x , oldDraggedPosition.y , true , entity );
 
 						AchievementManager.Instance.Update( AchievementType.Move , _world.Type );
 
-						OnBuildingMoveEvent( entity , olddragCoor );
-						OnBuildingMoveEvent( occupyingEntity , oldoccuCoor );
+						OnBuildingMoveEvent( entity , oldDraggedPosition );
+						OnBuildingMoveEvent( occupyingEntity , oldOccupyingPosition );
 					}
 				}
 				else

@@ -201,11 +201,11 @@ namespace BrataRen.CityMerge.Controllers
 
             var buildingLayerMask = 1 << LayerMask.NameToLayer("Buildings");
             var dragLayerMask = 1 << LayerMask.NameToLayer("DragLayer");
-            var potato = buildingLayerMask | dragLayerMask;
+            var draggableLayers = buildingLayerMask | dragLayerMask;
 
             var ray = Camera.main.ScreenPointToRay(Input.mousePosition);
             RaycastHit[] hits;
-            hits = Physics.RaycastAll(ray, float.PositiveInfinity, potato);
+            hits = Physics.RaycastAll(ray, float.PositiveInfinity, draggableLayers);
 
             foreach (string layerName in layerPriority)
             {

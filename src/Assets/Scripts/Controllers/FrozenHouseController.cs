@@ -77,30 +77,30 @@ namespace Game.Scripts.Controllers
 
         private void FreezeBuilding(DateTime now)
         {
-            var freeze = FindNextFreezingBuilding();
+            var nextHouse = FindNextFreezingBuilding();
 
-            if (freeze != null)
+            if (nextHouse != null)
             {
-                freeze.frozenHouse.CoolDownTime = now.Ticks;
-                freeze.frozenHouse.BeginTime = now.AddMinutes(CoolDownTime).Ticks;
+                nextHouse.frozenHouse.CoolDownTime = now.Ticks;
+                nextHouse.frozenHouse.BeginTime = now.AddMinutes(CoolDownTime).Ticks;
 
-                var cooldown = GetFreezeCooldown(freeze.view.entityId);
+                var cooldown = GetFreezeCooldown(nextHouse.view.entityId);
 
                 if (cooldown != -1)
                 {
-                    freeze.frozenHouse.EndTime = now.AddSeconds(cooldown).Ticks;
+                    nextHouse.frozenHouse.EndTime = now.AddSeconds(cooldown).Ticks;
 
                     foreach (var building in Buildings)
                     {
 
-                        if (building.EntityId == freeze.view.entityId)
+                        if (building.EntityId == nextHouse.view.entityId)
                         {
                             var soundIndex = UnityEngine.Random.Range(1, 4);
                             AudioController.Inst.PlayEffect("freeze"+soundIndex);
 
-                            building.FreezeCooldown = freeze.frozenHouse.CoolDownTime;
-                            building.FreezeBegin = freeze.frozenHouse.BeginTime;
-                            building.FreezeEnd = freeze.frozenHouse.EndTime;
+                            building.FreezeCooldown = nextHouse.frozenHouse.CoolDownTime;
+                            building.FreezeBegin = nextHouse.frozenHouse.BeginTime;
+                            building.FreezeEnd = nextHouse.frozenHouse.EndTime;
                             break;
                         }
                     }
@@ -109,7 +109,7 @@ namespace Game.Scripts.Controllers
                 }
             }
 
-            _freezingHouse = freeze;
+            _freezingHouse = nextHouse;
         }
 
         private void OnMoveHandler(Entity building, CityIntVector2 oldposition)
@@ -119,10 +119,10 @@ namespace Game.Scripts.Controllers
 
         private void OnMergeHandler(Entity dragged, Entity collided)
         {
-            var check = (dragged.hasFrozenHouse && dragged.frozenHouse.State != FrozenHouseState.None)
+            var involvesFrozenHouse = (dragged.hasFrozenHouse && dragged.frozenHouse.State != FrozenHouseState.None)
             || (collided.hasFrozenHouse && collided.frozenHouse.State != FrozenHouseState.None);
 
-            if (check)
+            if (involvesFrozenHouse)
             {
                 var soundIndex = UnityEngine.Random.Range(1, 4);
                 AudioController.Inst.PlayEffect("break" + soundIndex.ToString());
@@ -239,7 +239,7 @@ namespace Game.Scripts.Controllers
         private Entity FindNextFreezingBuilding()
         {
             Entity entity = null;
-            List<Entity> _buildingsByLevel = new List<Entity>();
+            List<Entity> buildingsByLevel = new List<Entity>();
 
             var buildingEntities = BuildingEntities.OrderBy(b => b.building.level).ToList();
             int level = -1;
@@ -248,7 +248,7 @@ namespace Game.Scripts.Controllers
                 
                 if (level == -1)
                     level = building.building.level;
-                else if (level != -1 && level != building.building.level && _buildingsByLevel.Count == 0)
+                else if (level != -1 && level != building.building.level && buildingsByLevel.Count == 0)
                 {
                     level = building.building.level;
                 }
@@ -257,18 +257,18 @@ namespace Game.Scripts.Controllers
                 if (level == building.building.level &&
                     building.frozenHouse.State == FrozenHouseState.None)
                 {
-                    _buildingsByLevel.Add(building);
+                    buildingsByLevel.Add(building);
                 }
                 else if (building.frozenHouse.State == FrozenHouseState.Freezing
                         || building.frozenHouse.State == FrozenHouseState.CoolDown)
                 {
-                    _buildingsByLevel.Clear();
+                    buildingsByLevel.Clear();
                     break;
                 }
             }
 
-            if (_buildingsByLevel.Count != 0)
-                entity = _buildingsByLevel.Random();
+            if (buildingsByLevel.Count != 0)
+                entity = buildingsByLevel.Random();
 
             return entity;
         }
@@ -290,7 +290,7 @@ namespace Game.Scripts.Controllers
         {
             if ((DateTime.Now - quitTime).TotalMilliseconds <= 0) return;
             Entity freezingEntity = null;
-            bool test = false;
+            bool hasUnfrozenHouse = false;
 
             FrozenHouseState state = FrozenHouseState.None;
             foreach (var entity in BuildingEntities)
@@ -300,7 +300,7 @@ namespace Game.Scripts.Controllers
                     switch (entity.frozenHouse.State)
                     {
                         case FrozenHouseState.None:
-                            test = true;
+                            hasUnfrozenHouse = true;
                             break;
                         case FrozenHouseState.CoolDown:
                         case FrozenHouseState.Freezing:
@@ -320,7 +320,7 @@ namespace Game.Scripts.Controllers
                 }
             }
 
-            if (test)
+            if (hasUnfrozenHouse)
             {
                 if (state == FrozenHouseState.None)
                 {

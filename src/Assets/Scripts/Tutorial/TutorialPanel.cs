@@ -325,31 +325,31 @@ namespace BrataRen.CityMerge.Tutorial
 		public void OnPointerDown(PointerEventData eventData)
 		{
 			
-			Vector2 out_p;
+			Vector2 localPoint;
 			if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, eventData.pressPosition,
-				eventData.pressEventCamera, out out_p)) {
+				eventData.pressEventCamera, out localPoint)) {
 				return;
 			}
 
 			var highlighted = false;
 			foreach (var r in highlightRectWorld)
 			{
-				if (r.Contains(out_p))
+				if (r.Contains(localPoint))
 				{
 					highlighted = true;
 					break;
 				}
 			}
 
-			var ar = new List<RaycastResult>();
-			EventSystem.current.RaycastAll(eventData, ar);
+			var raycastResults = new List<RaycastResult>();
+			EventSystem.current.RaycastAll(eventData, raycastResults);
 
 			if (!highlighted && !ignoreWeirdLoop) {
 				OnClickOther?.Invoke();
 				return;
 			}
 
-			foreach (var r in ar) {
+			foreach (var r in raycastResults) {
 				
 				if (r.gameObject == gameObject) {
 					continue;

@@ -38,7 +38,7 @@ namespace BrataRen.CityMerge.Tutorial
             this.gameDataContext = gameDataContext;
             dataProvider = ServiceLocator.Instance.GetService<DataProvider>();
             database = ServiceLocator.Instance.GetService<IPersistencyService>();
-            CrateOpenerController.OnTutorialCrateOpen += TutorialCrateOpenerControllerOnTutorialOnTutorialCrateOpen;
+            CrateOpenerController.OnTutorialCrateOpen += SpawnNextTutorialCrate;
             EventDispatcher.AddEventListener("gdpr-boot-complete", continueInitAfterGDPRServiceBootComplete, true);
 
         }
@@ -67,7 +67,7 @@ namespace BrataRen.CityMerge.Tutorial
 
 
 
-        private void TutorialCrateOpenerControllerOnTutorialOnTutorialCrateOpen()
+        private void SpawnNextTutorialCrate()
         {
             if (tutorialPositions.Count > 0)
             {
@@ -76,7 +76,7 @@ namespace BrataRen.CityMerge.Tutorial
                 tutorialPositions.RemoveAt(0);
                 if (tutorialPositions.Count <= 0)
                 {
-                    CrateOpenerController.OnTutorialCrateOpen -=TutorialCrateOpenerControllerOnTutorialOnTutorialCrateOpen;
+                    CrateOpenerController.OnTutorialCrateOpen -=SpawnNextTutorialCrate;
 
                 }
                 
@@ -96,9 +96,9 @@ namespace BrataRen.CityMerge.Tutorial
                 if (!database.GetBool("Shop", false))
                 {
                     var hasSpace = dataProvider.CanPurchaseAnyBuilding();
-                    var isValidSpawnPoint=crateSpawnController.GetFreeSpawnPoint(new CityIntVector2(1, 1));
-                    var isValidX=gridController.IsValidX(isValidSpawnPoint.x, 1);
-                    var isValidY=gridController.IsValidY(isValidSpawnPoint.y,1);
+                    var spawnPoint=crateSpawnController.GetFreeSpawnPoint(new CityIntVector2(1, 1));
+                    var isValidX=gridController.IsValidX(spawnPoint.x, 1);
+                    var isValidY=gridController.IsValidY(spawnPoint.y,1);
                     var isShowingPanel = uiNavigationController.IsShowingPanel();
                     if (isValidX&&isValidY && hasSpace && !isShowingPanel)
                     {
@@ -155,7 +155,7 @@ namespace BrataRen.CityMerge.Tutorial
         {
             if (tutorial.Equals("Welcome_completed") && !database.GetBool("Welcome", false))
             {
-                TutorialCrateOpenerControllerOnTutorialOnTutorialCrateOpen();
+                SpawnNextTutorialCrate();
 	            Debug.Log("11111111");
             }
             else if (tutorial.Equals("OpenSecondCrate_completed") && !database.GetBool("OpenSecondCrate", false))

@@ -19,7 +19,7 @@ namespace BrataRen.CityMerge.Controllers
         private float cellSpacingFactor;
         private CityIntVector2 gridSize;
         private CityVector2 gridStartPos;
-        private WorldManager world;
+        private WorldManager worldManager;
         private DataProvider dataProvider;
         private PlayerData playerData;
         private List<Cell> cells;
@@ -30,9 +30,9 @@ namespace BrataRen.CityMerge.Controllers
         private CameraSizeController cameraSizeController;
 
 
-        public GridController(WorldManager world, GameDataContext gameDataContext, UINavigationController navigationController, CameraSizeController cameraSizeController) {
+        public GridController(WorldManager worldManager, GameDataContext gameDataContext, UINavigationController navigationController, CameraSizeController cameraSizeController) {
             dataProvider = ServiceLocator.Instance.GetService<DataProvider>();
-            this.world = world;
+            this.worldManager = worldManager;
             this.gameDataContext = gameDataContext;
             this.navigationController = navigationController;
             this.cameraSizeController = cameraSizeController;
@@ -254,7 +254,7 @@ namespace BrataRen.CityMerge.Controllers
         }
         public Entity GetEntity(CityIntVector2 gridPosition)
         {
-            var entities = world.GetAllGridEntities(WorldType.First);
+            var entities = worldManager.GetAllGridEntities(WorldType.First);
             foreach (Entity entity in entities)
             {
                 if (entity.grid.gridPosition == gridPosition)
@@ -281,7 +281,7 @@ namespace BrataRen.CityMerge.Controllers
                 gridObject.view.SetViewToPosition(GetCellPosition(xPos, yPos));
                 gridObject.view.SetViewLayerOrder(Mathf.Clamp(GridSize.y - yPos, 0, GridSize.y));
             }
-            world.AddEntity(gridObject, persistChange);
+            worldManager.AddEntity(gridObject, persistChange);
             return result;
         }
 
@@ -301,7 +301,7 @@ namespace BrataRen.CityMerge.Controllers
                     gridObject.view.SetViewLayerOrder(Mathf.Clamp(GridSize.y - yPos, 0, GridSize.y));
                 });
             }
-            world.AddEntity(gridObject, persistChange);
+            worldManager.AddEntity(gridObject, persistChange);
             return result;
         }
 

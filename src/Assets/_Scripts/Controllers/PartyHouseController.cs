@@ -296,11 +296,11 @@ namespace Game.Scripts.Controllers
                 fx.transform.localScale = Vector3.one / 10f * Camera.main.orthographicSize;
                 const float movementTime = 1f;
 
-                var xpFX = ServiceLocator.Instance.GetService<PoolProvider>().RequestGameObject("noteFX");
-                xpFX.transform.position = start;
-                xpFX.transform.localScale = Vector3.one / 8f * Camera.main.orthographicSize;
+                var noteFX = ServiceLocator.Instance.GetService<PoolProvider>().RequestGameObject("noteFX");
+                noteFX.transform.position = start;
+                noteFX.transform.localScale = Vector3.one / 8f * Camera.main.orthographicSize;
 
-                LeanTween.move(xpFX, destination, movementTime).setOnComplete(() => { LeanTween.delayedCall(movementTime, () => { xpFX.SetActive(false); }); });
+                LeanTween.move(noteFX, destination, movementTime).setOnComplete(() => { LeanTween.delayedCall(movementTime, () => { noteFX.SetActive(false); }); });
                 LeanTween.delayedCall(movementTime, () =>
                 {
                     LeanTween.cancel(icon);

@@ -106,25 +106,25 @@ namespace BrataRen.CityMerge.Controllers
                             fx = ServiceLocator.Instance.GetService<PoolProvider>().RequestGameObject("floatingCoinFX");
                             break;
                         case WorldType.Second:
-                            var pb = e.hasPartyHouse && e.partyHouse.HavingFun ? "floatingPartyBucksFX" : "floatingBucksFX";
-                            fx = ServiceLocator.Instance.GetService<PoolProvider>().RequestGameObject(pb);
+                            var bucksFxId = e.hasPartyHouse && e.partyHouse.HavingFun ? "floatingPartyBucksFX" : "floatingBucksFX";
+                            fx = ServiceLocator.Instance.GetService<PoolProvider>().RequestGameObject(bucksFxId);
                             break;
                         case WorldType.Third:
-                            var cb = CityMergeServices.GetStackableService().RemainingTime[(int) _world.Type] > 0;
-                            var iFX = e.hasFrozenHouse && e.frozenHouse.State == FrozenHouseState.Frozen ? "floatingWinterCoinLowFX" : (cb ? "floatingWinterCoinHighFX" : "floatingWinterCoinFX");
-                            fx = ServiceLocator.Instance.GetService<PoolProvider>().RequestGameObject(iFX);
+                            var isDoubleProductionRunning = CityMergeServices.GetStackableService().RemainingTime[(int) _world.Type] > 0;
+                            var coinFxId = e.hasFrozenHouse && e.frozenHouse.State == FrozenHouseState.Frozen ? "floatingWinterCoinLowFX" : (isDoubleProductionRunning ? "floatingWinterCoinHighFX" : "floatingWinterCoinFX");
+                            fx = ServiceLocator.Instance.GetService<PoolProvider>().RequestGameObject(coinFxId);
                             break;
                     }
 
                     var startingPoint = e.view.view.transform.position;
                     startingPoint.z = Camera.main.transform.position.z + 1;
                     fx.transform.position = startingPoint;
-                    var fX = fx.GetComponent<FloatingGameObject>();
-                    fX.SetDoubleCoinProduction(CityMergeServices.GetStackableService().EnableGoldProduction[(int) _world.Type]);
-                    var num = generate;
-                    var hundred = Utils.GetFormattedValue(generate, ref num);
-                    fX.SetText((num == 0 ? 0.ToString():num.ToString("#.##")) + hundred, amountColor);
-                    fX.Animate();
+                    var floatingObject = fx.GetComponent<FloatingGameObject>();
+                    floatingObject.SetDoubleCoinProduction(CityMergeServices.GetStackableService().EnableGoldProduction[(int) _world.Type]);
+                    var scaledAmount = generate;
+                    var unit = Utils.GetFormattedValue(generate, ref scaledAmount);
+                    floatingObject.SetText((scaledAmount == 0 ? 0.ToString():scaledAmount.ToString("#.##")) + unit, amountColor);
+                    floatingObject.Animate();
 
                     e.animator.animator.SetTrigger("CoinPop");
 

@@ -74,9 +74,9 @@ namespace BrataRen.CityMerge.Controllers
 
                 if (rand < weightTotal)
                 {
-                    BuildingVO builingVo = dataProvider.GetBuildingById(bre.resultId);
-                    var res = dataProvider.HasPurchasedTierTwoBetterCratesIncrease() ? DataProvider.CRATE_NORMAL_RESIDENTIAL_ID2 : DataProvider.CRATE_NORMAL_RESIDENTIAL_ID;
-                    crateSpawnController.SpawnCrate(builingVo, true, res, false);
+                    BuildingVO buildingVo = dataProvider.GetBuildingById(bre.resultId);
+                    var crateId = dataProvider.HasPurchasedTierTwoBetterCratesIncrease() ? DataProvider.CRATE_NORMAL_RESIDENTIAL_ID2 : DataProvider.CRATE_NORMAL_RESIDENTIAL_ID;
+                    crateSpawnController.SpawnCrate(buildingVo, true, crateId, false);
                     break;
                 }
             }

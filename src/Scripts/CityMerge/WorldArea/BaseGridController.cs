@@ -263,8 +263,8 @@ namespace BrataRen.CityMerge.WorldArea
 
         public bool PositionEntity(Entity gridObject, int xPos, int yPos, bool persistChange = true, Entity ignoreEntity = null)
         {
-            var removedEntity = IsOccupied(xPos, yPos, gridObject.grid.dimensions, ignoreEntity);
-            if (removedEntity == false)
+            var isOccupied = IsOccupied(xPos, yPos, gridObject.grid.dimensions, ignoreEntity);
+            if (isOccupied == false)
             {
                 gridObject.grid.gridPosition.x = xPos;
                 gridObject.grid.gridPosition.y = yPos;
@@ -274,17 +274,17 @@ namespace BrataRen.CityMerge.WorldArea
 
             gridObject.world.WorldType = Type;
             WorldManager.AddEntity(gridObject, persistChange);
-            if (removedEntity == false)
+            if (isOccupied == false)
             {
                 DataProvider.UpdateDataGridPositions(gridObject.view.entityId, xPos, yPos);
             }
-            return removedEntity;
+            return isOccupied;
         }
         
         public bool LerpEntityToPosition(Entity gridObject, int xPos, int yPos, bool persistChange = true, Entity ignoreEntity = null, LeanTweenType easeType = LeanTweenType.linear, float duration = 1.0f)
         {
-            var removedEntity = IsOccupied(xPos, yPos, gridObject.grid.dimensions, ignoreEntity);
-            if (removedEntity == false)
+            var isOccupied = IsOccupied(xPos, yPos, gridObject.grid.dimensions, ignoreEntity);
+            if (isOccupied == false)
             {
                 gridObject.grid.gridPosition.x = xPos;
                 gridObject.grid.gridPosition.y = yPos;
@@ -299,11 +299,11 @@ namespace BrataRen.CityMerge.WorldArea
 
             gridObject.world.WorldType = Type;
             WorldManager.AddEntity(gridObject, persistChange);
-            if (removedEntity == false)
+            if (isOccupied == false)
             {
                 DataProvider.UpdateDataGridPositions(gridObject.view.entityId, xPos, yPos);
             }
-            return removedEntity;
+            return isOccupied;
         }
         
         #endregion
@@ -323,7 +323,7 @@ namespace BrataRen.CityMerge.WorldArea
         
         public void TryUnlockCells()
         {
-            var state = false;
+            var cellUnlocked = false;
             var playerWorldData = GetPlayerNewWorldData();
             foreach (var c in Cells)
             {
@@ -333,11 +333,11 @@ namespace BrataRen.CityMerge.WorldArea
                     var cellController = c.view.GetComponent<GridCellController>();
                     cellController.SetUnlocked(true, true);
                     cellController.SetState(GridCellController.CellState.Normal);
-                    state = true;
+                    cellUnlocked = true;
                 }
             }
 
-            if (state)
+            if (cellUnlocked)
             {
                 CameraSizeController.UpdateSizeAndPosition();
                 var gameConfig = DataProvider.GetSingleData<GameConfig>("Data/gameConfig", null);

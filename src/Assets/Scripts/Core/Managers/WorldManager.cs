@@ -111,10 +111,10 @@ namespace BrataRen.CityMerge {
     }
 
     public Entity GetEntityWithView (GameObject view) {
-      Entity[] gameObj = Pools.sharedInstance.game.GetGroup(GameMatcher.Grid).GetEntities();
+      Entity[] gridEntities = Pools.sharedInstance.game.GetGroup(GameMatcher.Grid).GetEntities();
 
       // If the search is a match then get out
-      foreach (var item in gameObj) {
+      foreach (var item in gridEntities) {
         if (item.view.view == view) {
           return item;
         }

@@ -47,9 +47,9 @@ namespace BrataRen.Framework.Maths {
 
     public Vector2 getCartesianGridCoordinatesAt(Vector2 mouseClick, bool cellLock = true) {
       float mult = mouseClick.x / 2;
-      float uhhMyAng = mouseClick.y / (2 * mViewAngle);
-      float y = mult + uhhMyAng;
-      float x = mult - uhhMyAng;
+      float angledHalfY = mouseClick.y / (2 * mViewAngle);
+      float y = mult + angledHalfY;
+      float x = mult - angledHalfY;
 
       if(cellLock) {
         return new Vector2(Mathf.Floor(x / mTileSize), Mathf.Floor(y / mTileSize));

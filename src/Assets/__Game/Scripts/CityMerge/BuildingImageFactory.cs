@@ -27,22 +27,22 @@ namespace BrataRen.CityMerge
 
         public Sprite GetBuildingImage(int buildingLevel, WorldType worldType)
         {
-            Sprite _tempSprite = null;
+            Sprite sprite = null;
             switch (worldType) {
                 case WorldType.First:
-                    _tempSprite = buildingImageFirstWorld[buildingLevel];
+                    sprite = buildingImageFirstWorld[buildingLevel];
                     break;
                 
                 case WorldType.Second:
-                    _tempSprite = buildingImageSecondWorld[buildingLevel];
+                    sprite = buildingImageSecondWorld[buildingLevel];
                     break;
                 
                 case WorldType.Third:
-                    _tempSprite = buildingImageThirdWorld[buildingLevel];
+                    sprite = buildingImageThirdWorld[buildingLevel];
                     break;
             }
 
-            return _tempSprite;
+            return sprite;
         }
     }
 }
