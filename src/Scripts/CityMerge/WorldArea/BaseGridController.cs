@@ -343,7 +343,7 @@ namespace BrataRen.CityMerge.WorldArea
                 var gameConfig = DataProvider.GetSingleData<GameConfig>("Data/gameConfig", null);
                 LeanTween.delayedCall(gameConfig.cameraZoomOutTime, () =>
                 {
-                    if (DataProvider.GetRealPlayerLevel(WorldType.First) != 8 || World.ActiveWorld == WorldType.Second)
+                    if (DataProvider.GetRealPlayerLevel(WorldType.First) != World.SunsetWorldActivationLevel || World.ActiveWorld == WorldType.Second)
                     {
                         var service = ServiceLocator.Instance.GetService<IPersistencyService>();
                         if (service.GetBool("Shop", false) == true)
