@@ -160,8 +160,7 @@ namespace BrataRen.CityMerge.Controllers
 					uiNavigationController.PushView( "new_building_panel" , false );
 				}
 
-				MergeCityNavigationController mcnc = (MergeCityNavigationController)uiNavigationController;
-				mcnc.CheckProgressButtonIndicatorState();
+				((MergeCityNavigationController)uiNavigationController).CheckProgressButtonIndicatorState();
 
 				if ( !justLogical )
 				{

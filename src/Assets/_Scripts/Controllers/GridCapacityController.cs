@@ -33,7 +33,7 @@ namespace BrataRen.CityMerge.Controllers
                 }
             }
 
-            var capacity = (float) filledCells/(float)_world.GridController.GetUnlockedCells().Count;
+            var capacity = (float) filledCells/_world.GridController.GetUnlockedCells().Count;
             TrackerPayload.SetCapacity(capacity);
         }
     }

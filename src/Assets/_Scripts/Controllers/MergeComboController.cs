@@ -37,7 +37,7 @@ namespace Game.Scripts.Controllers
                 DateTime now = DateTime.UtcNow;
                 TimeSpan diff = now - new DateTime( _lastMergeTime );
 
-                if ( diff.TotalSeconds <= (double) Timeout ) {
+                if ( diff.TotalSeconds <= Timeout ) {
                     IncreaseComboCount();
                 } else {
                     PersistComboPerks();

@@ -279,9 +279,8 @@ namespace Game.Scripts.Controllers
             }
             if (icon != null)
             {
-                var start = launchPosition;
                 var fx = ServiceLocator.Instance.GetService<PoolProvider>().RequestGameObject("partyMergeFX");
-                var newPosition = start;
+                var newPosition = launchPosition;
                 newPosition.z = Camera.main.transform.position.z + 1;
                 iconFX.transform.position = newPosition;
                 iconFX.transform.localScale = Vector3.one/10f*Camera.main.orthographicSize;
@@ -297,7 +296,7 @@ namespace Game.Scripts.Controllers
                 const float movementTime = 1f;
 
                 var noteFX = ServiceLocator.Instance.GetService<PoolProvider>().RequestGameObject("noteFX");
-                noteFX.transform.position = start;
+                noteFX.transform.position = launchPosition;
                 noteFX.transform.localScale = Vector3.one / 8f * Camera.main.orthographicSize;
 
                 LeanTween.move(noteFX, destination, movementTime).setOnComplete(() => { LeanTween.delayedCall(movementTime, () => { noteFX.SetActive(false); }); });

@@ -36,10 +36,7 @@ namespace BrataRen.CityMerge.Controllers
                 {
                     if (bsp.spawnChance > 0)
                     {
-                        float randChance = (float)bsp.spawnChance;
-                        bool sp = randChance > Random.Range(0f, 100.0f);
-
-                        if (sp)
+                        if (bsp.spawnChance > Random.Range(0f, 100.0f))
                         {
                             ChooseSpecialBuilding(bsp.mergeId);
                             break;

@@ -261,17 +261,16 @@ namespace BrataRen.CityMerge.Controllers
 
             if (database.HasKey(QUIT_TIME_KEY) && ShopPanelController.IsWatchingRewardingVideo && _world.Type == World.ActiveWorld)
             {
-                LeanTween.delayedCall(1, (Action)(() => {
+                LeanTween.delayedCall(1, () => {
                     StartGameTracker.Track(0, 0, 0, 0);
-                }));
+                });
             }
 
             if (database.HasKey(QUIT_TIME_KEY) && !ShopPanelController.IsWatchingRewardingVideo)
             {
                 string timeString = database.GetString(QUIT_TIME_KEY, DateTime.Now.ToBinary().ToString());
-                long temp = Convert.ToInt64(timeString);
 
-                DateTime oldDate = DateTime.FromBinary(temp);
+                DateTime oldDate = DateTime.FromBinary(Convert.ToInt64(timeString));
 
                 if (_world.Type == WorldType.Third)
                 {
@@ -310,12 +309,12 @@ namespace BrataRen.CityMerge.Controllers
                         }
                     case WorldType.Second:
                         {
-                            LeanTween.delayedCall(1, (Action)(() => {
+                            LeanTween.delayedCall(1, () => {
 
                                 StartGameTracker.Track(_worlds[0].BackgroundSpawnController.firstWorldOfflineCoin, 
                                     _worlds[0].BackgroundSpawnController.firstWorldOfflineBox,
                                 GiveAccumulatedSoftCurrency(diffSeconds, partyDiff), GiveAccumulatedCrates(diffSeconds));
-                            }));
+                            });
 
                             CityMergeServices.GetStackableService().DecreaseOfflineRemainingTime(diffSeconds, _world.Type);
                             break;
@@ -353,7 +352,7 @@ namespace BrataRen.CityMerge.Controllers
                     rawBuildingEarning /= isHavingFun ? 2 : 1;
                     rawBuildingEarning *= isFrozen ? 2 : 1;
 
-                    double buildingEarning = (double)count * rawBuildingEarning;
+                    double buildingEarning = count * rawBuildingEarning;
 
                     if (dcRemaining[(int)_world.Type] > 0 && _world.Type == WorldType.First)
                     {
@@ -364,12 +363,12 @@ namespace BrataRen.CityMerge.Controllers
                     if (isHavingFun)
                     {
                         count = (int)(partyDiff / building.softCurrencyGenerator.softCurrencyGenPeriod);
-                        buildingEarning += (double)count * rawBuildingEarning;
+                        buildingEarning += count * rawBuildingEarning;
                     }
 
                     if (isFrozen)
                     {
-                        buildingEarning -= (double)count * rawBuildingEarning;
+                        buildingEarning -= count * rawBuildingEarning;
                         buildingEarning += GiveFrozenBuildingCurrency(building, rawBuildingEarning);
                     }
 
@@ -429,8 +428,7 @@ namespace BrataRen.CityMerge.Controllers
                 DateTime currentTime    = DateTime.Now;
 
                 string timeString   = database.GetString(QUIT_TIME_KEY, DateTime.Now.ToBinary().ToString());
-                long temp           = Convert.ToInt64(timeString);
-                DateTime oldDate    = DateTime.FromBinary(temp);
+                DateTime oldDate    = DateTime.FromBinary(Convert.ToInt64(timeString));
                 if (currentTime.Subtract(oldDate).TotalSeconds > gameConfig.maxOfflineTime) currentTime = oldDate.AddSeconds(gameConfig.maxOfflineTime);
 
                 double timeFromQuitToEndTime = (endTime < currentTime ? endTime : currentTime).Subtract(oldDate).TotalSeconds;
@@ -439,7 +437,7 @@ namespace BrataRen.CityMerge.Controllers
                 if (timeFromQuitToEndTime > 0)
                 { //quit before end time
                     int count               = (int)(timeFromQuitToEndTime / building.softCurrencyGenerator.softCurrencyGenPeriod);
-                    result += (double)count * rawBuildingEarning;
+                    result += count * rawBuildingEarning;
 
                     double timeFromEndToCurrentTime = currentTime.Subtract(endTime).TotalSeconds;
                     if (timeFromEndToCurrentTime > 0)
@@ -451,7 +449,7 @@ namespace BrataRen.CityMerge.Controllers
                 { //quit after end time
                     double timeFromQuitToCurrentTime = currentTime.Subtract(oldDate).TotalSeconds;
                     int count               = (int)(timeFromQuitToCurrentTime / building.softCurrencyGenerator.softCurrencyGenPeriod);
-                    result += (double)count * rawBuildingEarning;
+                    result += count * rawBuildingEarning;
                 }
             }
             

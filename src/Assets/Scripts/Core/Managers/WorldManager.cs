@@ -192,8 +192,7 @@ namespace BrataRen.CityMerge {
 
     public int GetAvailableId () {
       for (int j = 0; j < Ids.Length; j++) {
-        bool u = Ids[j];
-        if (!u) {
+        if (!Ids[j]) {
           return j;
         }
       }

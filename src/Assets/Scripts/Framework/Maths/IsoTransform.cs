@@ -88,8 +88,7 @@ namespace BrataRen.Framework.Maths {
     public float serverToIsoLength(float isodx, float isody, float serverLen) {
       float A = mInverseGlobalTileSizeByTileSize * Mathf.Sqrt(2);
       float n = mInverseGlobalTileSizeByTileSizeByViewAngle * Mathf.Sqrt(2);
-      float theRet = ((A * n) / Mathf.Sqrt((n * isodx) * (n * isodx) + (A * isody) * (A * isody))) * serverLen;
-      return theRet;
+      return ((A * n) / Mathf.Sqrt((n * isodx) * (n * isodx) + (A * isody) * (A * isody))) * serverLen;
     }
 
     public Vector2 serverToIsoCoords(float x, float y) {

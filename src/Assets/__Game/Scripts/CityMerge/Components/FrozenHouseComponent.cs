@@ -30,7 +30,7 @@ namespace BrataRen.CityMerge.Components
             get
             {
                 var progress = Progress;
-                var coolDownSpan = (TimeSpan)(DateTime.Now - new DateTime(CoolDownTime));
+                var coolDownSpan = DateTime.Now - new DateTime(CoolDownTime);
 
                 if (CoolDownTime == 0)
                     return FrozenHouseState.None;

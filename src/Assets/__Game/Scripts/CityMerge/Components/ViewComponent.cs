@@ -113,9 +113,9 @@ namespace BrataRen.CityMerge.Components
             Transform icon = view.transform.Find("ice");
             SpriteRenderer iceRenderer = icon.GetComponent<SpriteRenderer>();
 
-            float h = (float)iceRenderer.sprite.rect.size.y * progress;
+            float h = iceRenderer.sprite.rect.size.y * progress;
             if(h > iceRenderer.sprite.rect.size.y){
-                h = (float)iceRenderer.sprite.rect.size.y;
+                h = iceRenderer.sprite.rect.size.y;
             }
             
             iceRenderer.size = new Vector2(iceRenderer.sprite.rect.size.x * 0.01f, h * 0.01f);
