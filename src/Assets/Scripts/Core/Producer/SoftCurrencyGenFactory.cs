@@ -27,22 +27,22 @@ namespace BrataRen.CityMerge {
 
     public double GetSoftCurrencyGen (Entity entity, WorldType worldType) {
       int currLevel = entity.building.level;
-      int partyout = (entity.hasPartyHouse && entity.partyHouse.HavingFun) ? 2 : 1;
-      float frozen = (entity.hasFrozenHouse && entity.frozenHouse.State == FrozenHouseState.Frozen) ? 0.5f : 1f;
+      int partyMultiplier = (entity.hasPartyHouse && entity.partyHouse.HavingFun) ? 2 : 1;
+      float frozenMultiplier = (entity.hasFrozenHouse && entity.frozenHouse.State == FrozenHouseState.Frozen) ? 0.5f : 1f;
       DataProvider dataProvider = ServiceLocator.Instance.GetService<DataProvider>();
       PlayerData playerData = dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
       double softCurrGen = 0;
-      double Bonus = playerData.NewWorldData[(int)worldType].PrestigeBonus;
+      double prestigeBonus = playerData.NewWorldData[(int)worldType].PrestigeBonus;
 
       switch (worldType) {
         case WorldType.First:
-          softCurrGen = softCurrencyGen[currLevel] * partyout * Bonus;
+          softCurrGen = softCurrencyGen[currLevel] * partyMultiplier * prestigeBonus;
           break;
         case WorldType.Second:
-          softCurrGen = softCurrencyGenSecondWorld[currLevel] * partyout * Bonus;
+          softCurrGen = softCurrencyGenSecondWorld[currLevel] * partyMultiplier * prestigeBonus;
           break;
         case WorldType.Third:
-          softCurrGen = softCurrencyGenThirdWorld[currLevel] * frozen * Bonus;
+          softCurrGen = softCurrencyGenThirdWorld[currLevel] * frozenMultiplier * prestigeBonus;
           break;
       }
       return softCurrGen;
