@@ -212,7 +212,7 @@ namespace BrataRen.CityMerge {
       }
     }
 
-    #region IEntityDragHandler
+    #region IDragHandler
 
     public bool OnDragStart (Entity entity) {
       return false;
