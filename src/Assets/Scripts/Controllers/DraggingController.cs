@@ -139,7 +139,7 @@ namespace BrataRen.CityMerge.Controllers
         private void UpdateGridHighlightPosition()
         {
             var mousePos = GetMouseTerrainPos();
-            var cell = _world.GridController.GetNerbyCell(mousePos);
+            var cell = _world.GridController.GetNearbyCell(mousePos);
 
             if (cell != lastCellDrag)
             {
@@ -201,11 +201,11 @@ namespace BrataRen.CityMerge.Controllers
 
             var buildingLayerMask = 1 << LayerMask.NameToLayer("Buildings");
             var dragLayerMask = 1 << LayerMask.NameToLayer("DragLayer");
-            var potato = buildingLayerMask | dragLayerMask;
+            var draggableLayers = buildingLayerMask | dragLayerMask;
 
             var ray = Camera.main.ScreenPointToRay(Input.mousePosition);
             RaycastHit[] hits;
-            hits = Physics.RaycastAll(ray, float.PositiveInfinity, potato);
+            hits = Physics.RaycastAll(ray, float.PositiveInfinity, draggableLayers);
 
             foreach (string layerName in layerPriority)
             {

@@ -279,9 +279,8 @@ namespace Game.Scripts.Controllers
             }
             if (icon != null)
             {
-                var start = launchPosition;
                 var fx = ServiceLocator.Instance.GetService<PoolProvider>().RequestGameObject("partyMergeFX");
-                var newPosition = start;
+                var newPosition = launchPosition;
                 newPosition.z = Camera.main.transform.position.z + 1;
                 iconFX.transform.position = newPosition;
                 iconFX.transform.localScale = Vector3.one/10f*Camera.main.orthographicSize;
@@ -296,11 +295,11 @@ namespace Game.Scripts.Controllers
                 fx.transform.localScale = Vector3.one / 10f * Camera.main.orthographicSize;
                 const float movementTime = 1f;
 
-                var xpFX = ServiceLocator.Instance.GetService<PoolProvider>().RequestGameObject("noteFX");
-                xpFX.transform.position = start;
-                xpFX.transform.localScale = Vector3.one / 8f * Camera.main.orthographicSize;
+                var noteFX = ServiceLocator.Instance.GetService<PoolProvider>().RequestGameObject("noteFX");
+                noteFX.transform.position = launchPosition;
+                noteFX.transform.localScale = Vector3.one / 8f * Camera.main.orthographicSize;
 
-                LeanTween.move(xpFX, destination, movementTime).setOnComplete(() => { LeanTween.delayedCall(movementTime, () => { xpFX.SetActive(false); }); });
+                LeanTween.move(noteFX, destination, movementTime).setOnComplete(() => { LeanTween.delayedCall(movementTime, () => { noteFX.SetActive(false); }); });
                 LeanTween.delayedCall(movementTime, () =>
                 {
                     LeanTween.cancel(icon);

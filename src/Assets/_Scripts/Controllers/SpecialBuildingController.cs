@@ -36,10 +36,7 @@ namespace BrataRen.CityMerge.Controllers
                 {
                     if (bsp.spawnChance > 0)
                     {
-                        float randChance = (float)bsp.spawnChance;
-                        bool sp = randChance > Random.Range(0f, 100.0f);
-
-                        if (sp)
+                        if (bsp.spawnChance > Random.Range(0f, 100.0f))
                         {
                             ChooseSpecialBuilding(bsp.mergeId);
                             break;
@@ -74,9 +71,9 @@ namespace BrataRen.CityMerge.Controllers
 
                 if (rand < weightTotal)
                 {
-                    BuildingVO builingVo = dataProvider.GetBuildingById(bre.resultId);
-                    var res = dataProvider.HasPurchasedTierTwoBetterCratesIncrease() ? DataProvider.CRATE_NORMAL_RESIDENTIAL_ID2 : DataProvider.CRATE_NORMAL_RESIDENTIAL_ID;
-                    crateSpawnController.SpawnCrate(builingVo, true, res, false);
+                    BuildingVO buildingVo = dataProvider.GetBuildingById(bre.resultId);
+                    var crateId = dataProvider.HasPurchasedTierTwoBetterCratesIncrease() ? DataProvider.CRATE_NORMAL_RESIDENTIAL_ID2 : DataProvider.CRATE_NORMAL_RESIDENTIAL_ID;
+                    crateSpawnController.SpawnCrate(buildingVo, true, crateId, false);
                     break;
                 }
             }

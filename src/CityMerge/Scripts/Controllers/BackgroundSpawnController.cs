@@ -44,9 +44,9 @@ namespace BrataRen.CityMerge.Controllers
 
         bool lastEndGameFromInterstitial = false;
 
-        public long firstWorldOfllineCoin;
+        public long firstWorldOfflineCoin;
 
-        public int firstWorldOfllineBox;
+        public int firstWorldOfflineBox;
 
         public BackgroundSpawnController(World[] worlds, WorldType worldType, CrateSpawnController crateSpawnController, GameDataContext gameDataContext)
         {
@@ -156,7 +156,7 @@ namespace BrataRen.CityMerge.Controllers
             notificationManager.Notify(NotificationIdList.Day1Retention, null);
         }
 
-        private bool IsReadyForGiftNotificatin()
+        private bool IsReadyForGiftNotification()
         {
             return _worlds.Aggregate(true, (bool current, World world) => current && world.GiftBoxReplenishController.ReadyForClaim);
         }
@@ -165,7 +165,7 @@ namespace BrataRen.CityMerge.Controllers
         {
             bool hasGiftBefore = dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData").HasGiftBefore;
 
-            if (IsReadyForGiftNotificatin() && hasGiftBefore)
+            if (IsReadyForGiftNotification() && hasGiftBefore)
             {
                 if (!notificationManager.HasNotificationWithId(NotificationIdList.GiftBox))
                 {
@@ -261,17 +261,16 @@ namespace BrataRen.CityMerge.Controllers
 
             if (database.HasKey(QUIT_TIME_KEY) && ShopPanelController.IsWatchingRewardingVideo && _world.Type == World.ActiveWorld)
             {
-                LeanTween.delayedCall(1, (Action)(() => {
+                LeanTween.delayedCall(1, () => {
                     StartGameTracker.Track(0, 0, 0, 0);
-                }));
+                });
             }
 
             if (database.HasKey(QUIT_TIME_KEY) && !ShopPanelController.IsWatchingRewardingVideo)
             {
                 string timeString = database.GetString(QUIT_TIME_KEY, DateTime.Now.ToBinary().ToString());
-                long temp = Convert.ToInt64(timeString);
 
-                DateTime oldDate = DateTime.FromBinary(temp);
+                DateTime oldDate = DateTime.FromBinary(Convert.ToInt64(timeString));
 
                 if (_world.Type == WorldType.Third)
                 {
@@ -303,19 +302,19 @@ namespace BrataRen.CityMerge.Controllers
                 switch (_world.Type) {
                     case WorldType.First:
                         {
-                            firstWorldOfllineCoin = GiveAccumulatedSoftCurrency(diffSeconds, 0);
-                            firstWorldOfllineBox = GiveAccumulatedCrates(diffSeconds);
+                            firstWorldOfflineCoin = GiveAccumulatedSoftCurrency(diffSeconds, 0);
+                            firstWorldOfflineBox = GiveAccumulatedCrates(diffSeconds);
                             CityMergeServices.GetStackableService().DecreaseOfflineRemainingTime(diffSeconds, _world.Type);
                             break;
                         }
                     case WorldType.Second:
                         {
-                            LeanTween.delayedCall(1, (Action)(() => {
+                            LeanTween.delayedCall(1, () => {
 
-                                StartGameTracker.Track(_worlds[0].BackgroundSpawnController.firstWorldOfllineCoin, 
-                                    _worlds[0].BackgroundSpawnController.firstWorldOfllineBox,
+                                StartGameTracker.Track(_worlds[0].BackgroundSpawnController.firstWorldOfflineCoin, 
+                                    _worlds[0].BackgroundSpawnController.firstWorldOfflineBox,
                                 GiveAccumulatedSoftCurrency(diffSeconds, partyDiff), GiveAccumulatedCrates(diffSeconds));
-                            }));
+                            });
 
                             CityMergeServices.GetStackableService().DecreaseOfflineRemainingTime(diffSeconds, _world.Type);
                             break;
@@ -349,11 +348,11 @@ namespace BrataRen.CityMerge.Controllers
                     bool isHavingFun = building.hasPartyHouse && (building.partyHouse.HavingFun);
                     bool isFrozen = building.hasFrozenHouse && (building.frozenHouse.State == FrozenHouseState.Frozen);
                     int count = (int)(quitTime / building.softCurrencyGenerator.softCurrencyGenPeriod);
-                    double rawBuildingEarning = SoftCurrencyGenFactory.Instance.GetsoftCurrencyGen(building, _world.Type);
+                    double rawBuildingEarning = SoftCurrencyGenFactory.Instance.GetSoftCurrencyGen(building, _world.Type);
                     rawBuildingEarning /= isHavingFun ? 2 : 1;
                     rawBuildingEarning *= isFrozen ? 2 : 1;
 
-                    double buildingEarning = (double)count * rawBuildingEarning;
+                    double buildingEarning = count * rawBuildingEarning;
 
                     if (dcRemaining[(int)_world.Type] > 0 && _world.Type == WorldType.First)
                     {
@@ -364,13 +363,13 @@ namespace BrataRen.CityMerge.Controllers
                     if (isHavingFun)
                     {
                         count = (int)(partyDiff / building.softCurrencyGenerator.softCurrencyGenPeriod);
-                        buildingEarning += (double)count * rawBuildingEarning;
+                        buildingEarning += count * rawBuildingEarning;
                     }
 
                     if (isFrozen)
                     {
-                        buildingEarning -= (double)count * rawBuildingEarning;
-                        buildingEarning += GiveFroozenBuildingCurrency(building, rawBuildingEarning);
+                        buildingEarning -= count * rawBuildingEarning;
+                        buildingEarning += GiveFrozenBuildingCurrency(building, rawBuildingEarning);
                     }
 
                     totalWinCount += buildingEarning;
@@ -419,7 +418,7 @@ namespace BrataRen.CityMerge.Controllers
             
         public double ThirdWorldTotalWin{ get; set;}
 
-        double GiveFroozenBuildingCurrency(Entity building, double rawBuildingEarning)
+        double GiveFrozenBuildingCurrency(Entity building, double rawBuildingEarning)
         {
             double result = 0;
             if (building.hasFrozenHouse)
@@ -429,8 +428,7 @@ namespace BrataRen.CityMerge.Controllers
                 DateTime currentTime    = DateTime.Now;
 
                 string timeString   = database.GetString(QUIT_TIME_KEY, DateTime.Now.ToBinary().ToString());
-                long temp           = Convert.ToInt64(timeString);
-                DateTime oldDate    = DateTime.FromBinary(temp);
+                DateTime oldDate    = DateTime.FromBinary(Convert.ToInt64(timeString));
                 if (currentTime.Subtract(oldDate).TotalSeconds > gameConfig.maxOfflineTime) currentTime = oldDate.AddSeconds(gameConfig.maxOfflineTime);
 
                 double timeFromQuitToEndTime = (endTime < currentTime ? endTime : currentTime).Subtract(oldDate).TotalSeconds;
@@ -439,7 +437,7 @@ namespace BrataRen.CityMerge.Controllers
                 if (timeFromQuitToEndTime > 0)
                 { //quit before end time
                     int count               = (int)(timeFromQuitToEndTime / building.softCurrencyGenerator.softCurrencyGenPeriod);
-                    result += (double)count * rawBuildingEarning;
+                    result += count * rawBuildingEarning;
 
                     double timeFromEndToCurrentTime = currentTime.Subtract(endTime).TotalSeconds;
                     if (timeFromEndToCurrentTime > 0)
@@ -451,7 +449,7 @@ namespace BrataRen.CityMerge.Controllers
                 { //quit after end time
                     double timeFromQuitToCurrentTime = currentTime.Subtract(oldDate).TotalSeconds;
                     int count               = (int)(timeFromQuitToCurrentTime / building.softCurrencyGenerator.softCurrencyGenPeriod);
-                    result += (double)count * rawBuildingEarning;
+                    result += count * rawBuildingEarning;
                 }
             }
             

@@ -111,10 +111,10 @@ namespace BrataRen.CityMerge {
     }
 
     public Entity GetEntityWithView (GameObject view) {
-      Entity[] gameObj = Pools.sharedInstance.game.GetGroup(GameMatcher.Grid).GetEntities();
+      Entity[] gridEntities = Pools.sharedInstance.game.GetGroup(GameMatcher.Grid).GetEntities();
 
       // If the search is a match then get out
-      foreach (var item in gameObj) {
+      foreach (var item in gridEntities) {
         if (item.view.view == view) {
           return item;
         }
@@ -192,8 +192,7 @@ namespace BrataRen.CityMerge {
 
     public int GetAvailableId () {
       for (int j = 0; j < Ids.Length; j++) {
-        bool u = Ids[j];
-        if (!u) {
+        if (!Ids[j]) {
           return j;
         }
       }
@@ -213,7 +212,7 @@ namespace BrataRen.CityMerge {
       }
     }
 
-    #region IEntityDragHandler
+    #region IDragHandler
 
     public bool OnDragStart (Entity entity) {
       return false;

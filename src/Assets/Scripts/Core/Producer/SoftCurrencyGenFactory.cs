@@ -25,24 +25,24 @@ namespace BrataRen.CityMerge {
       }
     }
 
-    public double GetsoftCurrencyGen (Entity entitiy, WorldType worldType) {
-      int currLevel = entitiy.building.level;
-      int partyout = (entitiy.hasPartyHouse && entitiy.partyHouse.HavingFun) ? 2 : 1;
-      float frozen = (entitiy.hasFrozenHouse && entitiy.frozenHouse.State == FrozenHouseState.Frozen) ? 0.5f : 1f;
+    public double GetSoftCurrencyGen (Entity entity, WorldType worldType) {
+      int currLevel = entity.building.level;
+      int partyMultiplier = (entity.hasPartyHouse && entity.partyHouse.HavingFun) ? 2 : 1;
+      float frozenMultiplier = (entity.hasFrozenHouse && entity.frozenHouse.State == FrozenHouseState.Frozen) ? 0.5f : 1f;
       DataProvider dataProvider = ServiceLocator.Instance.GetService<DataProvider>();
       PlayerData playerData = dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
       double softCurrGen = 0;
-      double Bonus = playerData.NewWorldData[(int)worldType].PrestigeBonus;
+      double prestigeBonus = playerData.NewWorldData[(int)worldType].PrestigeBonus;
 
       switch (worldType) {
         case WorldType.First:
-          softCurrGen = softCurrencyGen[currLevel] * partyout * Bonus;
+          softCurrGen = softCurrencyGen[currLevel] * partyMultiplier * prestigeBonus;
           break;
         case WorldType.Second:
-          softCurrGen = softCurrencyGenSecondWorld[currLevel] * partyout * Bonus;
+          softCurrGen = softCurrencyGenSecondWorld[currLevel] * partyMultiplier * prestigeBonus;
           break;
         case WorldType.Third:
-          softCurrGen = softCurrencyGenThirdWorld[currLevel] * frozen * Bonus;
+          softCurrGen = softCurrencyGenThirdWorld[currLevel] * frozenMultiplier * prestigeBonus;
           break;
       }
       return softCurrGen;

@@ -10,7 +10,7 @@ namespace BrataRen.CityMerge.Components
         public long CoolDownTime;
         public long BeginTime;
         public long EndTime;
-        public float Process
+        public float Progress
         {
             get
             {
@@ -29,8 +29,8 @@ namespace BrataRen.CityMerge.Components
         {
             get
             {
-                var progress = Process;
-                var coolDownSpan = (TimeSpan)(DateTime.Now - new DateTime(CoolDownTime));
+                var progress = Progress;
+                var coolDownSpan = DateTime.Now - new DateTime(CoolDownTime);
 
                 if (CoolDownTime == 0)
                     return FrozenHouseState.None;

@@ -109,13 +109,13 @@ namespace BrataRen.CityMerge.Components
             }
         }
         
-        public void UpdateFreezeAnimation(float process){
+        public void UpdateFreezeAnimation(float progress){
             Transform icon = view.transform.Find("ice");
             SpriteRenderer iceRenderer = icon.GetComponent<SpriteRenderer>();
 
-            float h = (float)iceRenderer.sprite.rect.size.y * process;
+            float h = iceRenderer.sprite.rect.size.y * progress;
             if(h > iceRenderer.sprite.rect.size.y){
-                h = (float)iceRenderer.sprite.rect.size.y;
+                h = iceRenderer.sprite.rect.size.y;
             }
             
             iceRenderer.size = new Vector2(iceRenderer.sprite.rect.size.x * 0.01f, h * 0.01f);
