@@ -143,7 +143,7 @@ namespace CityMerge.Tests.Data
             DataProvider data = DataBoot.Start();
             const string id = "residential_2";
             float rise = 1f + data.GetPercentageIncreasePerPurchase(id) / 100f;
-            float cost = data.GetBuildingBasePurchaseCostFromType(id);
+            float cost = data.GetBasePurchaseCostOfBuildingId(id);
             Assert.True(rise > 1f && cost > 0f);
 
             for (int purchases = 0; purchases < 3; purchases++) {

@@ -362,7 +362,7 @@ namespace BrataRen.CityMerge.Data
         public float GetPurchaseCostOfBuildingId(string buildingId) {
             PlayerData playerData = GetSingleData<PlayerData>(PLAYER_DATA);
 
-            float baseCost = GetBuildingBasePurchaseCostFromType(buildingId);
+            float baseCost = GetBasePurchaseCostOfBuildingId(buildingId);
             if (!playerData.buildingPurchaseCount.ContainsKey(buildingId)) {
                 return baseCost;
             }
@@ -654,14 +654,14 @@ namespace BrataRen.CityMerge.Data
             return false;
         }
 
-        private bool HasDiscoveredBuilding(string buildingId) {
+        private bool IsUndiscoveredBuilding(string buildingId) {
             PlayerData playerData = GetSingleData<PlayerData>(PLAYER_DATA);
             return (playerData.unlockedBuildingIds == null || !playerData.unlockedBuildingIds.Contains(buildingId));
         }
 
         public bool AddUnlockedBuilding(string buildingId, WorldType worldType) {
             PlayerData playerData = GetSingleData<PlayerData>(PLAYER_DATA);
-            if (HasDiscoveredBuilding(buildingId)) {
+            if (IsUndiscoveredBuilding(buildingId)) {
                 playerData.unlockedBuildingIds.Add(buildingId);
                 playerData.IsDirty = true;
                 PersistData(DataProvider.PLAYER_DATA, playerData);
@@ -847,7 +847,7 @@ namespace BrataRen.CityMerge.Data
             return allRelevantBuildings;
         }
 
-        public float GetBuildingBasePurchaseCostFromType(string id) {
+        public float GetBasePurchaseCostOfBuildingId(string id) {
             BuildingData root = GetSingleData<BuildingData>(BUILDING_DATA_PATH);
             if (root != null) {
                 foreach (BuildingVO building in root.buildingData) {
