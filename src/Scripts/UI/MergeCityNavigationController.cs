@@ -578,7 +578,7 @@ namespace BrataRen.CityMerge.UI
             PlayWorldChangeBonusAnimation();
 
 
-            var productionPerSec = gameDataContext.GetNoGoldPerSecond(World.ActiveWorld) * 20;
+            var productionPerSec = gameDataContext.GetGoldPerSecondWithoutDoubleGold(World.ActiveWorld) * 20;
             dataProvider.AddSoftCurrency(productionPerSec * 1, World.ActiveWorld);
         }
 
@@ -660,7 +660,7 @@ namespace BrataRen.CityMerge.UI
                 floatingGameObject.transform.position = floatingGameObjectPosition;
                 floatingGameObject.transform.localScale = Vector3.one / 10 * Camera.main.orthographicSize;
                 var floatingGameObjectScript = floatingGameObject.GetComponent<FloatingGameObject>();
-                var productionPerSec = gameDataContext.GetNoGoldPerSecond(World.ActiveWorld) * 20;
+                var productionPerSec = gameDataContext.GetGoldPerSecondWithoutDoubleGold(World.ActiveWorld) * 20;
                 var fprd = $"{productionPerSec:0.00}";
                 floatingGameObjectScript.SetText(fprd, Color.white);
                 floatingGameObjectScript.SetImageType((FloatingGameObjectType) World.ActiveWorld);

@@ -316,7 +316,7 @@ using Game.Scripts.Controllers;
 			return currGoldPerSecond[(int)worldType];
 		}
 
-        public double GetNoGoldPerSecond(WorldType worldType)
+        public double GetGoldPerSecondWithoutDoubleGold(WorldType worldType)
         {
             var remainingTime = CityMergeServices.GetStackableService().RemainingTime[(int)worldType];
             if (remainingTime <= 0)
@@ -532,7 +532,7 @@ using Game.Scripts.Controllers;
             return allItems.Count;
         }
 
-        public List<BuildingVO> GetPurchasableBuildingsCount(BuildingType type, WorldType worldType)
+        public List<BuildingVO> GetPurchasableBuildings(BuildingType type, WorldType worldType)
         {
             List<BuildingVO> allItems = new List<BuildingVO> ();
 
@@ -743,8 +743,8 @@ using Game.Scripts.Controllers;
 					
 					var betterCrateType = (int) playerData.BetterCrateType;
 					var lastChar = storeItemData.id.Substring(storeItemData.id.Length - 1, 1);
-					var i1 = int.Parse(lastChar) - 1;
-					if (i1 - betterCrateType != 1)
+					var itemCrateType = int.Parse(lastChar) - 1;
+					if (itemCrateType - betterCrateType != 1)
 					{
 						storeList.RemoveAt(i);
 					}
@@ -939,8 +939,8 @@ using Game.Scripts.Controllers;
         {
             var data = DataProvider.GetMysteryBoxDataOfType(DataProvider.GIFT_BOX_SHOP_ID);
 			LoadObjectIntoContext("mysteryBox", data);
-			bool mysteryBoxLocked = DataProvider.GetRealPlayerLevel(World.ActiveWorld) > 4;
-			SetValue("mysteryBox.mysteryBoxLocked", mysteryBoxLocked ? "mysteryBoxUnlocked" : "mysteryBoxLocked", WorldType.First);
+			bool mysteryBoxUnlocked = DataProvider.GetRealPlayerLevel(World.ActiveWorld) > 4;
+			SetValue("mysteryBox.mysteryBoxLocked", mysteryBoxUnlocked ? "mysteryBoxUnlocked" : "mysteryBoxLocked", WorldType.First);
         }
 
         public void SetDiscroveredBuilding(Sprite sprite, string name)
@@ -1467,7 +1467,7 @@ using Game.Scripts.Controllers;
 			float remainingTime = DataProvider.IsRemoveAds() ? 7200 : 5400;
 			double CoinRewardBasedOnEarning = _gameDataContext.GetCurrentGoldPerSecond(WorldType.First) * remainingTime;
 			double dollarRewardBasedOnEarning = _gameDataContext.GetCurrentGoldPerSecond(WorldType.Second) * remainingTime;
-			double westCoinRewardBasedOnEarning = _gameDataContext.GetCurrentGoldPerSecond(WorldType.Third) * remainingTime;
+			double winterCoinRewardBasedOnEarning = _gameDataContext.GetCurrentGoldPerSecond(WorldType.Third) * remainingTime;
 			
 			double temCoin = CoinRewardBasedOnEarning;
 			string coinPostFix = Utils.GetFormattedValue(CoinRewardBasedOnEarning, ref temCoin);
@@ -1481,8 +1481,8 @@ using Game.Scripts.Controllers;
 			var dollarColor = "#545E66FF";
 			string Dollars = $"<color={dollarColor}>{string.Format(dollarNumberFormat, temDollar.ToString("#.##"), dollarPostFix)}</color>";
 			
-			double temWinterCoin = westCoinRewardBasedOnEarning;
-			string winterCoinPostFix = Utils.GetFormattedValue(westCoinRewardBasedOnEarning, ref temWinterCoin);
+			double temWinterCoin = winterCoinRewardBasedOnEarning;
+			string winterCoinPostFix = Utils.GetFormattedValue(winterCoinRewardBasedOnEarning, ref temWinterCoin);
 			var winterCoinNumberFormat = temWinterCoin >= 1000 ? "{0:F2}{1}" : "{0}{1}";
 			var winterCoinColor = "#545E66FF";
 			string WinterCoins = $"<color={winterCoinColor}>{string.Format(winterCoinNumberFormat, temWinterCoin.ToString("#.##"), winterCoinPostFix)}</color>";

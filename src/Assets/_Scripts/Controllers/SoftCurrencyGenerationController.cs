@@ -155,7 +155,7 @@ namespace BrataRen.CityMerge.Controllers
         {
             if (World.ActiveWorld == _world.Type)
             {
-                var purchasableBuildings = gameDataContext.GetPurchasableBuildingsCount(BuildingType.Residential, _world.Type);
+                var purchasableBuildings = gameDataContext.GetPurchasableBuildings(BuildingType.Residential, _world.Type);
             
                 if (_availableBuildings == null)
                 {
@@ -198,7 +198,7 @@ namespace BrataRen.CityMerge.Controllers
 
         public void OnShopClosed()
         {
-            _availableBuildings = gameDataContext.GetPurchasableBuildingsCount(BuildingType.Residential, _world.Type);
+            _availableBuildings = gameDataContext.GetPurchasableBuildings(BuildingType.Residential, _world.Type);
             HasNewItemInShop = false;
         }
     }

@@ -51,7 +51,7 @@ namespace BrataRen.CityMerge.UI.Views
 		public void UpdateShopBuildings()
 		{
 			WorldArea.WorldType activeWorld = WorldArea.World.ActiveWorld;
-			List<BuildingVO> residentialBuildings = this.GameDataContext.GetPurchasableBuildingsCount(BuildingType.Residential, 
+			List<BuildingVO> residentialBuildings = this.GameDataContext.GetPurchasableBuildings(BuildingType.Residential, 
 				WorldArea.World.ActiveWorld);
 			foreach (ShopItemController itemController in shopItems)
 			{
