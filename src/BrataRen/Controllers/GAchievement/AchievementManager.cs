@@ -228,11 +228,11 @@ namespace Game.Scripts.Controllers.GAchievement
         public double[] GetAchievementProgress(int id)
         {
             double[] progress = new double[2] { 0, 0 };
-            foreach (var controllers in Controllers)
+            foreach (var controller in Controllers)
             {
-                if (controllers.Achievement.Id == id)
+                if (controller.Achievement.Id == id)
                 {
-                    progress = controllers.GetProgress();
+                    progress = controller.GetProgress();
                     break;
                 }
             }
@@ -285,13 +285,11 @@ namespace Game.Scripts.Controllers.GAchievement
                         {
                             if (achievement.Type == controller.Achievement.Type)
                             {
-                                var newcontroller = new AchievementController(achievement, Controllers[i].Value, AchievementState.Active);
-                                Controllers[i] = newcontroller;
+                                Controllers[i] = new AchievementController(achievement, Controllers[i].Value, AchievementState.Active);
                             }
                             else
                             {
-                                var newcontroller = new AchievementController(achievement, 0d, AchievementState.Active);
-                                Controllers.Add(newcontroller);
+                                Controllers.Add(new AchievementController(achievement, 0d, AchievementState.Active));
                             }
                         }
                     }
