@@ -462,7 +462,7 @@ namespace BrataRen.CityMerge.Data
             {
                 BetterCrateType betterCrateType = GetSingleData<PlayerData>(PLAYER_DATA).BetterCrateType;
                 SetIsShowStarterPack(true);
-                bool showStarter = (int) betterCrateType < (int)BetterCrateType.TierThree;
+                bool showStarter = betterCrateType < BetterCrateType.TierThree;
                 if (showStarter)
                 {
                     Game.Scripts.Controllers.StarterPackController.Instance.Start();
@@ -1497,8 +1497,7 @@ namespace BrataRen.CityMerge.Data
         public PlayerBuilding GetPlayerBuilding(string buildingId, WorldType worldType) {
             PlayerData data = GetSingleData<PlayerData>(PLAYER_DATA);
             List<PlayerBuilding> playerBuildings = data.NewWorldData[(int)worldType].Buildings;
-            PlayerBuilding playerBuilding = playerBuildings.FirstOrDefault(pb => pb.BuildingId == buildingId);
-            return playerBuilding;
+            return playerBuildings.FirstOrDefault(pb => pb.BuildingId == buildingId);
         }
 
         public void SetTownSwitchBonus(WorldType type, bool value)

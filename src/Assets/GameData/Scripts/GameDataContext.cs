@@ -558,9 +558,7 @@ using Game.Scripts.Controllers;
                 PlayerRewardedVideoState rewardedState = CheckAndGetPlayerRewardedState();
                 if (rewardedState != PlayerRewardedVideoState.CoolDown && choosenBuildings.Count > 0)
                 {
-					var buildingCount = choosenBuildings.Count;
-
-					int index = buildingCount - (int)rewardedState - 1;
+					int index = choosenBuildings.Count - (int)rewardedState - 1;
 	                if (index < 0){ index = 0;}
 	                int dataIdx = choosenBuildings[index].Item1;
                     SetValue(SHOP_BUILDING_LIST_KEY + "."+dataIdx + ".state", "unlockedRewardedVideo", WorldType.First);
@@ -995,7 +993,7 @@ using Game.Scripts.Controllers;
 			int minutes = allMinutes % 60;
 			int hours = allMinutes / 60;
 			SetValue(DOUBLE_GOLD_PRODUCTION_TIME_TEXT, string.Format("{0:D2}:{1:D2}:{2:D2}", hours, minutes, allSeconds), worldType);
-            SetValue(DOUBLE_GOLD_PRODUCTION_TIME_FIll, (float)value / 28800f, worldType);
+            SetValue(DOUBLE_GOLD_PRODUCTION_TIME_FIll, value / 28800f, worldType);
         }
 
 		public void UpdateEventTimerContainer(bool value)
