@@ -13,13 +13,13 @@ namespace BrataRen.CityMerge.Data
         [SerializeField] private WinterChestState state = WinterChestState.None;
 
         /// <summary>Claim state per world and tier, at index world * 3 + tier.</summary>
-        public ClaimState[] Claims = new ClaimState[TierCount * 3];
+        public ClaimState[] Claims = new ClaimState[TierCount * (int)WorldType.NumOfWorlds];
 
         public WinterChestState State { get { return state; } set { Set(ref state, value, "State"); } }
 
         public void Init() {
             State = WinterChestState.None;
-            Claims = new ClaimState[TierCount * 3];
+            Claims = new ClaimState[TierCount * (int)WorldType.NumOfWorlds];
             OnPropertyChanged("Claims");
         }
 

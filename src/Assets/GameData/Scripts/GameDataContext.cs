@@ -212,8 +212,8 @@ using Game.Scripts.Controllers;
 
         private Sprite background1;
 		private Sprite background2;
-        private double[] currGoldPerSecond = new double[3];
-        private bool[] doubleGoldEnable = new bool[3];
+        private double[] currGoldPerSecond = new double[(int)WorldType.NumOfWorlds];
+        private bool[] doubleGoldEnable = new bool[(int)WorldType.NumOfWorlds];
 
         private readonly BrataRen.CityMerge.Data.PlayerRewardedVideoState[] _rewardedVideoStates =
             new BrataRen.CityMerge.Data.PlayerRewardedVideoState[] 
@@ -802,7 +802,7 @@ using Game.Scripts.Controllers;
 						activate = !DataProvider.HasPurchasedMoreMystery75();
 					}
 										
-					if (!activate && playerLevel >=8)
+					if (!activate && playerLevel >= World.SunsetWorldActivationLevel)
 					{
 						activate = !DataProvider.HasPurchasedDropIncrease4X();
 					}
@@ -834,7 +834,7 @@ using Game.Scripts.Controllers;
             var playerData = DataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
             var isStarterPackExpiered = playerData.StarterPackData.State == StarterPackState.LastChance ||  playerData.StarterPackData.State == StarterPackState.StarterPack;
 			Debug.Log("UpdateStarterpackButtonActive " +playerData.StarterPackData.LoopCount + " " +playerData.StarterPackData.State);
-            if (isStarterPackExpiered && (int) playerData.BetterCrateType >= 2)
+            if (isStarterPackExpiered && playerData.BetterCrateType >= BetterCrateType.TierThree)
             {
 	            
 	            if (AvailablePacks.Any())
@@ -842,7 +842,7 @@ using Game.Scripts.Controllers;
 		            if (playerData.StarterPackData.LoopCount > 0)
 		            {
 			            IterateLoopCount = IterateLoopCountFunc();
-			            if (IterateLoopCount == 2 || ((int) playerData.StarterPackData.State == 0))
+			            if (IterateLoopCount == 2 || (playerData.StarterPackData.State == StarterPackState.StarterPack))
 			            {
 				            isStarterPackExpiered = false;
 				            StarterPackController.Instance.NextState();
