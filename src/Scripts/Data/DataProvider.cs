@@ -462,7 +462,7 @@ namespace BrataRen.CityMerge.Data
             {
                 BetterCrateType betterCrateType = GetSingleData<PlayerData>(PLAYER_DATA).BetterCrateType;
                 SetIsShowStarterPack(true);
-                bool showStarter = betterCrateType < BetterCrateType.TierThree;
+                bool showStarter = (int) betterCrateType < (int)BetterCrateType.TierThree;
                 if (showStarter)
                 {
                     Game.Scripts.Controllers.StarterPackController.Instance.Start();

@@ -834,7 +834,7 @@ using Game.Scripts.Controllers;
             var playerData = DataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
             var isStarterPackExpiered = playerData.StarterPackData.State == StarterPackState.LastChance ||  playerData.StarterPackData.State == StarterPackState.StarterPack;
 			Debug.Log("UpdateStarterpackButtonActive " +playerData.StarterPackData.LoopCount + " " +playerData.StarterPackData.State);
-            if (isStarterPackExpiered && playerData.BetterCrateType >= BetterCrateType.TierThree)
+            if (isStarterPackExpiered && (int) playerData.BetterCrateType >= 2)
             {
 	            
 	            if (AvailablePacks.Any())
@@ -842,7 +842,7 @@ using Game.Scripts.Controllers;
 		            if (playerData.StarterPackData.LoopCount > 0)
 		            {
 			            IterateLoopCount = IterateLoopCountFunc();
-			            if (IterateLoopCount == 2 || (playerData.StarterPackData.State == StarterPackState.StarterPack))
+			            if (IterateLoopCount == 2 || ((int) playerData.StarterPackData.State == 0))
 			            {
 				            isStarterPackExpiered = false;
 				            StarterPackController.Instance.NextState();
