@@ -212,8 +212,8 @@ using Game.Scripts.Controllers;
 
         private Sprite background1;
 		private Sprite background2;
-        private double[] currGoldPerSecond = new double[3];
-        private bool[] doubleGoldEnable = new bool[3];
+        private double[] currGoldPerSecond = new double[(int)WorldType.NumOfWorlds];
+        private bool[] doubleGoldEnable = new bool[(int)WorldType.NumOfWorlds];
 
         private readonly BrataRen.CityMerge.Data.PlayerRewardedVideoState[] _rewardedVideoStates =
             new BrataRen.CityMerge.Data.PlayerRewardedVideoState[] 
@@ -316,7 +316,7 @@ using Game.Scripts.Controllers;
 			return currGoldPerSecond[(int)worldType];
 		}
 
-        public double GetNoGoldPerSecond(WorldType worldType)
+        public double GetGoldPerSecondWithoutDoubleGold(WorldType worldType)
         {
             var remainingTime = CityMergeServices.GetStackableService().RemainingTime[(int)worldType];
             if (remainingTime <= 0)
@@ -532,7 +532,7 @@ using Game.Scripts.Controllers;
             return allItems.Count;
         }
 
-        public List<BuildingVO> GetPurchasableBuildingsCount(BuildingType type, WorldType worldType)
+        public List<BuildingVO> GetPurchasableBuildings(BuildingType type, WorldType worldType)
         {
             List<BuildingVO> allItems = new List<BuildingVO> ();
 
@@ -558,9 +558,7 @@ using Game.Scripts.Controllers;
                 PlayerRewardedVideoState rewardedState = CheckAndGetPlayerRewardedState();
                 if (rewardedState != PlayerRewardedVideoState.CoolDown && choosenBuildings.Count > 0)
                 {
-					var buildingCount = choosenBuildings.Count;
-
-					int index = buildingCount - (int)rewardedState - 1;
+					int index = choosenBuildings.Count - (int)rewardedState - 1;
 	                if (index < 0){ index = 0;}
 	                int dataIdx = choosenBuildings[index].Item1;
                     SetValue(SHOP_BUILDING_LIST_KEY + "."+dataIdx + ".state", "unlockedRewardedVideo", WorldType.First);
@@ -743,8 +741,8 @@ using Game.Scripts.Controllers;
 					
 					var betterCrateType = (int) playerData.BetterCrateType;
 					var lastChar = storeItemData.id.Substring(storeItemData.id.Length - 1, 1);
-					var i1 = int.Parse(lastChar) - 1;
-					if (i1 - betterCrateType != 1)
+					var itemCrateType = int.Parse(lastChar) - 1;
+					if (itemCrateType - betterCrateType != 1)
 					{
 						storeList.RemoveAt(i);
 					}
@@ -804,7 +802,7 @@ using Game.Scripts.Controllers;
 						activate = !DataProvider.HasPurchasedMoreMystery75();
 					}
 										
-					if (!activate && playerLevel >=8)
+					if (!activate && playerLevel >= World.SunsetWorldActivationLevel)
 					{
 						activate = !DataProvider.HasPurchasedDropIncrease4X();
 					}
@@ -939,8 +937,8 @@ using Game.Scripts.Controllers;
         {
             var data = DataProvider.GetMysteryBoxDataOfType(DataProvider.GIFT_BOX_SHOP_ID);
 			LoadObjectIntoContext("mysteryBox", data);
-			bool mysteryBoxLocked = DataProvider.GetRealPlayerLevel(World.ActiveWorld) > 4;
-			SetValue("mysteryBox.mysteryBoxLocked", mysteryBoxLocked ? "mysteryBoxUnlocked" : "mysteryBoxLocked", WorldType.First);
+			bool mysteryBoxUnlocked = DataProvider.GetRealPlayerLevel(World.ActiveWorld) > 4;
+			SetValue("mysteryBox.mysteryBoxLocked", mysteryBoxUnlocked ? "mysteryBoxUnlocked" : "mysteryBoxLocked", WorldType.First);
         }
 
         public void SetDiscroveredBuilding(Sprite sprite, string name)
@@ -995,7 +993,7 @@ using Game.Scripts.Controllers;
 			int minutes = allMinutes % 60;
 			int hours = allMinutes / 60;
 			SetValue(DOUBLE_GOLD_PRODUCTION_TIME_TEXT, string.Format("{0:D2}:{1:D2}:{2:D2}", hours, minutes, allSeconds), worldType);
-            SetValue(DOUBLE_GOLD_PRODUCTION_TIME_FIll, (float)value / 28800f, worldType);
+            SetValue(DOUBLE_GOLD_PRODUCTION_TIME_FIll, value / 28800f, worldType);
         }
 
 		public void UpdateEventTimerContainer(bool value)
@@ -1467,7 +1465,7 @@ using Game.Scripts.Controllers;
 			float remainingTime = DataProvider.IsRemoveAds() ? 7200 : 5400;
 			double CoinRewardBasedOnEarning = _gameDataContext.GetCurrentGoldPerSecond(WorldType.First) * remainingTime;
 			double dollarRewardBasedOnEarning = _gameDataContext.GetCurrentGoldPerSecond(WorldType.Second) * remainingTime;
-			double westCoinRewardBasedOnEarning = _gameDataContext.GetCurrentGoldPerSecond(WorldType.Third) * remainingTime;
+			double winterCoinRewardBasedOnEarning = _gameDataContext.GetCurrentGoldPerSecond(WorldType.Third) * remainingTime;
 			
 			double temCoin = CoinRewardBasedOnEarning;
 			string coinPostFix = Utils.GetFormattedValue(CoinRewardBasedOnEarning, ref temCoin);
@@ -1481,8 +1479,8 @@ using Game.Scripts.Controllers;
 			var dollarColor = "#545E66FF";
 			string Dollars = $"<color={dollarColor}>{string.Format(dollarNumberFormat, temDollar.ToString("#.##"), dollarPostFix)}</color>";
 			
-			double temWinterCoin = westCoinRewardBasedOnEarning;
-			string winterCoinPostFix = Utils.GetFormattedValue(westCoinRewardBasedOnEarning, ref temWinterCoin);
+			double temWinterCoin = winterCoinRewardBasedOnEarning;
+			string winterCoinPostFix = Utils.GetFormattedValue(winterCoinRewardBasedOnEarning, ref temWinterCoin);
 			var winterCoinNumberFormat = temWinterCoin >= 1000 ? "{0:F2}{1}" : "{0}{1}";
 			var winterCoinColor = "#545E66FF";
 			string WinterCoins = $"<color={winterCoinColor}>{string.Format(winterCoinNumberFormat, temWinterCoin.ToString("#.##"), winterCoinPostFix)}</color>";
