@@ -421,7 +421,7 @@ namespace BrataRen.CityMerge {
 
             _fasterCratesPanelController = new FasterCratesPanelController (uiNavigationController, _fasterCratesController, _worlds[0].WorldConfig, gameDataContext);
 
-            _warningPanelController = WarningPanelController.CrateInstance (gameDataContext, uiNavigationController);
+            _warningPanelController = WarningPanelController.CreateInstance (gameDataContext, uiNavigationController);
             _prestigePanelController = new PrestigePanelController(gameDataContext, uiNavigationController, dataProvider, _worlds);
 
             _prestigeAcceptController = new PrestigeAcceptController (gameDataContext, dataProvider, uiNavigationController);

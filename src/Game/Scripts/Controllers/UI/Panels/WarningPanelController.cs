@@ -27,17 +27,17 @@ namespace Game.Scripts.Controllers.UI.Panels
 			navigationController.RegisterController(this, "warning_panel");
 		}
 
-		public static WarningPanelController CrateInstance(GameDataContext gameDataContext, UINavigationController navigationController)
+		public static WarningPanelController CreateInstance(GameDataContext gameDataContext, UINavigationController navigationController)
 		{
 			_instance = new WarningPanelController(gameDataContext, navigationController);
 			return _instance;
 		}
 
-		public void Show(string title, string description, string accepetText, UnityAction accept, UnityAction cancel)
+		public void Show(string title, string description, string acceptText, UnityAction accept, UnityAction cancel)
 		{
 			this._gameDataContext.SetValue("ui.popup.warning.title", title, BrataRen.CityMerge.WorldArea.WorldType.First);
 			this._gameDataContext.SetValue("ui.popup.warning.description", description, BrataRen.CityMerge.WorldArea.WorldType.First);
-			this._gameDataContext.SetValue("ui.popup.warning.accept", accepetText, BrataRen.CityMerge.WorldArea.WorldType.First);
+			this._gameDataContext.SetValue("ui.popup.warning.accept", acceptText, BrataRen.CityMerge.WorldArea.WorldType.First);
 
 			this._warningPanelView.BindAcceptButton(delegate 
 			{
