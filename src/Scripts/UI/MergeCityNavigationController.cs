@@ -215,7 +215,7 @@ namespace BrataRen.CityMerge.UI
                 }
 
                 if (!_dontShowInterstitial && showInterstitial && dataProvider.GetRealPlayerLevel(WorldType.First) >= 8) {
-                    ShowInterstitialWhenWorlChange();
+                    ShowInterstitialWhenWorldChange();
                 }
 
                 _dontShowInterstitial = false;
@@ -265,7 +265,7 @@ namespace BrataRen.CityMerge.UI
                     database.SetBool("sunsetFirstEnter", true);
                 }
                 else {
-                    ShowInterstitialWhenWorlChange();
+                    ShowInterstitialWhenWorldChange();
                 }
             }
         }
@@ -277,7 +277,7 @@ namespace BrataRen.CityMerge.UI
             ButtonAnimation(changeMainWorldButton, true);
             ButtonAnimation(changeSunsetWorldButton, true);
             ButtonAnimation(changeWinterWorldButton, false, 19);
-            GoStraigtToWinter();
+            GoStraightToWinter();
             database.SetBool("showWinterButtonArrow", false);
             gameDataContext.UpdateWinterButtonAnimation(false);
         }
@@ -313,7 +313,7 @@ namespace BrataRen.CityMerge.UI
             if (World.ActiveWorld != WorldType.Third) {
                 PushView("loading_panel");
                 SceneAttachment.AttachCoroutine(ConnectionController.Instance.Connect("http://google.com",
-                    GoStraigtToWinter,
+                    GoStraightToWinter,
                     () => {
                         CloseView("loading_panel");
                         PushView("event_error_panel");
@@ -321,11 +321,11 @@ namespace BrataRen.CityMerge.UI
                 ));
             }
             else {
-                GoStraigtToWinter();
+                GoStraightToWinter();
             }
         }
 
-        private void GoStraigtToWinter() {
+        private void GoStraightToWinter() {
             if (World.ActiveWorld != WorldType.Third) {
                 CloseAllViews();
                 PushView("transitions_panel");
@@ -349,7 +349,7 @@ namespace BrataRen.CityMerge.UI
                 else {
                     if (dataProvider.GetRealPlayerLevel(WorldType.First) >= 8)
                     {
-                        ShowInterstitialWhenWorlChange();
+                        ShowInterstitialWhenWorldChange();
                     }
                 }
                 EventFunnelTracker.SendEvent(EventFunnelStepType.Click);
@@ -366,7 +366,7 @@ namespace BrataRen.CityMerge.UI
             ButtonAnimation(changeSunsetWorldButton, true);
         }
 
-        private void ShowInterstitialWhenWorlChange()
+        private void ShowInterstitialWhenWorldChange()
         {
             var isFirstChangeWorld = database.GetBool("FirstChangedWorld", false);
             if (Time.time >= lastAdShowTime+dataProvider.GetCoolDownTime() || firstWorldChange)

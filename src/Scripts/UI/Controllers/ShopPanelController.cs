@@ -90,7 +90,7 @@ namespace BrataRen.CityMerge.UI
                 item.BindCloseButtonHandler(OnCloseButtonPressed);
                 item.BindOnItemClickedHandler(OnShopItemClicked);
                 item.BindOnItemRewardedClickedHandler(OnShopRewardedClicked);
-                item.BindOnMysterBoxClickedHandler(OnMysteryBoxClicked);
+                item.BindOnMysteryBoxClickedHandler(OnMysteryBoxClicked);
             }
 
         }

@@ -68,7 +68,7 @@ namespace BrataRen.CityMerge.UI
                 hasRespinned = true;
                 dataProvider.SpendHardCurrency(respinCost);
                 ActivateSpinningOnPanel();
-                StarSpinning();
+                StartSpinning();
             }
             else
             {
@@ -80,7 +80,7 @@ namespace BrataRen.CityMerge.UI
         private void OnGiveReward() 
         {
             ActivateSpinningOnPanel();
-            StarSpinning();
+            StartSpinning();
         }
         
         private void OnRewarded()
@@ -168,10 +168,10 @@ namespace BrataRen.CityMerge.UI
             panelView.IsClosable = false;
             gameDataContext.SetRewardedButtonState("watchRewarded");
             ActivateSpinningOnPanel();
-            StarSpinning();
+            StartSpinning();
         }
 
-        private void StarSpinning()
+        private void StartSpinning()
         {
             var previousValue = -1;
             var time = dataProvider.HasPurchasedMoreMystery() ? spinningAnimationLength * 0.5f : spinningAnimationLength;

@@ -101,7 +101,7 @@ namespace BrataRen.CityMerge.UI.Views
 			}
 		}
 
-		public void BindOnMysterBoxClickedHandler(UnityAction onClick)
+		public void BindOnMysteryBoxClickedHandler(UnityAction onClick)
 		{
 			this.mysteryBoxButton.onClick.AddListener(onClick);
 		}
