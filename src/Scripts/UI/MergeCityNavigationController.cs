@@ -76,8 +76,7 @@ namespace BrataRen.CityMerge.UI
         private bool firstWorldChange = true;
 
         public override void OnStart() {
-            var v = 1f;
-            gameObject.GetComponent<CanvasScaler>().matchWidthOrHeight = v;
+            gameObject.GetComponent<CanvasScaler>().matchWidthOrHeight = 1f;
 
             shopButton.onClick.AddListener(OnShopButtonPressed);
             settingsButton.onClick.AddListener(OnSettingsButtonPressed);
@@ -594,7 +593,6 @@ namespace BrataRen.CityMerge.UI
             dataProvider.AddSoftCurrency(currencyPerSec, World.ActiveWorld);
 
             var oldState = chest.GetChestState(World.ActiveWorld);
-            var result = oldState;
             chest.Claim(oldState, World.ActiveWorld);
             dataProvider.PersistPlayerData();
 
@@ -625,9 +623,9 @@ namespace BrataRen.CityMerge.UI
             }
 
             var badgeStateKey = "ui.topbar.winter.badge.state." + World.ActiveWorld;
-            gameDataContext.SetValue(badgeStateKey, result);
-            var badgeCountKey = "ui.topbar.winter.badge.count." + result;
-            gameDataContext.SetValue(badgeCountKey, pd.WinterBadgeData.GetWinterBadgeCount(result));
+            gameDataContext.SetValue(badgeStateKey, oldState);
+            var badgeCountKey = "ui.topbar.winter.badge.count." + oldState;
+            gameDataContext.SetValue(badgeCountKey, pd.WinterBadgeData.GetWinterBadgeCount(oldState));
             dataProvider.PersistPlayerData();
         }
 
@@ -661,8 +659,7 @@ namespace BrataRen.CityMerge.UI
                 floatingGameObject.transform.localScale = Vector3.one / 10 * Camera.main.orthographicSize;
                 var floatingGameObjectScript = floatingGameObject.GetComponent<FloatingGameObject>();
                 var productionPerSec = gameDataContext.GetNoGoldPerSecond(World.ActiveWorld) * 20;
-                var fprd = $"{productionPerSec:0.00}";
-                floatingGameObjectScript.SetText(fprd, Color.white);
+                floatingGameObjectScript.SetText($"{productionPerSec:0.00}", Color.white);
                 floatingGameObjectScript.SetImageType((FloatingGameObjectType) World.ActiveWorld);
                 floatingGameObjectScript.Animate();
 

@@ -104,8 +104,6 @@ namespace BrataRen.CityMerge.UI
             if (CrateSpawnController.CanSpawnBuilding(data, true))
             {
 
-                GiftBoxReplenishController GiftBoxReplenishController = this.GiftBoxReplenishController;
-
                 if (GiftBoxReplenishController.ReadyForClaim)
                 {
                     CrateSpawnController.SpawnCrate(data, true, DataProvider.GIFT_BOX_SHOP_ID, false);
