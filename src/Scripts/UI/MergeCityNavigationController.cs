@@ -213,7 +213,7 @@ namespace BrataRen.CityMerge.UI
                     ButtonAnimation(townSwitchBonusButton, false, 150);
                 }
 
-                if (!_dontShowInterstitial && showInterstitial && dataProvider.GetRealPlayerLevel(WorldType.First) >= 8) {
+                if (!_dontShowInterstitial && showInterstitial && dataProvider.GetRealPlayerLevel(WorldType.First) >= World.SunsetWorldActivationLevel) {
                     ShowInterstitialWhenWorldChange();
                 }
 
@@ -346,7 +346,7 @@ namespace BrataRen.CityMerge.UI
                     database.SetBool("winterFirstEnter", true);
                 }
                 else {
-                    if (dataProvider.GetRealPlayerLevel(WorldType.First) >= 8)
+                    if (dataProvider.GetRealPlayerLevel(WorldType.First) >= World.SunsetWorldActivationLevel)
                     {
                         ShowInterstitialWhenWorldChange();
                     }
