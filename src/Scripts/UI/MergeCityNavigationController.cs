@@ -582,8 +582,8 @@ namespace BrataRen.CityMerge.UI
         }
 
         private void OnClickWinterChestBonusButton() {
-            var pd = dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
-            var chest = pd.WinterChestData;
+            var playerData = dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
+            var chest = playerData.WinterChestData;
             var winterPrizes = dataProvider.GetSingleData<WinterPrizeDataList>("Data/Buildings/winterPrizeData")
                 .WinterPrizeData;
 
@@ -625,7 +625,7 @@ namespace BrataRen.CityMerge.UI
             var badgeStateKey = "ui.topbar.winter.badge.state." + World.ActiveWorld;
             gameDataContext.SetValue(badgeStateKey, oldState);
             var badgeCountKey = "ui.topbar.winter.badge.count." + oldState;
-            gameDataContext.SetValue(badgeCountKey, pd.WinterBadgeData.GetWinterBadgeCount(oldState));
+            gameDataContext.SetValue(badgeCountKey, playerData.WinterBadgeData.GetWinterBadgeCount(oldState));
             dataProvider.PersistPlayerData();
         }
 
@@ -667,12 +667,12 @@ namespace BrataRen.CityMerge.UI
                 mergeParticle.transform.localScale = Vector3.one / 10 * Camera.main.orthographicSize;
                 var movementTime = 1f;
 
-                var xpFX = ServiceLocator.Instance.GetService<PoolProvider>().RequestGameObject(fxName);
-                xpFX.transform.position = origin;
-                xpFX.transform.localScale = Vector3.one / 8 * Camera.main.orthographicSize;
-                LeanTween.move(xpFX, icon.transform.position, movementTime).setOnComplete(() => {
+                var currencyFX = ServiceLocator.Instance.GetService<PoolProvider>().RequestGameObject(fxName);
+                currencyFX.transform.position = origin;
+                currencyFX.transform.localScale = Vector3.one / 8 * Camera.main.orthographicSize;
+                LeanTween.move(currencyFX, icon.transform.position, movementTime).setOnComplete(() => {
                     LeanTween.delayedCall(movementTime, () => {
-                        xpFX.SetActive(false);
+                        currencyFX.SetActive(false);
                     });
                 });
 

@@ -51,9 +51,9 @@ namespace BrataRen.CityMerge.UI
         {
         }
 
-        private void Show(double diamonds,int exchangeDiamonds)
+        private void Show(double diamonds,int coins)
         {
-            var message = string.Format("Diamonds are being removed.\nYou had <color=#1560e8>{0}</color> diamonds.\nYou have been rewarded with\n<color=#c95200>{1}</color> coins. Happy spending!", diamonds, exchangeDiamonds);
+            var message = string.Format("Diamonds are being removed.\nYou had <color=#1560e8>{0}</color> diamonds.\nYou have been rewarded with\n<color=#c95200>{1}</color> coins. Happy spending!", diamonds, coins);
             _context.SetDiamondPopupDescription(message);
 
             _navigationController.PushView("diamond_panel", false);
@@ -70,10 +70,10 @@ namespace BrataRen.CityMerge.UI
                 _panelView.BindOnCloseButton(OnPanelClose);
 
                 var currency = _dataProvider.GetPlayerHardCurrency();
-                var exchangeDiamonds = ExchangeDiamonds(currentGoldPerMinuteCurrency);
+                var coins = ExchangeDiamonds(currentGoldPerMinuteCurrency);
                 
-                if(exchangeDiamonds > 0)
-                    Show(currency,exchangeDiamonds);
+                if(coins > 0)
+                    Show(currency,coins);
 
                 _isOpenedBefore = true;
             }

@@ -70,21 +70,21 @@ namespace Game.Scripts.Controllers.UI.Panels
                 double limit = winterPrizeData.Limit;
                 lastLimit = winterPrizeData.Limit;
                 string displayTextOfLimit = global::Utils.FormatSigDigits(winterPrizeData.Limit, 3);
-                string finalViewID = String.Empty;
+                string targetKey = String.Empty;
                 switch ((WinterChestState)i)
                 {
                     case WinterChestState.Bronze:
-                        finalViewID = "ui.popup.winter_chest.bronze_target";
+                        targetKey = "ui.popup.winter_chest.bronze_target";
                         break;
                     case WinterChestState.Silver:
-                        finalViewID = "ui.popup.winter_chest.silver_target";
+                        targetKey = "ui.popup.winter_chest.silver_target";
                         break;
                     case WinterChestState.Gold:
-                        finalViewID = "ui.popup.winter_chest.gold_target";
+                        targetKey = "ui.popup.winter_chest.gold_target";
                         break;
                 }
 
-                _gameDataContext.SetValue(finalViewID, displayTextOfLimit.ToUpper(), BrataRen.CityMerge.WorldArea.WorldType.First);
+                _gameDataContext.SetValue(targetKey, displayTextOfLimit.ToUpper(), BrataRen.CityMerge.WorldArea.WorldType.First);
             }
 
             if (lastLimit > 0)
@@ -174,10 +174,10 @@ namespace Game.Scripts.Controllers.UI.Panels
             {
                 List<WinterPrizeData> winterPrizeDataList = _dataProvider.GetSingleData<WinterPrizeDataList>("Data/Buildings/winterPrizeData").WinterPrizeData;
 
-                int temp = winterPrizeDataList[(int)(state)].CoinPrizeSec;
-                double quantityCoin = AchievementManager.Instance.GetRawCurrencyPerSecond(BrataRen.CityMerge.WorldArea.WorldType.First) * temp;
-                temp = winterPrizeDataList[(int)(state)].BucksPrizeSec;
-                double quantityBuck = AchievementManager.Instance.GetRawCurrencyPerSecond(BrataRen.CityMerge.WorldArea.WorldType.Second) * temp;
+                int prizeSeconds = winterPrizeDataList[(int)(state)].CoinPrizeSec;
+                double quantityCoin = AchievementManager.Instance.GetRawCurrencyPerSecond(BrataRen.CityMerge.WorldArea.WorldType.First) * prizeSeconds;
+                prizeSeconds = winterPrizeDataList[(int)(state)].BucksPrizeSec;
+                double quantityBuck = AchievementManager.Instance.GetRawCurrencyPerSecond(BrataRen.CityMerge.WorldArea.WorldType.Second) * prizeSeconds;
 
                 _gameDataContext.SetValue("ui.popup.winter_chest.badge_text", "Winterland " + state, BrataRen.CityMerge.WorldArea.WorldType.First);
 
