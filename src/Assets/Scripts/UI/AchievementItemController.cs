@@ -32,9 +32,9 @@ namespace BrataRen.CityMerge.UI
             {
                 var split = ContextPath.Split(new char[]{'.'});
                 var last = split[split.Length-1]; //last one is the id of the achievement
-                int reward;
-                int.TryParse(last, out reward);
-                return reward;
+                int id;
+                int.TryParse(last, out id);
+                return id;
             }
         }
 
@@ -54,9 +54,9 @@ namespace BrataRen.CityMerge.UI
             var secondWorld = World.ActiveWorld == WorldType.Second;
             money.SetActive(secondWorld);
             activeMoney.SetActive(secondWorld);
-            var thirldWorld = World.ActiveWorld == WorldType.Third;
-            aztec.SetActive(thirldWorld);
-            activeAztec.SetActive(thirldWorld);
+            var thirdWorld = World.ActiveWorld == WorldType.Third;
+            aztec.SetActive(thirdWorld);
+            activeAztec.SetActive(thirdWorld);
         }
         #endregion
         #region CustomMethods

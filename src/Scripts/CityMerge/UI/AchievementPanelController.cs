@@ -71,13 +71,13 @@ namespace BrataRen.CityMerge.UI
             var allAchievements = _dataProvider.GetSingleData<AchievementList>(DataProvider.ACHIEVEMENTS_PATH)
                 .Achievements;
 
-            var allAch = achievementsPlayerData
+            var achievements = achievementsPlayerData
                 .SelectMany(playerAchievementData => allAchievements, (playerAchievementData, allAchievement) => new {playerAchievementData,allAchievement})
                 .Where(a=>a.allAchievement.Id == a.playerAchievementData.Id && a.allAchievement.World == World.ActiveWorld).Select(a=>a.allAchievement).ToList();
 
-            for (var i = allAch.Count - 1; i >= 0; i--)
+            for (var i = achievements.Count - 1; i >= 0; i--)
             {
-                var a = allAch[i];
+                var a = achievements[i];
                 if (a.Prerequisites.Contains(-1))
                 {
                     bool any = achievementsPlayerData.Any(playerAchievementData =>
@@ -85,11 +85,11 @@ namespace BrataRen.CityMerge.UI
 
                     if (any)
                     {
-                        allAch.RemoveAt(i);
+                        achievements.RemoveAt(i);
                     }
                 }
             }
-            var achievement = allAch[achievementItemController.Id];
+            var achievement = achievements[achievementItemController.Id];
 
             var playerAchievementDataUi =
                 achievementsPlayerData.FirstOrDefault(playerAchievementData => playerAchievementData.Id == achievement.Id);

@@ -59,9 +59,9 @@ namespace BrataRen.CityMerge.UI
         {
         }
 
-        public void AddCloseEventHandler(CloseEventHandler closeEventHandlerHandler)
+        public void AddCloseEventHandler(CloseEventHandler closeEventHandler)
         {
-            _closeButtonEventHandler = closeEventHandlerHandler;
+            _closeButtonEventHandler = closeEventHandler;
         }
 
         public void OnViewDisappear()
