@@ -26,7 +26,7 @@ public class CurrencyShopPanelHelper
     {
         var dataProvider = ServiceLocator.Instance.GetService<DataProvider>();
         BetterCrateType currCrateType = dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData").BetterCrateType;
-        if ((int)type >= (int)currCrateType)
+        if (type >= currCrateType)
         {
             ReOrganizeCrates(type);
         }

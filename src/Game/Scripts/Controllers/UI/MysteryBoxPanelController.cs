@@ -142,8 +142,7 @@ namespace BrataRen.CityMerge.UI
             panelView.closeButton.gameObject.SetActive(false);
             panelView.rewardedContainer.gameObject.SetActive(false);
             UpdateMysteryBoxUi();
-            Sprite sprite = null;
-            gameDataContext.SetMysteryBoxPanel(sprite, "Spinning...", String.Empty, _title);
+            gameDataContext.SetMysteryBoxPanel(null, "Spinning...", String.Empty, _title);
         }
         
         private bool _isMysteryBox;
