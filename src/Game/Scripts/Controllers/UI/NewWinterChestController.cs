@@ -27,7 +27,6 @@ namespace Game.Scripts.Controllers.UI.Panels
         {
             _gameDataContext = gameDataContext;
             _navigationController = navigationController;
-            _navigationController = navigationController;
             _newWinterChestPanel = navigationController.GetRegisteredView<NewWinterChestPanel>("new_winter_chest_info_panel");
             navigationController.RegisterController(this, "new_winter_chest_info_panel");
 			_newWinterChestPanel.BindOnCloseButton(OnPanelClose);
@@ -66,8 +65,8 @@ namespace Game.Scripts.Controllers.UI.Panels
             
             AudioController.Inst.PlayEffect("prizeAchieved");
 
-            var key = winterChestData.State + " PRIZE\nREACHED!";
-            _gameDataContext.SetValue("ui.popup.winterchest.chest_text", key.ToUpper(), WorldType.First);
+            var chestText = winterChestData.State + " PRIZE\nREACHED!";
+            _gameDataContext.SetValue("ui.popup.winterchest.chest_text", chestText.ToUpper(), WorldType.First);
             _gameDataContext.SetValue("ui.popup.winterchest.new_chest_badge", "Winterland " + winterChestData.State, WorldType.First);
             _gameDataContext.SetValue("ui.popup.winterchest.new_chest_badge.state", winterChestData.State, WorldType.First);
             

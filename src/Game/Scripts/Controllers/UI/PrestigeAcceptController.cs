@@ -51,10 +51,10 @@ namespace Game.Scripts.Controllers.UI.Panels
             
             int state = _dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData").NewWorldData[0].PrestigeState;
             _gameDataContext.SetValue("ui.popup.prestige.badgeid.info", state);
-            string key = $"<color=#98229B>Recreate Badge Level {state}</color>\nearned!";
-            _gameDataContext.SetValue("ui.popup.prestige.infotext_accept", key);
-            key = $"<color=#98229B>Production Boosted!</color>\n{oldValue:0.00}% -> {newValue:0.00}%";
-            _gameDataContext.SetValue("ui.popup.prestige.infotext_accept_2", key);
+            string infoText = $"<color=#98229B>Recreate Badge Level {state}</color>\nearned!";
+            _gameDataContext.SetValue("ui.popup.prestige.infotext_accept", infoText);
+            infoText = $"<color=#98229B>Production Boosted!</color>\n{oldValue:0.00}% -> {newValue:0.00}%";
+            _gameDataContext.SetValue("ui.popup.prestige.infotext_accept_2", infoText);
         }
 
         public void OnViewDisappear()
