@@ -76,8 +76,7 @@ namespace BrataRen.CityMerge.UI
         private bool firstWorldChange = true;
 
         public override void OnStart() {
-            var v = 1f;
-            gameObject.GetComponent<CanvasScaler>().matchWidthOrHeight = v;
+            gameObject.GetComponent<CanvasScaler>().matchWidthOrHeight = 1f;
 
             shopButton.onClick.AddListener(OnShopButtonPressed);
             settingsButton.onClick.AddListener(OnSettingsButtonPressed);
@@ -214,8 +213,8 @@ namespace BrataRen.CityMerge.UI
                     ButtonAnimation(townSwitchBonusButton, false, 150);
                 }
 
-                if (!_dontShowInterstitial && showInterstitial && dataProvider.GetRealPlayerLevel(WorldType.First) >= 8) {
-                    ShowInterstitialWhenWorlChange();
+                if (!_dontShowInterstitial && showInterstitial && dataProvider.GetRealPlayerLevel(WorldType.First) >= World.SunsetWorldActivationLevel) {
+                    ShowInterstitialWhenWorldChange();
                 }
 
                 _dontShowInterstitial = false;
@@ -265,7 +264,7 @@ namespace BrataRen.CityMerge.UI
                     database.SetBool("sunsetFirstEnter", true);
                 }
                 else {
-                    ShowInterstitialWhenWorlChange();
+                    ShowInterstitialWhenWorldChange();
                 }
             }
         }
@@ -277,7 +276,7 @@ namespace BrataRen.CityMerge.UI
             ButtonAnimation(changeMainWorldButton, true);
             ButtonAnimation(changeSunsetWorldButton, true);
             ButtonAnimation(changeWinterWorldButton, false, 19);
-            GoStraigtToWinter();
+            GoStraightToWinter();
             database.SetBool("showWinterButtonArrow", false);
             gameDataContext.UpdateWinterButtonAnimation(false);
         }
@@ -313,7 +312,7 @@ namespace BrataRen.CityMerge.UI
             if (World.ActiveWorld != WorldType.Third) {
                 PushView("loading_panel");
                 SceneAttachment.AttachCoroutine(ConnectionController.Instance.Connect("http://google.com",
-                    GoStraigtToWinter,
+                    GoStraightToWinter,
                     () => {
                         CloseView("loading_panel");
                         PushView("event_error_panel");
@@ -321,11 +320,11 @@ namespace BrataRen.CityMerge.UI
                 ));
             }
             else {
-                GoStraigtToWinter();
+                GoStraightToWinter();
             }
         }
 
-        private void GoStraigtToWinter() {
+        private void GoStraightToWinter() {
             if (World.ActiveWorld != WorldType.Third) {
                 CloseAllViews();
                 PushView("transitions_panel");
@@ -347,9 +346,9 @@ namespace BrataRen.CityMerge.UI
                     database.SetBool("winterFirstEnter", true);
                 }
                 else {
-                    if (dataProvider.GetRealPlayerLevel(WorldType.First) >= 8)
+                    if (dataProvider.GetRealPlayerLevel(WorldType.First) >= World.SunsetWorldActivationLevel)
                     {
-                        ShowInterstitialWhenWorlChange();
+                        ShowInterstitialWhenWorldChange();
                     }
                 }
                 EventFunnelTracker.SendEvent(EventFunnelStepType.Click);
@@ -366,7 +365,7 @@ namespace BrataRen.CityMerge.UI
             ButtonAnimation(changeSunsetWorldButton, true);
         }
 
-        private void ShowInterstitialWhenWorlChange()
+        private void ShowInterstitialWhenWorldChange()
         {
             var isFirstChangeWorld = database.GetBool("FirstChangedWorld", false);
             if (Time.time >= lastAdShowTime+dataProvider.GetCoolDownTime() || firstWorldChange)
@@ -583,8 +582,8 @@ namespace BrataRen.CityMerge.UI
         }
 
         private void OnClickWinterChestBonusButton() {
-            var pd = dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
-            var chest = pd.WinterChestData;
+            var playerData = dataProvider.GetSingleData<PlayerData>("Data/defaultPlayerData");
+            var chest = playerData.WinterChestData;
             var winterPrizes = dataProvider.GetSingleData<WinterPrizeDataList>("Data/Buildings/winterPrizeData")
                 .WinterPrizeData;
 
@@ -594,7 +593,6 @@ namespace BrataRen.CityMerge.UI
             dataProvider.AddSoftCurrency(currencyPerSec, World.ActiveWorld);
 
             var oldState = chest.GetChestState(World.ActiveWorld);
-            var result = oldState;
             chest.Claim(oldState, World.ActiveWorld);
             dataProvider.PersistPlayerData();
 
@@ -625,9 +623,9 @@ namespace BrataRen.CityMerge.UI
             }
 
             var badgeStateKey = "ui.topbar.winter.badge.state." + World.ActiveWorld;
-            gameDataContext.SetValue(badgeStateKey, result);
-            var badgeCountKey = "ui.topbar.winter.badge.count." + result;
-            gameDataContext.SetValue(badgeCountKey, pd.WinterBadgeData.GetWinterBadgeCount(result));
+            gameDataContext.SetValue(badgeStateKey, oldState);
+            var badgeCountKey = "ui.topbar.winter.badge.count." + oldState;
+            gameDataContext.SetValue(badgeCountKey, playerData.WinterBadgeData.GetWinterBadgeCount(oldState));
             dataProvider.PersistPlayerData();
         }
 
@@ -661,8 +659,7 @@ namespace BrataRen.CityMerge.UI
                 floatingGameObject.transform.localScale = Vector3.one / 10 * Camera.main.orthographicSize;
                 var floatingGameObjectScript = floatingGameObject.GetComponent<FloatingGameObject>();
                 var productionPerSec = gameDataContext.GetGoldPerSecondWithoutDoubleGold(World.ActiveWorld) * 20;
-                var fprd = $"{productionPerSec:0.00}";
-                floatingGameObjectScript.SetText(fprd, Color.white);
+                floatingGameObjectScript.SetText($"{productionPerSec:0.00}", Color.white);
                 floatingGameObjectScript.SetImageType((FloatingGameObjectType) World.ActiveWorld);
                 floatingGameObjectScript.Animate();
 
@@ -670,12 +667,12 @@ namespace BrataRen.CityMerge.UI
                 mergeParticle.transform.localScale = Vector3.one / 10 * Camera.main.orthographicSize;
                 var movementTime = 1f;
 
-                var xpFX = ServiceLocator.Instance.GetService<PoolProvider>().RequestGameObject(fxName);
-                xpFX.transform.position = origin;
-                xpFX.transform.localScale = Vector3.one / 8 * Camera.main.orthographicSize;
-                LeanTween.move(xpFX, icon.transform.position, movementTime).setOnComplete(() => {
+                var currencyFX = ServiceLocator.Instance.GetService<PoolProvider>().RequestGameObject(fxName);
+                currencyFX.transform.position = origin;
+                currencyFX.transform.localScale = Vector3.one / 8 * Camera.main.orthographicSize;
+                LeanTween.move(currencyFX, icon.transform.position, movementTime).setOnComplete(() => {
                     LeanTween.delayedCall(movementTime, () => {
-                        xpFX.SetActive(false);
+                        currencyFX.SetActive(false);
                     });
                 });
 

@@ -90,7 +90,7 @@ namespace BrataRen.CityMerge.UI
                 item.BindCloseButtonHandler(OnCloseButtonPressed);
                 item.BindOnItemClickedHandler(OnShopItemClicked);
                 item.BindOnItemRewardedClickedHandler(OnShopRewardedClicked);
-                item.BindOnMysterBoxClickedHandler(OnMysteryBoxClicked);
+                item.BindOnMysteryBoxClickedHandler(OnMysteryBoxClicked);
             }
 
         }
@@ -103,8 +103,6 @@ namespace BrataRen.CityMerge.UI
 
             if (CrateSpawnController.CanSpawnBuilding(data, true))
             {
-
-                GiftBoxReplenishController GiftBoxReplenishController = this.GiftBoxReplenishController;
 
                 if (GiftBoxReplenishController.ReadyForClaim)
                 {
