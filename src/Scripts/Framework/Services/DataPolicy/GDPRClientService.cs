@@ -251,7 +251,7 @@ namespace BrataRen.Framework.Services.DataPolicy
                 }
             }
 
-            subsribeToDialogEvents();
+            subscribeToDialogEvents();
 
             return true;
         }
@@ -664,7 +664,7 @@ namespace BrataRen.Framework.Services.DataPolicy
             }
         }
 
-        private void subsribeToDialogEvents()
+        private void subscribeToDialogEvents()
         {
             dialogController.OnQueueCompleted += completeProcess;
             dialogController.OnTermOfServiceResult += OnTermOfServiceResult;
@@ -686,7 +686,7 @@ namespace BrataRen.Framework.Services.DataPolicy
             dialogController.OnLegalAdsOpenRequest += OnLegalAdsOpenRequest;
         }
 
-        private void unsubsribeToDialogEvents()
+        private void unsubscribeToDialogEvents()
         {
             dialogController.OnQueueCompleted -= completeProcess;
             dialogController.OnTermOfServiceResult -= OnTermOfServiceResult;
