@@ -156,7 +156,7 @@ namespace BrataRen.CityMerge.Controllers
 					var buildingData = dataProvider.GetBuildingDataById( merged.building.id );
 					Sprite sprite = BuildingImageFactory.Instance.GetBuildingImage( buildingData.level , buildingData.worldType );
 
-					gameDataContext.SetDiscroveredBuilding( sprite , buildingData.displayName );
+					gameDataContext.SetDiscoveredBuilding( sprite , buildingData.displayName );
 					uiNavigationController.PushView( "new_building_panel" , false );
 				}
 

@@ -126,7 +126,7 @@ namespace Game.Scripts.Controllers
                     var count = _claimTime.Subtract(DateTime.UtcNow);
                     text = string.Format("{0:00}:{1:00}:{2:00}", count.Hours, count.Minutes, count.Seconds);
                 }
-                _gameDataContext.UpdateMisteryBoxReplenishTime(text);
+                _gameDataContext.UpdateMysteryBoxReplenishTime(text);
             }
         }
 

@@ -1460,7 +1460,7 @@ namespace BrataRen.CityMerge.Data
 
         #endregion
 
-        public float GetFasterCrateRemainigTime() {
+        public float GetFasterCrateRemainingTime() {
             return database.GetFloat("fasterCratesRemainingTime", 0);
         }
 

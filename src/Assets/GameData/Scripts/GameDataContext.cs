@@ -608,7 +608,7 @@ using Game.Scripts.Controllers;
             playerData.NewWorldData[(int)World.ActiveWorld].RewardedVideoTime = now.Ticks;
         }
 
-		public void UpdateMisteryBoxReplenishTime(string text)
+		public void UpdateMysteryBoxReplenishTime(string text)
         {
             SetValue(MYSTERY_BOX_REPLENISH_TIME, text, WorldType.First);
 		}
@@ -941,7 +941,7 @@ using Game.Scripts.Controllers;
 			SetValue("mysteryBox.mysteryBoxLocked", mysteryBoxUnlocked ? "mysteryBoxUnlocked" : "mysteryBoxLocked", WorldType.First);
         }
 
-        public void SetDiscroveredBuilding(Sprite sprite, string name)
+        public void SetDiscoveredBuilding(Sprite sprite, string name)
         {
 			SetValue(DISCOVERED_BUILDING_IMAGE_KEY, sprite, WorldType.First);
 			SetValue(DISCOVERED_BUILDING_TITLE_KEY, name, WorldType.First);
@@ -1308,9 +1308,9 @@ using Game.Scripts.Controllers;
                 floatingBonusFX.transform.localScale = Vector3.one / 10f * Camera.main.orthographicSize;
 
                 var floatingGameObject = floatingBonusFX.GetComponent<FloatingGameObject>();
-                var tempTotalEearned = GetTotalEarnedCoin();
+                var tempTotalEarned = GetTotalEarnedCoin();
                 var totalCoin = GetTotalEarnedCoin();
-                var postfix = Utils.GetFormattedValue(tempTotalEearned, ref totalCoin);
+                var postfix = Utils.GetFormattedValue(tempTotalEarned, ref totalCoin);
                 var finalCashText = totalCoin.ToString("##.0") + postfix;
                 SetTotalEarnedCoin(0);
                 floatingGameObject.SetText(finalCashText, Color.white);

@@ -116,7 +116,7 @@ namespace BrataRen.CityMerge.Controllers {
             if (dataProvider.AddUnlockedBuilding(entity.building.id, _world.Type)) { //Definitely new building
                 if (entity.building.level > 0 || entity.building.buildingType != BuildingType.Residential) {
                     Sprite sprite = BuildingImageFactory.Instance.GetBuildingImage(buildingData.level, buildingData.worldType);
-                    gameDataContext.SetDiscroveredBuilding(sprite, buildingData.displayName);
+                    gameDataContext.SetDiscoveredBuilding(sprite, buildingData.displayName);
                     _world.NavigationController.PushView("new_building_panel");
                 }
             }

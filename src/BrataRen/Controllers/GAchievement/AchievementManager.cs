@@ -97,7 +97,7 @@ namespace Game.Scripts.Controllers.GAchievement
             {
                 if (controller.State == AchievementState.Active)
                 {
-                    CancelAncesterControllers(controller.Achievement.Prerequisites[0], removeList);
+                    CancelAncestorControllers(controller.Achievement.Prerequisites[0], removeList);
                 }
             }
 
@@ -107,13 +107,13 @@ namespace Game.Scripts.Controllers.GAchievement
             }
         }
 
-        private void CancelAncesterControllers(int id, List<AchievementController> removeList)
+        private void CancelAncestorControllers(int id, List<AchievementController> removeList)
         {
             AchievementController cancel = Controllers.FirstOrDefault(a => a.Achievement.Id == id);
             if (cancel != null)
             {
                 removeList.Add(cancel);
-                CancelAncesterControllers(cancel.Achievement.Prerequisites[0], removeList);
+                CancelAncestorControllers(cancel.Achievement.Prerequisites[0], removeList);
             }
         }
 
@@ -179,16 +179,16 @@ namespace Game.Scripts.Controllers.GAchievement
             {
                 if (!entity.hasCrate && entity.hasSoftCurrencyGenerator)
                 {
-                    double currenctProduction = SoftCurrencyGenFactory.Instance.GetSoftCurrencyGen(entity, entity.world.WorldType) / entity.softCurrencyGenerator.softCurrencyGenPeriod * 60;
+                    double currentProduction = SoftCurrencyGenFactory.Instance.GetSoftCurrencyGen(entity, entity.world.WorldType) / entity.softCurrencyGenerator.softCurrencyGenPeriod * 60;
                     if (entity.hasPartyHouse && entity.partyHouse.HavingFun)
                     {
-                        currenctProduction /= 2;
+                        currentProduction /= 2;
                     }
                     if (entity.hasFrozenHouse && entity.frozenHouse.State == FrozenHouseState.Frozen)
                     {
-                        currenctProduction *= 2;
+                        currentProduction *= 2;
                     }
-                    currentCurrencyPerMinute += currenctProduction;
+                    currentCurrencyPerMinute += currentProduction;
                 }
             }
             if (worldType == WorldType.Second && currentCurrencyPerMinute == 0)
@@ -254,16 +254,16 @@ namespace Game.Scripts.Controllers.GAchievement
 
         public void Claim(AchievementType achievementType, WorldType worldType)
         {
-            var achievment = GetAchievement(achievementType, worldType);
-            if (achievment != null && achievment.State == AchievementState.Claim)
+            var achievement = GetAchievement(achievementType, worldType);
+            if (achievement != null && achievement.State == AchievementState.Claim)
             {
                 AudioController.Inst.PlayEffect("AchievementClaim", false);
-                achievment.NextState();
-                double reward = achievment.Achievement.Reward * GetRawCurrencyPerSecond(World.ActiveWorld);
+                achievement.NextState();
+                double reward = achievement.Achievement.Reward * GetRawCurrencyPerSecond(World.ActiveWorld);
                 _dataProvider.SetPlayerSoftCurrency(_dataProvider.GetPlayerSoftCurrency(World.ActiveWorld) + reward, World.ActiveWorld);
                 UpdateControllers();
                 CheckForCompletedAchievements();
-                OnAchievementClaimEvent(achievment.Achievement, reward);
+                OnAchievementClaimEvent(achievement.Achievement, reward);
                 _dataProvider.PersistPlayerData();
             }
         }

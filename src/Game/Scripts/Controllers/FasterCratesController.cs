@@ -32,7 +32,7 @@ namespace Game.Scripts.Controllers
         {
             IPersistencyService _perService = ServiceLocator.Instance.GetService <IPersistencyService>();
 
-            RemainingTime = _dataProvider.GetFasterCrateRemainigTime();
+            RemainingTime = _dataProvider.GetFasterCrateRemainingTime();
             Debug.Log(" başladı : " + RemainingTime );
         }
 
